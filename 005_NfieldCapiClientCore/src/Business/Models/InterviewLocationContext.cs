@@ -1,0 +1,25 @@
+namespace Nfield.Capi.Client.Core.Business.Models
+{
+    /// <summary>
+    /// Location data for one interview. The nullable fields stay null until a reading or
+    /// requirement is known.
+    /// </summary>
+    public class InterviewLocationContext
+    {
+        public string SurveyId { get; set; }
+
+        public string InterviewId { get; set; }
+
+        public double? RequiredAccuracy { get; set; }
+
+        public double? CurrentAccuracy { get; set; }
+
+        public int? LocationWaitSeconds { get; set; }
+
+        public double? Longitude { get; set; }
+
+        public double? Latitude { get; set; }
+
+        public bool IsGeolocationEnabled { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Nfield.Capi.Client.Core.CommandParameters
+{
+    /// <summary>
+    /// Layout alignment options.
+    /// </summary>
+    public enum Alignment
+    {
+        Center,
+        Start,
+        End
+    }
+}

@@ -1,0 +1,105 @@
+namespace Nfield.Capi.Client.Core.FormsInterfaces
+{
+    using System;
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// Keys of the stored app settings. Settings are stored under these keys, so renaming a member
+    /// can orphan a value already saved.
+    /// </summary>
+    public enum SettingKey
+    {
+        ApiUrl,
+
+        ApiEditUrl,
+
+        EditDeviceId,
+
+        StoredLastAppUpdateTime,
+
+        CopyAddress,
+
+        CopyAddressValue,
+
+        SyncDb,
+
+        SpeedupDeviceRendering,
+
+        EnableInterviewAutomatedStoring,
+
+        SyncMode,
+
+        LoggingLevel,
+
+        BuildCommit,
+
+        VersionInfo,
+
+        LastDomainName,
+
+        LastUserName,
+
+        /// <summary>
+        /// Password is stored together with PasswordStoreTime.
+        /// </summary>
+        Password,
+
+        PasswordStoreTime,
+
+        PrivacyPolicyAccepted,
+
+        /// <summary>
+        /// Blocked surveys and sampling points are read and written as lists of pairs through the
+        /// list methods below.
+        /// </summary>
+        BlockedSurveys,
+
+        BlockedSamplingpoints,
+
+        LastVersionCode,
+
+        AppCenterSecretName,
+
+        ScrollToPrevious,
+
+        WdTesting,
+
+        InterviewingKeyboardBehavior,
+
+        WebServer,
+
+        UseOldQuotaPage,
+
+        ShowAllAddresses
+    }
+
+    /// <summary>
+    /// Reads and writes settings as strings or bools, keyed by SettingKey.
+    /// </summary>
+    public interface ISettingsManager
+    {
+        string GetSetting(SettingKey key);
+
+        /// <summary>
+        /// GetBool and SetBool read and write the same key store as the string methods.
+        /// </summary>
+        bool GetBool(SettingKey key);
+
+        void SetSetting(SettingKey key, string newValue);
+
+        void SetBool(SettingKey key, bool newValue);
+
+        /// <summary>
+        /// Returns the API address as a Uri.
+        /// </summary>
+        Uri GetApiUri();
+
+        IList<KeyValuePair<string, string>> GetBlockedSurveys();
+
+        IList<KeyValuePair<string, string>> GetBlockedSamplingPoints();
+
+        void SetBlockedSurveys(IList<KeyValuePair<string, string>> newBlockedSurveysList);
+
+        void SetBlockedSamplingPoints(IList<KeyValuePair<string, string>> newBlockedSamplingPointsList);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Nfield.Capi.Client.Core.Interviewing
+{
+    /// <summary>
+    /// Creates a quota loader.
+    /// </summary>
+    public interface IQuotaLoaderFactory
+    {
+        IQuotaLoader Create();
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using TordeRia.DependencyInjection;
+using TordeRia.Obdetec.Interviewing.Contracts.Data;
+
+namespace Obdetec.Capi.Client.Core
+{
+    /// <summary>
+    /// A new instance is made for every resolve, so values set on one are not seen by others.
+    /// </summary>
+    [Binding(typeof(ICurrentInterviewStaticContent), Behavior = BindingBehavior.DoNotReuse)]
+    public class CurrentInterviewStaticContent : ICurrentInterviewStaticContent
+    {
+        public IEnumerable<ErrorMessage> ErrorMessages { get; set; }
+
+        public IEnumerable<Style> Styles { get; set; }
+    }
+}

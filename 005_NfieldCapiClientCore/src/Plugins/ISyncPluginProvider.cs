@@ -1,0 +1,12 @@
+using Nfield.Capi.Client.Core.Plugins;
+
+namespace Nfield.Capi.Client.Core.Plugins
+{
+    public interface ISyncPluginProvider
+    {
+        /// <summary>
+        /// The plugin currently in use.
+        /// </summary>
+        ISyncPlugin CurrentSyncPlugin { get; }
+    }
+}

@@ -1,0 +1,17 @@
+using TordeRia.Nfield;
+
+namespace Nfield.Capi.Client.Core.Utilities
+{
+    public interface IFeatureToggleService
+    {
+        /// <summary>
+        /// Checks the feature for the domain.
+        /// </summary>
+        bool IsFeatureEnabled(string domainId, FeatureToggling.FeatureToggle featureToggle);
+
+        /// <summary>
+        /// Clears cached toggle values.
+        /// </summary>
+        void ClearCache();
+    }
+}

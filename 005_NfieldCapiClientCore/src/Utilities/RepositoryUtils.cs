@@ -1,0 +1,47 @@
+using System.Data;
+using TordeRia;
+
+namespace Nfield.Capi.Client.Core.Utilities
+{
+    public static class RepositoryUtils
+    {
+        /// <summary>
+        /// The parameter is created by the command but not added to it. The caller has to add it.
+        /// </summary>
+        public static IDbDataParameter CreateParameter(
+            string parameterName,
+            object parameterValue,
+            DbType parameterType,
+            ParameterDirection direction,
+            IDbCommand command)
+        {
+            Ensure.ArgumentNotNull(command, nameof(command));
+
+		    var dbDataParameter = command.CreateParameter();
+		    dbDataParameter.ParameterName = parameterName;
+		    dbDataParameter.Value = parameterValue;
+		    dbDataParameter.DbType = parameterType;
+		    dbDataParameter.Direction = direction;
+            
+            return dbDataParameter;
+	    }
+
+        public static void AddInputParameter(
+            this IDbCommand command,
+            string parameterName,
+            object parameterValue,
+            DbType parameterType)
+        {
+            Ensure.ArgumentNotNull(command, nameof(command));
+
+		    // ADO.NET providers expect DBNull rather than null for an SQL NULL, so null is swapped
+		    // before the parameter is built.
+		    if (parameterValue == null)
+		    {
+		        parameterValue = System.DBNull.Value;
+		    }
+
+		    command.Parameters.Add(CreateParameter(parameterName, parameterValue, parameterType, ParameterDirection.Input, command));
+	    }
+    }
+}

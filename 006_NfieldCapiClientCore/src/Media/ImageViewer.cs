@@ -1,0 +1,53 @@
+using Android.Content;
+using TordeRia;
+using TordeRia.DependencyInjection;
+using Nfield.Capi.Client.Core.Android;
+using Nfield.Capi.Client.Core.Plugins;
+using Nfield.Capi.Client.Core.UI;
+using Serilog;
+
+namespace Nfield.Capi.Client.Core.Media
+{
+    [Binding(typeof(IImageViewer))]
+    public class ImageViewer : IImageViewer
+    {
+        private readonly IDependencyResolver _dependencyResolver;
+        private readonly ILogger _log;
+        private readonly IDialogPlugin _dialogPlugin;
+
+        public ImageViewer(IDependencyResolver dependencyResolver, ILogger log, IDialogPlugin dialogPlugin)
+        {
+            Ensure.ArgumentNotNull(dependencyResolver, "dependencyResolver");
+            Ensure.ArgumentNotNull(log, "log");
+            Ensure.ArgumentNotNull(dialogPlugin, "dialogPlugin");
+
+            _dependencyResolver = dependencyResolver;
+            _log = log.ForContext(GetType());
+            _dialogPlugin = dialogPlugin;
+        }
+
+        /// <summary>
+        /// Opens the image in an external app; nothing comes back to this one.
+        /// </summary>
+        public void DisplayImage(string path)
+        {
+            var activityStarter = _dependencyResolver.Resolve<IActivityStarter>();
+            var intent = _dependencyResolver.Resolve<IImageViewerIntent>();
+
+            intent.SetPath(path);
+
+            try 
+            {
+                // No activity result required.
+                activityStarter.StartActivity(intent, 0, null);
+            }
+            catch (ActivityNotFoundException)
+            {
+                // Without an app able to show images the user gets a dialog instead of an
+                // exception.
+                _log.Warning("No application available to view image");
+                _dialogPlugin.ShowNoImageViewerAvailableDialog();
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Data;
+using Nfield.Capi.Client.Core.DataAccess;
+using Nfield.Migrations;
+
+namespace Nfield.Capi.Client.Core.Migrations
+{
+    static class CAPI_2015_Q4_Sprint_05
+    {
+        public static void UpMaster(IDbConnection db)
+        {
+            // Existing users default to not being supervisors.
+            db.ExecSQL("ALTER TABLE Users ADD IsSupervisor BOOLEAN DEFAULT 0");
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Data;
+using Nfield.Capi.Client.Core.DataAccess;
+
+namespace Nfield.Capi.Client.Core.Migrations
+{
+    /// <summary>
+    /// DomainId is the primary key, so each domain has only one user row.
+    /// </summary>
+    static class Release_CAPI_Alpha_Sprint_04
+    {
+        public static void Up(IDbConnection db)
+        {
+            db.ExecSQL(@"CREATE TABLE Users (
+                                                DomainId TEXT NOT NULL PRIMARY KEY,
+                                                DomainName TEXT NOT NULL,
+                                                UserName TEXT NOT NULL,
+                                                InterviewerId TEXT NOT NULL,
+                                                Hash TEXT NOT NULL,
+                                                Salt TEXT NOT NULL,
+                                                LastLogOn DATETIME
+                                                );");
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Nfield.Capi.Client.Core.Commands.Cmdlets.ParaDataWriters
+{
+    internal interface IParaDataWriter
+    {
+        void WriteParaData( string surveyId, string interviewId );
+    }
+}

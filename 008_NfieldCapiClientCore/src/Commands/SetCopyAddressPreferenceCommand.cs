@@ -1,0 +1,31 @@
+namespace Nfield.Capi.Client.Core.Commands
+{    
+    using Nfield.Capi.Client.Core.CommandParameters;
+
+    using TordeRia;
+
+    /// <summary>
+    /// Stores the copy-address preference in application settings.
+    /// </summary>
+    [CommandDefinition("SetCopyAddressPreference")]
+    public class SetCopyAddressPreferenceCommand : CommandBase<SetCopyAddressPreferenceCommandParameter>
+    {
+        private readonly IApplicationSettings _applicationSettings;
+
+        public SetCopyAddressPreferenceCommand(IApplicationSettings applicationSettings)
+        {
+            Ensure.ArgumentNotNull(applicationSettings, "applicationSettings");
+
+            _applicationSettings = applicationSettings;
+        }
+
+        protected override void Execute(SetCopyAddressPreferenceCommandParameter parameter, System.Action<CommandResult> onComplete)
+        {
+            // onComplete is neither checked nor invoked, so callers get no completion result from
+            // this command.
+            Ensure.ArgumentNotNull(parameter, "parameter");
+
+            _applicationSettings.ShouldCopyAddress = parameter.ShouldCopyAddress;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Nfield.Capi.Client.Core.DataAccess
+{
+    public interface IAddMissingParaDataHelper
+    {
+        void AddMissingParaData();
+    }
+}

@@ -1,0 +1,10 @@
+using Nfield.Capi.Client.Core.ClientData;
+using Nfield.Capi.Client.Core.Model;
+
+namespace Nfield.Capi.Client.Core.Factories
+{
+    public interface ISurveyDetailsViewModelFactory
+    {
+        SurveyDetailsViewModel CreateSurveyDetailsViewModel( Survey surveyData );
+    }
+}

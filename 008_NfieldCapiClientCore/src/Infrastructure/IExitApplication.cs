@@ -1,0 +1,7 @@
+namespace Nfield.Capi.Client.Core.Infrastructure
+{
+    public interface IExitApplication
+    {
+        void Finish();
+    }
+}

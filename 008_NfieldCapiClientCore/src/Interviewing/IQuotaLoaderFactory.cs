@@ -1,0 +1,7 @@
+namespace Nfield.Capi.Client.Core.Interviewing
+{
+    public interface IQuotaLoaderFactory
+    {
+        IQuotaLoader Create();
+    }
+}

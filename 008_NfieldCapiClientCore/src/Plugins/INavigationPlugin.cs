@@ -1,0 +1,11 @@
+namespace Nfield.Capi.Client.Core.Plugins
+{
+    public interface INavigationPlugin
+    {
+        /// <summary>
+        /// Takes only a location string, unlike INavigationProvider.GoToUrl, which also takes page
+        /// parameters.
+        /// </summary>
+        void NavigateTo(string location);
+    }
+}

@@ -1,0 +1,12 @@
+namespace Nfield.Capi.Client.Forms.Models
+{
+    public enum ContextMenuId
+    {
+        StartTest,
+        ShowInstructions,
+        ShowInstructionsImage,
+        EditSamplingPoint,
+        SetSamplingPointResponseCode,
+        CopyTestLink
+    }
+}

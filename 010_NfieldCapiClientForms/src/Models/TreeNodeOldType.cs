@@ -1,0 +1,8 @@
+namespace Nfield.Capi.Client.Forms.Models
+{
+    public enum TreeNodeOldType
+    {
+        Expandable,
+        Selectable
+    }
+}

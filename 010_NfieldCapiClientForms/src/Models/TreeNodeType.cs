@@ -1,0 +1,8 @@
+namespace Nfield.Capi.Client.Forms.Models
+{
+    public enum TreeNodeType
+    {
+        Expandable,
+        Selectable
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Obdetec.Capi.Client.Forms.Resources
+{
+    public partial class StylesGeneralResources : ResourceDictionary
+    {
+    }
+}

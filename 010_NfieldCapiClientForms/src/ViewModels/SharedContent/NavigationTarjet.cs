@@ -1,0 +1,9 @@
+namespace Nfield.Capi.Client.Forms.ViewModels.SharedContent
+{
+    public enum NavigationTarjet
+    {
+        None,
+        Quota,
+        Interviewing
+    }
+}

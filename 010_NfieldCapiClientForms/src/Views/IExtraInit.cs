@@ -1,0 +1,7 @@
+namespace Nfield.Capi.Client.Forms.Views
+{
+    public interface IExtraInit
+    {
+        void Initialize(object parameter);
+    }
+}

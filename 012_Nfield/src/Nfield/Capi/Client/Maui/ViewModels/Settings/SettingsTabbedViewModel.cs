@@ -1,0 +1,15 @@
+using Resources = Nfield.Capi.Client.Maui.App.Resources;
+
+namespace Nfield.Capi.Client.Maui.ViewModels.Settings
+{
+	/// <summary>
+	/// Gives the settings page its title. The tabs themselves have their own view models.
+	/// </summary>
+	public class SettingsTabbedViewModel : BaseViewModel
+	{
+		public SettingsTabbedViewModel()
+		{
+			Title = Resources.StringResources.title_settings;
+		}
+	}
+}

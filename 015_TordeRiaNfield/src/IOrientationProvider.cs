@@ -1,0 +1,9 @@
+namespace TordeRia.Nfield
+{
+    public interface IOrientationProvider
+    {
+        void SetRequiredOrientation(InterviewOrientation orientation, bool immediate);
+
+        void ApplyRequiredOrientation();
+    }
+}

@@ -1,0 +1,7 @@
+namespace TordeRia.Nfield
+{
+    public interface IServerType
+    {
+        ServerAccountType Type { get; }
+    }
+}

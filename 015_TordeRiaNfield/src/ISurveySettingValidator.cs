@@ -1,0 +1,7 @@
+namespace TordeRia.Nfield
+{
+    public interface ISurveySettingValidator
+    {
+        bool IsValid(string value);
+    }
+}

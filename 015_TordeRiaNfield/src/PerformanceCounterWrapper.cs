@@ -1,0 +1,6 @@
+namespace TordeRia.Nfield
+{
+    public partial class PerformanceCounterWrapper : IPerformanceCounterWrapper
+    {
+    }
+}

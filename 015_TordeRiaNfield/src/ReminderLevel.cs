@@ -1,0 +1,9 @@
+namespace TordeRia.Nfield
+{
+    public enum ReminderLevel
+    {
+        NotStarted = 0,
+        NotCompleted = 1,
+        All = 2
+    }
+}

@@ -1,0 +1,13 @@
+using TordeRia.Nfield.InterviewEngine.InterviewExecution;
+using TordeRia.Nfield.InterviewEngine.QuickCode;
+
+namespace TordeRia.Nfield.InterviewEngine.BlockRenderers
+{
+    /// <summary>
+    /// Returns two identifiers as a pair: database first, then template.
+    /// </summary>
+    internal interface ITemplateBlockRenderer
+    {
+        (string databaseIdentifier, string templateIdentifier) RenderTemplate(ITemplateBlock block, IExecutionContext context);
+    }
+}

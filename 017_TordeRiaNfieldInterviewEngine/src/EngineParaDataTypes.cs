@@ -1,0 +1,10 @@
+namespace TordeRia.Nfield.InterviewEngine
+{
+    /// <summary>
+    /// Holds para data entry names as constants so callers share one spelling.
+    /// </summary>
+    public static class EngineParaDataTypes
+    {
+        public const string StratificationRejectionReason = "StratificationRejectionReason";
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
+{
+    internal class DateTimeHolder
+    {
+        public DateTime Value { get; set; }
+    }
+
+    /// <summary>
+    /// Wraps a DateTime list so entries can be handled as mutable holders while adds, removes and
+    /// clears are mirrored into the source list.
+    /// </summary>
+    internal class DateTimeHolderCollection : ICollection<DateTimeHolder>
+    {
+        private readonly IList<DateTimeHolder> _holderList;
+        private readonly IList<DateTime> _sourceList;
+
+        public DateTimeHolderCollection(IList<DateTime> dateTimes)
+        {
+            _sourceList = dateTimes;
+            // The holders are copies, so setting Value on a holder does not update the source
+            // list.
+            _holderList = dateTimes.Select(dt => new DateTimeHolder { Value = dt }).ToList();
+        }
+
+        public int Count { get { return _holderList.Count; } }
+
+        public bool IsReadOnly { get { return false; } }
+
+        public void Add(DateTimeHolder item)
+        {
+            _holderList.Add(item);
+            _sourceList.Add(item.Value);
+        }
+
+        public void Clear()
+        {
+            _holderList.Clear();
+            _sourceList.Clear();
+        }
+
+        public bool Contains(DateTimeHolder item)
+        {
+            return _holderList.Contains(item);
+        }
+
+        public void CopyTo(DateTimeHolder[] array, int arrayIndex)
+        {
+            _holderList.CopyTo(array, arrayIndex);
+        }
+
+        public System.Collections.Generic.IEnumerator<DateTimeHolder> GetEnumerator()
+        {
+            return _holderList.GetEnumerator();
+        }
+
+        public bool Remove(DateTimeHolder item)
+        {
+            // Removes the first source entry equal to the holder's value, which may not be the
+            // entry at the holder's position when values repeat.
+            _sourceList.Remove(item.Value);
+            return _holderList.Remove(item);
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return _holderList.GetEnumerator();
+        }
+    }
+}

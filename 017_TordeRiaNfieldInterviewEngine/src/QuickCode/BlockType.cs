@@ -1,0 +1,96 @@
+namespace TordeRia.Nfield.InterviewEngine.QuickCode
+{
+    /// <summary>
+    /// Kinds of script block. The numbers are explicit and have gaps, so none may be renumbered or
+    /// reused.
+    /// </summary>
+    public enum BlockType
+    {
+        None = 0,
+        Question = 1,
+        Buffer = 2,
+        Goto = 3,
+        If = 5,
+        Save = 6,
+        CallSubroutine = 8,
+        ReturnFromSubroutine = 9,
+        Put = 10,
+        AddCategories = 11,
+        RemoveCategories = 12,
+        Copy = 13,
+        Repeat = 14,
+        Merge = 17,
+        Count = 18,
+        Page = 21,
+        ScaleItem = 27,
+        Multi = 28,
+        Control = 29,
+        Max = 33,
+        Comment = 37,
+        New = 40,
+        Min = 42,
+        Date = 44,
+        Stratification = 46,
+        SampleData = 47,
+        End = 51,
+        Vars = 53,
+        Subroutine = 55,
+        ShowDocument = 57,
+        Picture = 58,
+        Label = 60,
+        TextVars = 61,
+        Init = 64,
+        EndWithReason = 68,
+        EndUsable = 69,
+        Range = 72,
+        Language = 73,
+        Button = 75,
+        Order = 76,
+        Var = 78,
+        Back = 83,
+        Intro = 86,
+        CategoryList = 87,
+        TextStyleReference = 98,
+        FormItem = 99,
+        SwitchLanguage = 103,
+        Record = 108,
+        Dummy = 112,
+        UseCategoryListReference = 113,
+        Heading = 123,
+        Table = 127,
+        Template = 128,
+        DefaultRenderingDirective = 129,
+        UserInterfaceOptions = 130,
+        Block = 132,
+        Matrix = 134,
+        Properties = 136,
+        GetLfqList = 137,
+        UseButtons = 138,
+        Request = 139,
+        Endpage = 140,
+        Sort = 141,
+        Id = 143,
+        SplitString = 144,
+        Quota = 146,
+
+        /// <summary>
+        /// Values from 1001 up form a separate range from the numbered commands above.
+        /// </summary>
+        Header = 1001,
+        SimpleText = 1002,
+        VariableTable = 1003,
+        Text = 1004,
+        Response = 1007,
+        TextStyles = 1008,
+        Introduction = 1009,
+        CategoryListReference = 1010,
+        Filter = 1011,
+        PictureOnResponse = 1014,
+        RenderingDirective = 1018,
+        CallInit = 1019,
+        /// <summary>
+        /// Marks the end of the block stream; kept well above every other value.
+        /// </summary>
+        EndOfFile = 2000
+    }
+}

@@ -1,0 +1,44 @@
+using System.Threading;
+using System.Threading.Tasks;
+using TordeRia.Obdetec.InterviewEngine.Helpers;
+using TordeRia.Obdetec.InterviewEngine.InterviewExecution;
+using TordeRia.Obdetec.InterviewEngine.QuickCode;
+using TordeRia.Obdetec.StructuredDocuments;
+
+namespace TordeRia.Obdetec.InterviewEngine.BlockRenderers.Implementation
+{
+    /// <summary>
+    /// Registered both as a block renderer and a data map renderer for New blocks.
+    /// </summary>
+    [BlockRendererDefinition(BlockType.New)]
+    [DataMapRendererDefinition(BlockType.New)]
+    internal sealed class NewBlockRenderer : CompoundBlockRendererBase<INewBlock>
+    {
+        public NewBlockRenderer(IBlockRendererRegistry blockRendererRegistry)
+            : base(blockRendererRegistry)
+        {
+        }
+
+        protected override Task<bool> RenderAsync(INewBlock block, IExecutionContext context, CancellationToken cancellationToken)
+        {
+            Ensure.ArgumentNotNull(block, "block");
+            Ensure.ArgumentNotNull(context, "context");
+
+            // Styles are reloaded at this block so everything rendered beneath it picks up the
+            // block's styles.
+            IStylesLoader stylesLoader = context.GetExtension<IStylesLoader>();
+            stylesLoader.ReloadStyles(block);
+
+            return Task.FromResult(false);
+        }
+
+        protected override Task<IDocumentElement<IBlock>> NextBlockAsync(INewBlock block, IExecutionContext context, bool fromChild, CancellationToken cancellationToken)
+        {
+            Ensure.ArgumentNotNull(block, "block");
+
+            // Enter the first child on the first visit; after returning from a child, or with no
+            // children, move on to the next sibling.
+            return Task.FromResult(fromChild || block.FirstChild == null ? block.NextSibling : block.FirstChild);
+        }
+    }
+}

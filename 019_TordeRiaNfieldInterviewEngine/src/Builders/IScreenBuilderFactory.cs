@@ -1,0 +1,7 @@
+namespace TordeRia.Nfield.InterviewEngine.Builders
+{
+    internal interface IScreenBuilderFactory
+    {
+        IScreenBuilder CreateScreenBuilder(string screenId);
+    }
+}

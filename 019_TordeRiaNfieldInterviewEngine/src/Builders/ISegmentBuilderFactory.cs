@@ -1,0 +1,7 @@
+namespace TordeRia.Nfield.InterviewEngine.Builders
+{
+    internal interface ISegmentBuilderFactory
+    {
+        ISegmentBuilder CreateSegmentBuilder(string segmentId, IScreenBuilder screenBuilder);
+    }
+}

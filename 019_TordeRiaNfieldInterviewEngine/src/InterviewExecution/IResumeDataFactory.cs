@@ -1,0 +1,10 @@
+namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
+{
+    internal interface IResumeDataFactory
+    {
+        /// <summary>
+        /// Creates an empty resume data object.
+        /// </summary>
+        IResumeData CreateResumeData();
+    }
+}

@@ -1,0 +1,10 @@
+namespace TordeRia.Nfield.InterviewEngine.QuickCode
+{
+    /// <summary>
+    /// Extends a question reference with the index of a form item.
+    /// </summary>
+    public interface IQuestionFormItemArgument : IQuestionNumberArgument
+    {
+        int FormItemReference { get; }
+    }
+}

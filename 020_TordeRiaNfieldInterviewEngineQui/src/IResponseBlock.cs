@@ -1,0 +1,22 @@
+namespace TordeRia.Nfield.InterviewEngine.QuickCode
+{
+    /// <summary>
+    /// An answer option: codes, display text, column offset and flags.
+    /// </summary>
+    public interface IResponseBlock : ICompoundBlock
+    {
+
+        string DisplayCode { get; }
+
+        ICompoundBlock DisplayText { get; }
+
+        string AnswerCode { get; }
+
+        /// <summary>
+        /// ColumnOffset is held as a string, not as a number.
+        /// </summary>
+        string ColumnOffset { get; }
+
+        QuestionnaireItemOptions Options { get; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace TordeRia.Nfield.InterviewEngine.QuickCode
+{
+    /// <summary>
+    /// Scale definition: how many items and the spacing between them.
+    /// </summary>
+    public interface IScaleItemDefinitionBlock : IInputItemConstraint
+    {
+
+        IIntegerArgument NumberOfItems { get; }
+
+        IIntegerArgument ItemSpacing { get; }
+    }
+}

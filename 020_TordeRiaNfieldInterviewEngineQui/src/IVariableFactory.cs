@@ -1,0 +1,10 @@
+namespace TordeRia.Nfield.InterviewEngine.QuickCode
+{
+    /// <summary>
+    /// Internal: reads one variable definition from the stream.
+    /// </summary>
+    interface IVariableFactory
+    {
+        IVariableDefinition ReadFromStream(IStreamReader streamReader);
+    }
+}

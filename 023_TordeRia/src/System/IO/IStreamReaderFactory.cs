@@ -1,0 +1,11 @@
+namespace System.IO
+{
+    /// <summary>Creates instances of <see cref="IStreamReader" /></summary>
+    public interface IStreamReaderFactory
+    {
+        /// <summary>
+        /// Wraps a stream in an IStreamReader.
+        /// </summary>
+        IStreamReader CreateReader(Stream stream);
+    }
+}
