@@ -1,0 +1,108 @@
+// Stands in for the Android device running the app: its main thread, the Essentials the platform
+// provides, and the screen, installed before the app starts.
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace AndroidHost
+{
+    public sealed class Host
+    {
+        private Host(MainLooper looper)
+        {
+            Looper = looper;
+            Screen = new Screen();
+        }
+
+        public MainLooper Looper { get; }
+        public Screen Screen { get; }
+
+        /// <summary>Installs the main thread and the device services; the app's files go under dataFolder.</summary>
+        public static Host Install(string dataFolder, Assembly appAssembly)
+        {
+            var looper = new MainLooper();
+            DeviceServices.Install(dataFolder, appAssembly, looper);
+            return new Host(looper);
+        }
+
+        public Task<string> Render() => Looper.Run(Screen.Render);
+
+        public Task<string> Execute(string line) => Looper.Run(() => Screen.Execute(line));
+
+        /// <summary>
+        /// The screen on the console: it is printed whenever it changes, and each typed line is
+        /// carried out on it, until "quit" or the end of the input.
+        /// </summary>
+        public async Task RunConsole(TextReader input, TextWriter output)
+        {
+            var shown = string.Empty;
+            var gate = new SemaphoreSlim(1);
+            async Task Show(bool always)
+            {
+                await gate.WaitAsync();
+                try
+                {
+                    var screen = await Render();
+                    if (always || screen != shown)
+                    {
+                        shown = screen;
+                        output.WriteLine();
+                        output.WriteLine(screen);
+                    }
+                }
+                finally
+                {
+                    gate.Release();
+                }
+            }
+            await Show(true);
+            var stop = new CancellationTokenSource();
+            var watch = Task.Run(async () =>
+            {
+                while (!stop.IsCancellationRequested)
+                {
+                    await Show(false);
+                    await Task.Delay(300);
+                }
+            });
+            string line;
+            while ((line = await input.ReadLineAsync()) != null && line.Trim() != "quit")
+            {
+                var always = line.Trim().Length == 0 || line.Trim() == "show";
+                if (!always)
+                {
+                    var problem = await Execute(line);
+                    if (problem != null)
+                    {
+                        output.WriteLine(problem);
+                    }
+                    await Task.Delay(200);
+                }
+                await Show(always);
+            }
+            stop.Cancel();
+            await watch;
+        }
+
+        /// <summary>Waits until the screen shows the text, and returns the screen.</summary>
+        public async Task<string> WaitFor(string text, TimeSpan timeout)
+        {
+            var until = DateTime.UtcNow + timeout;
+            while (true)
+            {
+                var screen = await Render();
+                if (screen.Contains(text, StringComparison.Ordinal))
+                {
+                    return screen;
+                }
+                if (DateTime.UtcNow > until)
+                {
+                    throw new TimeoutException("The screen did not show \"" + text + "\":\n" + screen);
+                }
+                await Task.Delay(100);
+            }
+        }
+    }
+}
