@@ -2,7 +2,7 @@ using TordeRia.DependencyInjection;
 
 namespace TordeRia.DependencyInjection
 {
-    public static class DependencyResolverExtensions
+    public static partial class DependencyResolverExtensions
     {
         public static T ResolveWithInjectedArguments<T>(this IDependencyResolver dependencyResolver, object arguments) where T : class
         {

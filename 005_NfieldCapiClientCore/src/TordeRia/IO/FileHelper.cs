@@ -18,6 +18,26 @@ namespace TordeRia.IO
             return File.Exists(path);
         }
 
+        public void Delete(string path)
+        {
+            File.Delete(path);
+        }
+
+        public void Move(string sourceFileName, string destinationFileName)
+        {
+            File.Move(sourceFileName, destinationFileName);
+        }
+
+        public FileStream OpenWrite(string fileName)
+        {
+            return File.OpenWrite(fileName);
+        }
+
+        public Stream OpenRead(string path)
+        {
+            return File.OpenRead(path);
+        }
+
         /// <summary>
         /// Each illegal character becomes one underscore, so "a/b:c" becomes "a_b_c". Null and
         /// empty input come back unchanged.

@@ -4,7 +4,7 @@ using TordeRia.Logging;
 
 namespace TordeRia.DependencyInjection
 {
-    public static class DependencyResolverExtensions
+    public static partial class DependencyResolverExtensions
     {
         public static void RegisterAllAssemblyDependencies(this IDependencyResolver dependencyResolver, Assembly executingAssembly)
         {
