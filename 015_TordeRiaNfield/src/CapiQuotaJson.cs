@@ -3,7 +3,6 @@ namespace TordeRia.Nfield
     using System;
     using System.Linq;
     using Newtonsoft.Json.Linq;
-    using TordeRia.Utilities.Contracts;
 
     /// <summary>
     /// Class that represents parts of Capi quota json, all names shall match Capi quota json schema names.

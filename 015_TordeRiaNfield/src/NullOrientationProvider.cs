@@ -1,7 +1,6 @@
 #region Using Directives
 
 using TordeRia.DependencyInjection;
-using TordeRia.Utilities.Diagnostics;
 
 #endregion
 
