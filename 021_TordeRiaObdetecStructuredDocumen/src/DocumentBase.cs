@@ -1,6 +1,6 @@
 using System;
 
-namespace TordeRia.Obdetec.StructuredDocuments
+namespace TordeRia.Nfield.StructuredDocuments
 {
     /// <summary>
     /// This is the root. It has no parent, siblings or owning document, and those link setters

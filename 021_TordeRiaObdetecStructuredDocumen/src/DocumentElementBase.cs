@@ -1,4 +1,4 @@
-namespace TordeRia.Obdetec.StructuredDocuments
+namespace TordeRia.Nfield.StructuredDocuments
 {
     /// <summary>
     /// Abstract class for elements that are linked doc nodes, i.e. can be put into

@@ -1,4 +1,4 @@
-namespace TordeRia.Obdetec.StructuredDocuments
+namespace TordeRia.Nfield.StructuredDocuments
 {
     /// <summary>
     /// Helper class for inserting a fragment that is a detached tree of document elements.

@@ -1,6 +1,6 @@
 using System;
 
-namespace TordeRia.Obdetec.StructuredDocuments
+namespace TordeRia.Nfield.StructuredDocuments
 {
 
 /// <summary>

@@ -1,4 +1,4 @@
-namespace TordeRia.Obdetec.StructuredDocuments
+namespace TordeRia.Nfield.StructuredDocuments
 {
     /// <summary>
     /// We could have just subclassed based on element, document and fragment but

@@ -1,4 +1,4 @@
-namespace TordeRia.Obdetec.StructuredDocuments
+namespace TordeRia.Nfield.StructuredDocuments
 {
     /// <summary>
     /// The document is the root of a tree. It has no parent (unlike all other nodes)

@@ -1,4 +1,4 @@
-namespace TordeRia.Obdetec.StructuredDocuments
+namespace TordeRia.Nfield.StructuredDocuments
 {
     /// <summary>
     /// This is the base candidate for structured documents in general.
