@@ -1,11 +1,11 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
-using Obdetec.Capi.Client.Core.DataAccess;
-using Obdetec.Capi.Client.Core.DomainDatabase.Exceptions;
-using Obdetec.Capi.Client.Core.DomainDatabase.Models;
+using Nfield.Capi.Client.Core.DataAccess;
+using Nfield.Capi.Client.Core.DomainDatabase.Exceptions;
+using Nfield.Capi.Client.Core.DomainDatabase.Models;
 using System;
 
-namespace Obdetec.Capi.Client.Core.DomainDatabase
+namespace Nfield.Capi.Client.Core.DomainDatabase
 {
     /// <summary>
     /// Registered as the binding for IDomainDatabaseContext, so consumers receive this type through

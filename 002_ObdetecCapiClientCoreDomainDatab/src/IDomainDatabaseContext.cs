@@ -1,4 +1,4 @@
-namespace Obdetec.Capi.Client.Core.DomainDatabase
+namespace Nfield.Capi.Client.Core.DomainDatabase
 {
     using System;
     using Microsoft.EntityFrameworkCore;
@@ -14,22 +14,22 @@ namespace Obdetec.Capi.Client.Core.DomainDatabase
         /// </summary>
         string Filename { get; set; }
 
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.Address> Addresses { get; set; }
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.Contact> Contacts { get; set; }
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.InterviewResult> InterviewResults { get; set; }
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.Paradata> Paradata { get; set; }
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.RawInterviewResult> RawInterviewResults { get; set; }
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.ResponseCode> ResponseCodes { get; set; }
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.SamplingPoint> SamplingPoints { get; set; }
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.Survey> Surveys { get; set; }
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.SurveyAuditLog> SurveyAuditLogs { get; set; }
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.SurveyResponseCode> SurveyResponseCodes { get; set; }
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.SurveySetting> SurveySettings { get; set; }
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.SurveyTranslation> SurveyTranslations { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.Address> Addresses { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.Contact> Contacts { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.InterviewResult> InterviewResults { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.Paradata> Paradata { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.RawInterviewResult> RawInterviewResults { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.ResponseCode> ResponseCodes { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.SamplingPoint> SamplingPoints { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.Survey> Surveys { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.SurveyAuditLog> SurveyAuditLogs { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.SurveyResponseCode> SurveyResponseCodes { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.SurveySetting> SurveySettings { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.SurveyTranslation> SurveyTranslations { get; set; }
         /// <summary>
         /// Named in the singular, unlike the other sets.
         /// </summary>
-        DbSet<Obdetec.Capi.Client.Core.DomainDatabase.Models.SyncHistory> SyncHistory { get; set; }
+        DbSet<Nfield.Capi.Client.Core.DomainDatabase.Models.SyncHistory> SyncHistory { get; set; }
 
         /// <summary>
         /// Writes all tracked changes and returns the number of rows written; nothing is stored

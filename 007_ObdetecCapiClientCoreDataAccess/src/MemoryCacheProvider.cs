@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Caching.Memory;
 using System;
 
-namespace Obdetec.Capi.Client.Core.DataAccess
+namespace Nfield.Capi.Client.Core.DataAccess
 {
     /// <summary>
     /// A single process-wide cache built once by the static constructor; expired entries are

@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore.Storage;
 using System.Data.Common;
 
-namespace Obdetec.Capi.Client.Core.DataAccess
+namespace Nfield.Capi.Client.Core.DataAccess
 {
     public class RetrievableRelationalConnection : RelationalConnection
     {

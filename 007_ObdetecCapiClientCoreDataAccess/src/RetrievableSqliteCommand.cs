@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 
-namespace Obdetec.Capi.Client.Core.DataAccess
+namespace Nfield.Capi.Client.Core.DataAccess
 {
     /// <summary>
     /// Wraps a command made by the base connection and forwards all state to it; only the execute

@@ -1,6 +1,6 @@
 using Microsoft.Data.Sqlite;
 
-namespace Obdetec.Capi.Client.Core.DataAccess
+namespace Nfield.Capi.Client.Core.DataAccess
 {
     public class RetrievableSqliteConnection : SqliteConnection
     {

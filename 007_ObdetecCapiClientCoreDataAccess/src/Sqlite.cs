@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using System.Data;
 
-namespace Obdetec.Capi.Client.Core.DataAccess
+namespace Nfield.Capi.Client.Core.DataAccess
 {
     public interface IDatabase
     {

@@ -1,4 +1,4 @@
-namespace Obdetec.Capi.Client.Core.DomainDatabase.Exceptions
+namespace Nfield.Capi.Client.Core.DomainDatabase.Exceptions
 {
     using System;
 

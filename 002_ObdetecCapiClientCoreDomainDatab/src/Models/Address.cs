@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Obdetec.Capi.Client.Core.DomainDatabase.Models
+namespace Nfield.Capi.Client.Core.DomainDatabase.Models
 {
     public class Address
     {

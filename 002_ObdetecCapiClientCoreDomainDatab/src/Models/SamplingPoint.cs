@@ -1,4 +1,4 @@
-namespace Obdetec.Capi.Client.Core.DomainDatabase.Models
+namespace Nfield.Capi.Client.Core.DomainDatabase.Models
 {
     using System;
     using System.Collections.Generic;

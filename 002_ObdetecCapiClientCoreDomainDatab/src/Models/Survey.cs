@@ -1,4 +1,4 @@
-namespace Obdetec.Capi.Client.Core.DomainDatabase.Models
+namespace Nfield.Capi.Client.Core.DomainDatabase.Models
 {
     /// <summary>
     /// Survey summary per interviewer with its result counts and work package.

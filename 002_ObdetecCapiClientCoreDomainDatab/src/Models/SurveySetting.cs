@@ -1,4 +1,4 @@
-namespace Obdetec.Capi.Client.Core.DomainDatabase.Models
+namespace Nfield.Capi.Client.Core.DomainDatabase.Models
 {
     /// <summary>
     /// One setting for a survey, stored as a name and value string pair.
