@@ -1,7 +1,7 @@
 // Stand-in for CommunityToolkit.Maui's toast (CommunityToolkit.Maui.Alerts.Toast,
 // CommunityToolkit.Maui.Core.IToast and ToastDuration). There is no device screen here: a shown
-// toast goes to the Shown event, where a host that draws the screen shows it, or else to the
-// console, and Show completes after the toast's duration has passed.
+// toast goes to the Shown event, where a host that draws the screen shows it (for its Duration),
+// or else to the console.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -30,8 +30,6 @@ namespace CommunityToolkit.Maui.Alerts
 
     public class Toast : IToast
     {
-        private CancellationTokenSource _showing;
-
         /// <summary>Raised when a toast is shown, with the toast.</summary>
         public static event EventHandler<IToast> Shown;
 
@@ -42,8 +40,10 @@ namespace CommunityToolkit.Maui.Alerts
         public static IToast Make(string message, ToastDuration duration = ToastDuration.Short, double textSize = 14) =>
             new Toast { Text = message ?? string.Empty, Duration = duration, TextSize = textSize };
 
-        public async Task Show(CancellationToken token = default)
+        /// <summary>Shows the toast and returns; it goes away by itself after its duration.</summary>
+        public Task Show(CancellationToken token = default)
         {
+            token.ThrowIfCancellationRequested();
             var handler = Shown;
             if (handler != null)
             {
@@ -53,24 +53,13 @@ namespace CommunityToolkit.Maui.Alerts
             {
                 Console.WriteLine("[toast] " + Text);
             }
-
-            _showing = CancellationTokenSource.CreateLinkedTokenSource(token);
-            try
-            {
-                await Task.Delay(Duration == ToastDuration.Long ? 3500 : 2000, _showing.Token).ConfigureAwait(false);
-            }
-            catch (OperationCanceledException)
-            {
-                // Dismissed early.
-            }
-        }
-
-        public Task Dismiss(CancellationToken token = default)
-        {
-            _showing?.Cancel();
             return Task.CompletedTask;
         }
 
-        public void Dispose() => _showing?.Dispose();
+        public Task Dismiss(CancellationToken token = default) => Task.CompletedTask;
+
+        public void Dispose()
+        {
+        }
     }
 }
