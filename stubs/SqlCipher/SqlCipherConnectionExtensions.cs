@@ -112,7 +112,13 @@ namespace Microsoft.Data.Sqlite
         private static void ApplyKey(DbConnection connection, string key, int version)
         {
             SqlCipherNative.Install();
-            Scalar(connection, "PRAGMA cipher = 'sqlcipher';");
+            // A SQLite build without SQLite3 Multiple Ciphers ignores the pragma and would leave
+            // the file unencrypted.
+            if (!"sqlcipher".Equals(Scalar(connection, "PRAGMA cipher = 'sqlcipher';") as string, StringComparison.Ordinal))
+            {
+                throw new InvalidOperationException("The SQLite library in use has no SQLCipher-compatible encryption.");
+            }
+
             Scalar(connection, "PRAGMA legacy = " + version.ToString(CultureInfo.InvariantCulture) + ";");
             Scalar(connection, "PRAGMA key = \"x'" + key + "'\";");
         }
