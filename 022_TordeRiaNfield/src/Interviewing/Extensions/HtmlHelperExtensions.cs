@@ -5,14 +5,11 @@ using System.Net.Mime;
 using System.Reflection;
 using System.Resources;
 using System.Text;
-using Nancy.Localization;
 using Nancy.Helpers;
-using Nancy.ModelBinding;
 using Nancy.ViewEngines.Razor;
 using TordeRia.Nfield.Capi.Interviewing.Helpers;
 using TordeRia.Nfield.Interviewing.Contracts.Data;
 using TordeRia.DependencyInjection;
-using global::Nfield.Capi.Client.Core.Logging;
 using global::Nfield.Capi.Client.Core.TemplateHelpers;
 
 namespace TordeRia.Nfield.Interviewing.Extensions

@@ -1,7 +1,6 @@
 using Nancy.ViewEngines.Razor;
 using TordeRia.DependencyInjection;
 using TordeRia.Nfield.Capi.Interviewing.Helpers;
-using global::Nfield.Capi.Client.Core.Logging;
 using global::Nfield.Capi.Client.Core.TemplateHelpers;
 
 namespace TordeRia.Nfield.Interviewing.Extensions

@@ -6,7 +6,6 @@ using System.Web;
 using Nancy.ViewEngines.Razor;
 using TordeRia.Nfield.Capi.Interviewing.Helpers;
 using TordeRia.Nfield.Interviewing.Contracts.Data;
-using global::Nfield.Capi.Client.Core.Logging;
 
 namespace TordeRia.Nfield.Interviewing.Extensions
 {
