@@ -146,6 +146,15 @@ namespace Android.App
             ActivityDriver.Finish(this);
         }
 
+        /// <summary>Finishes this activity and the ones that started it, as leaving the app does.</summary>
+        public void FinishAffinity()
+        {
+            for (var activity = this; activity != null; activity = activity.Caller)
+            {
+                activity.Finish();
+            }
+        }
+
         public void StartActivityForResult(Intent intent, int requestCode) => ActivityDriver.Start(this, intent, requestCode);
 
         public override void StartActivity(Intent intent) => ActivityDriver.Start(this, intent, -1);

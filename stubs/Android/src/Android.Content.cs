@@ -1,7 +1,7 @@
 // Stand-in for Android.Content (Context, ContextWrapper, Intent), Android.Content.PM and
 // Android.Content.Res (assets, resources, colour state lists, configuration), Android.Net.Uri,
-// Android.Provider's action names and Android.Webkit's user agent. A context's files land in the
-// device's data folder (see Device).
+// Android.Provider's action names and Android.Webkit's user agent and web storage. A context's
+// files land in the device's data folder (see Device).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -311,6 +311,25 @@ namespace Android.Provider
 
 namespace Android.Webkit
 {
+    /// <summary>The web view's stored data (local storage, databases): kept in the data folder's webview/.</summary>
+    public sealed class WebStorage : Java.Lang.Object
+    {
+        private WebStorage()
+        {
+        }
+
+        public static WebStorage Instance { get; } = new WebStorage();
+
+        public void DeleteAllData()
+        {
+            var folder = Path.Combine(Device.DataDirectory, "webview");
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+
     public static class WebSettings
     {
         /// <summary>The user agent the device's web view sends, built from the device's build facts.</summary>

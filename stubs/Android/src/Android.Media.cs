@@ -2,7 +2,8 @@
 // machines (a call in the wrong state throws IllegalStateException). This device has no codecs or
 // microphone: the player takes a file's length from its WAV or MP4 header (0 when it can't) and
 // reports completion once that time has played; the recorder writes an empty file at its output
-// path and stops by itself with MaxDurationReached when a maximum duration was set.
+// path and stops by itself with MaxDurationReached when a maximum duration was set; the metadata
+// retriever reads the same headers.
 using System;
 using System.IO;
 using System.Text;
@@ -20,6 +21,39 @@ namespace Android.Media
     public enum MediaRecorderError { Unknown = 1, ServerDied = 100 }
     public enum MediaRecorderInfo { Unknown = 1, MaxDurationReached = 800, MaxFilesizeReached = 801 }
     public enum AudioDeviceType { Unknown = 0, BuiltinMic = 15 }
+
+    public enum MetadataKey { Duration = 9, MimeType = 12 }
+
+    /// <summary>Reads a media file's metadata (its length and type) from the file's header.</summary>
+    public class MediaMetadataRetriever : Java.Lang.Object
+    {
+        private string _path;
+
+        public void SetDataSource(string path)
+        {
+            if (!File.Exists(path))
+            {
+                throw new Java.Lang.IllegalArgumentException("setDataSource failed: " + path);
+            }
+            _path = path;
+        }
+
+        /// <summary>The value as text, or null when the file does not state it.</summary>
+        public string ExtractMetadata(MetadataKey keyCode)
+        {
+            if (_path == null)
+            {
+                throw new Java.Lang.IllegalStateException("setDataSource has not been called");
+            }
+            return keyCode switch
+            {
+                MetadataKey.Duration => MediaLength.Milliseconds(_path) is var ms && ms > 0 ? ms.ToString(System.Globalization.CultureInfo.InvariantCulture) : null,
+                _ => null,
+            };
+        }
+
+        public void Release() => _path = null;
+    }
 
     public class AudioDeviceInfo : Java.Lang.Object
     {
