@@ -1,11 +1,11 @@
-using System.ComponentModel;
+using System;
 
 namespace TordeRia.Configuration
 {
     /// <summary>
-    /// Raised before a setting changes or is removed; setting Cancel stops the change.
+    /// Raised before a setting changes or is removed.
     /// </summary>
-    public class XmlSettingChangingEventArgs : CancelEventArgs
+    public class XmlSettingChangingEventArgs : EventArgs
     {
         public XmlSettingChangingEventArgs(XmlSettingsChangeType changeType)
         {

@@ -4,8 +4,8 @@ using System.Threading;
 namespace TordeRia.Threading
 {
     /// <summary>
-    /// Ambient values that flow with the logical call (async flow included); Initialize starts a
-    /// fresh store for the current flow.
+    /// Ambient values that flow with the logical call (async flow included); until a store is set
+    /// for the current flow, IsInitialized is false.
     /// </summary>
     public static class CallContextInitializer
     {
@@ -19,11 +19,6 @@ namespace TordeRia.Threading
         public static IDictionary<string, object> AmbientStorage
         {
             get { return Storage.Value; }
-        }
-
-        public static void Initialize()
-        {
-            Storage.Value = new Dictionary<string, object>();
         }
     }
 }
