@@ -70,6 +70,21 @@ namespace Base.Tests
         }
 
         [Fact]
+        public void RegisterAllAssemblyDependenciesAlsoBindsTheReferencedProductAssemblies()
+        {
+            using (DependencyResolver.Initialize())
+            {
+                var resolver = DependencyResolverProvider.Current;
+
+                resolver.RegisterAllAssemblyDependencies(typeof(ResolverTests).Assembly);
+
+                Assert.IsType<ScannedGreeter>(resolver.Resolve<IGreeter>());
+                Assert.IsType<TordeRia.Nfield.Quota.QuotaTraverser>(resolver.Resolve<TordeRia.Nfield.Quota.IQuotaTraverser>());
+                Assert.NotNull(resolver.Resolve<IBootstrapper>());
+            }
+        }
+
+        [Fact]
         public void ClassesBoundForOneScopeStayOutOfAnAllScopeLoad()
         {
             using (DependencyResolver.Initialize())
