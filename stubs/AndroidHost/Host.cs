@@ -1,10 +1,16 @@
 // Stands in for the Android device running the app: its main thread, the Essentials the platform
-// provides, and the screen, installed before the app starts.
+// provides, and the screen (which also shows the device's own dialogs and toasts), installed
+// before the app starts.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using CommunityToolkit.Maui.Alerts;
+using Microsoft.Maui.ApplicationModel;
 
 namespace AndroidHost
 {
@@ -24,7 +30,37 @@ namespace AndroidHost
         {
             var looper = new MainLooper();
             DeviceServices.Install(dataFolder, appAssembly, looper);
-            return new Host(looper);
+            Device.DataDirectory = dataFolder;
+            Device.PackageName = AppInfo.PackageName;
+            var host = new Host(looper);
+            Dialog.Shown += (sender, _) =>
+            {
+                if (sender is AlertDialog alert)
+                {
+                    looper.Post(() => host.Show(alert));
+                }
+            };
+            Toast.Shown += (_, toast) => host.Screen.ShowToast(toast.Text);
+            return host;
+        }
+
+        private void Show(AlertDialog alert)
+        {
+            var buttons = alert.Buttons;
+            buttons.TryGetValue(DialogButtonType.Negative, out var cancel);
+            Screen.ShowDialog(alert.Title, alert.Message, buttons.Values.ToArray(), cancel,
+                answer =>
+                {
+                    if (answer == null)
+                    {
+                        alert.Dismiss();
+                    }
+                    else
+                    {
+                        alert.Click(buttons.First(b => b.Value == answer).Key);
+                    }
+                },
+                () => alert.IsShowing);
         }
 
         public Task<string> Render() => Looper.Run(Screen.Render);

@@ -84,6 +84,15 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>
+        /// A dialog the device shows for the app outside MAUI: answered by one of its choices (the
+        /// back key gives cancel); gone from the screen once isOpen says so. Main thread.
+        /// </summary>
+        public void ShowDialog(string title, string message, string[] choices, string cancel, Action<string> answered, Func<bool> isOpen)
+        {
+            Open(new Dialog(title, message, choices, cancel, answered) { IsOpen = isOpen });
+        }
+
         public void ShowToast(string text)
         {
             lock (_toasts)
@@ -108,6 +117,7 @@ namespace AndroidHost
                 return "(blank screen)";
             }
             Line("== " + (page.Title ?? string.Empty) + (page.IsBusy ? " (busy)" : string.Empty) + " ==");
+            _dialogs.RemoveAll(d => !d.IsOpen());
             if (_dialogs.Count > 0)
             {
                 RenderDialog(_dialogs[_dialogs.Count - 1]);
@@ -506,6 +516,7 @@ namespace AndroidHost
             public string Placeholder { get; init; }
             public string Input { get; set; }
             public Action Closed { get; set; }
+            public Func<bool> IsOpen { get; init; } = () => true;
 
             public void Answer(string choice)
             {
