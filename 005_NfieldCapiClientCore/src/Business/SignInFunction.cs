@@ -5,6 +5,7 @@ namespace Nfield.Capi.Client.Core.Business
     using System;
     using System.Threading.Tasks;
 
+    using Nfield.Capi.Client.Core.Business.Models;
     using Nfield.Capi.Client.Core.ClientData;
     using Nfield.Capi.Client.Core.CommandParameters;
     using Nfield.Capi.Client.Core.Commands;
@@ -69,7 +70,7 @@ namespace Nfield.Capi.Client.Core.Business
 
         #region Public Methods and Operators
 
-        public async Task<AuthenticationResult> ExecuteAsync(SignInCommandParameter parameter)
+        public async Task<AuthenticationResult> ExecuteAsync(SignInParameter parameter)
         {
             Ensure.ArgumentNotNull(parameter, "parameter");
 
@@ -86,7 +87,7 @@ namespace Nfield.Capi.Client.Core.Business
         /// statuses are returned without extra work.
         /// </summary>
         private async Task<AuthenticationResult> AuthenticateAsync(
-            SignInCommandParameter parameter,
+            SignInParameter parameter,
             IAuthenticationHandler authenticationHandler)
         {
             try

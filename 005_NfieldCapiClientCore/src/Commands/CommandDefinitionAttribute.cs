@@ -3,7 +3,7 @@ using System;
 namespace Nfield.Capi.Client.Core.Commands
 {
     /// <summary>
-    /// Marks a command class for the scan in CommandProcessor; isAsync must match whether the class
+    /// Marks a command class for the scan in CommandProcessor; runAsync must match whether the class
     /// derives from CommandBaseAsync or CommandBase.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class)]
@@ -13,10 +13,13 @@ namespace Nfield.Capi.Client.Core.Commands
 
         public bool IsAsync { get; private set; }
 
-        public CommandDefinitionAttribute(string name, bool isAsync)
+        public bool AllowRunDuringSynchronization { get; private set; }
+
+        public CommandDefinitionAttribute(string name, bool runAsync = false, bool allowRunDuringSynchronization = false)
         {
             Name = name;
-            IsAsync = isAsync;
+            IsAsync = runAsync;
+            AllowRunDuringSynchronization = allowRunDuringSynchronization;
         }
     }
 }

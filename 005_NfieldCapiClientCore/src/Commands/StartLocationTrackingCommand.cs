@@ -9,7 +9,7 @@ using Serilog;
 namespace Nfield.Capi.Client.Core.Commands
 {
     // start location tracking command
-    [CommandDefinition("StartLocationTracking", allowRunDuringSynchronization:true)]
+    [CommandDefinition("StartLocationTracking", runAsync: true, allowRunDuringSynchronization: true)]
     public class StartLocationTrackingCommand : CommandBaseAsync<StartLocationTrackingCommandParameters>
     {
         private readonly ILogger _logger;

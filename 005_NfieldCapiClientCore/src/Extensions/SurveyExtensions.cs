@@ -106,7 +106,7 @@ namespace Nfield.Capi.Client.Core.Extensions
             return survey.SurveyType.HasFeatures(SurveyFeatures.HasAddresses);
         }
 
-        public static SurveyType SurveyTypeFromSettings(System.Collections.Generic.IEnumerable<SurveySettingModel> settings)
+        public static SurveyType SurveyTypeFromSettings(this System.Collections.Generic.IEnumerable<SurveySettingModel> settings)
         {
             Ensure.ArgumentNotNull(settings, nameof(settings));
             var value = settings.GetSettingValue<string>(SurveySettingDefinition.SurveyType);

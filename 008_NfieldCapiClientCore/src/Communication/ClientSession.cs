@@ -214,14 +214,4 @@ namespace Nfield.Capi.Client.Core.Communication
             base.Dispose(disposing);
         }
     }
-
-    public class UploadFileProgressEventArgs : EventArgs
-    {
-        public long BytesUploaded { get; set; }
-    }
-
-    public class DownloadDataProgressEventArgs : EventArgs
-    {
-        public long BytesDownloaded { get; set; }
-    }
 }

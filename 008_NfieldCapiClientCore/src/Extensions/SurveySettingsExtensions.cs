@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Nfield.Capi.Client.Core.ClientData;
+using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 
 namespace Nfield.Capi.Client.Core.Extensions
 {
@@ -12,7 +12,7 @@ namespace Nfield.Capi.Client.Core.Extensions
         /// Name matching ignores case. Duplicate names make SingleOrDefault throw, while missing or
         /// unconvertible values give default(T).
         /// </summary>
-        internal static T GetSettingValue<T>(this IEnumerable<SurveySetting> settings, string settingName)
+        internal static T GetSettingValue<T>(this IEnumerable<SurveySettingModel> settings, string settingName)
         {
             T value = default(T);
             var setting = settings.SingleOrDefault(s => s.Setting.Equals(settingName, StringComparison.OrdinalIgnoreCase));

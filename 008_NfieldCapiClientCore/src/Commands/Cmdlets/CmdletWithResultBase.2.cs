@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using TordeRia;
+using Nfield.Capi.Client.Core.CmdletParameters;
 
 namespace Nfield.Capi.Client.Core.Commands.Cmdlets
 {

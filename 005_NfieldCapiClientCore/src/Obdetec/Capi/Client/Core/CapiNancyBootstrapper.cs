@@ -7,7 +7,7 @@ using Serilog;
 using TordeRia;
 using TinyIoC;
 
-namespace Obdetec.Capi.Client.Core
+namespace Nfield.Capi.Client.Core
 {
 	public class CapiNancyBootstrapper : DefaultNancyBootstrapper
 	{

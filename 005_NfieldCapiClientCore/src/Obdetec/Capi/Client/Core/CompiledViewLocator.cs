@@ -11,11 +11,11 @@ using Newtonsoft.Json;
 using Serilog;
 using TordeRia;
 using Newtonsoft.Json.Linq;
-using Obdetec.Capi.Client.Core.Utilities;
+using Nfield.Capi.Client.Core.Utilities;
 
-using Obdetec.Capi.Client.Core.Interviewing;
+using Nfield.Capi.Client.Core.Interviewing;
 
-namespace Obdetec.Capi.Client.Core
+namespace Nfield.Capi.Client.Core
 {
 	public class CompiledViewLocator : IViewLocator
 	{

@@ -1,8 +1,8 @@
-using Obdetec.Capi.Client.Core.Providers;
+using Nfield.Capi.Client.Core.Providers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace Obdetec.Capi.Client.Core
+namespace Nfield.Capi.Client.Core
 {
 	public class ContextProvider: IContextProvider
 	{

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using TordeRia.DependencyInjection;
-using TordeRia.Obdetec.Interviewing.Contracts.Data;
+using TordeRia.Nfield.Interviewing.Contracts.Data;
 
-namespace Obdetec.Capi.Client.Core
+namespace Nfield.Capi.Client.Core
 {
     /// <summary>
     /// A new instance is made for every resolve, so values set on one are not seen by others.

@@ -1,9 +1,9 @@
 using System;
 using System.Security;
 using Nancy;
-using Obdetec.Capi.Client.Core.Utilities;
+using Nfield.Capi.Client.Core.Utilities;
 
-namespace Obdetec.Capi.Client.Core
+namespace Nfield.Capi.Client.Core
 {
 	public class EmptyFolderRootPathProvider: IRootPathProvider
 	{

@@ -1,6 +1,6 @@
 using System;
 
-namespace Obdetec.Capi.Client.Core.Media
+namespace Nfield.Capi.Client.Core.Media
 {
    /// <summary>
    /// Carries the path of the media file a capture produced.

@@ -1,15 +1,15 @@
 using TordeRia;
 using TordeRia.DependencyInjection;
 using TordeRia.Logging;
-using TordeRia.Obdetec.Signing;
-using Obdetec.Capi.Client.Core.Media;
-using Obdetec.Capi.Client.Core.Plugins;
-using Obdetec.Capi.Client.Core.Signing;
+using TordeRia.Nfield.Signing;
+using Nfield.Capi.Client.Core.Media;
+using Nfield.Capi.Client.Core.Plugins;
+using Nfield.Capi.Client.Core.Signing;
 using Serilog;
 using System;
 using System.Globalization;
 
-namespace Obdetec.Capi.Client.Core.Media
+namespace Nfield.Capi.Client.Core.Media
 {
     [Binding(typeof(IAudioManager), Behavior = BindingBehavior.Singleton)]
     internal class AudioManager : IAudioManager

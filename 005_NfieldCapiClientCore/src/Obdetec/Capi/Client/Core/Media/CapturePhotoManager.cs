@@ -1,20 +1,20 @@
 using TordeRia;
 using TordeRia.DependencyInjection;
 using TordeRia.Logging;
-using TordeRia.Obdetec.Signing;
-using Obdetec.Capi.Client.Core.FormsInterfaces;
-using Obdetec.Capi.Client.Core.Models;
-using Obdetec.Capi.Client.Core.Plugins;
-using Obdetec.Capi.Client.Core.Signing;
-using Obdetec.Capi.Client.Core.Utilities;
+using TordeRia.Nfield.Signing;
+using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core.Models;
+using Nfield.Capi.Client.Core.Plugins;
+using Nfield.Capi.Client.Core.Signing;
+using Nfield.Capi.Client.Core.Utilities;
 using Serilog;
 using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text;
-using CurrentUserImpl = Obdetec.Capi.Client.Core.ClientData.ICurrentUser;
+using CurrentUserImpl = Nfield.Capi.Client.Core.ClientData.ICurrentUser;
 
-namespace Obdetec.Capi.Client.Core.Media
+namespace Nfield.Capi.Client.Core.Media
 {
     [Binding(typeof(ICapturePhotoManager), Behavior = BindingBehavior.Singleton)]
     internal class CapturePhotoManager : ICapturePhotoManager

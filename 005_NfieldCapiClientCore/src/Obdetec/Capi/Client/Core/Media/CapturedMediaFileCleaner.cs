@@ -1,9 +1,9 @@
 using TordeRia;
 using TordeRia.DependencyInjection;
-using Obdetec.Capi.Client.Core.ClientData;
-using Obdetec.Capi.Client.Core.Models.DomainModels;
-using Obdetec.Capi.Client.Core.Repositories;
-using Obdetec.Capi.Client.Core.Utilities;
+using Nfield.Capi.Client.Core.ClientData;
+using Nfield.Capi.Client.Core.Models.DomainModels;
+using Nfield.Capi.Client.Core.Repositories;
+using Nfield.Capi.Client.Core.Utilities;
 using Serilog;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 
-namespace Obdetec.Capi.Client.Core.Media
+namespace Nfield.Capi.Client.Core.Media
 {
     [Binding(typeof(ICapturedMediaFileCleaner), Behavior = BindingBehavior.Singleton)]
     internal class CapturedMediaFileCleaner : ICapturedMediaFileCleaner

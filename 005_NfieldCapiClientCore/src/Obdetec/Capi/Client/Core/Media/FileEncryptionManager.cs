@@ -1,14 +1,14 @@
 using TordeRia;
 using TordeRia.DependencyInjection;
-using TordeRia.Obdetec.Signing;
-using Obdetec.Capi.Client.Core.Signing;
-using Obdetec.Capi.Client.Core.Utilities;
+using TordeRia.Nfield.Signing;
+using Nfield.Capi.Client.Core.Signing;
+using Nfield.Capi.Client.Core.Utilities;
 using Serilog;
 using System.IO;
 using System.Text;
-using CurrentUserImpl = Obdetec.Capi.Client.Core.ClientData.ICurrentUser;
+using CurrentUserImpl = Nfield.Capi.Client.Core.ClientData.ICurrentUser;
 
-namespace Obdetec.Capi.Client.Core.Media
+namespace Nfield.Capi.Client.Core.Media
 {
     [Binding(typeof(IFileEncryptionManager), Behavior = BindingBehavior.Singleton)]
     internal class FileEncryptionManager : IFileEncryptionManager

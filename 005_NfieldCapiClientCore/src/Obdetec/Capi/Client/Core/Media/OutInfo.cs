@@ -1,4 +1,4 @@
-namespace Obdetec.Capi.Client.Core.Media
+namespace Nfield.Capi.Client.Core.Media
 {
     /// <summary>
     /// Holds an image's MIME type and its pixel size.

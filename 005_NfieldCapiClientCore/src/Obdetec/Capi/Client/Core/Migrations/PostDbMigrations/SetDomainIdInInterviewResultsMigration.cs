@@ -1,12 +1,12 @@
 using TordeRia;
 using TordeRia.DependencyInjection;
-using Obdetec.Capi.Client.Core.ClientData;
-using Obdetec.Capi.Client.Core.DataAccess;
-using Obdetec.Capi.Client.Core.Models;
-using Obdetec.Capi.Client.Core.Repositories;
+using Nfield.Capi.Client.Core.ClientData;
+using Nfield.Capi.Client.Core.DataAccess;
+using Nfield.Capi.Client.Core.Models;
+using Nfield.Capi.Client.Core.Repositories;
 using Serilog;
 
-namespace Obdetec.Capi.Client.Core.Migrations.PostDbMigrations
+namespace Nfield.Capi.Client.Core.Migrations.PostDbMigrations
 {
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "No way to avoid this!")]
     [Binding(typeof(IPostDomainDatabaseMigration), AllowMultipleBindings = true)]
