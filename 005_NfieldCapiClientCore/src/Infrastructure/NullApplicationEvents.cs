@@ -15,8 +15,8 @@ namespace Nfield.Capi.Client.Core.Infrastructure
     {
         public void TrackEvent(
             string eventName,
-            IDictionary<string, string> properties,
-            IDictionary<string, double> metrics)
+            Dictionary<string, string> properties,
+            Dictionary<string, double> metrics)
         {
         }
 
