@@ -18,7 +18,6 @@ namespace Nfield.Capi.Client.Core.Business
     using Nfield.Capi.Client.Core.Logging;
     using Nfield.Capi.Client.Core.Plugins;
     using Nfield.Capi.Client.Core.Repositories;
-    using Nfield.Capi.Client.Core.Services;
     using Nfield.Capi.Client.Core.Threading;
     using Nfield.Capi.Client.Core.Utilities;
 

@@ -6,7 +6,6 @@ using Nfield.Capi.Client.Core.Utilities;
 using Nfield.Capi.Client.Core.Repositories;
 using TordeRia;
 using TordeRia.Nfield.InterviewEngine;
-using TordeRia.Nfield.ResponseCodes;
 using TordeRia.Utilities;
 using TordeRia.Nfield;
 

@@ -3,7 +3,6 @@ using System.Globalization;
 using Nfield.Capi.Client.Core.CommandParameters;
 using Nfield.Capi.Client.Core.Providers;
 using Nfield.Capi.Client.Core.Repositories;
-using Nfield.Capi.Client.Core.Resources;
 using TordeRia;
 using TordeRia.Nfield;
 using Serilog;

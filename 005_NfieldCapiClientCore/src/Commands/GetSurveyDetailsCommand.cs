@@ -7,7 +7,6 @@ using Nfield.Capi.Client.Core.CommandParameters;
 using Serilog;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Extensions;
-using Nfield.Capi.Client.Core.Model.MasterData;
 
 namespace Nfield.Capi.Client.Core.Commands
 {

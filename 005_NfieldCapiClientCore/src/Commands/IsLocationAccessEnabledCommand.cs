@@ -5,7 +5,6 @@ using Nfield.Capi.Client.Core.Plugins;
 using Nfield.Capi.Client.Core.FormsInterfaces;
 using Nfield.Capi.Client.Core.Repositories;
 using Serilog;
-using Nfield.Capi.Client.Core.Model.MasterData;
 
 namespace Nfield.Capi.Client.Core.Commands
 {

@@ -1,9 +1,7 @@
 using Newtonsoft.Json;
 using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using Nfield.Capi.Client.Core.FormsInterfaces;
-using Nfield.Capi.Client.Core.Http;
 using Nfield.Capi.Client.Core.Interviewing;
-using Nfield.Capi.Client.Core.Repositories.Converters;
 
 namespace Nfield.Capi.Client.Core.Infrastructure
 {

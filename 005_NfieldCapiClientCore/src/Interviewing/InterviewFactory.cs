@@ -4,7 +4,6 @@ using TordeRia;
 using TordeRia.DependencyInjection;
 using TordeRia.Json;
 using TordeRia.Nfield;
-using TordeRia.Nfield.Errors;
 using TordeRia.Nfield.InterviewEngine;
 using TordeRia.Nfield.InterviewEngine.Interfaces;
 

@@ -10,6 +10,7 @@ using TordeRia.Nfield.InterviewEngine.Extensions;
 using TordeRia.Nfield.InterviewEngine.NfieldCore;
 using TordeRia.Nfield.Interviewing.Contracts.Data;
 using TordeRia.Nfield.Models;
+using InterviewResult = TordeRia.Nfield.Models.InterviewResult;
 using TordeRia.Utilities;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Localization;

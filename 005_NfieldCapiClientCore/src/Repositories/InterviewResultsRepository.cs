@@ -8,7 +8,6 @@ namespace Nfield.Capi.Client.Core.Repositories
     using Nfield.Capi.Client.Core.DataAccess;
     using Nfield.Capi.Client.Core.Extensions;
     using Nfield.Capi.Client.Core.Model;
-    using Nfield.Capi.Client.Core.Repositories.Interfaces;
     using Nfield.Capi.Client.Core.Utilities;
 
     using TordeRia;

@@ -7,7 +7,7 @@ namespace Nfield.Capi.Client.Core.Utilities
         /// <summary>
         /// Checks the feature for the domain.
         /// </summary>
-        bool IsFeatureEnabled(string domainId, FeatureToggling.FeatureToggle featureToggle);
+        bool IsFeatureEnabled(string domainId, TordeRia.Nfield.FeatureToggling.FeatureToggle featureToggle);
 
         /// <summary>
         /// Clears cached toggle values.

@@ -65,7 +65,7 @@ namespace Nfield.Capi.Client.Core.Utilities
         /// <summary>
         /// Opens a stream with the given mode, access and share flags.
         /// </summary>
-        FileStream GetFileStream(string path, FileMode mode, FileAccess access, FileShare share, int bufferSize, bool useAsync);
+        FileStream GetFileStream(string path, FileMode mode, System.IO.FileAccess access, FileShare share, int bufferSize, bool useAsync);
 
         /// <summary>
         /// Returns a random file name.

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.FormsInterfaces;
 using Nfield.Capi.Client.Core.Model;
-using Nfield.Capi.Client.DataAccess;
 using TordeRia;
 using TordeRia.DependencyInjection;
 using Serilog;

@@ -5,6 +5,7 @@ using Nfield.Capi.Client.Core.ClientData;
 using Newtonsoft.Json.Linq;
 using TordeRia;
 using TordeRia.Nfield.Quota;
+using QuotaLevel = Nfield.Capi.Client.Core.ClientData.QuotaLevel;
 
 namespace Nfield.Capi.Client.Core.Utilities
 {

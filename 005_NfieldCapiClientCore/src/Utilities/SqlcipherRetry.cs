@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Threading;
 using Microsoft.Data.Sqlite;
 using TordeRia;
 using TordeRia.DependencyInjection;

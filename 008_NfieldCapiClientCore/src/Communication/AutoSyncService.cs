@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using Nfield.Capi.Client.Core.Commands;
 using Nfield.Capi.Client.Core.Commands.Cmdlets;
@@ -8,6 +9,7 @@ using TordeRia.DependencyInjection;
 using TordeRia.Logging;
 using TordeRia.Nfield;
 using Serilog;
+using SyncType = TordeRia.Nfield.Capi.Interviewing.Service.Client.SyncType;
 
 namespace Nfield.Capi.Client.Core.Communication
 {
@@ -20,7 +22,7 @@ namespace Nfield.Capi.Client.Core.Communication
         /// </summary>
         private const int WaitingSeconds = 30;
 
-        private readonly IConnectionListener _connectionListener;
+        private readonly INetworkManager _connectionListener;
         private readonly ICmdletInvoker _cmdletInvoker;
         private readonly ILogger _log;
         private readonly object _syncRoot;
@@ -32,6 +34,7 @@ namespace Nfield.Capi.Client.Core.Communication
         /// </summary>
         private bool _isStarted;
         private Task _processor;
+        private CancellationToken _cancellationToken;
 
         /// <summary>
         /// The worker task clears _processor itself, under the lock, just before it exits.
@@ -50,7 +53,7 @@ namespace Nfield.Capi.Client.Core.Communication
             get { return _isStarted && _queue.Count > 0 && _connectionListener.IsConnectionAvailable; }
         }
 
-        public AutoSyncService(IConnectionListener connectionListener, ILogger log, ICmdletInvoker cmdletInvoker, IEventWaitHandleFactory eventWaitHandleFactory)
+        public AutoSyncService(INetworkManager connectionListener, ILogger log, ICmdletInvoker cmdletInvoker, IEventWaitHandleFactory eventWaitHandleFactory)
         {
             Ensure.ArgumentNotNull(log, "log");
             Ensure.ArgumentNotNull(cmdletInvoker, "cmdletInvoker");
@@ -67,8 +70,6 @@ namespace Nfield.Capi.Client.Core.Communication
             _syncRoot = new object();
 
             _isStarted = false;
-
-            _connectionListener.NetworkAvailable += OnNetworkAvailable;
         }
 
         private void OnNetworkAvailable(object sender, EventArgs eventArgs)
@@ -86,12 +87,13 @@ namespace Nfield.Capi.Client.Core.Communication
             }
         }
 
-        public void Start()
+        public void Start(CancellationToken cancellationToken)
         {
             _log.Verbose("Starting AutoSyncService");
 
             lock (_syncRoot)
             {
+                _cancellationToken = cancellationToken;
                 _isStarted = true;
 
                 StartProcessingIfNeeded();
@@ -114,13 +116,14 @@ namespace Nfield.Capi.Client.Core.Communication
             }
         }
 
-        public void EnqueueSync(string surveyId)
+        public void EnqueueSync(string surveyId, CancellationToken cancellationToken)
         {
             _log.WithCustomProperty("SurveyId", surveyId).Verbose("Enqueue survey: {0} for auto sync", surveyId);
 
             lock (_syncRoot)
             {
                 _queue.Enqueue(surveyId);
+                _cancellationToken = cancellationToken;
 
                 StartProcessingIfNeeded();
             }
@@ -229,12 +232,12 @@ namespace Nfield.Capi.Client.Core.Communication
                 _log
                     .WithCustomProperty("SurveyId", surveyId)
                     .Verbose("signing in to automatically sync survey");
-                _cmdletInvoker.SyncSignIn();
+                _cmdletInvoker.SyncSignInAsync(_cancellationToken).GetAwaiter().GetResult();
 
                 _log.WithCustomProperty("SurveyId", surveyId).Verbose("Automatically syncing survey");
 
-                _cmdletInvoker.UploadSurvey(surveyId, SyncType.ApplicationAutomatic);
-                _cmdletInvoker.UpdateSyncStatus(SyncType.ApplicationAutomatic, true);
+                _cmdletInvoker.UploadSurveyAsync(surveyId, SyncType.Auto, _cancellationToken).GetAwaiter().GetResult();
+                _cmdletInvoker.UpdateSyncStatusAsync(SyncType.Auto, true, _cancellationToken).GetAwaiter().GetResult();
 
 
 

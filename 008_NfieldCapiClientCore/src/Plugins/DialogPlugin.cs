@@ -30,10 +30,9 @@ namespace Nfield.Capi.Client.Core.Plugins
             get { return false; }
         }
 
-        public void ShowSyncFailedDialog(string surveyId, bool isUnassigned, string bodyResourceKey)
+        public void ShowSyncFailedDialog(string surveyId, bool isUnassigned, string titleResourceKey, bool forceUserServerSingIn)
         {
-            // The body resource key is sent under the name titleResourceKey.
-            SendToUi(new {type = "SyncFailed", titleResourceKey = bodyResourceKey, surveyId, isUnassigned});
+            SendToUi(new {type = "SyncFailed", titleResourceKey, surveyId, isUnassigned, forceUserServerSingIn});
         }
 
         public void ShowNoImageViewerAvailableDialog()
@@ -64,6 +63,11 @@ namespace Nfield.Capi.Client.Core.Plugins
         public void ShowExitApplicationDialog()
         {
             SendToUi(new { type = "ExitApplication" });
+        }
+
+        public void ShowRebootApplicationDialog()
+        {
+            SendToUi(new { type = "RebootApplication" });
         }
 
         public void ShowSignInFailedDialog(string domainName, string userName, string password)

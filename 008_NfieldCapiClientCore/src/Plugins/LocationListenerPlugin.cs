@@ -20,18 +20,14 @@ namespace Nfield.Capi.Client.Core.Plugins
         public void NotifyUiLocationChanged(double latitude,
                                             double longitude,
                                             float accuracy,
-                                            string provider, 
-                                            bool isGpsEnabled,
-                                            bool isNetworkEnabled)
+                                            bool isGeolocationEnabled)
         {
             SendToUi(new
                          {
                              latitude,
                              longitude,
                              accuracy,
-                             provider,
-                             isGpsEnabled,
-                             isNetworkEnabled
+                             isGeolocationEnabled
                          });
         }
     }

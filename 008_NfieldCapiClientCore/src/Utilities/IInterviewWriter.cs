@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using Nfield.Capi.Client.Core.Model;
@@ -15,12 +16,14 @@ namespace Nfield.Capi.Client.Core.Utilities
         [SuppressMessage("Microsoft.Design", "CA1024:UsePropertiesWhereAppropriate")]
         InterviewTempData GetInterviewTempData();
 
-        void DeleteTempCapiInterviewData();
+        void DeleteCurrentInterviewerTempInterviewData();
+
+        DateTime InterviewTempDataLastWriteTimeUtc { get; }
 
         bool IsTempCapiInterviewDataPresent();
 
         void DeleteAllTempCapiInterviewData();
 
-        bool IsInterviewAutomatedStoringEnabled();
+        bool IsInterviewAutomatedStoringEnabled { get; }
     }
 }

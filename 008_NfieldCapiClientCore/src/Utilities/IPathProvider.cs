@@ -34,7 +34,6 @@ namespace Nfield.Capi.Client.Core.Utilities
 
         string DefaultScriptsPath { get; }
 
-        string DefaultTemplateRuleFile { get; }
 
         string NancyRootPath { get; }
 
@@ -44,7 +43,6 @@ namespace Nfield.Capi.Client.Core.Utilities
         /// </summary>
         string TemplateNamespace(string domainId, string templateName);
 
-        string TemplateDllFileName(string domainId, string templateName);
 
         string TemplateDllFilePath(string domainId, string templateName);
 
@@ -66,10 +64,7 @@ namespace Nfield.Capi.Client.Core.Utilities
         [SuppressMessage("Microsoft.Design", "CA1055:UriReturnValuesShouldNotBeStrings")]
         string ConvertInterviewContentPathToUrl(string path);
 
-        [SuppressMessage("Microsoft.Design", "CA1055:UriReturnValuesShouldNotBeStrings")]
-        string ConvertToFileUrl(string filePath);
 
-        string TemplateRuleFilePath(string domainId, string templateName);
 
         /// <summary>
         /// Takes a chunk index, giving a separate path for each downloaded chunk.

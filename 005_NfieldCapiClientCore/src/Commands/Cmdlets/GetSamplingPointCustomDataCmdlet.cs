@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Nfield.Capi.Client.Core.ClientData;
-using Nfield.Capi.Client.Core.CommandInterfaces;
 using Nfield.Capi.Client.Core.Repositories;
 using TordeRia;
 using TordeRia.DependencyInjection;

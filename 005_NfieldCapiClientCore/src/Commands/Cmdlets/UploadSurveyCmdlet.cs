@@ -7,13 +7,14 @@ using Nfield.Capi.Client.Core.CmdletParameters;
 using Nfield.Capi.Client.Core.Extensions;
 using Nfield.Capi.Client.Core.Media;
 using Nfield.Capi.Client.Core.Repositories;
-using Nfield.Capi.Client.Core.SurveySettings;
 using Nfield.Capi.Client.Core.Utilities;
 using TordeRia;
 using TordeRia.Logging;
 using TordeRia.Nfield;
 using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using TordeRia.Nfield.Models;
+using InterviewResult = TordeRia.Nfield.Models.InterviewResult;
+using SyncType = TordeRia.Nfield.Capi.Interviewing.Service.Client.SyncType;
 using JToken = Newtonsoft.Json.Linq.JToken;
 
 namespace Nfield.Capi.Client.Core.Commands.Cmdlets

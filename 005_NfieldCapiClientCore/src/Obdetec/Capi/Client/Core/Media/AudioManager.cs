@@ -4,7 +4,6 @@ using TordeRia.Logging;
 using TordeRia.Nfield.Signing;
 using Nfield.Capi.Client.Core.Media;
 using Nfield.Capi.Client.Core.Plugins;
-using Nfield.Capi.Client.Core.Signing;
 using Serilog;
 using System;
 using System.Globalization;

@@ -1,7 +1,6 @@
 using TordeRia;
 using TordeRia.DependencyInjection;
 using Nfield.Capi.Client.Core.ClientData;
-using Nfield.Capi.Client.Core.Models.DomainModels;
 using Nfield.Capi.Client.Core.Repositories;
 using Nfield.Capi.Client.Core.Utilities;
 using Serilog;

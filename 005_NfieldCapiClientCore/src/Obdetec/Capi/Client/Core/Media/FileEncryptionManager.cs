@@ -1,7 +1,6 @@
 using TordeRia;
 using TordeRia.DependencyInjection;
 using TordeRia.Nfield.Signing;
-using Nfield.Capi.Client.Core.Signing;
 using Nfield.Capi.Client.Core.Utilities;
 using Serilog;
 using System.IO;

@@ -2,7 +2,6 @@ using TordeRia;
 using TordeRia.DependencyInjection;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.DataAccess;
-using Nfield.Capi.Client.Core.Models;
 using Nfield.Capi.Client.Core.Repositories;
 using Serilog;
 
