@@ -43,5 +43,22 @@ namespace Nfield.Capi.Client.Core.Utilities
 
 		    command.Parameters.Add(CreateParameter(parameterName, parameterValue, parameterType, ParameterDirection.Input, command));
 	    }
+
+        /// <summary>
+        /// Leaves the DbType unset, so the provider takes the type from the value.
+        /// </summary>
+        public static void AddInputParameter(
+            this IDbCommand command,
+            string parameterName,
+            object parameterValue)
+        {
+            Ensure.ArgumentNotNull(command, nameof(command));
+
+            var dbDataParameter = command.CreateParameter();
+            dbDataParameter.ParameterName = parameterName;
+            dbDataParameter.Value = parameterValue ?? System.DBNull.Value;
+            dbDataParameter.Direction = ParameterDirection.Input;
+            command.Parameters.Add(dbDataParameter);
+        }
     }
 }

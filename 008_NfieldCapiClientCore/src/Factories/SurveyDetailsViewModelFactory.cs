@@ -2,6 +2,7 @@ namespace Nfield.Capi.Client.Core.Factories
 {
     using System;
     using System.Globalization;
+    using System.IO;
     using System.Linq;
 
     using TordeRia;

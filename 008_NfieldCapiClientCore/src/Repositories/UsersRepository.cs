@@ -96,6 +96,56 @@ namespace Nfield.Capi.Client.Core.Repositories
             return result;
         }
 
+        /// <summary>
+        /// The user with this domain and interviewer id, stored under another sync URL, now gets
+        /// syncUrl; null when there is no such user.
+        /// </summary>
+        public User FindEquivalentUserAndUpdateUrl(string domainId, string interviewerId, Uri syncUrl)
+        {
+            Ensure.ArgumentNotNullOrEmptyString(domainId, "domainId");
+            Ensure.ArgumentNotNullOrEmptyString(interviewerId, "interviewerId");
+            Ensure.ArgumentNotNull(syncUrl, "syncUrl");
+
+            User result = null;
+
+            using (var connection = DatabaseRegistry.MasterDatabase.CreateConnection())
+            {
+                connection.Open();
+
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandType = CommandType.Text;
+                    command.CommandText = "SELECT * FROM Users WHERE DomainId = @domainId AND InterviewerId = @interviewerId";
+                    command.AddInputParameter("domainId", domainId, DbType.String);
+                    command.AddInputParameter("interviewerId", interviewerId, DbType.String);
+
+                    using (IDataReader reader = _retry.RetryReader(command))
+                    {
+                        if (reader.Read())
+                        {
+                            result = CreateUserFromReader(reader);
+                        }
+                    }
+                }
+
+                if (result != null)
+                {
+                    using (var command = connection.CreateCommand())
+                    {
+                        command.CommandType = CommandType.Text;
+                        command.CommandText = "UPDATE Users SET SynchronizationUrl = @syncUrl WHERE DomainId = @domainId";
+                        command.AddInputParameter("syncUrl", syncUrl.AbsoluteUri, DbType.String);
+                        command.AddInputParameter("domainId", domainId, DbType.String);
+                        _retry.RetryNonQuery(command);
+                    }
+
+                    result.SynchronizationUrl = syncUrl;
+                }
+            }
+
+            return result;
+        }
+
         public void AddUser(User user)
         {
             Ensure.ArgumentNotNull(user, "user");
