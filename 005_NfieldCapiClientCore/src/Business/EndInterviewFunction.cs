@@ -6,6 +6,7 @@ using TordeRia.DependencyInjection;
 using TordeRia.Nfield;
 using TordeRia.Utilities;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.Commands;
 using Nfield.Capi.Client.Core.Commands.Cmdlets;

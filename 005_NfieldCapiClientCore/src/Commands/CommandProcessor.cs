@@ -59,12 +59,17 @@ namespace Nfield.Capi.Client.Core.Commands
         }
 
         /// <summary>
-        /// Entry point by name. An unknown name throws InvalidOperationException from First, before
-        /// the cancellation check runs.
+        /// Entry point by name. An unknown name gives an Error result, before the cancellation
+        /// check runs.
         /// </summary>
         public async Task<CommandResult> ProcessCommandAsync(string commandName, string commandParameters, string callbackId, CancellationToken cancellationToken)
         {
             CommandDefinition commandDefinition = GetCommandDefinition(commandName);
+            if (commandDefinition == null)
+            {
+                _log.WithCustomProperty("commandName", commandName).Error("Unknown command");
+                return new CommandResult(new CommandStatus(CommandStatusCode.Error, "Unknown command: " + commandName));
+            }
 
             // Cancellation is checked once, before dispatch; a cancel that arrives later is left
             // to the command.
@@ -120,7 +125,7 @@ namespace Nfield.Capi.Client.Core.Commands
         private CommandDefinition GetCommandDefinition(string commandName)
         {
             // Name match ignores case, so "createaddress" finds "CreateAddress".
-            return _commandDefinitions.First(d => d.Name.Equals(commandName, StringComparison.OrdinalIgnoreCase));
+            return _commandDefinitions.FirstOrDefault(d => d.Name.Equals(commandName, StringComparison.OrdinalIgnoreCase));
         }
 
         private CommandDefinition GetCommandDefinition(Type type)

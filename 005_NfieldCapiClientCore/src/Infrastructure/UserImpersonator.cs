@@ -22,9 +22,14 @@ namespace Nfield.Capi.Client.Core.Infrastructure
             this._currentUser.DomainId = domainId;
         }
 
-        protected override void OnDispose()
+        protected override void Dispose(bool disposing)
         {
-            this._currentUser.Restore();
+            if (disposing)
+            {
+                this._currentUser.Restore();
+            }
+
+            base.Dispose(disposing);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using TordeRia;
 using TordeRia.DependencyInjection;
 using TordeRia.Nfield.InterviewEngine;
-using TordeRia.Nfield.InterviewEngine.Implementation;
 using Nfield.Capi.Client.Core.Media;
 
 namespace Nfield.Capi.Client.Core.Interviewing

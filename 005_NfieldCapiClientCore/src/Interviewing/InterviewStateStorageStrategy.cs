@@ -45,6 +45,26 @@ namespace Nfield.Capi.Client.Core.Interviewing
             return Task.FromResult(restoreData);
         }
 
+        public async Task<bool> ExistsAsync(StateType stateType, IInterviewStateKey stateKey, CancellationToken cancellationToken)
+        {
+            var data = await RetrieveDataAsync(stateType, stateKey, cancellationToken).ConfigureAwait(false);
+            return data != null && data.Length > 0;
+        }
+
+        /// <summary>
+        /// The resume data is kept by the interview result (CurrentInterviewRepository.StoreData)
+        /// and the interview writer's temp data, not here, so saving and deleting have nothing to do.
+        /// </summary>
+        public Task SaveDataAsync(StateType stateType, IInterviewStateKey stateKey, byte[] interviewState, InterviewStateMetadata metadata, CancellationToken cancellationToken)
+        {
+            return Task.CompletedTask;
+        }
+
+        public Task DeleteAsyncForType(StateType stateType, IInterviewStateKey stateKey, CancellationToken cancellationToken)
+        {
+            return Task.CompletedTask;
+        }
+
         #endregion
     }
 }

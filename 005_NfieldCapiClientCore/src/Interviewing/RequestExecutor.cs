@@ -30,6 +30,8 @@ namespace Nfield.Capi.Client.Core.Interviewing
 
         private class DummyRequestDesription : IRequestDescription
         {
+            public string Url => string.Empty;
+
             public string Payload => string.Empty;
         }
     }

@@ -11,6 +11,8 @@ using TordeRia.Nfield.InterviewEngine;
 using Nfield.Capi.Client.Core.Repositories;
 using Nfield.Capi.Client.Core.Utilities;
 using Serilog;
+using ILogger = Serilog.ILogger;
+using InterviewOrientation = TordeRia.Nfield.InterviewEngine.InterviewOrientation;
 
 namespace Nfield.Capi.Client.Core.Interviewing
 {

@@ -349,8 +349,14 @@ namespace Nfield.Capi.Client.Core.Logging
             }
         }
 
-        protected override void OnDispose()
+        protected override void Dispose(bool disposing)
         {
+            base.Dispose(disposing);
+            if (!disposing)
+            {
+                return;
+            }
+
             if (_logFileStream != null)
             {
                 _logFileStream.Dispose();

@@ -7,7 +7,6 @@ using TordeRia.Logging;
 using TordeRia.Nfield;
 using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using TordeRia.Nfield.InterviewEngine.Extensions;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 using TordeRia.Nfield.Interviewing.Contracts.Data;
 using TordeRia.Nfield.Models;
 using InterviewResult = TordeRia.Nfield.Models.InterviewResult;
