@@ -19,6 +19,13 @@ namespace TordeRia.Nfield
         [SurveyTypeAttribute(SurveyDomainSettings.RequireCapi)]
         EuroBarometer = 47,
 
+        /// <summary>
+        /// Advanced's features with addresses, as the core's survey and sampling point view models
+        /// build it.
+        /// </summary>
+        [SurveyTypeAttribute(SurveyDomainSettings.RequireCapi)]
+        EuroBarometerAdvanced = 59,
+
         [SurveyTypeAttribute(SurveyDomainSettings.RequireCawi)]
         OnlineBasic = 64,
     }

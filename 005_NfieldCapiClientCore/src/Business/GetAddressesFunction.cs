@@ -45,7 +45,7 @@ namespace Nfield.Capi.Client.Core.Business
             var surveyType = GetSurveyType();
 
             // Only the OnlineSurvey type is handled as CAWI/CATI.
-            var isCawiCati = surveyType == SurveyType.OnlineSurvey;
+            var isCawiCati = surveyType == SurveyType.OnlineBasic;
 
             var addressItemList = new List<AddressItem>();
 
@@ -84,7 +84,7 @@ namespace Nfield.Capi.Client.Core.Business
 
             // An empty or null setting falls back to FaceToFace; an unknown name makes Enum.Parse
             // throw.
-            return string.IsNullOrEmpty(surveyType) ? SurveyType.FaceToFace : (SurveyType)Enum.Parse(typeof(SurveyType), surveyType);
+            return string.IsNullOrEmpty(surveyType) ? SurveyType.Basic : (SurveyType)Enum.Parse(typeof(SurveyType), surveyType);
         }
     }
 }

@@ -150,7 +150,7 @@ namespace Nfield.Capi.Client.Core.Business
                                                                         (string)SurveySettingDefinition.SurveyType).Value;
 
             if (string.IsNullOrEmpty(surveyType))
-                return SurveyType.Tablet;
+                return SurveyType.Basic;
 
             return (SurveyType) (Enum.Parse(typeof (SurveyType), surveyType));
         }

@@ -98,17 +98,17 @@ namespace Nfield.Capi.Client.Core.Business
                     // sampling points.
                     switch (survey.SurveyType)
                     {
-                        case SurveyType.Capi:
+                        case SurveyType.Advanced:
                             samplingPointsList.AddRange(_samplingPointsRepository.GetSamplingPoints(survey.SurveyId)
                                 .ToList());
                             break;
-                        case SurveyType.CapiState:
-                        case SurveyType.CapiStateTemplate:
+                        case SurveyType.EuroBarometer:
+                        case SurveyType.EuroBarometerAdvanced:
                             samplingPointsList.AddRange(_samplingPointsRepository.GetSamplingPoints(survey.SurveyId)
                                 .ToList());
                             aggregatedAppointment = _addressesRepository.GetAppointmentForSurvey(survey.SurveyId);
                             break;
-                        case SurveyType.Tablet:
+                        case SurveyType.Basic:
                             break;
                     }
 
@@ -147,7 +147,7 @@ namespace Nfield.Capi.Client.Core.Business
 
             // Tablet surveys take progress from the work package JSON; other types sum it across
             // their sampling points.
-            if (survey.SurveyType.Equals(SurveyType.Tablet))
+            if (survey.SurveyType.Equals(SurveyType.Basic))
             {
                 if (!string.IsNullOrEmpty(currentSurvey.WorkPackage))
                 {

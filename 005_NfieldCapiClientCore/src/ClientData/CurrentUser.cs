@@ -11,6 +11,14 @@ namespace Nfield.Capi.Client.Core.ClientData
     public class CurrentUser : ICurrentUser
     {
         /// <summary>
+        /// The shared instance the resolver hands out, for code that is not given ICurrentUser.
+        /// </summary>
+        public static ICurrentUser Current
+        {
+            get { return DependencyResolverProvider.Current.Resolve<ICurrentUser>(); }
+        }
+
+        /// <summary>
         /// Starts with an empty state so the properties can be read before sign-in without a null
         /// reference.
         /// </summary>

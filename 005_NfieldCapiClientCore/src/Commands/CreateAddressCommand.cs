@@ -95,7 +95,7 @@ namespace Nfield.Capi.Client.Core.Commands
 
                 // Telephone surveys return a view model that includes the sampling point quota as
                 // JSON. Other survey types return only the new AddressId.
-                if (_surveysRepository.FindSurvey(surveyId).SurveyType == SurveyType.Telephone)
+                if (_surveysRepository.FindSurvey(surveyId).SurveyType.HasFeatures(SurveyFeatures.QuotaSelection))
                 {
                     var samplingPoint = _samplingPointsRepository.FindSamplingPoint(surveyId, samplingPointId);
                     var addressAndQuotaViewModel = _addressViewModelFactory.CreateFrom(address);

@@ -65,7 +65,7 @@ namespace Nfield.Capi.Client.Core.Commands
             _cmdletInvoker.SetScreenOrientation(InterviewOrientation.Portrait, true);
 
             // EndReason is an int that is compared as a ResponseCode.
-            bool appCrashed = (ResponseCode)_parameter.EndReason == ResponseCode.AssumedApplicationCrash;
+            bool appCrashed = (SystemResponseCode)_parameter.EndReason == SystemResponseCode.SystemError;
             if (appCrashed)
             {
                 EndWithoutSavingData();
@@ -82,7 +82,7 @@ namespace Nfield.Capi.Client.Core.Commands
         {
             // Paused interviews skip storing the location, ETag and paradata and skip signing.
             // They still go through storage management, cache cleanup, navigation and auto sync.
-            if ((ResponseCode)_parameter.EndReason != ResponseCode.Paused)
+            if ((SystemResponseCode)_parameter.EndReason != SystemResponseCode.Interrupted)
             {
                 _cmdletInvoker.StoreLocation(_parameter.SurveyId, _parameter.InterviewId);
                 _cmdletInvoker.StoreSurveyETag(_parameter.SurveyId, _parameter.InterviewId);
@@ -124,7 +124,7 @@ namespace Nfield.Capi.Client.Core.Commands
         {
             // Back removes the interview from active storage. Every other reason, including
             // Paused, adds it.
-            if ((ResponseCode)_parameter.EndReason == ResponseCode.Back)
+            if ((SystemResponseCode)_parameter.EndReason == SystemResponseCode.StoppedByInterviewer)
             {
                 _activeInterviewStorageManager.Remove(_parameter.SurveyId, _parameter.InterviewId);
             }
@@ -139,7 +139,7 @@ namespace Nfield.Capi.Client.Core.Commands
             // The last contact for the address gets the crash code, and its end-interview and
             // end-contact times are set to the same UTC moment.
             var lastContact = _contactsRepository.GetLastContactForAddress(_parameter.AddressId, _parameter.SamplingPointId, _parameter.SurveyId);
-            lastContact.ResponseCode = (int)ResponseCode.AssumedApplicationCrash;
+            lastContact.ResponseCode = (int)SystemResponseCode.SystemError;
 
             var endInterviewDate = DateTime.UtcNow;
             var localEndInterviewDate = endInterviewDate.ToLocalTimeString();

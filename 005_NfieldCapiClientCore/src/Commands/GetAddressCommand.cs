@@ -76,7 +76,7 @@ namespace Nfield.Capi.Client.Core.Commands
                 CommandResult result;
                 var survey = _surveysRepository.FindSurvey(surveyId);
                 // A missing survey throws here and is reported as an error status.
-                if (survey.SurveyType == SurveyType.Quantitative)
+                if (survey.SurveyType.HasFeatures(SurveyFeatures.QuotaSelection))
                 {
                     var quotaLevel = _samplingPointsRepository.FindSamplingPoint(surveyId, samplingPointId).Quota;
                     var anyResponseCodeAllowsAppointmentAndQuotaViewModel = _addressViewModelFactory.CreateFrom(anyResponseCodeAllowsAppointment);

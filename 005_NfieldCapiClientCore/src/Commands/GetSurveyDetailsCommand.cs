@@ -5,6 +5,7 @@ using Nfield.Capi.Client.Core.Factories;
 using Nfield.Capi.Client.Core.Model;
 using Nfield.Capi.Client.Core.CommandParameters;
 using Serilog;
+using TordeRia.Logging;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Extensions;
 

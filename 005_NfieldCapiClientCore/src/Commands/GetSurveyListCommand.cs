@@ -6,6 +6,7 @@ using Nfield.Capi.Client.Core.Factories;
 using Nfield.Capi.Client.Core.Model;
 using Nfield.Capi.Client.Core.Repositories;
 using Serilog;
+using TordeRia.Logging;
 using Nfield.Capi.Client.Core.Plugins;
 using Nfield.Capi.Client.Core.Utilities;
 using Nfield.Capi.Client.Core.FormsInterfaces;

@@ -3,6 +3,7 @@ using System;
 using Nfield.Capi.Client.Core.Media;
 using Nfield.Capi.Client.Core.CommandParameters;
 using Serilog;
+using TordeRia.Logging;
 
 namespace Nfield.Capi.Client.Core.Commands
 {

@@ -166,5 +166,20 @@ namespace Nfield.Capi.Client.Core.Extensions
             // is false.
             return reader.IsDBNull(ordinal) ? defaultValue : reader.GetInt32(ordinal) > 0;
         }
+
+        public static string GetStringColumn(this IDataRecord reader, string columnName)
+        {
+            return reader.GetStringColumn(columnName, null);
+        }
+
+        public static byte[] GetBlobColumn(this IDataRecord reader, string columnName)
+        {
+            return reader.GetBlobColumn(columnName, null);
+        }
+
+        public static bool GetBooleanColumn(this IDataRecord reader, string columnName)
+        {
+            return reader.GetBooleanColumn(columnName, false);
+        }
     }
 }

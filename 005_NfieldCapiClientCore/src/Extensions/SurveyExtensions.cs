@@ -97,13 +97,13 @@ namespace Nfield.Capi.Client.Core.Extensions
         public static bool IsSamplingPointsSurvey(this Survey survey)
         {
             Ensure.ArgumentNotNull(survey, nameof(survey));
-            return survey.SurveyType.HasFeatures(SurveyFeatures.HasSamplingPoints);
+            return survey.SurveyType.HasFeatures(SurveyFeatures.SamplingPoints);
         }
 
         public static bool IsAddressesSurvey(this Survey survey)
         {
             Ensure.ArgumentNotNull(survey, nameof(survey));
-            return survey.SurveyType.HasFeatures(SurveyFeatures.HasAddresses);
+            return survey.SurveyType.HasFeatures(SurveyFeatures.Addresses);
         }
 
         public static SurveyType SurveyTypeFromSettings(this System.Collections.Generic.IEnumerable<SurveySettingModel> settings)
@@ -112,9 +112,9 @@ namespace Nfield.Capi.Client.Core.Extensions
             var value = settings.GetSettingValue<string>(SurveySettingDefinition.SurveyType);
             if (string.IsNullOrEmpty(value))
             {
-                // A missing or empty setting means Indirect; an unknown name makes Enum.Parse
-                // throw.
-                return SurveyType.Indirect;
+                // A missing or empty setting means Basic, the setting's default; an unknown name
+                // makes Enum.Parse throw.
+                return SurveyType.Basic;
             }
             return (SurveyType)Enum.Parse(typeof(SurveyType), value);
         }

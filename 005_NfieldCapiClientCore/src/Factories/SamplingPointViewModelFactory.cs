@@ -45,7 +45,7 @@ namespace Nfield.Capi.Client.Core.Factories
                     return CreateAdvancedViewModelFrom(samplingPoint);
                 case SurveyType.EuroBarometerAdvanced:
                     return CreateEuroBarometerAdvancedViewModelFrom(samplingPoint);
-                case SurveyType.Eurobarometer:
+                case SurveyType.EuroBarometer:
                     return CreateEurobarometerViewModelFrom(samplingPoint);
             }
             

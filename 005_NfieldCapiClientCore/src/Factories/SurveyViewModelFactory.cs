@@ -45,7 +45,7 @@ namespace Nfield.Capi.Client.Core.Factories
                     return CreateModelForBasicSurvey(surveyData);
                 case SurveyType.Advanced:
                     return CreateModelForAdvancedSurvey(surveyData);
-                case SurveyType.Eurobarometer:
+                case SurveyType.EuroBarometer:
                     return CreateModelForEurobarometerSurvey(surveyData);
                 case SurveyType.EuroBarometerAdvanced:
                     return CreateModelForEuroBarometerAdvancedSurvey(surveyData);

@@ -391,7 +391,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
         {
             var wrapper = _dependencyResolver.Resolve<InterviewWrapper>();
 
-            var result = wrapper.Interview.EndWithReason(SystemResponseCode.ParadataAbandonedInterview, null);
+            var result = wrapper.Interview.EndWithReason(SystemResponseCode.Abandoned, null);
             var interviewResult = _interviewMessageMapper.Map(result);
             interviewResult.SurveyId = wrapper.Interview.Survey.Id;
             interviewResult.InterviewId = wrapper.Interview.InterviewId;

@@ -246,7 +246,7 @@ namespace Nfield.Capi.Client.Core.Repositories
             // Contact outcomes are recorded only for country-census surveys outside test mode.
             // This assumes a last contact exists for the address; if it does not, the lookup
             // returns nothing and the next line fails.
-            if (surveyData.SurveyType.HasFeatures(SurveyFeatures.CountryCensus) && !IsTest)
+            if (surveyData.SurveyType.HasFeatures(SurveyFeatures.Addresses) && !IsTest)
             {
                 var lastContact = _contactsRepository.GetLastContactForAddress(AddressId, SamplingPointId, SurveyId);
 

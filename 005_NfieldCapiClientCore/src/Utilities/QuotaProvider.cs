@@ -32,7 +32,7 @@ namespace Nfield.Capi.Client.Core.Utilities
         {
             Ensure.ArgumentNotNull(survey, nameof(survey));
 
-            if (survey.SurveyType.HasFeatures(SurveyFeatures.Sampling))
+            if (survey.SurveyType.HasFeatures(SurveyFeatures.SamplingPoints))
             {
                 if (string.IsNullOrEmpty(samplingPointId))
                 {

@@ -54,9 +54,9 @@ namespace Nfield.Capi.Client.Core.Utilities
                 switch (interviewResult.Reason)
                 {
                     // An appointment delivery changes no counts.
-                    case (int)ResponseCode.AppointmentDelivery:
+                    case (int)SystemResponseCode.Interrupted:
                         break;
-                    case (int)ResponseCode.InterviewCompleted:
+                    case (int)SystemResponseCode.Successful:
                         survey.SuccessfulCount += increment;
 
                         if (!string.IsNullOrEmpty(interviewResult.QuotaLevels) && !string.IsNullOrEmpty(survey.WorkPackage) && isIncrement)
@@ -64,7 +64,7 @@ namespace Nfield.Capi.Client.Core.Utilities
                             survey.WorkPackage = IncrementSuccessfulCount(survey, interviewResult.SamplingPointId, interviewResult.QuotaLevels, false);
                         }
                         break;
-                    case (int)ResponseCode.ComponentDropOut:
+                    case (int)SystemResponseCode.Abandoned:
                         survey.DroppedOutInterviews += increment;
                         break;
                     // Other codes count as unsuccessful only when they allow no appointment, since
@@ -79,8 +79,8 @@ namespace Nfield.Capi.Client.Core.Utilities
 
             // Sampling-point counts are skipped for test interviews in simulation surveys, for
             // surveys without sampling points, and for results with no sampling point.
-            if ((interviewResult.IsTest && survey.SurveyType.HasFeatures(SurveyFeatures.SimulationDataCollection)) ||
-                (!survey.SurveyType.HasFeatures(SurveyFeatures.ExpectsSamplingPoints) || interviewResult.SamplingPointId == null))
+            if ((interviewResult.IsTest && survey.SurveyType.HasFeatures(SurveyFeatures.SamplingPointTarget)) ||
+                (!survey.SurveyType.HasFeatures(SurveyFeatures.SamplingPoints) || interviewResult.SamplingPointId == null))
                 return;
 
             UpdateSamplingPointCounts(survey, interviewResult, isIncrement);
@@ -130,9 +130,9 @@ namespace Nfield.Capi.Client.Core.Utilities
             {
                 switch (interviewResult.Reason)
                 {
-                    case (int)ResponseCode.AppointmentDelivery:
+                    case (int)SystemResponseCode.Interrupted:
                         break;
-                    case (int)ResponseCode.InterviewCompleted:
+                    case (int)SystemResponseCode.Successful:
                         sp.SuccessfulCount += increment;
                         if (interviewResult.QuotaLevels != null && isIncrement)
                         {
@@ -140,7 +140,7 @@ namespace Nfield.Capi.Client.Core.Utilities
                             sp.Quota = _jsonConverter.DeserializeObject<QuotaLevel>(IncrementSuccessfulCount(survey, interviewResult.SamplingPointId, interviewResult.QuotaLevels, false));
                         }
                         break;
-                    case (int)ResponseCode.ComponentDropOut:
+                    case (int)SystemResponseCode.Abandoned:
                         sp.DroppedOutInterviews += increment;
                         break;
                     default:

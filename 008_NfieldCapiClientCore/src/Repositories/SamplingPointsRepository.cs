@@ -54,9 +54,9 @@ namespace Nfield.Capi.Client.Core.Repositories
 
             var samplingPoints = new List<SamplingPoint>();
 
-            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
+
                 using (var command = connection.CreateCommand())
                 {
                     command.CommandType = CommandType.Text;
@@ -131,9 +131,9 @@ namespace Nfield.Capi.Client.Core.Repositories
         {
             Ensure.ArgumentNotNull(samplingPoint, "samplingPoint");
 
-            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
+
                 using (var command = connection.CreateCommand())
                 {
                     command.CommandType = CommandType.Text;
@@ -226,9 +226,8 @@ namespace Nfield.Capi.Client.Core.Repositories
             Ensure.ArgumentNotNullOrEmptyString(samplingPointId, "samplingPointId");
             Ensure.ArgumentNotNullOrEmptyString(surveyId, "surveyId");
 
-            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
 
                 using (var command = connection.CreateCommand())
                 {
@@ -343,9 +342,9 @@ namespace Nfield.Capi.Client.Core.Repositories
         /// </summary>
         private IEnumerable<string> GetSamplingPointIds(string surveyId)
         {
-            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
+
                 using (var command = connection.CreateCommand())
                 {
                     command.CommandType = CommandType.Text;
@@ -386,9 +385,9 @@ namespace Nfield.Capi.Client.Core.Repositories
             Ensure.ArgumentNotNullOrEmptyString(surveyId, "surveyId");
             Ensure.ArgumentNotNullOrEmptyString(samplingPointId, "samplingPointId");
 
-            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
+
                 using (var command = connection.CreateCommand())
                 {
                     command.CommandType = CommandType.Text;
@@ -458,9 +457,9 @@ namespace Nfield.Capi.Client.Core.Repositories
 
             string image = null;
 
-            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
+
                 using (var command = connection.CreateCommand())
                 {
                     command.CommandType = CommandType.Text;
@@ -499,9 +498,9 @@ namespace Nfield.Capi.Client.Core.Repositories
         {
             Ensure.ArgumentNotNull(samplingPoint, "samplingPoint");
 
-            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.CurrentDomainDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
+
                 using (var command = connection.CreateCommand())
                 {
                     command.CommandType = CommandType.Text;

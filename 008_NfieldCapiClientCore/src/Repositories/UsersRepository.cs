@@ -37,9 +37,8 @@ namespace Nfield.Capi.Client.Core.Repositories
             User result = null;
             string domainId = null;
 
-            using (var connection = DatabaseRegistry.MasterDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.MasterDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
 
                 using (var command = connection.CreateCommand())
                 {
@@ -108,9 +107,8 @@ namespace Nfield.Capi.Client.Core.Repositories
 
             User result = null;
 
-            using (var connection = DatabaseRegistry.MasterDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.MasterDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
 
                 using (var command = connection.CreateCommand())
                 {
@@ -150,9 +148,8 @@ namespace Nfield.Capi.Client.Core.Repositories
         {
             Ensure.ArgumentNotNull(user, "user");
 
-            using (var connection = DatabaseRegistry.MasterDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.MasterDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
 
                 using (var command = connection.CreateCommand())
                 {
@@ -212,9 +209,8 @@ namespace Nfield.Capi.Client.Core.Repositories
         {
             Ensure.ArgumentNotNullOrEmptyString(domainId, "domainId");
 
-            using (var connection = DatabaseRegistry.MasterDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.MasterDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
 
                 using (var command = connection.CreateCommand())
                 {
@@ -244,9 +240,8 @@ namespace Nfield.Capi.Client.Core.Repositories
             {
                 User result = null;
 
-                using (var connection = DatabaseRegistry.MasterDatabase.CreateConnection())
+                using (var connection = DatabaseRegistry.MasterDatabase.CreateAndOpenConnection())
                 {
-                    connection.Open();
 
                     using (var command = connection.CreateCommand())
                     {
@@ -283,9 +278,8 @@ namespace Nfield.Capi.Client.Core.Repositories
         {
             Ensure.ArgumentNotNull(user, "user");
 
-            using (var connection = DatabaseRegistry.MasterDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.MasterDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
 
                 using (var command = connection.CreateCommand())
                 {

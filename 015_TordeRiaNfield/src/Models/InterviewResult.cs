@@ -33,6 +33,13 @@ namespace TordeRia.Nfield.Models
 
          public bool IsSuccessfullySynced { get; set; }
 
+         public string AuditLog { get; set; }
+         public byte[] AuditLogSignature { get; set; }
+         public string OriginalSample { get; set; }
+         public byte[] OriginalSampleSignature { get; set; }
+         public string OriginalQuota { get; set; }
+         public byte[] OriginalQuotaSignature { get; set; }
+
         public string ToSignableData()
         {
             var sampleRecord = string.Empty;

@@ -54,7 +54,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
 
             // Surveys without the sampling point image feature never download images, so nothing
             // is counted for them.
-            if (!surveyInfo.HasFeatures(SurveyFeatures.SamplingPointImages))
+            if (!surveyInfo.HasFeatures(SurveyFeatures.SamplingPoints))
             {
                 return 0;
             }

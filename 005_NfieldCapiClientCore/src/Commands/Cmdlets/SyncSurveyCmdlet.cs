@@ -88,8 +88,8 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
                     parallelTasks.Add(async () => await ProcessInstructionsPdfAsync(surveyCopy, surveyId).ConfigureAwait(false));
                 }
 
-                // Response codes are only fetched for Cawi and Cati surveys.
-                if (survey.SurveyType == SurveyType.Cawi || survey.SurveyType == SurveyType.Cati)
+                // Response codes are only fetched for online surveys.
+                if (survey.SurveyType == SurveyType.OnlineBasic)
                 {
                     parallelTasks.Add(async () => await _cmdletInvoker.DownloadSurveyResponseCodesAsync(surveyId, CancellationToken).ConfigureAwait(false));
                 }

@@ -125,7 +125,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets.ParaDataWriters
                 return false;
             }
 
-            if (isTest && survey.SurveyType.HasFeatures(SurveyFeatures.Address))
+            if (isTest && survey.SurveyType.HasFeatures(SurveyFeatures.Addresses))
             {
                 // Quota not set on a test interview with addresses
                 return false;

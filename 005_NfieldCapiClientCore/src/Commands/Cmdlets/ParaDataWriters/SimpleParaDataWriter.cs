@@ -47,12 +47,12 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets.ParaDataWriters
             var interviewResult = _interviewResultsRepository.FindResultByInterviewId(interviewId);
 
             // Sampling point and address entries depend on the survey type's features.
-            if (survey.SurveyType.HasFeatures(SurveyFeatures.SamplingPoint))
+            if (survey.SurveyType.HasFeatures(SurveyFeatures.SamplingPoints))
             {
                 WriteParaDataLine(surveyId, interviewId, "SamplingPointId", interviewResult.SamplingPointId);
             }
 
-            if (survey.SurveyType.HasFeatures(SurveyFeatures.Address))
+            if (survey.SurveyType.HasFeatures(SurveyFeatures.Addresses))
             {
                 // AddressId is written even when empty. The full address is fetched only for a
                 // non-blank id.
