@@ -98,6 +98,16 @@ namespace TordeRia.Nfield
             };
         [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
         public static readonly SurveySettingDefinition SurveyAutomaticSynchronization = new SurveySettingDefinition { Name = "AutomaticSynchronization", VisibleThroughPublicApi = true, WritableThroughPublicApi = true, SendToCapiClient = true, IsEditableWhenSurveyStarted = true, DefaultValue = bool.FalseString, Validator = new BooleanValidator() };
+        /// <summary>
+        /// What a partial (automatic) sync uploads besides the results, as the client's upload reads
+        /// them: captured media, paradata with the closed answers, and the open answers.
+        /// </summary>
+        [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
+        public static readonly SurveySettingDefinition MediaFilesAutomaticSynchronization = new SurveySettingDefinition { Name = "MediaFilesAutomaticSynchronization", VisibleThroughPublicApi = true, WritableThroughPublicApi = true, SendToCapiClient = true, IsEditableWhenSurveyStarted = true, DefaultValue = bool.FalseString, Validator = new BooleanValidator() };
+        [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
+        public static readonly SurveySettingDefinition ParadataAndClosedAnswersAutomaticSynchronization = new SurveySettingDefinition { Name = "ParadataAndClosedAnswersAutomaticSynchronization", VisibleThroughPublicApi = true, WritableThroughPublicApi = true, SendToCapiClient = true, IsEditableWhenSurveyStarted = true, DefaultValue = bool.FalseString, Validator = new BooleanValidator() };
+        [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
+        public static readonly SurveySettingDefinition OpenAnswersAutomaticSynchronization = new SurveySettingDefinition { Name = "OpenAnswersAutomaticSynchronization", VisibleThroughPublicApi = true, WritableThroughPublicApi = true, SendToCapiClient = true, IsEditableWhenSurveyStarted = true, DefaultValue = bool.FalseString, Validator = new BooleanValidator() };
         [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
         public static readonly SurveySettingDefinition SurveyOrientation = new SurveySettingDefinition { Name = "Orientation", VisibleThroughPublicApi = true, WritableThroughPublicApi = true, SendToCapiClient = true, DefaultValue = "Portrait", Validator = new SurveyOrientationValidator() };
         [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]

@@ -7,6 +7,7 @@ using TordeRia.Nfield;
 using TordeRia.Utilities;
 using Serilog;
 using ILogger = Serilog.ILogger;
+using InterviewOrientation = TordeRia.Nfield.InterviewEngine.InterviewOrientation;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.Commands;
 using Nfield.Capi.Client.Core.Commands.Cmdlets;

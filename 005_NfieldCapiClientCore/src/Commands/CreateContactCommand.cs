@@ -68,7 +68,7 @@ namespace Nfield.Capi.Client.Core.Commands
                 var now = DateTime.UtcNow;
                 // The start date arrives as an ISO 8601 string. The end date is the current UTC
                 // time. Both keep a local-time string alongside the UTC value.
-                var startContactDate = parameter.StartContactDate.FromIso8601();
+                var startContactDate = DateTimeParser.FromIso8601(parameter.StartContactDate);
                 var localStartContactDate = startContactDate.ToLocalTimeString();
                 var localEndContactDate = now.ToLocalTimeString();
 

@@ -8,6 +8,8 @@ using TordeRia;
 using TordeRia.Nfield.InterviewEngine;
 using TordeRia.Utilities;
 using TordeRia.Nfield;
+using InterviewOrientation = TordeRia.Nfield.InterviewEngine.InterviewOrientation;
+using SystemResponseCode = TordeRia.Nfield.SystemResponseCode;
 
 namespace Nfield.Capi.Client.Core.Commands
 {

@@ -91,7 +91,7 @@ namespace Nfield.Capi.Client.Core.Commands
             {
                 // Uses a warning key rather than an error key, so callers can tell disabled
                 // tracking apart from a failed fix.
-                return new JObject() { { "warning", "Survey setting " + SurveySettingDefinition.SurveyLocationContinuousTracking.Name + " is not enabled." } };
+                return new JObject() { { "warning", "Survey setting " + SurveySettingDefinition.SurveyLocationTracking.Name + " is not enabled." } };
             }
 
             return jsonLocation;

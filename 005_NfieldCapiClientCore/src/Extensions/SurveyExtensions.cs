@@ -8,6 +8,7 @@ using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Repositories;
 using Nfield.Capi.Client.Core.Utilities;
 using TordeRia.Nfield;
+using SyncType = TordeRia.Nfield.Capi.Interviewing.Service.Client.SyncType;
 
 namespace Nfield.Capi.Client.Core.Extensions
 {
@@ -55,7 +56,7 @@ namespace Nfield.Capi.Client.Core.Extensions
         }
 
         public static SyncHistory GetLastSync(
-            string surveyId,
+            this string surveyId,
             ISyncHistoryRepository syncHistoryRepository,
             ICurrentUser currentUser)
         {
@@ -119,7 +120,7 @@ namespace Nfield.Capi.Client.Core.Extensions
             return (SurveyType)Enum.Parse(typeof(SurveyType), value);
         }
 
-        public static QuotaType QuotaTypeFromSettings(System.Collections.Generic.IEnumerable<SurveySettingModel> settings, string workPackage)
+        public static QuotaType QuotaTypeFromSettings(this System.Collections.Generic.IEnumerable<SurveySettingModel> settings, string workPackage)
         {            
             var type = QuotaType.None;
 
@@ -131,7 +132,7 @@ namespace Nfield.Capi.Client.Core.Extensions
                 {
                     // Any value other than the joint-quota name, including empty, gives Individual
                     // once the setting exists.
-                    type = SurveySettingDefinition.QuotaTargetTypeJointQuota.Name.Equals(setting.Value, StringComparison.OrdinalIgnoreCase) ? QuotaType.Joint : QuotaType.Individual;
+                    type = SurveySettingDefinition.QuotaTargetTypeJointQuota.Name.Equals(setting.Value, StringComparison.OrdinalIgnoreCase) ? QuotaType.JointTargets : QuotaType.WorkPackages;
                 }
             }
             return type;

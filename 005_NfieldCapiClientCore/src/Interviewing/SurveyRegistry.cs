@@ -148,7 +148,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
                     case "Landscape":
                         return InterviewOrientation.Landscape;
                     case "DeviceOrientation":
-                        return InterviewOrientation.DeviceOrientation;
+                        return InterviewOrientation.Sensor;
                 }
             }
             // Portrait is used when no setting exists or its value is unrecognised.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
+using TordeRia.Nfield;
 using TordeRia.Utilities;
 using Nfield.Capi.Client.Core.DataAccess;
 

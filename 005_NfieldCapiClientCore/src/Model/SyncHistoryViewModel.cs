@@ -4,6 +4,7 @@ using TordeRia;
 using TordeRia.Nfield;
 using System;
 using System.Globalization;
+using SyncType = TordeRia.Nfield.Capi.Interviewing.Service.Client.SyncType;
 
 namespace Nfield.Capi.Client.Core.Model
 {

@@ -13,6 +13,7 @@ using TordeRia.DependencyInjection;
 using Serilog;
 using TordeRia.Logging;
 using TordeRia.Nfield;
+using SyncType = TordeRia.Nfield.Capi.Interviewing.Service.Client.SyncType;
 using TordeRia.Utilities;
 
 namespace Nfield.Capi.Client.Core.Repositories

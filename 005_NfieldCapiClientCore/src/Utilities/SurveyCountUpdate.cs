@@ -54,7 +54,7 @@ namespace Nfield.Capi.Client.Core.Utilities
                 switch (interviewResult.Reason)
                 {
                     // An appointment delivery changes no counts.
-                    case (int)SystemResponseCode.Interrupted:
+                    case (int)TordeRia.Nfield.InterviewEngine.SystemResponseCode.Appointment:
                         break;
                     case (int)SystemResponseCode.Successful:
                         survey.SuccessfulCount += increment;
@@ -130,7 +130,7 @@ namespace Nfield.Capi.Client.Core.Utilities
             {
                 switch (interviewResult.Reason)
                 {
-                    case (int)SystemResponseCode.Interrupted:
+                    case (int)TordeRia.Nfield.InterviewEngine.SystemResponseCode.Appointment:
                         break;
                     case (int)SystemResponseCode.Successful:
                         sp.SuccessfulCount += increment;

@@ -36,7 +36,7 @@ namespace Nfield.Capi.Client.Core.Utilities
 
     public void Prepare(Survey survey)
     {
-      var lastFullSync = survey.GetLastFullSync(_syncHistoryRepository);
+      var lastFullSync = survey.GetLastFullSync(_syncHistoryRepository, CurrentUser.Current);
 
       // A survey is loaded again only if it was never prepared, or if a full sync happened after
       // the last preparation. For example, prepared at 10:00 and full-synced at 10:05 means it

@@ -32,5 +32,13 @@ namespace Nfield.Capi.Client.Core.Extensions
 
             return value;
         }
+
+        /// <summary>
+        /// The survey's AutomaticSynchronization setting; false when it is missing.
+        /// </summary>
+        internal static bool IsAutoSyncEnabled(this IEnumerable<SurveySettingModel> settings)
+        {
+            return settings.GetSettingValue<bool>(TordeRia.Nfield.SurveySettingDefinition.SurveyAutomaticSynchronization);
+        }
     }
 }

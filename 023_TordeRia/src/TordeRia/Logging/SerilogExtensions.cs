@@ -39,5 +39,14 @@ namespace TordeRia.Logging
 
             return logger.ForContext(name, value);
         }
+
+        /// <summary>
+        /// An error that the unexpected-errors log file keeps: it is marked with the property
+        /// UnexpectedError = True, which that sink looks for.
+        /// </summary>
+        public static void UnexpectedError(this ILogger logger, string message)
+        {
+            logger.ForContext("UnexpectedError", true).Error(message);
+        }
     }
 }
