@@ -21,6 +21,7 @@ namespace Nfield.Capi.Client.Core.ClientData
         /// Root of this sampling point's quota tree.
         /// </summary>
         public QuotaLevel Quota { get; set; }
+        public System.Collections.Generic.IEnumerable<SamplingPointCustomData> CustomDataItems { get; set; }
         public string ImageName { get; set; }
         /// <summary>
         /// Hash and size of the image, for comparison with local copies.

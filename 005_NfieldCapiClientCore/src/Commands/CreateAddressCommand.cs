@@ -79,7 +79,7 @@ namespace Nfield.Capi.Client.Core.Commands
                 _addressesRepository.StoreAddress(address);
 
                 // Creates the interview result that the next lookup expects to find.
-                _cmdletInvoker.CreateResultForAddress(address, isNew: true);
+                _cmdletInvoker.CreateResultForAddress(address, isIntermediate: true);
 
                 // Must run after CreateResultForAddress; if it found nothing, result.InterviewId
                 // would throw a NullReferenceException into the catch below.

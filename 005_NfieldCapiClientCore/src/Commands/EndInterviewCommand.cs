@@ -103,7 +103,7 @@ namespace Nfield.Capi.Client.Core.Commands
             // set, then start auto sync.
             ManageInterviewStorage();
             _cmdletInvoker.CleanCurrentInterviewAndWebCache();
-            _cmdletInvoker.NavigateFromInterview(_parameter.SurveyId, _parameter.InterviewId, _parameter.AddressId, _parameter.SamplingPointId, _parameter.IsSuspended, saveForAutoSync: true);
+            _cmdletInvoker.NavigateFromInterview(_parameter.SurveyId, _parameter.InterviewId, _parameter.AddressId, _parameter.SamplingPointId, _parameter.IsSuspended, dataSaved: true);
             _cmdletInvoker.KickoffAutoSync(_parameter.SurveyId);
         }
 
@@ -119,7 +119,7 @@ namespace Nfield.Capi.Client.Core.Commands
             // starts auto sync.
             _cmdletInvoker.DeleteOnGoingInterviewData(_parameter.SurveyId, _parameter.InterviewId, _parameter.SamplingPointId, _parameter.AddressId);
 
-            _cmdletInvoker.NavigateFromInterview(_parameter.SurveyId, _parameter.InterviewId, _parameter.AddressId, _parameter.SamplingPointId, _parameter.IsSuspended, saveForAutoSync: false);
+            _cmdletInvoker.NavigateFromInterview(_parameter.SurveyId, _parameter.InterviewId, _parameter.AddressId, _parameter.SamplingPointId, _parameter.IsSuspended, dataSaved: false);
         }
 
         private void ManageInterviewStorage()

@@ -47,7 +47,7 @@ namespace Nfield.Capi.Client.Core.Commands
             if (
                  Boolean.TrueString.Equals(_surveySettingsRepository.GetSurveySetting(
                      _currentInterviewRepository.SurveyId, SurveySettingDefinition
-                         .SurveyLocationContinuousTracking.Name)?.Value, StringComparison.OrdinalIgnoreCase)
+                         .SurveyLocationTracking.Name)?.Value, StringComparison.OrdinalIgnoreCase)
             )
             {
                 try

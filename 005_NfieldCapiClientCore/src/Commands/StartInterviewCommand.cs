@@ -105,7 +105,7 @@ namespace Nfield.Capi.Client.Core.Commands
                 _cmdletInvoker.StoreRecoveryDatesParaData();
             }
 
-            var type = parameter.IsInterviewingResuming ? StartInterviewType.ResumeInterview : StartInterviewType.NewInterview;
+            var type = parameter.IsInterviewingResuming ? StartInterviewType.Resume : StartInterviewType.Start;
             _cmdletInvoker.NavigateToInterview(surveyId, interviewerId, type);
 
           

@@ -28,12 +28,9 @@ namespace Nfield.Capi.Client.Core.Infrastructure
             {
                 dependencyResolver.AddBindings(this.CreateBindingsToLoad().ToArray());
                 dependencyResolver.AddBindings(
-                    new InstanceBinder<BootstrapperInitialization>(new BootstrapperInitialization { HasBeenBootstrapped = true })
-                        {
-                            // Replaces the flag's earlier binding, so only the true instance is
-                            // resolved from then on.
-                            ReplaceExistingBindings = true
-                        });
+                    // Replaces the flag's earlier binding, so only the true instance is resolved from
+                    // then on.
+                    new ReplaceInstanceBinder<BootstrapperInitialization>(new BootstrapperInitialization { HasBeenBootstrapped = true }));
             }
 
             return result;

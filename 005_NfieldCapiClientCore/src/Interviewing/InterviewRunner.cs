@@ -291,7 +291,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
                     .WithCustomProperty("interviewId", interviewId)
                     .Debug("Starting interview");
                 var survey = await _surveyRegistry.GetSurveyAsync(surveyId, 0, System.Threading.CancellationToken.None).ConfigureAwait(false);
-                var interview = await _interviewFactory.CreateNewAsync(domainId, survey, _currentInterviewRepository.IsTest ? SurveyLinkType.Test : SurveyLinkType.LoggedIn, interviewId, interviewerId).ConfigureAwait(false);
+                var interview = await _interviewFactory.CreateNewAsync(domainId, survey, _currentInterviewRepository.IsTest ? SurveyLinkType.InternalTestId : SurveyLinkType.LiveId, interviewId, interviewerId).ConfigureAwait(false);
 
                 AddTrackEventInfo(survey.Id, isInterviewingResuming, _currentInterviewRepository.IsTest, _currentInterviewRepository.HasWorkPackage,
                     !string.IsNullOrEmpty(_currentInterviewRepository.QuotaLevels), !string.IsNullOrEmpty(_currentInterviewRepository.AddressId));
@@ -301,7 +301,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
                     // Restoring happens before the wrapper is registered, so later calls never see
                     // an interview that has not been restored yet. The survey ETag ties the
                     // restored state to the loaded survey version.
-                    await interview.RestoreAsync(InterviewRestoreStrategy.Latest, InterviewRestorePurpose.Resume, survey.ETag, new System.Threading.CancellationToken()).ConfigureAwait(false);
+                    await interview.RestoreAsync(InterviewRestoreStrategy.FromResumeData, InterviewRestorePurpose.ContinueInterview, survey.ETag, new System.Threading.CancellationToken()).ConfigureAwait(false);
                 }
 
                 var wrapper = new InterviewWrapper { Interview = interview };
@@ -398,6 +398,45 @@ namespace Nfield.Capi.Client.Core.Interviewing
             return interviewResult;
         }
        
+        /// <summary>
+        /// A posted button goes to the engine's handler of that button; the name is the page's
+        /// "button-" field without its prefix (Start, Next, Back, Clear, Pause, Close).
+        /// </summary>
+        private Task<InterviewResult> HandleButtonAsync(string buttonName, InterviewData interviewData)
+        {
+            var wrapper = _dependencyResolver.Resolve<InterviewWrapper>();
+            var interview = wrapper.Interview;
+
+            Func<TordeRia.Nfield.InterviewEngine.InterviewData, System.Threading.CancellationToken, Task<TordeRia.Nfield.InterviewEngine.InterviewResult>> method;
+            switch ((buttonName ?? string.Empty).ToUpperInvariant())
+            {
+                case "START":
+                    method = interview.HandleStartAsync;
+                    break;
+                case "NEXT":
+                case "OK":
+                    method = interview.HandleOkAsync;
+                    break;
+                case "BACK":
+                    method = interview.HandleBackAsync;
+                    break;
+                case "CLEAR":
+                    method = interview.HandleClearAsync;
+                    break;
+                case "PAUSE":
+                    method = interview.HandlePauseAsync;
+                    break;
+                case "CLOSE":
+                case "STOP":
+                    method = interview.HandleStopAsync;
+                    break;
+                default:
+                    throw new ArgumentException("Unknown button: " + buttonName, nameof(buttonName));
+            }
+
+            return HandleButtonAsync(interviewData, wrapper, method);
+        }
+
         /// <summary>
         /// This maps the UI data to engine data, runs the engine operation, and maps the result
         /// back. Survey and interview ids are taken from the live interview, not from the request.

@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using TordeRia;
 using Nfield.Capi.Client.Core.Utilities;
+using FileAccess = System.IO.FileAccess;
 
 namespace Nfield.Capi.Client.Core.Logging
 {

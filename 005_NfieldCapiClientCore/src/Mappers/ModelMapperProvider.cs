@@ -8,6 +8,7 @@ namespace Nfield.Capi.Client.Core.Mappers
     using TordeRia.Json;
     using TordeRia.Nfield.Capi.Interviewing.Service.Client;
     using TordeRia.Nfield.Models;
+    using InterviewResult = TordeRia.Nfield.Models.InterviewResult;
     using TordeRia.DependencyInjection;
 
     using DomainDatabaseModels = Nfield.Capi.Client.Core.DomainDatabase.Models;

@@ -100,7 +100,8 @@ namespace Nfield.Capi.Client.Core.Media
                     // The capture target path is keyed by survey, interview and question.
                     var path = _pathProvider.GetPathForCapturedMediaFile(_mediaInfo.SurveyId,
                                                             _mediaInfo.InterviewId,
-                                                            _mediaInfo.QuestionId);
+                                                            _mediaInfo.QuestionId,
+                                                            "mp4");
                     _environmentFuncs.OpenVideoWithRecorder(_mediaInfo, _pathProvider.SurveyImagesPath, path);
                     return true;
                 }
@@ -121,7 +122,7 @@ namespace Nfield.Capi.Client.Core.Media
             {
                 _log.Debug("EnvironmentFuncs", "Opening Camera Alignment");
                 var extrasBundle = new Dictionary<string, object>();
-                extrasBundle.Add("MediaMode", (Int32) MediaMode.CameraAlignment);
+                extrasBundle.Add("MediaMode", (Int32) MediaMode.Alignment);
                 extrasBundle.Add("page_orientation", ParseOrientation());
                 extrasBundle.Add("camera_horizontal_position", (int) _mediaInfo.CameraAlignmentHorizontal);
                 extrasBundle.Add("camera_vertical_position", (int) _mediaInfo.CameraAlignmentVertical);

@@ -122,7 +122,7 @@ namespace Nfield.Capi.Client.Core.Repositories
         {
             var survey = FindSurvey();
             QuotaLevels = DetectQuotaLevels(survey, sampleRecord);
-            return _surveyCountUpdate.IncrementSuccessfulCount(survey, SamplingPointId, QuotaLevels, isUpdate: true);
+            return _surveyCountUpdate.IncrementSuccessfulCount(survey, SamplingPointId, QuotaLevels, markLevels: true);
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace Nfield.Capi.Client.Core.Repositories
 
             interviewResult.QuotaLevels = DetectQuotaLevels(surveyData, _sampleRecord);
             interviewResult.OriginalQuota = _surveyCountUpdate.IncrementSuccessfulCount(
-                surveyData, SamplingPointId, interviewResult.QuotaLevels, isUpdate: true);
+                surveyData, SamplingPointId, interviewResult.QuotaLevels, markLevels: true);
 
             // Contact outcomes are recorded only for country-census surveys outside test mode.
             // This assumes a last contact exists for the address; if it does not, the lookup
@@ -289,7 +289,7 @@ namespace Nfield.Capi.Client.Core.Repositories
                     QuestionId = lastRuntimeId,
                     QuestionType = string.Empty,
                     ElapsedTime = 0,
-                    NavigationAction = InterviewButton.Pause.ToAuditLogNavigationAction()
+                    NavigationAction = InterviewButton.Pause.ToString()
                 };
 
                 _surveyAuditLogsRepository.StoreSurveyAuditLog(auditLog);
@@ -306,7 +306,7 @@ namespace Nfield.Capi.Client.Core.Repositories
                 _interviewResultsRepository.AddResult(interviewResult);
             }
 
-            _surveyCountUpdate.UpdateSurveyCounts(interviewResult, surveyData, isUpdate: true);
+            _surveyCountUpdate.UpdateSurveyCounts(interviewResult, surveyData, isIncrement: true);
 
             // Address sample data is written back only for final results tied to an address.
             // Intermediate results leave the address as it was.

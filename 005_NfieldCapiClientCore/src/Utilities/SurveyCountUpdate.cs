@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Nfield.Capi.Client.Core.Repositories;
 using TordeRia.Nfield;
 using TordeRia.Nfield.Quota;
+using QuotaLevel = Nfield.Capi.Client.Core.ClientData.QuotaLevel;
 
 namespace Nfield.Capi.Client.Core.Utilities
 {

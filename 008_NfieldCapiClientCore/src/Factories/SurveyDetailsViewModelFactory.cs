@@ -41,15 +41,15 @@ namespace Nfield.Capi.Client.Core.Factories
             var result = new SurveyDetailsViewModel();
 
             // An unknown survey type leaves the empty model from above, with no SurveyId.
-            switch (surveyData.SurveyType())
+            switch (surveyData.SurveyType)
             {
                 case SurveyType.Basic:
                     result = CreateModelForBasicSurvey(surveyData);
                     break;
-                case SurveyType.AdvancedCapi:
+                case SurveyType.Advanced:
                     result = this.CreateModelForAdvancedSurvey(surveyData);
                     break;
-                case SurveyType.AdvancedCapiAppointment:
+                case SurveyType.EuroBarometer:
                     result = this.CreateModelForJalmetecSurvey(surveyData);
                     break;
             }

@@ -2,7 +2,11 @@ namespace Nfield.Capi.Client.Core.Utilities
 {
     public interface ITemplateWriter
     {
+        bool ExistsDefaultTemplate();
+
         bool HasDefaultTemplateChanged(string defaultTemplateHash);
+
+        bool ExistsTemplate(string templateName, string domainId);
 
         bool HasTemplateChanged(string templateName, string domainId, string templateHash);
 

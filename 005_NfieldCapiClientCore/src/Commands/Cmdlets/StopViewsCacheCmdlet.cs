@@ -50,7 +50,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
                     // Requests go to the local interview server on port 8080 using the shared
                     // internal client.
                     var webClient = _webClientFactory.Create("http://127.0.0.1:8080", _httpClientSession.HttpClientForInternalSever);
-                    var response = await webClient.OpenReadAsync(url).ConfigureAwait(false);
+                    var response = await webClient.OpenReadAsync(url, false).ConfigureAwait(false);
                     // The response body is not read; closing releases the stream.
                     response.Close();
                 }

@@ -80,12 +80,12 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
             // loaded changed.
             if (newTemplates.Any())
             {
-                _syncPlugin.NotifyUiDownloadMessage("templates and themes");
+                _syncPlugin.NotifyUiDownloadMessage("templates and themes", null, true);
                 status.AppRebootNeeded = true;
             }
             else if (templatesChanged.Any())
             {
-                _syncPlugin.NotifyUiDownloadMessage("templates and themes");
+                _syncPlugin.NotifyUiDownloadMessage("templates and themes", null, true);
                 status.ServiceRebootNeeded = true;
             }
 

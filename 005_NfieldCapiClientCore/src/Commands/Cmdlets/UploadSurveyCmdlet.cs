@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.CmdletParameters;
 using Nfield.Capi.Client.Core.Extensions;
 using Nfield.Capi.Client.Core.Media;
@@ -137,14 +138,14 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
                         // This part must stay inside the finally block! 
                         // It cleans up the records which successfully synced and it will avoid uploading the same interview results
                         // on coming sync.
-                        _surveyCountUpdate.UpdateSurveyCounts(interviewResult, survey, clearMetaStats: false);
+                        _surveyCountUpdate.UpdateSurveyCounts(interviewResult, survey, isIncrement: false);
 
                         // Counts are updated before the result is deleted, because the update
                         // reads the result.
                         _surveyAuditLogsRepository.DeleteAuditLogsForInterview(surveyId, interviewResult.InterviewId, 
-                            hasMultiMediaQuestions: true);
+                            deleteOnlyFinalResults: true);
 
-                        _interviewResultsRepository.DeleteResult(interviewResult, deleteMedia: true);
+                        _interviewResultsRepository.DeleteResult(interviewResult, deleteOnlyFinalResults: true);
                     }
                     else
                     {
@@ -200,7 +201,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
             // For partial sync, get the results that are not in process, hasn't been 
             // synchronized and are closed by interviewer.
             return !_activeInterviewsStorageManager.Contains(interviewResult.SurveyId, interviewResult.InterviewId) &&
-                   !interviewResult.PartialSyncDone && interviewResult.Reason == InterviewEndingReason.ClosedByInterviewer;
+                   !interviewResult.PartialSyncDone && interviewResult.Reason == (int)SystemResponseCode.StoppedByInterviewer;
         }
 
         private async Task UploadInterviewResultAsync(InterviewResult interviewResult, SyncType syncType, 

@@ -165,7 +165,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
             if (_fileAccess.FolderExists(domainUnexpectedErrorsLogPath)
                 && !_fileAccess.GetFiles(domainUnexpectedErrorsLogPath).Any())
             {
-                _fileAccess.DeleteFolder(domainUnexpectedErrorsLogPath);
+                _fileAccess.DeleteFolder(domainUnexpectedErrorsLogPath, true);
             }
 
             var unexpectedErrorsPath = _pathProvider.UnexpectedErrorsLogPath;
@@ -174,7 +174,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
                 && !_fileAccess.GetFolders(unexpectedErrorsPath).Any() && // No domains left in the path
                 !_fileAccess.GetFiles(unexpectedErrorsPath).Any()) // Not log files left in the root
             {
-                _fileAccess.DeleteFolder(unexpectedErrorsPath); // Delete the root
+                _fileAccess.DeleteFolder(unexpectedErrorsPath, true); // Delete the root
             }
         }
     }

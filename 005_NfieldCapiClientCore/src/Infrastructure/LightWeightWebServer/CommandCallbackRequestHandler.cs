@@ -42,7 +42,7 @@ namespace Nfield.Capi.Client.Core.Infrastructure.LightWeightWebServer
 
             // Dequeuing removes the callback, so each callback is delivered to only one poll.
             CommandCallbackDequeueResult result = _commandCallbackResultsManager.DequeueCallback();
-            if (result.DequeueStatus == CommandCallbackDequeueStatus.Success)
+            if (result.DequeueStatus == CommandCallbackDequeueResult.CallbackDequeueStatus.Success)
             {
                 var json = _jsonConverter.SerializeObject(result.Callback);
                 response.CreateJsonResponse(json);

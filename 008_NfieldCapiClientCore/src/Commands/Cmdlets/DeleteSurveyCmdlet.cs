@@ -4,6 +4,7 @@ using Nfield.Capi.Client.Core.Communication;
 using Nfield.Capi.Client.Core.CmdletParameters;
 using Nfield.Capi.Client.Core.ClientData;
 using System.Linq;
+using System.Threading.Tasks;
 using Nfield.Capi.Client.Core.Repositories;
 using Nfield.Capi.Client.Core.Utilities;
 
@@ -14,7 +15,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
 	/// assignment is no longer active.
 	/// </summary>
 	[CmdletDefinition("DeleteSurvey")]
-	internal sealed class DeleteSurveyCmdlet : CmdletBase<DeleteSurveyParameters>
+	internal sealed class DeleteSurveyCmdlet : CmdletBaseAsync<DeleteSurveyParameters>
 	{
 		private readonly IInterviewWriter _interviewWriter;
 		private readonly ISurveyWriter _surveyWriter;
@@ -58,7 +59,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
 			_cmdletInvoker = cmdletInvoker;
 		}
 
-		protected override void Execute(DeleteSurveyParameters parameters)
+		protected override async Task ExecuteAsync(DeleteSurveyParameters parameters)
 		{
 			Ensure.ArgumentNotNull(parameters, "parameters");
 
@@ -72,7 +73,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
 			_samplingPointsRepository.DeleteSamplingPointsForSurvey(surveyId);
 			// Syncing against an empty list is how the sampling point images for the survey are
 			// removed.
-			_cmdletInvoker.SyncSamplingPointImages(surveyId, Enumerable.Empty<SamplingPoint>());
+			await _cmdletInvoker.SyncSamplingPointImagesAsync(surveyId, Enumerable.Empty<SamplingPoint>(), CancellationToken).ConfigureAwait(false);
 			_cmdletInvoker.DeleteCapturedMediaForSurvey(surveyId);
 			_surveySettingsRepository.DeleteSettingsForSurvey(surveyId);
 			// The survey entry is deleted last, after everything tied to its id is gone.
@@ -83,7 +84,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
 			// in-progress interview of another survey is kept.
 			var tempData = _interviewWriter.GetInterviewTempData();
 			if (tempData != null && tempData.SurveyId == surveyId)
-				_interviewWriter.DeleteTempCapiInterviewData();
+				_interviewWriter.DeleteCurrentInterviewerTempInterviewData();
 
 			if (notifyService)
 			{
@@ -94,7 +95,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
 					};
 				// The server is told only after local deletion, and only when NotifyService is
 				// set.
-				_clientSession.PostAsJson("Assignments", obj, false);
+				_clientSession.PostAsJson<object>("Assignments", obj, false);
 			}
 		}
 	}

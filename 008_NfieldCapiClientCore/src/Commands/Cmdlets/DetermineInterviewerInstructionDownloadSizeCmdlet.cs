@@ -2,6 +2,7 @@ using System.IO;
 using TordeRia;
 using Nfield.Capi.Client.Core.CmdletParameters;
 using Nfield.Capi.Client.Core.ClientData;
+using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using Nfield.Capi.Client.Core.Utilities;
 
 namespace Nfield.Capi.Client.Core.Commands.Cmdlets

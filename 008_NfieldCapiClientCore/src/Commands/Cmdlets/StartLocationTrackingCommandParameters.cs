@@ -7,6 +7,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
     /// </summary>
     public class StartLocationTrackingCommandParameters : CommandParameterBase
     {
+        public string SurveyId { get; set; }
         public bool AutoStop { get; set; }
         public int RequiredAccuracy { get; set; }
     }
