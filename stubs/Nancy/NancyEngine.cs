@@ -52,7 +52,7 @@ namespace Nancy
                 }
 
                 match.module.Context = context;
-                match.module.ViewLocator = _viewLocator();
+                match.module.ViewLocator = _viewLocator;
                 match.module.ViewEngine = _viewEngine;
                 object result = match.route.Action(match.parameters);
                 context.Response = result as Response ?? (Response)(result as string ?? Convert.ToString(result, System.Globalization.CultureInfo.InvariantCulture));

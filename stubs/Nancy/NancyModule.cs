@@ -34,7 +34,7 @@ namespace Nancy
 
         internal IList<Route> Routes { get; private set; }
 
-        internal IViewLocator ViewLocator { get; set; }
+        internal Func<IViewLocator> ViewLocator { get; set; }
 
         internal RazorViewEngine ViewEngine { get; set; }
 
@@ -72,7 +72,7 @@ namespace Nancy
             {
                 get
                 {
-                    var renderContext = new DefaultRenderContext(_module.Context, _module.ViewLocator);
+                    var renderContext = new DefaultRenderContext(_module.Context, _module.ViewLocator());
                     var location = renderContext.LocateView(viewName, model);
                     return _module.ViewEngine.RenderView(location, model, renderContext);
                 }
