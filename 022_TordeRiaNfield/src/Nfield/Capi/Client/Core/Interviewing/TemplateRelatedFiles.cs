@@ -4,7 +4,6 @@ using TordeRia.Nfield.Capi.Interviewing.Helpers;
 namespace Nfield.Capi.Client.Core.Interviewing
 {
     using TordeRia;
-    using Nfield.Capi.Client.Core.TemplateHelpers;
 
     /// <summary>
     /// Resolves files for whichever survey the current interview context names, so results depend
@@ -14,20 +13,17 @@ namespace Nfield.Capi.Client.Core.Interviewing
     internal class TemplateRelatedFiles : ITemplateRelatedFiles
     {
         private readonly ITemplateUrlResolver _templateUrlResolver;
-        private readonly IRulesProvider _rulesProvider;
 
-        public TemplateRelatedFiles(ITemplateUrlResolver templateUrlResolver, IRulesProvider rulesProvider)
+        public TemplateRelatedFiles(ITemplateUrlResolver templateUrlResolver)
         {
             Ensure.ArgumentNotNull(templateUrlResolver, "templateUrlResolver");
-            Ensure.ArgumentNotNull(rulesProvider, "rulesProvider");
 
             this._templateUrlResolver = templateUrlResolver;
-            this._rulesProvider = rulesProvider;
         }
 
         /// <summary>
-        /// Finds the most specific copy of a file across the user's theme and template, using that
-        /// template's rule values for the domain.
+        /// Finds the most specific copy of a file across the user's theme and template (the
+        /// ".capi" variant first).
         /// </summary>
         public string Content(string fileName)
         {
@@ -35,7 +31,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
             string template = InterviewContextData.Instance.UserTemplate;
             string theme = InterviewContextData.Instance.UserTheme;
 
-            return this._templateUrlResolver.LocateMostSpecificFileInThemeOrTemplate(domainId, template, theme, fileName, this._rulesProvider.GetRuleValues(domainId, template));
+            return this._templateUrlResolver.LocateFileInThemeOrTemplate(domainId, template, theme, fileName);
         }
 
         /// <summary>
@@ -48,7 +44,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
             string template = InterviewContextData.Instance.UserTemplate;
             string theme = InterviewContextData.Instance.UserTheme;
 
-            return this._templateUrlResolver.LocateMostSpecificFileInThemeOrTemplate(domainId, template, theme, fileName, this._rulesProvider.GetRuleValues(domainId, template));
+            return this._templateUrlResolver.LocateFileInThemeOrTemplate(domainId, template, theme, fileName);
         }
     }
 }
