@@ -10,6 +10,7 @@ using Nfield.Capi.Client.Core.Repositories;
 using Nfield.Capi.Client.Core.TemplateHelpers;
 using TordeRia;
 using TordeRia.Nfield.Interviewing.Contracts.Data;
+using TordeRia.Nfield.Interviewing.Extensions;
 using Serilog;
 
 namespace Nfield.Capi.Client.Core
