@@ -60,7 +60,7 @@ namespace Nfield.Capi.Client.Core.Infrastructure
             // Single() makes construction throw unless exactly one method passes these filters.
             _resolveAllMethod =
                 GetType()
-                    .GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+                    .GetMethods(BindingFlags.Instance | BindingFlags.Public)
                     .Where(mi => mi.Name == "ResolveAll")
                     .Where(mi => mi.IsGenericMethod)
                     .Where(mi => mi.GetGenericArguments().Length == 1)
