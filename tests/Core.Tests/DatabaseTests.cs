@@ -37,7 +37,7 @@ namespace Core.Tests
                 }
 
                 // Without the key the file does not read as a database.
-                using (var withoutKey = new SqliteConnection("Data Source=" + domainPath))
+                using (var withoutKey = new SqliteConnection("Data Source=" + domainPath + ";Pooling=False"))
                 {
                     withoutKey.Open();
                     Assert.Throws<SqliteException>(() => UserVersion(withoutKey));
