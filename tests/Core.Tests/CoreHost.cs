@@ -6,7 +6,9 @@ using NSubstitute;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.FormsInterfaces;
 using Nfield.Capi.Client.Core.Infrastructure;
+using Nfield.Capi.Client.Core.Repositories;
 using Nfield.Capi.Client.Core.Utilities;
+using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using TordeRia.DependencyInjection;
 using Xunit;
 
@@ -73,6 +75,38 @@ namespace Core.Tests
             currentUser.EncryptionKey = EncryptionKey;
             Resolver.Resolve<Nfield.Capi.Client.Core.DataAccess.IDatabaseRegistry>().InitializeDomainDatabase(DomainId, EncryptionKey);
             return currentUser;
+        }
+
+        /// <summary>
+        /// One advanced survey (sampling points, quota) with sampling point SP1 holding address A1,
+        /// stored through the core's repositories as a sync stores them.
+        /// </summary>
+        public void StoreSurveyWithAddress()
+        {
+            var survey = new Survey
+            {
+                SurveyId = "S1",
+                SurveyName = "Survey one",
+                Settings = new List<SurveySettingModel> { new SurveySettingModel { Setting = "SurveyType", Value = "Advanced" } }
+            };
+            Resolver.Resolve<ISurveysRepository>().StoreSurvey(survey);
+            Resolver.Resolve<ISurveySettingsRepository>().StoreData("S1", survey.Settings);
+            Resolver.Resolve<ISamplingPointsRepository>().StoreSamplingPoint(new SamplingPoint
+            {
+                SurveyId = "S1",
+                SamplingPointId = "SP1",
+                Name = "Sampling point one",
+                Quota = new QuotaLevel()
+            });
+            Resolver.Resolve<IAddressesRepository>().StoreAddress(new Address
+            {
+                SurveyId = "S1",
+                SamplingPointId = "SP1",
+                AddressId = "A1",
+                Details = "Main street 1",
+                AddedDate = DateTime.UtcNow,
+                SampleData = new List<AddressSampleData>()
+            });
         }
 
         public void Dispose()

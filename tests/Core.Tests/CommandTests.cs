@@ -1,0 +1,59 @@
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Nfield.Capi.Client.Core.Commands;
+using Nfield.Capi.Client.Core.Repositories;
+using Xunit;
+
+namespace Core.Tests
+{
+    public class CommandTests
+    {
+        [Fact]
+        public void TheProcessorRunsACommandByNameWithItsJsonParameters()
+        {
+            using (var host = new CoreHost())
+            {
+                host.SignIn();
+                host.StoreSurveyWithAddress();
+
+                var result = host.Resolver.Resolve<ICommandProcessor>()
+                    .ProcessCommandAsync("GetSurveyDetails", "{\"SurveyId\":\"S1\"}", null, CancellationToken.None).Result;
+
+                Assert.Equal(CommandStatusCode.Ok, result.Status.StatusCode);
+                Assert.Contains("Survey one", JToken.FromObject(result).ToString());
+            }
+        }
+
+        [Fact]
+        public void AnUnknownCommandGivesAnErrorResult()
+        {
+            using (var host = new CoreHost())
+            {
+                var result = host.Resolver.Resolve<ICommandProcessor>()
+                    .ProcessCommandAsync("NoSuchCommand", "{}", null, CancellationToken.None).Result;
+
+                Assert.Equal(CommandStatusCode.Error, result.Status.StatusCode);
+            }
+        }
+
+        /// <summary>
+        /// CreateResultForAddress is one of the cmdlets the core only invokes by its name.
+        /// </summary>
+        [Fact]
+        public void ACmdletInvokedByNameIsFoundAndRuns()
+        {
+            using (var host = new CoreHost())
+            {
+                host.SignIn();
+                host.StoreSurveyWithAddress();
+                var address = host.Resolver.Resolve<IAddressesRepository>().GetAddress("A1", "SP1", "S1");
+
+                var interviewId = host.Resolver.Resolve<ICmdletInvoker>()
+                    .InvokeCmdletWithResult<string>("CreateResultForAddress", new { Address = address, IsIntermediate = true });
+
+                var stored = host.Resolver.Resolve<IInterviewResultsRepository>().FindResultByInterviewId(interviewId);
+                Assert.Equal("A1", stored.AddressId);
+            }
+        }
+    }
+}
