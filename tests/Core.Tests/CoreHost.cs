@@ -96,6 +96,12 @@ namespace Core.Tests
                 SurveyId = "S1",
                 SamplingPointId = "SP1",
                 Name = "Sampling point one",
+                Description = string.Empty,
+                FieldworkOfficeId = "FO1",
+                FieldworkOfficeName = "Office one",
+                InterviewerId = "interviewer-1",
+                ImageName = string.Empty,
+                ImageMD5 = string.Empty,
                 Quota = new QuotaLevel()
             });
             Resolver.Resolve<IAddressesRepository>().StoreAddress(new Address
