@@ -63,7 +63,6 @@ namespace Nfield.Capi.Client.Core.Factories
             // SingleOrDefault throws if the survey has more than one matching setting.
             var quotaTargetTypeSurveySetting = surveyData.Settings.SingleOrDefault(
                 setting =>
-                setting.SurveyId.Equals(result.SurveyId, StringComparison.OrdinalIgnoreCase) &&
                 setting.Setting.Equals(SurveySettingDefinition.QuotaTargetType, StringComparison.OrdinalIgnoreCase));
 
             if (quotaTargetTypeSurveySetting != null)
@@ -73,7 +72,6 @@ namespace Nfield.Capi.Client.Core.Factories
 
             var automaticSynchronizationSetting = surveyData.Settings.SingleOrDefault(
                 setting =>
-                setting.SurveyId.Equals(result.SurveyId, StringComparison.OrdinalIgnoreCase) &&
                 setting.Setting.Equals(SurveySettingDefinition.SurveyAutomaticSynchronization, StringComparison.OrdinalIgnoreCase));
 
             // by default automatic synchronization is disabled
