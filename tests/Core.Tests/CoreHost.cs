@@ -51,6 +51,7 @@ namespace Core.Tests
             Resolver.AddBindings(new ReplaceInstanceBinder<IEnvironmentFuncs>(environmentFuncs));
             Resolver.AddBindings(new ReplaceInstanceBinder<IDeviceInformation>(Substitute.For<IDeviceInformation>()));
             Resolver.AddBindings(new ReplaceInstanceBinder<ISettingsManager>(Settings));
+            Resolver.AddBindings(new ReplaceInstanceBinder<ILocationManager>(Substitute.For<ILocationManager>()));
             Resolver.AddBindings(new ReplaceInstanceBinder<IPathProvider>(
                 new PathProvider(Resolver.Resolve<IFeatureToggleService>(), logger, environmentInfo, environmentFuncs)));
         }
@@ -73,6 +74,7 @@ namespace Core.Tests
             currentUser.UserName = "interviewer";
             currentUser.InterviewerId = "interviewer-1";
             currentUser.EncryptionKey = EncryptionKey;
+            currentUser.SetSigningKey(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 });
             Resolver.Resolve<Nfield.Capi.Client.Core.DataAccess.IDatabaseRegistry>().InitializeDomainDatabase(DomainId, EncryptionKey);
             return currentUser;
         }
