@@ -4,6 +4,7 @@ using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Commands;
+using Nfield.Capi.Client.Core.Commands.Cmdlets;
 using Nfield.Capi.Client.Core.Repositories;
 using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using Xunit;

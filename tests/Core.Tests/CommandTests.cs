@@ -1,4 +1,5 @@
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Nfield.Capi.Client.Core.Commands;
 using Nfield.Capi.Client.Core.Repositories;
@@ -9,15 +10,15 @@ namespace Core.Tests
     public class CommandTests
     {
         [Fact]
-        public void TheProcessorRunsACommandByNameWithItsJsonParameters()
+        public async Task TheProcessorRunsACommandByNameWithItsJsonParameters()
         {
             using (var host = new CoreHost())
             {
                 host.SignIn();
                 host.StoreSurveyWithAddress();
 
-                var result = host.Resolver.Resolve<ICommandProcessor>()
-                    .ProcessCommandAsync("GetSurveyDetails", "{\"SurveyId\":\"S1\"}", null, CancellationToken.None).Result;
+                var result = await host.Resolver.Resolve<ICommandProcessor>()
+                    .ProcessCommandAsync("GetSurveyDetails", "{\"SurveyId\":\"S1\"}", null, CancellationToken.None);
 
                 Assert.Equal(CommandStatusCode.Ok, result.Status.StatusCode);
                 Assert.Contains("Survey one", JToken.FromObject(result).ToString());
@@ -25,12 +26,12 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void AnUnknownCommandGivesAnErrorResult()
+        public async Task AnUnknownCommandGivesAnErrorResult()
         {
             using (var host = new CoreHost())
             {
-                var result = host.Resolver.Resolve<ICommandProcessor>()
-                    .ProcessCommandAsync("NoSuchCommand", "{}", null, CancellationToken.None).Result;
+                var result = await host.Resolver.Resolve<ICommandProcessor>()
+                    .ProcessCommandAsync("NoSuchCommand", "{}", null, CancellationToken.None);
 
                 Assert.Equal(CommandStatusCode.Error, result.Status.StatusCode);
             }
