@@ -4,7 +4,6 @@ using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Commands;
-using Nfield.Capi.Client.Core.Commands.Cmdlets;
 using Nfield.Capi.Client.Core.Repositories;
 using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using Xunit;
@@ -30,7 +29,7 @@ namespace Core.Tests
         {
             // An address gets its interview result when it is created on the device or synced.
             var address = host.Resolver.Resolve<IAddressesRepository>().GetAddress("A1", "SP1", "S1");
-            host.Resolver.Resolve<ICmdletInvoker>().CreateResultForAddress(address, true);
+            host.Resolver.Resolve<ICmdletInvoker>().InvokeCmdletWithResult<string>("CreateResultForAddress", new { Address = address, IsIntermediate = true });
             return new AddressIdentifier { SurveyId = "S1", SamplingPointId = "SP1", AddressId = "A1", InterviewerId = "interviewer-1" };
         }
 
