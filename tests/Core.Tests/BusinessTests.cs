@@ -71,15 +71,15 @@ namespace Core.Tests
         {
             using (var host = SignedInHostOnSamplingPoint())
             {
-                var refusal = new SurveyResponseCodeModel { ResponseCode = 30, Description = "Refusal", IsDefinite = true, IsSelectable = true };
+                var refusal = new SurveyResponseCodeModel { ResponseCode = 201, Description = "Refusal", IsDefinite = true, IsSelectable = true };
                 host.Resolver.Resolve<ISurveyResponseCodesRepository>().SetResponseCodesForSurvey("S1", new[] { refusal });
                 var identifier = AddressA1(host);
 
-                var code = host.Resolver.Resolve<IGetResponseCodesFunction>().Execute().Single(c => c.ResponseCode == 30);
+                var code = host.Resolver.Resolve<IGetResponseCodesFunction>().Execute().Single(c => c.ResponseCode == 201);
                 Assert.True(host.Resolver.Resolve<ISetResponseCodeFunction>().Execute(identifier, code));
 
                 var contact = host.Resolver.Resolve<IContactsRepository>().GetLastContactForAddress("A1", "SP1", "S1");
-                Assert.Equal(30, contact.ResponseCode);
+                Assert.Equal(201, contact.ResponseCode);
                 Assert.True(contact.IsFinal);
             }
         }
