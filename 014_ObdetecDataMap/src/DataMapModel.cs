@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Obdetec.DataMap
+namespace Nfield.DataMap
 {
     /// <summary>
     /// Data transfer object for exporting a data map

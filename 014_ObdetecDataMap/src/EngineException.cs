@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace Obdetec.DataMap
+namespace Nfield.DataMap
 {
     /// <summary>
     /// The engines own exception type, should be used for all 'expected exceptions'. For example if an

@@ -1,4 +1,4 @@
-namespace Obdetec.DataMap
+namespace Nfield.DataMap
 {
 #pragma warning disable 1591
     /// <summary>

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using Obdetec.DataMap.EngineDataMap;
+using Nfield.DataMap.EngineDataMap;
 
-namespace Obdetec.DataMap.Extensions
+namespace Nfield.DataMap.Extensions
 {
     public static class EngineVariableExtensions
     {
@@ -87,7 +87,7 @@ namespace Obdetec.DataMap.Extensions
             // HierarchicalQuestionId stays null unless the variable sits in a table or a grid.
             var dataMapQuestion = new DataMapQuestion
             {
-                QuestionId = variable.ObdetecId,
+                QuestionId = variable.NfieldId,
                 HierarchicalQuestionId = string.IsNullOrEmpty(variable.Table) && variable.GridIteration <= 0 ? null : variable.GetQuestionId(), //only set hierarchy path for those questions.
                 Type = "",
                 Text = variable.QuestionText.RemoveLineFeedsAndMultipleSpaces(),

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Reflection;
 
-namespace Obdetec.DataMap.Extensions
+namespace Nfield.DataMap.Extensions
 {
     public static class MemberInfoExtensions
     {

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Linq;
-using Obdetec.DataMap.EngineDataMap;
+using Nfield.DataMap.EngineDataMap;
 
-namespace Obdetec.DataMap.Extensions
+namespace Nfield.DataMap.Extensions
 {
 #pragma warning disable 1591
     /// <summary>

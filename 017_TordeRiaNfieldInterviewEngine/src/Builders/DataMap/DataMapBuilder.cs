@@ -165,12 +165,12 @@ namespace TordeRia.Nfield.InterviewEngine.Builders.DataMap
 
             if (isWhiteSpace)
             {
-                _currentEngineVariable.Options |= (uint)EngineVariableOptions.Empty;
+                _currentEngineVariable.Options |= (uint)EngineVariableOptions.NoText;
             }
 
             if (isDummy)
             {
-                _currentEngineVariable.Options |= (uint) EngineVariableOptions.Dummy;
+                _currentEngineVariable.Options |= (uint) EngineVariableOptions.IsDummy;
             }
 
             if (_currentTable != null)
@@ -514,7 +514,7 @@ namespace TordeRia.Nfield.InterviewEngine.Builders.DataMap
 
 	        if (isAlwaysFalse)
 	        {
-				_extraOptions = (uint) EngineVariableOptions.FilterNeverOnTable;
+				_extraOptions = (uint) EngineVariableOptions.FilterAlwaysFalse;
 	        }
 
 	        return this;
@@ -856,7 +856,7 @@ namespace TordeRia.Nfield.InterviewEngine.Builders.DataMap
             // released so a later reachable definition can be registered again.
             if (HasMode(DataMapBuilderMode.UnreachableScope) && !_usedQuestions.Contains(_currentEngineVariable.QuestionNumber))
             {
-                _currentEngineVariable.Options |= (uint) EngineVariableOptions.QuestionCompiledAsComment;
+                _currentEngineVariable.Options |= (uint) EngineVariableOptions.NotUsed;
 
                 _notUsedQuestions.Add(_currentEngineVariable);
                 _engineVariables.Remove(_currentEngineVariable);
@@ -874,7 +874,7 @@ namespace TordeRia.Nfield.InterviewEngine.Builders.DataMap
 
             if (IsWhiteSpaceOnly() && !_inFormQuestion)
             {
-                _currentEngineVariable.Options |= (uint)EngineVariableOptions.Empty;
+                _currentEngineVariable.Options |= (uint)EngineVariableOptions.NoText;
             }
 
 			BuildTable();

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace TordeRia.Obdetec.InterviewEngine
+namespace TordeRia.Nfield.InterviewEngine
 {
     public interface IBackgroundTaskExecutor
     {

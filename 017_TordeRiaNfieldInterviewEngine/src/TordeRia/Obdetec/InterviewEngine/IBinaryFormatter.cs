@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ProtoBuf;
 using ProtoBuf.Meta;
 
-namespace TordeRia.Obdetec.InterviewEngine
+namespace TordeRia.Nfield.InterviewEngine
 {
     public interface IBinaryFormatter
     {

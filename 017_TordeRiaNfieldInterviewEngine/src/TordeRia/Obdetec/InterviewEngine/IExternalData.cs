@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace TordeRia.Obdetec.InterviewEngine
+namespace TordeRia.Nfield.InterviewEngine
 {
     public interface IExternalData
     {

@@ -1,11 +1,11 @@
 using System.Threading;
 using System.Threading.Tasks;
-using TordeRia.Obdetec.InterviewEngine.Helpers;
-using TordeRia.Obdetec.InterviewEngine.InterviewExecution;
-using TordeRia.Obdetec.InterviewEngine.QuickCode;
-using TordeRia.Obdetec.StructuredDocuments;
+using TordeRia.Nfield.InterviewEngine.Helpers;
+using TordeRia.Nfield.InterviewEngine.InterviewExecution;
+using TordeRia.Nfield.InterviewEngine.QuickCode;
+using TordeRia.Nfield.StructuredDocuments;
 
-namespace TordeRia.Obdetec.InterviewEngine.BlockRenderers.Implementation
+namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
 {
     /// <summary>
     /// Registered both as a block renderer and a data map renderer for New blocks.

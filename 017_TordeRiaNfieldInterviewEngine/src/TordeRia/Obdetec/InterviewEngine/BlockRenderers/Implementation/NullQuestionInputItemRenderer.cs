@@ -1,9 +1,9 @@
 using System.Threading;
 using System.Threading.Tasks;
-using TordeRia.Obdetec.InterviewEngine.InterviewExecution;
-using TordeRia.Obdetec.InterviewEngine.QuickCode;
+using TordeRia.Nfield.InterviewEngine.InterviewExecution;
+using TordeRia.Nfield.InterviewEngine.QuickCode;
 
-namespace TordeRia.Obdetec.InterviewEngine.BlockRenderers.Implementation
+namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
 {
     /// <summary>
     /// Form and None question types get no input field of their own and no answer storage.

@@ -3,14 +3,14 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using TordeRia.Obdetec.InterviewEngine.Builders;
-using TordeRia.Obdetec.InterviewEngine.Helpers;
-using TordeRia.Obdetec.InterviewEngine.Extensions;
-using TordeRia.Obdetec.InterviewEngine.InterviewExecution;
-using TordeRia.Obdetec.InterviewEngine.QuickCode;
-using TordeRia.Obdetec.StructuredDocuments;
+using TordeRia.Nfield.InterviewEngine.Builders;
+using TordeRia.Nfield.InterviewEngine.Helpers;
+using TordeRia.Nfield.InterviewEngine.Extensions;
+using TordeRia.Nfield.InterviewEngine.InterviewExecution;
+using TordeRia.Nfield.InterviewEngine.QuickCode;
+using TordeRia.Nfield.StructuredDocuments;
 
-namespace TordeRia.Obdetec.InterviewEngine.BlockRenderers.Implementation
+namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
 {
     /// <summary>
     /// One renderer for free-text, alpha, number and line fields; they differ only in the

@@ -5,21 +5,21 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-using TordeRia.Obdetec.InterviewEngine;
-using TordeRia.Obdetec.InterviewEngine.BlockRenderers;
-using TordeRia.Obdetec.InterviewEngine.Builders;
-using TordeRia.Obdetec.InterviewEngine.Builders.DataMap;
-using TordeRia.Obdetec.InterviewEngine.DependencyInjection;
-using TordeRia.Obdetec.InterviewEngine.Expression;
-using TordeRia.Obdetec.InterviewEngine.Helpers;
-using TordeRia.Obdetec.InterviewEngine.Interfaces;
-using TordeRia.Obdetec.InterviewEngine.QuickCode;
-using TordeRia.Obdetec.StructuredDocuments;
+using TordeRia.Nfield.InterviewEngine;
+using TordeRia.Nfield.InterviewEngine.BlockRenderers;
+using TordeRia.Nfield.InterviewEngine.Builders;
+using TordeRia.Nfield.InterviewEngine.Builders.DataMap;
+using TordeRia.Nfield.InterviewEngine.DependencyInjection;
+using TordeRia.Nfield.InterviewEngine.Expression;
+using TordeRia.Nfield.InterviewEngine.Helpers;
+using TordeRia.Nfield.InterviewEngine.Interfaces;
+using TordeRia.Nfield.InterviewEngine.QuickCode;
+using TordeRia.Nfield.StructuredDocuments;
 
-using BlockType = TordeRia.Obdetec.InterviewEngine.QuickCode.BlockType;
-using QuickCodeQuestionType = TordeRia.Obdetec.InterviewEngine.QuickCode.QuickCodeQuestionType;
+using BlockType = TordeRia.Nfield.InterviewEngine.QuickCode.BlockType;
+using QuickCodeQuestionType = TordeRia.Nfield.InterviewEngine.QuickCode.QuickCodeQuestionType;
 
-namespace TordeRia.Obdetec.InterviewEngine.InterviewExecution.Implementation
+namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 {
   [Binding(typeof(IExecutionContextExtension), AllowMultipleBindings = true)]
   internal class EvaluatorContext :
