@@ -1,6 +1,5 @@
 using System;
 using TordeRia.Nfield.InterviewEngine.DependencyInjection;
-using TordeRia.Nfield.InterviewEngine.Factories;
 using TordeRia.Nfield.InterviewEngine.Helpers;
 using TordeRia.Nfield.InterviewEngine.Interfaces;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;

@@ -5,6 +5,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     /// </summary>
     interface IVariableFactory
     {
-        IVariableDefinition ReadFromStream(IStreamReader streamReader);
+        IVariableDefinition ReadFromStream(System.IO.Stream streamReader);
     }
 }

@@ -12,6 +12,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
         /// <summary>
         /// Returns a reference with its array index read from the stream.
         /// </summary>
-        IVariableReferenceArgument LoadArrayIndex(IDocumentElement<IBlock> loadingParent, IStreamReader reader);
+        IVariableReferenceArgument LoadArrayIndex(IDocumentElement<IBlock> loadingParent, System.IO.Stream reader, IArgumentFactory argumentFactory, IBlockFactory blockFactory);
     }
 }

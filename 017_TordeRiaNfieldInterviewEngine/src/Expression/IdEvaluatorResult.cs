@@ -1,4 +1,5 @@
 using System;
+using TordeRia.Nfield.InterviewEngine.InterviewExecution;
 using System.Collections.Generic;
 using System.Linq;
 using ProtoBuf;

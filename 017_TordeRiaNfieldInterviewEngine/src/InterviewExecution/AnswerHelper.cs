@@ -6,7 +6,6 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
     using DependencyInjection;
     using QuickCode;
     using QuickCode.Implementation;
-    using static QuickCode.Extensions.BlockExtensions;
     using Implementation;
     using System;
     using System.Globalization;

@@ -1,7 +1,5 @@
 using System.Threading;
 using System.Threading.Tasks;
-using TordeRia.Nfield.Data;
-using TordeRia.Nfield.InterviewEngine.Capi.CapiData;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
 {

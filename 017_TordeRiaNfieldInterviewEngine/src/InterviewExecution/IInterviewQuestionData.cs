@@ -1,4 +1,3 @@
-using TordeRia.Nfield.InterviewEngine.Capi.CapiData;
 using System.Collections.Generic;
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
 {

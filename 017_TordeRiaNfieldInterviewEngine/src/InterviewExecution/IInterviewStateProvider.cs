@@ -1,4 +1,3 @@
-using TordeRia.Nfield.Data;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
 {

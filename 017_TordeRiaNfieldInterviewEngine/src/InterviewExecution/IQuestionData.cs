@@ -1,4 +1,3 @@
-using TordeRia.Nfield.InterviewEngine.Capi.CapiData;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 using ProtoBuf;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ProtoBuf;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
-using TordeRia.Nfield.InterviewEngine.Capi.CapiData;
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
 {
     /// <summary>

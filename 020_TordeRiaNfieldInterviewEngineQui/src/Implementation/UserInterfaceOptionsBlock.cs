@@ -1,5 +1,6 @@
 namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 {
+	using System.IO;
 	using TordeRia.Nfield.InterviewEngine.QuickCode;
 	using TordeRia.Nfield.StructuredDocuments;
 
@@ -9,14 +10,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 	[BlockDefinition(BlockType.UserInterfaceOptions)]
 	internal sealed class UserInterfaceOptionsBlock : CompoundBlockBase, IUserInterfaceOptionsBlock
 	{
-		private readonly IArgumentFactory _argumentFactory;
-		public UserInterfaceOptionsBlock(IDocument<IBlock> document, IBlockFactory blockFactory, IArgumentFactory argumentFactory)
-			: base(document, blockFactory)
-		{
-			Ensure.ArgumentNotNull(argumentFactory, "argumentFactory");
-
-			_argumentFactory = argumentFactory;
-		}
 
 		public ITextBlockArgument Options { get; private set; }
 
@@ -30,10 +23,10 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 			get { return InputItemConstraintType.RenderingOptions; }
 		}
 
-		protected override void ReadBlockContents(System.IO.IStreamReader reader)
+		protected override void ReadBlockContents(Stream reader, IBlockFactory blockFactory, IArgumentFactory argumentFactory, IVariableFactory variableFactory)
 		{
 			// A direct cast, so an argument of another type throws InvalidCastException.
-			Options = (ITextBlockArgument)_argumentFactory.CreateArgumentFromReader(this, reader);
+			Options = (ITextBlockArgument)argumentFactory.CreateArgumentFromReader(this, reader, blockFactory);
 		}
 	}
 }

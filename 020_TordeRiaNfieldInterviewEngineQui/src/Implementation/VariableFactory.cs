@@ -1,12 +1,14 @@
 namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 {
 	using TordeRia.Nfield.InterviewEngine.QuickCode;
-	using TordeRia.DependencyInjection;
+	using TordeRia.Nfield.InterviewEngine.DependencyInjection;
+	using TordeRia.Nfield.InterviewEngine.Extensions;
+	using TordeRia.Nfield.InterviewEngine.Helpers;
 
 	[Binding(typeof(IVariableFactory), Behavior = BindingBehavior.Singleton)]
 	internal class VariableFactory : IVariableFactory
 	{
-		public IVariableDefinition ReadFromStream(System.IO.IStreamReader streamReader)
+		public IVariableDefinition ReadFromStream(System.IO.Stream streamReader)
 		{
 			Ensure.ArgumentNotNull(streamReader, "streamReader");
 

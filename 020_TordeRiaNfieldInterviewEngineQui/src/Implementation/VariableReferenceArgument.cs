@@ -1,6 +1,9 @@
 namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 {
 	using System.Globalization;
+	using System.IO;
+	using TordeRia.Nfield.InterviewEngine.Extensions;
+	using TordeRia.Nfield.InterviewEngine.Helpers;
 
 	using TordeRia.Nfield.InterviewEngine.QuickCode;
 	using TordeRia.Nfield.StructuredDocuments;
@@ -11,19 +14,12 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 	[ArgumentDefinition(ArgumentType.Variable)]
 	internal class VariableReferenceArgument : IVariableReferenceArgument
 	{
-		private readonly IArgumentFactory _argumentFactory;
-		public VariableReferenceArgument(IArgumentFactory argumentFactory)
-		{
-			Ensure.ArgumentNotNull(argumentFactory, "argumentFactory");
-
-			_argumentFactory = argumentFactory;
-		}
 		public ArgumentType ArgumentType
 		{
 			get { return ArgumentType.Variable; }
 		}
 
-		public void LoadFrom(IDocumentElement<IBlock> loadingParent, System.IO.IStreamReader reader)
+		public void LoadFrom(IDocumentElement<IBlock> loadingParent, Stream reader, IBlockFactory blockFactory, IArgumentFactory argumentFactory)
 		{
 			Ensure.ArgumentNotNull(reader, "reader");
 			Index = reader.ReadInt32();
@@ -37,7 +33,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 		/// Must run after LoadFrom, since Index chooses the table entry; the document must be an
 		/// IQuestionnaire, or a NullReferenceException is thrown.
 		/// </summary>
-		public IVariableReferenceArgument LoadArrayIndex(IDocumentElement<IBlock> loadingParent, System.IO.IStreamReader reader)
+		public IVariableReferenceArgument LoadArrayIndex(IDocumentElement<IBlock> loadingParent, Stream reader, IArgumentFactory argumentFactory, IBlockFactory blockFactory)
 		{
 			Ensure.ArgumentNotNull(loadingParent, "loadingParent");
 			var theVariableTable = (loadingParent.Document as IQuestionnaire).VariableTable;
@@ -60,7 +56,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 			// ArrayIndex stays null.
 			if (referencedVariable.ArrayLength > 0)
 			{
-				ArrayIndex = _argumentFactory.CreateArgumentFromReader(loadingParent, reader);
+				ArrayIndex = argumentFactory.CreateArgumentFromReader(loadingParent, reader, blockFactory);
 			}
 
 			return this;

@@ -2,6 +2,9 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 {
 	using System.Collections.Generic;
 
+	using System.IO;
+	using TordeRia.Nfield.InterviewEngine.Extensions;
+	using TordeRia.Nfield.InterviewEngine.Helpers;
 	using TordeRia.Nfield.InterviewEngine.QuickCode;
 	using TordeRia.Nfield.StructuredDocuments;
 
@@ -12,15 +15,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 	[BlockDefinition(BlockType.VariableTable)]
 	internal class VariableTableBlock : BlockBase, IVariableTableBlock
 	{
-		private readonly IVariableFactory _variableFactory;
 		private readonly IList<IVariableDefinition> _variables = new List<IVariableDefinition>();
-
-		public VariableTableBlock(IDocument<IBlock> document, IVariableFactory variableFactory) : base(document)
-		{
-			Ensure.ArgumentNotNull(variableFactory, "variableFactory");
-
-			_variableFactory = variableFactory;
-		}
 
 		public override BlockType BlockType
 		{
@@ -35,13 +30,13 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 			}
 		}
 
-		protected override void ReadBlockContents(System.IO.IStreamReader reader)
+		protected override void ReadBlockContents(Stream reader, IBlockFactory blockFactory, IArgumentFactory argumentFactory, IVariableFactory variableFactory)
 		{
 			Ensure.ArgumentNotNull(reader, "reader");
 
-			while (!reader.IsAtEndOfStream)
+			while (!reader.IsAtEndOfStream())
 			{
-				var theVariableDefinition = _variableFactory.ReadFromStream(reader);
+				var theVariableDefinition = variableFactory.ReadFromStream(reader);
 				_variables.Add(theVariableDefinition);
 			}
 		}

@@ -371,7 +371,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
       if (expressionResult is IBlockEvaluatorResult blockResult)
       {
         // Block results are finalized before being turned to text, so dynamic parts are resolved.
-        IBlock finalizedBlock = blockResult.FinalizeBlock(_dynamicBlockFactory, evaluatorContext);
+        IBlock finalizedBlock = blockResult.FinalizeBlock(_dynamicBlockFactory, evaluatorContext).Block;
         return finalizedBlock.ToString();
       }
       return expressionResult.ToString();

@@ -5,7 +5,6 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
     using System.Threading.Tasks;
 
     using TordeRia.Nfield.InterviewEngine.Builders;
-    using TordeRia.Nfield.InterviewEngine.Expression.AstNodes;
     using TordeRia.Nfield.InterviewEngine.Helpers;
     using TordeRia.Nfield.InterviewEngine.InterviewExecution;
     using TordeRia.Nfield.InterviewEngine.QuickCode;

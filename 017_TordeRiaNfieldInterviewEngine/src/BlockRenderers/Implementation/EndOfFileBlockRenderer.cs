@@ -1,14 +1,9 @@
-using TordeRia.Nfield.InterviewEngine.BlockRenderers.Builders;
-using TordeRia.Nfield.InterviewEngine.BlockRenderers.Contracts;
 using TordeRia.Nfield.InterviewEngine.Builders;
-using TordeRia.Nfield.InterviewEngine.Block;
 using TordeRia.Nfield.InterviewEngine.Expression;
 using TordeRia.Nfield.InterviewEngine.DependencyInjection;
 using TordeRia.Nfield.InterviewEngine.Helpers;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation;
-using TordeRia.Nfield.InterviewEngine.Messages;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
-using TordeRia.Nfield.Orm.Infrastructure;
 using TordeRia.Nfield.StructuredDocuments;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,7 +1,5 @@
-using TordeRia.Nfield.InterviewEngine.BlockRenderers.Contracts;
 using TordeRia.Nfield.InterviewEngine.Helpers;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;
-using TordeRia.Nfield.InterviewEngine.Messages;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 using TordeRia.Nfield.StructuredDocuments;
 using System.Threading;

@@ -1,8 +1,5 @@
-using TordeRia.Nfield.InterviewEngine.BlockRenderers.Contracts;
 using TordeRia.Nfield.InterviewEngine.Builders;
-using TordeRia.Nfield.InterviewEngine.Messages;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
-using TordeRia.Nfield.Orm.Infrastructure;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using TordeRia.Nfield.InterviewEngine.BlockRenderers.Contracts;
 using TordeRia.Nfield.InterviewEngine.Helpers;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;
 using TordeRia.Nfield.InterviewEngine.QuickCode;

@@ -1,5 +1,3 @@
-using TordeRia.Nfield.InterviewEngine.BlockRenderers.Builders;
-using TordeRia.Nfield.InterviewEngine.BlockRenderers.Contracts;
 using TordeRia.Nfield.InterviewEngine.DependencyInjection;
 using TordeRia.Nfield.InterviewEngine.Expression;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;

@@ -4,7 +4,6 @@ using TordeRia.Nfield.InterviewEngine.Builders;
 using TordeRia.Nfield.InterviewEngine.Helpers;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
-using TordeRia.Nfield.InterviewEngine.Parser;
 using TordeRia.Nfield.InterviewEngine.QuickCode.Implementation;
 using TordeRia.Nfield.StructuredDocuments;
 

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using TordeRia.Nfield.InterviewEngine.Helpers;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;
-using TordeRia.Nfield.InterviewEngine.Proxies.CAPI;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 
 namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation

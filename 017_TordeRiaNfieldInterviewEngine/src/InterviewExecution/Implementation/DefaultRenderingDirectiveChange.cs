@@ -33,7 +33,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 
         public Task UndoAsync(IExecutionContext context, CancellationToken cancellationToken)
         {
-            Helpers.Ensure.ArgumentNotNull(context,"context");
+            Ensure.ArgumentNotNull(context,"context");
             cancellationToken.ThrowIfCancellationRequested();
 
             // The execution context must carry a rendering directives registry, or re is null and

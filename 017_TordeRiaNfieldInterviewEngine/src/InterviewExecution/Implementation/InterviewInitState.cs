@@ -1,6 +1,5 @@
 using TordeRia.Nfield.InterviewEngine.BlockRenderers;
 using TordeRia.Nfield.InterviewEngine.DependencyInjection;
-using TordeRia.Nfield.InterviewEngine.QuestionnaireAccess;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 {

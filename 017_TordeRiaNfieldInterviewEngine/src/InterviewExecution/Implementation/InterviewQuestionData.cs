@@ -4,7 +4,6 @@ using System.Globalization;
 using TordeRia.Nfield.InterviewEngine.BlockRenderers;
 using TordeRia.Nfield.InterviewEngine.DependencyInjection;
 using TordeRia.Nfield.InterviewEngine.Helpers;
-using TordeRia.Nfield.InterviewEngine.QuestionnaireAccess;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 using TordeRia.Nfield.InterviewEngine.QuickCode.Implementation;
 

@@ -1,5 +1,3 @@
-using TordeRia.Nfield.DataMap.Entities;
-using TordeRia.Nfield.InterviewEngine.Dependencies;
 using TordeRia.Nfield.InterviewEngine.DependencyInjection;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TordeRia.Nfield.InterviewEngine.Protobuf;
 using ProtoBuf;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using TordeRia.Nfield.InterviewEngine.Helpers;
-using TordeRia.Nfield.InterviewEngine.Protobuf;
 using ProtoBuf;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation

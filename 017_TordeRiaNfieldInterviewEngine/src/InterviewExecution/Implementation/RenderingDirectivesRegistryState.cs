@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TordeRia.Nfield.InterviewEngine.Helpers;
-using TordeRia.Nfield.InterviewEngine.Protobuf;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 using ProtoBuf;
 

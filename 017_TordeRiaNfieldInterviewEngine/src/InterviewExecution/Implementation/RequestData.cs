@@ -6,7 +6,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 
     using TordeRia.Nfield.InterviewEngine.DependencyInjection;
 
-    using static TordeRia.Nfield.InterviewEngine.Helpers.Ensure;
+    using static TordeRia.Ensure;
 
     /// <summary>
     /// One executed request and its result, stored so that moving back or resuming can replay the

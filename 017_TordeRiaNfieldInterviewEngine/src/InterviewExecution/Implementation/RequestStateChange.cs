@@ -1,7 +1,6 @@
 using ProtoBuf;
-using TordeRia.Nfield.InterviewEngine.Changes;
 using System.Threading.Tasks;
-using static TordeRia.Nfield.InterviewEngine.Helpers.Ensure;
+using static TordeRia.Ensure;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 {

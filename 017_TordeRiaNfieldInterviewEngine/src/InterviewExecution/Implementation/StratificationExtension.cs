@@ -1,11 +1,9 @@
 using System.Threading;
 using TordeRia.Nfield.InterviewEngine.BlockRenderers;
 using TordeRia.Nfield.InterviewEngine.DependencyInjection;
-using TordeRia.Nfield.InterviewEngine.Exceptions;
 using TordeRia.Nfield.InterviewEngine.Helpers;
 using TordeRia.Nfield.InterviewEngine.Interfaces;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
-using TordeRia.Nfield.InterviewEngine.Survey;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 {

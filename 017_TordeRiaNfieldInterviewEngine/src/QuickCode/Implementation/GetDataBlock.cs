@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using TordeRia.Nfield.InterviewEngine.QuickCode.Extensions;
-using TordeRia.Nfield.InterviewEngine.QuickCode.Implementation.Extensions;
 
 namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 {
@@ -39,7 +38,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 
 		protected override void ReadBlockContents(Stream reader, IBlockFactory blockFactory, IArgumentFactory argumentFactory, IVariableFactory variableFactory)
 		{
-			Helpers.Ensure.ArgumentNotNull(reader, "reader");
+			Ensure.ArgumentNotNull(reader, "reader");
 
 			this.Result = (IVariableReferenceArgument)argumentFactory.CreateArgumentFromReader(this, reader, blockFactory);
 			this.Result?.LoadArrayIndex(this, reader, argumentFactory, blockFactory);

@@ -30,7 +30,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
         protected override void ReadBlockContents(Stream reader, IBlockFactory blockFactory,
             IArgumentFactory argumentFactory, IVariableFactory variableFactory)
         {
-            Helpers.Ensure.ArgumentNotNull(reader, "reader");
+            Ensure.ArgumentNotNull(reader, "reader");
 
             // Each read value is preceded by one byte that is skipped; the field order here must
             // match the stream exactly.

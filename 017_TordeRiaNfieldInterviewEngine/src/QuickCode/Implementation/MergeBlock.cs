@@ -2,7 +2,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 {
 	using System.IO;
 
-	using TordeRia.Nfield.QuickCode.Interfaces;
 
 	/// <summary>
 	/// Merge block: reads two leading arguments, then the nested blocks the merge applies to.

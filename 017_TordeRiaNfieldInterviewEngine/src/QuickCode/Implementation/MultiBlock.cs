@@ -5,7 +5,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 	using System.IO;
 
 	using TordeRia.Nfield.InterviewEngine.Extensions;
-	using TordeRia.Nfield.QuickCode.Interfaces;
 
 	using IQuestionBlock = TordeRia.Nfield.InterviewEngine.QuickCode.IQuestionBlock;
 

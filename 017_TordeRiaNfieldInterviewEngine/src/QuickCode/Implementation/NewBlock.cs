@@ -4,7 +4,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 	using System.Collections.Generic;
 	using System.IO;
 
-	using TordeRia.Nfield.DataMap;
 	using TordeRia.Nfield.InterviewEngine.Extensions;
 	using TordeRia.Nfield.InterviewEngine.Helpers;
 	using TordeRia.Nfield.StructuredDocuments;

@@ -2,7 +2,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 {
     using System.IO;
     using TordeRia.Nfield.InterviewEngine.Extensions;
-    using TordeRia.Nfield.InterviewEngine.Logging;
 
     /// <summary>
     /// Quota is a save block whose array index is replaced with -1, and it registers its variable

@@ -4,7 +4,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
     using System.IO;
     using TordeRia.Nfield.InterviewEngine.Extensions;
     using TordeRia.Nfield.InterviewEngine.Helpers;
-    using TordeRia.Nfield.QuestionnaireCompiler.Serialization;
     using TordeRia.Nfield.StructuredDocuments;
 
     /// <summary>

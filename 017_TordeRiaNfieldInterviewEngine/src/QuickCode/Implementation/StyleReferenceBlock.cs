@@ -31,7 +31,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 
         protected override void ReadBlockContents(Stream reader, IBlockFactory blockFactory, IArgumentFactory argumentFactory, IVariableFactory variableFactory)
         {
-            Helpers.Ensure.ArgumentNotNull(reader, "reader");
+            Ensure.ArgumentNotNull(reader, "reader");
 
             StyleReference = argumentFactory.CreateArgumentFromReader(this, reader, blockFactory);
 

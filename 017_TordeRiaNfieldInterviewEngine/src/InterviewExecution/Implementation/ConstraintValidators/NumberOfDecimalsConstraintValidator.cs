@@ -1,6 +1,4 @@
 using TordeRia.Nfield.InterviewEngine.Builders;
-using TordeRia.Nfield.InterviewEngine.Constraints;
-using TordeRia.Nfield.Utils;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation.ConstraintValidators
 {

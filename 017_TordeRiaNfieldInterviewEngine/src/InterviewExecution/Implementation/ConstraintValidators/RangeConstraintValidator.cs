@@ -3,8 +3,6 @@ using System.Globalization;
 using System.Linq;
 
 using TordeRia.Nfield.InterviewEngine.Builders;
-using TordeRia.Nfield.InterviewEngine.Constraints;
-using TordeRia.Nfield.Utils;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation.ConstraintValidators
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 
 using TordeRia.Nfield.InterviewEngine.Builders;
-using TordeRia.Nfield.InterviewEngine.Constraints;
-using TordeRia.Nfield.Utils;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation.ConstraintValidators
 {

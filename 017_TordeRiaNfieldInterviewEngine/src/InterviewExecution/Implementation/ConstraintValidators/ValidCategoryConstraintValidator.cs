@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using TordeRia.Nfield.InterviewEngine.Builders;
-using TordeRia.Nfield.InterviewEngine.Constraints;
-using TordeRia.Nfield.Utils;
-using TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation.Utils;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation.ConstraintValidators
 {

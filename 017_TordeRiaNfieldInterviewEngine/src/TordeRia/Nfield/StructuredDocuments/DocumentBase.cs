@@ -1,5 +1,4 @@
 using System;
-using TordeRia.Nfield.InterviewEngine.Rendering.MetadataElements;
 
 namespace TordeRia.Nfield.StructuredDocuments
 {

@@ -1,5 +1,4 @@
 using TordeRia.Nfield.InterviewEngine.Helpers;
-using TordeRia.Nfield.InterviewEngine.Logic;
 
 namespace TordeRia.Nfield.StructuredDocuments
 {
