@@ -8,6 +8,5 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
         int Count { get; }
         QuestionnaireItemOptions Options { get; }
         IField Field { get; }
-        Order RepeatOrder { get; }
     }
 }

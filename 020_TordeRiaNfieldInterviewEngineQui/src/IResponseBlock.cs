@@ -6,8 +6,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     public interface IResponseBlock : ICompoundBlock
     {
 
-        string DisplayCode { get; }
-
         ICompoundBlock DisplayText { get; }
 
         string AnswerCode { get; }

@@ -3,7 +3,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     /// <summary>
     /// Scale definition: how many items and the spacing between them.
     /// </summary>
-    public interface IScaleItemDefinitionBlock : IInputItemConstraint
+    internal interface IScaleItemDefinitionBlock : IInputItemConstraint
     {
 
         IIntegerArgument NumberOfItems { get; }

@@ -7,7 +7,5 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     {
 
         string SubroutineName { get; }
-
-        int NextOrder { get; }
     }
 }

@@ -3,7 +3,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     /// <summary>
     /// Internal: reads one variable definition from the stream.
     /// </summary>
-    interface IVariableFactory
+    public interface IVariableFactory
     {
         IVariableDefinition ReadFromStream(System.IO.Stream streamReader);
     }

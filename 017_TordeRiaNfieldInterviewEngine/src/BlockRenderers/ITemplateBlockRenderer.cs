@@ -8,6 +8,6 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers
     /// </summary>
     internal interface ITemplateBlockRenderer
     {
-        (string databaseIdentifier, string templateIdentifier) RenderTemplate(ITemplateBlock block, IExecutionContext context);
+        (string name, string theme) RenderTemplate(ITemplateBlock block, IExecutionContext context);
     }
 }

@@ -31,6 +31,6 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
         /// <summary>
         /// Gets default interview engine template to be used by client.
         /// </summary>
-        (string,string) GetDefaultTemplate();
+        (string path, string filename) GetDefaultTemplate();
     }
 }

@@ -69,6 +69,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
         Request = 139,
         Endpage = 140,
         Sort = 141,
+        GetData = 142,
         Id = 143,
         SplitString = 144,
         Quota = 146,

@@ -39,7 +39,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
         /// </summary>
         void AddQuotaVariable(IQuestionBlock questionBlock, IVariableReferenceArgument variableReferenceArgument);
 
-        (IQuestionBlock questionBlock, IVariableReferenceArgument variableReferenceArgument) FindQuotaVariable(
+        (IQuestionBlock question, IVariableReferenceArgument variable) FindQuotaVariable(
             int questionNumber);
     }
 }

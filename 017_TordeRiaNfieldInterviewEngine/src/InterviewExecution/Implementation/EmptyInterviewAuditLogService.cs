@@ -12,7 +12,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 		{
 		}
 
-		public Task StoreAuditLogEntryAsync(string interviewId, string navigationAction, LastAuditLogQuestion question)
+		public Task StoreAuditLogEntryAsync(string interviewId, string navigationAction, string parserVersion, LastAuditLogQuestion question, System.Threading.CancellationToken cancellationToken)
 		{
 			return Task.CompletedTask;
 		}

@@ -8,13 +8,13 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 	/// Keeps a per-interview list of produced items plus a cursor, so a resumed interview replays
 	/// earlier values and an undo steps back one.
 	/// </summary>
-	internal abstract class ItemWithHistoryProviderBase<TItem, TState, TChange> : ExecutionContextExtensionBase<TState>
+	internal abstract class ItemWithHistoryProviderBase<TItem, TExtensionType, TState, TChange> : ExecutionContextExtensionBase<TExtensionType, TState>
 		where TItem : struct
 		where TState : class, IState, IHistoryItemState<TItem>
 		where TChange : IChange, new()
 	{
 		private IPosition _position;
-		private IInterviewResumer _resumer;
+		private IInterviewResumeState _resumeState;
 		private readonly IChangeFactory _changeFactory;
 
 		protected ItemWithHistoryProviderBase(IChangeFactory changeFactory)
@@ -30,9 +30,9 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 			get { return _position ?? (_position = ExecutionContext.GetExtension<IPosition>()); }
 		}
 
-		protected IInterviewResumer Resumer
+		protected IInterviewResumeState ResumeState
 		{
-			get { return _resumer ?? (_resumer = ExecutionContext.GetExtension<IInterviewResumer>()); }
+			get { return _resumeState ?? (_resumeState = ExecutionContext.GetExtension<IInterviewResumeState>()); }
 		}
 
 		public TItem NextItem
@@ -69,7 +69,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 			var item = CurrentValue;
 			if (State.CurrentIndex < State.History.Count)
 			{
-				if (Resumer.IsResuming)
+				if (ResumeState.IsResuming)
 				{
 					// While resuming, the recorded value wins over a freshly computed one.
 					item = State.History[State.CurrentIndex];

@@ -8,23 +8,6 @@ using TordeRia.Nfield.InterviewEngine.Helpers;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 {
-    /// <summary>A local date handed out by a date block, with its offset from UTC.</summary>
-    [ProtoContract]
-    internal struct LocalDateItem
-    {
-        public LocalDateItem(DateTime dateTime, int offsetInMinutes)
-        {
-            DateTime = dateTime;
-            OffsetInMinutes = offsetInMinutes;
-        }
-
-        [ProtoMember(1)]
-        public DateTime DateTime { get; set; }
-
-        [ProtoMember(2)]
-        public int OffsetInMinutes { get; set; }
-    }
-
     [ProtoContract(AsReferenceDefault = true)]
     internal class LocalDateState : IState, IHistoryItemState<LocalDateItem>
     {
@@ -57,7 +40,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
             get
             {
                 var now = DateTime.Now;
-                return new LocalDateItem(now, (int)TimeZoneInfo.Local.GetUtcOffset(now).TotalMinutes);
+                return new LocalDateItem { DateTime = now, OffsetInMinutes = (int)TimeZoneInfo.Local.GetUtcOffset(now).TotalMinutes };
             }
         }
 

@@ -64,10 +64,10 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
             public int HistoryOrder { get; set; }
 
             [ProtoMember(3)]
-            public Definition.ButtonDefinition ButtonToNavigate { get; set; }
+            public ButtonDefinition ButtonToNavigate { get; set; }
 
             [ProtoMember(4)]
-            public List<Definition.ButtonDefinition> ExtraButtonsForPage = new List<Definition.ButtonDefinition>();
+            public List<ButtonDefinition> ExtraButtonsForPage = new List<ButtonDefinition>();
         }
     }
 }

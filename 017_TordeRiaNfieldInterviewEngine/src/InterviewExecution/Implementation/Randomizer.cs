@@ -14,7 +14,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
     [Binding(typeof(IExecutionContextExtension), AllowMultipleBindings = true)]
     internal class Randomizer : ExecutionContextExtensionBase<IRandomizer, RandomizerState>, IRandomizer, IUndoRandomNumber
     {
-        private readonly IRandom _random;
+        private readonly Helpers.IRandom _random;
         private readonly IChangeFactory _changeFactory;
         private readonly IBlockFinder _blockFinder;
         private readonly IDynamicBlockFactory _dynamicBlockFactory;
@@ -23,7 +23,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
         private int _currentMatrixIndex;
         private Dictionary<int, int[]> _matrixRandomArrays;
 
-        public Randomizer(IRandom random, IChangeFactory changeFactory, IBlockFinder blockFinder,
+        public Randomizer(Helpers.IRandom random, IChangeFactory changeFactory, IBlockFinder blockFinder,
             IDynamicBlockFactory dynamicBlockFactory)
         {
             Ensure.ArgumentNotNull(random, "random");

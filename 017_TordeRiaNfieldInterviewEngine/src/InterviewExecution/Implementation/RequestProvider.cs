@@ -7,11 +7,8 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 
     using Interfaces;
     using Extensions;
-    using Services;
     using DependencyInjection;
     using Helpers;
-    using Resources;
-    using Validation;
 
     [Binding(typeof(IExecutionContextExtension), AllowMultipleBindings = true)]
     class RequestProvider : ExecutionContextExtensionBase<IRequestProvider, RequestState>, IRequestProvider

@@ -7,7 +7,6 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
     using Builders;
     using BlockRenderers;
     using DependencyInjection;
-    using Expressions;
     using Extensions;
     using Helpers;
     using QuickCode;

@@ -22,6 +22,8 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
             }
         }
 
+        public double GenerateNextItem() => NextItem;
+
         public override double CurrentValue => State.Value;
     }
 }

@@ -11,7 +11,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
     /// that offset.
     /// </summary>
     [ProtoContract(AsReferenceDefault = true)]
-    internal class Stopwatch3State : IHistoryItemState<double>
+    internal class Stopwatch3State : IState, IHistoryItemState<double>
     {
         private readonly IStopwatch _stopwatch;
         private double _offset;
