@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 using ProtoBuf;
 
 namespace TordeRia.Nfield.InterviewEngine

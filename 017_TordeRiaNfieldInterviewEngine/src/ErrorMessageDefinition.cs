@@ -1,7 +1,6 @@
 namespace TordeRia.Nfield.InterviewEngine
 {
     using System.Linq;
-    using TordeRia.Nfield.InterviewEngine.NfieldCore;
 
     /// <summary>
     /// Error identity paired with the default message format, built from an InterviewError. Both

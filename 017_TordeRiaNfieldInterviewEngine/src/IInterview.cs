@@ -3,7 +3,6 @@ namespace TordeRia.Nfield.InterviewEngine
     using Newtonsoft.Json.Linq;
     using TordeRia.Nfield.InterviewEngine.InterviewExecution;
     using TordeRia.Nfield.InterviewEngine.Interfaces;
-    using TordeRia.Nfield.InterviewEngine.NfieldCore;
     using global::Nfield.DataMap.EngineDataMap;
     using System;
     using System.Collections.Generic;

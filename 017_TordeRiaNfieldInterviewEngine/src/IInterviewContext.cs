@@ -1,5 +1,4 @@
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 
 namespace TordeRia.Nfield.InterviewEngine
 {

@@ -1,4 +1,3 @@
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 
 namespace TordeRia.Nfield.InterviewEngine
 {

@@ -2,7 +2,6 @@ namespace TordeRia.Nfield.InterviewEngine
 {
     using TordeRia.Nfield.InterviewEngine.InterviewExecution;
     using TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation;
-    using TordeRia.Nfield.InterviewEngine.NfieldCore;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;

@@ -2,7 +2,6 @@ namespace TordeRia.Nfield.InterviewEngine
 {
     using Newtonsoft.Json.Linq;
     using TordeRia.Nfield.InterviewEngine.InterviewExecution;
-    using TordeRia.Nfield.InterviewEngine.NfieldCore;
     using TordeRia.Nfield.InterviewEngine.QuickCode;
     using System;
     using System.Collections.Generic;

@@ -14,7 +14,6 @@ using TordeRia.Nfield.InterviewEngine.Helpers;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation;
 using TordeRia.Nfield.InterviewEngine.Interfaces;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 using Nfield.DataMap;
 using Nfield.DataMap.EngineDataMap;

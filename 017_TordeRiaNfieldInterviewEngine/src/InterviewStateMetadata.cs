@@ -1,7 +1,6 @@
 namespace TordeRia.Nfield.InterviewEngine
 {
     using System;
-    using TordeRia.Nfield.InterviewEngine.NfieldCore;
 
     /// <summary>
     /// Per-interview state kept alongside the engine state: link type, UTC start time and pause

@@ -10,7 +10,6 @@ using TordeRia.Nfield.InterviewEngine.Extensions;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation;
 using TordeRia.Nfield.InterviewEngine.Interfaces;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 
 namespace TordeRia.Nfield.InterviewEngine.DataMap

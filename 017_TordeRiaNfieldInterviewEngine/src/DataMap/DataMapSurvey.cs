@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 
 namespace TordeRia.Nfield.InterviewEngine.DataMap

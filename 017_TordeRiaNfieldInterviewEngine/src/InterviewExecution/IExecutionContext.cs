@@ -1,5 +1,4 @@
 using TordeRia.Nfield.InterviewEngine.Interfaces;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 using System;
 using System.Collections.Generic;

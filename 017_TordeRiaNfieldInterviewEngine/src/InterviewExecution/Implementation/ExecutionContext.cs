@@ -4,7 +4,6 @@ using System.Globalization;
 using System.ServiceModel;
 using TordeRia.Nfield.InterviewEngine.DependencyInjection;
 using TordeRia.Nfield.InterviewEngine.Helpers;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation

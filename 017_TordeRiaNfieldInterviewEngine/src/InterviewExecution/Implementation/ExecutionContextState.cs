@@ -1,4 +1,3 @@
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 using System.Collections.Generic;
 using ProtoBuf;
 

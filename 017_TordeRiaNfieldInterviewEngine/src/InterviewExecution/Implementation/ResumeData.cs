@@ -6,7 +6,6 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
     using System.Linq;
     using DependencyInjection;
     using Helpers;
-    using NfieldCore;
     using ProtoBuf;
     using ProtoBuf.Meta;
 

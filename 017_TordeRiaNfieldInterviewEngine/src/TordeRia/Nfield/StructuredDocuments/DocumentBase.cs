@@ -54,6 +54,11 @@ namespace TordeRia.Nfield.StructuredDocuments
             linkedChild.DocumentNode = null;
             return this;
         }
+        T IDocument<TElement>.FindElement<T>(FuncCallback<TElement, bool> condition)
+        {
+            return FindElement<T>(element => condition(element as TElement));
+        }
+
         public sealed override bool IsContainer { get { return true; } }
 
         public sealed override ILinkedDocumentNode<TElement> NextNode { get { return null;} set {throw new InvalidOperationException("Cannot add siblings to a document");} }
