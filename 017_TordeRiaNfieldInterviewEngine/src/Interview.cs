@@ -63,7 +63,7 @@ namespace TordeRia.Nfield.InterviewEngine
             context.Interview = this;
             _performanceMeter = performanceMeter;
             _resumeDataFactory = resumeDataFactory;
-            Extensions = new ExtensionCollection<IInterview>(this);
+            Extensions = new Helpers.ExtensionCollection<IInterview>(this);
             RegisterResolvedExtensions(extensions);
         }
 

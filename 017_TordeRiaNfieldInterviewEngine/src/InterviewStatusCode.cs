@@ -9,6 +9,8 @@ namespace TordeRia.Nfield.InterviewEngine
         /// </summary>
         Continue = 100,
         Completed = 200,
-        Error = 500
+        Error = 500,
+        /// <summary>A screen was rendered; the interview continues.</summary>
+        Render = Continue
     }
 }

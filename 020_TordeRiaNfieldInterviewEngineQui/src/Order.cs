@@ -7,6 +7,8 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     {
         None,
         Randomized,
-        Rotated
+        Rotated,
+        Sorted,
+        Ordered
     }
 }

@@ -67,6 +67,13 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
         /// Table is bit 35, that is 34359738368; a new flag would take 68719476736.
         /// </summary>
         Table = 34359738368,
+        But = 68719476736,
+        UseButtonsUsed = 137438953472,
+        StopSort = 274877906944,
+        SortOrder = 549755813888,
+        HasProperties = 1099511627776,
+        HasId = 2199023255552,
+        HasAnswerWidth = 4398046511104,
     }
 
 }

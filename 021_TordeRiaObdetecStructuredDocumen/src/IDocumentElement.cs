@@ -23,7 +23,17 @@ namespace TordeRia.Nfield.StructuredDocuments
         /// Gets the parent document this element belongs to.
         /// </summary>
         /// <value>The document element this document element belongs to.</value>
-        IDocument<TElement> Document { get; }
+        IDocument<TElement> Document { get; set; }
+
+        /// <summary>The node's id among its parent's children; the document's is "0".</summary>
+        string NodeId { get; set; }
+
+        /// <summary>The ids from the root down to this node.</summary>
+        System.Collections.Generic.Queue<string> TreePath { get; }
+
+        IDocumentElement<TElement> LookupElementByTreePath(System.Collections.Generic.Queue<string> treePathSuffixQueue);
+
+        T FindElement<T>(System.Func<T, bool> condition) where T : class, IStructuredDocumentElement;
 
         /// <summary>
         /// Gets the element that contains this element, if any.

@@ -7,6 +7,8 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers
         /// </summary>
         Undefined,
         Include,
-        Exclude
+        Exclude,
+        /// <summary>Not excluded by the engine: the page filters the item itself.</summary>
+        NoExclude = Undefined
     }
 }

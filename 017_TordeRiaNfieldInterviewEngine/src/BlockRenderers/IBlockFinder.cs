@@ -9,11 +9,11 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers
         /// questionNumber is a double here but an int in FindQuestionFormItem, so fractional
         /// numbers only reach the question lookups.
         /// </summary>
-        IQuestionBlock FindQuestion(IBlock current, double questionNumber, string language, bool inCurrentContext);
-        IQuestionBlock FindQuestionOrBaseQuestion(IBlock current, double questionNumber, string language, bool inCurrentContext);
+        IQuestionBlock FindQuestion(IBlock current, double questionNumber, string language = null, bool inCurrentContext = false);
+        IQuestionBlock FindQuestionOrBaseQuestion(IBlock current, double questionNumber, string language = null, bool inCurrentContext = false);
         IBlock GetBaseLevel(IBlock current, BlockType blockType);
         ISubroutineBlock FindSubroutine(IBlock current, string name);
-        IListBlock FindCategoryList(IBlock current, string listReference, string language);
+        IListBlock FindCategoryList(IBlock current, string listReference, string language = null);
         IInputItem FindQuestionFormItem(IBlock current, int questionNumber, int formItemIndex);
         IFormItemBlock FindBaseFormItemBlock(IFormItemBlock formItemBlock);
         IQuestionBlock FindParentQuestionBlock(IBlock block, IExecutionContext context);

@@ -7,7 +7,7 @@ namespace TordeRia.Nfield.InterviewEngine.DependencyInjection
         /// <summary>
         /// Returns a bool so that the caller can tell whether the binding was added.
         /// </summary>
-        bool AddTypeBinding(Type typeToBind, Type typeToResolve, BindingBehavior bindingBehaviour, bool allowMultipleBinding);
+        bool AddTypeBinding(Type typeToBind, Type typeToResolve, BindingBehavior bindingBehaviour, bool allowMultipleBinding = false);
 
         void AddInstanceBinding<T>(T instance) where T : class;
 

@@ -8,6 +8,6 @@ namespace TordeRia.Nfield.InterviewEngine.Expression
         /// <summary>
         /// The callback maps ids to codes and may return null.
         /// </summary>
-        bool IsInRange(IEnumerable<int> values, Func<String, int?> idToCode);
+        bool IsInRange(IEnumerable<int> values, Func<String, int?> idToCode = null);
     }
 }

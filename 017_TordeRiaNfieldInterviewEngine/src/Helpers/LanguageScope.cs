@@ -7,7 +7,7 @@ namespace TordeRia.Nfield.InterviewEngine.Helpers
     {
         private readonly Action _resetLanguage;
 
-        internal LanguageScope(IExecutionContext context, string language)
+        internal LanguageScope(IExecutionContext context, string language = null)
         {
             var valueHelper = context.GetExtension<IVariableValuesHelper>();
             // The current language is captured before forcing the new one, so Dispose can restore

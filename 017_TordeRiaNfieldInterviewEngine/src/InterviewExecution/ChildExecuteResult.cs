@@ -21,6 +21,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
         /// Result to stop and to wait for UI input, when the containing block is evaluated in an expression context
         /// </summary>
         StopAndUnwind,
-
+        Break,
+        Block
     }
 }

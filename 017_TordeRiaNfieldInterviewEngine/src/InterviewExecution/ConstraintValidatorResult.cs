@@ -8,6 +8,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
         None,
         Valid,
         ValidStopChecking,
-        Invalid
+        Invalid,
+        Reprocess
     }
 }

@@ -27,7 +27,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
         IExpressionEvaluatorResult GetAnswer(int questionNumber, int index, bool buttonAnswer);
         IResponseBlock FindCategory(int questionNumber, int categoryReference);
         IResponseBlock FindCategory(int questionNumber, CategorySearchCriteria criteria);
-        IEnumerable<IResponseBlock> AllCategories(int questionNumber, bool useLanguage);
+        IEnumerable<IResponseBlock> AllCategories(int questionNumber, bool useLanguage = false);
         IEnumerable<int> AllFormItemNumbers(int questionNumber);
         IVariableDefinition GetVariableDefinition(int variableIndex);
         IExecutingBlock CurrentRepeat { get; }

@@ -34,7 +34,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
         /// isButtonOrMulti changes how the value string is interpreted for button or
         /// multiple-choice answers.
         /// </summary>
-        void SetAnswerValue(string value, IChangeHistory changeHistory, bool isButtonOrMulti);
+        void SetAnswerValue(string value, IChangeHistory changeHistory, bool isButtonOrMulti = false);
         /// <summary>
         /// Tells whether the data is kept instead of being cleared.
         /// </summary>

@@ -15,7 +15,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
         /// <param name="questionType">Question type.</param>
         /// <param name="directive">Rendering directive.</param> 
         /// <param name="skipHistory">Whether this should be stored in history.</param> 
-        void RegisterDirective (QuickCodeQuestionType questionType, string directive, bool skipHistory);
+        void RegisterDirective (QuickCodeQuestionType questionType, string directive, bool skipHistory = false);
 
         /// <summary>
         /// Gets a rendering directive for a question type.

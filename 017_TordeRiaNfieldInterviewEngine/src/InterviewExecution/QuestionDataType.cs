@@ -16,6 +16,8 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
         /// <summary>
         /// Answers come from buttons and not from typed input.
         /// </summary>
-        UseButtons
+        UseButtons,
+        TextML,
+        Datetime
     }
 }

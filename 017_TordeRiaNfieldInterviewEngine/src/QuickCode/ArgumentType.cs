@@ -26,5 +26,8 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
         /// Starts a separate high range, apart from the numbers below 100.
         /// </summary>
         QuestionFormItem = 100,
+        String = 9,
+        Reference = 10,
+        Code = 11,
     }
 }

@@ -52,7 +52,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.DataMap
                 
                 // The placeholder is already a string, so the "{0:0}" format leaves it as is; the
                 // text block ends with a line break.
-                finalizedBlock = _dynamicBlockFactory.CreateSimpleTextBlock(block.Document, string.Format(CultureInfo.InvariantCulture, "{0:0}", questionNumber), includeBreak: true);
+                finalizedBlock = _dynamicBlockFactory.CreateSimpleTextBlock(block.Document, string.Format(CultureInfo.InvariantCulture, "{0:0}", questionNumber), isInterviewDependent: false);
             }
             // The finalised block is rendered by whatever renderer is registered for its own block
             // type.

@@ -69,7 +69,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
 
             // Hidden categories are excluded, so an id that matches only a hidden category is not
             // found.
-            var possibleResponses = evaluatorContext.AllCategories(questionNumber, showHiddenCategories: false);
+            var possibleResponses = evaluatorContext.AllCategories(questionNumber, useLanguage: false);
 
             // Get codes to render
             System.Collections.Generic.IEnumerable<int> codesToRender = _argumentHelper.GetArgumentCodes(block, context, block.Source, (id) => possibleResponses.FirstOrDefault(c => id.Equals(c.Id, StringComparison.InvariantCultureIgnoreCase))?.ResponseCode ?? 0);

@@ -54,7 +54,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 
             // Must be created before RegisterExtensions runs, because registration adds to this
             // collection.
-            _extensions = new ExtensionCollection<IExecutionContext>(this);
+            _extensions = new Helpers.ExtensionCollection<IExecutionContext>(this);
             _extensionsLookup = new Dictionary<Type, object>();
 
             RegisterExtensions(extensions);

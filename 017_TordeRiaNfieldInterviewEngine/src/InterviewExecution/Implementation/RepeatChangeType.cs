@@ -7,5 +7,6 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
     {
         Deactivate,
         Activate,
+        Order,
     }
 }

@@ -180,7 +180,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 
                         // Side-effect processing is skipped here because the parent is only being
                         // left.
-                        block = await rendererForParentBlock.NextBlockAsync(CurrentBlock, ExecutionContext, skipBackSideEffectProcessing: true, cancellationToken: cancellationToken);
+                        block = await rendererForParentBlock.NextBlockAsync(CurrentBlock, ExecutionContext, fromChild: true, cancellationToken: cancellationToken);
                         previous = previous.Parent;
                     }
                     else
@@ -234,7 +234,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
                         // Remembered so that a null next block can resume from this block's
                         // parent.
                         previous = block;
-                        block = await blockRenderer.NextBlockAsync(block.Element, ExecutionContext, skipBackSideEffectProcessing: false, cancellationToken: cancellationToken);
+                        block = await blockRenderer.NextBlockAsync(block.Element, ExecutionContext, fromChild: false, cancellationToken: cancellationToken);
                     }
                 }
             }

@@ -20,8 +20,8 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
         [StaticInitMethod]
         public static void Init(IDependencyResolver dependencyResolver)
         {
-            dependencyResolver.AddInstanceBinding((Func<IEnumerable<IVariableDefinition>, IVariableTable>
-                (variableDefinitions => new VariableTable(variableDefinitions))));
+            dependencyResolver.AddInstanceBinding(new Func<IEnumerable<IVariableDefinition>, IVariableTable>
+                (variableDefinitions => new VariableTable(variableDefinitions)));
         }
 
         public VariableTable(IEnumerable<IVariableDefinition> variableDefinitions)

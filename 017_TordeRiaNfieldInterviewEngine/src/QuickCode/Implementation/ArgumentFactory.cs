@@ -31,7 +31,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
         {
             // A compiled constructor call is faster than Activator on every create. The type needs
             // a public parameterless constructor, and a duplicate ArgumentType throws here.
-            _creators.Add(attribute.ArgumentType, Expression.Lambda<Func<IArgument>>(Expression.New(type)).Compile());
+            _creators.Add(attribute.ArgumentType, System.Linq.Expressions.Expression.Lambda<Func<IArgument>>(System.Linq.Expressions.Expression.New(type)).Compile());
         }
 
         public IArgument CreateArgumentFor(ArgumentType argumentType)

@@ -35,7 +35,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 
         private void RegisterAndAdd(BlockDefinitionAttribute attribute, Type type)
         {
-            _creators.Add(attribute.BlockType, Expression.Lambda<Func<IBlock>>(Expression.New(type)).Compile());
+            _creators.Add(attribute.BlockType, System.Linq.Expressions.Expression.Lambda<Func<IBlock>>(System.Linq.Expressions.Expression.New(type)).Compile());
         }
 
         private IBlock CreateBlockForType(BlockType blockType)

@@ -206,12 +206,12 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
             // outside the language block.
             if (this.FindTypedParent<IQuestionBlock>() is var question1 && question1 != null)
             {
-                return question1.FindTypedParent<INewBlock>().FindQuestion(question1.QuestionNumber, currentBlock: null);
+                return question1.FindTypedParent<INewBlock>().FindQuestion(question1.QuestionNumber, language: null);
             }
 
             if (this.FindTypedParent<IListBlock>() is var list && list != null)
             {
-                return list.FindTypedParent<INewBlock>().FindCategoryList(list.ListId, currentBlock: null);
+                return list.FindTypedParent<INewBlock>().FindCategoryList(list.ListId, language: null);
             }
 
             return null;
