@@ -16,5 +16,13 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
         string ColumnOffset { get; }
 
         QuestionnaireItemOptions Options { get; }
+
+        int ResponseCode { get; }
+
+        string Id { get; }
+
+        IPropertiesBlock Properties { get; }
+
+        IResponseBlock BaseResponseBlock { get; }
     }
 }

@@ -7,5 +7,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     {
 
         string SubroutineName { get; }
+
+        int GenerateCallOrder();
     }
 }

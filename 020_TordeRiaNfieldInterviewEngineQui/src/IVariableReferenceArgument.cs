@@ -8,7 +8,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     public interface IVariableReferenceArgument : IArgument
     {
         int Index { get; }
-        IArgument ArrayIndex { get; }
+        IArgument ArrayIndex { get; set; }
         /// <summary>
         /// Returns a reference with its array index read from the stream.
         /// </summary>

@@ -75,6 +75,8 @@ namespace Nfield.DataMap.EngineDataMap
         public int TableIteration { get; set; }
         public int TableMaxIteration { get; set; }
         public int TableOrder { get; set; }
+        /// <summary>The number of questions in the table.</summary>
+        public int TableQuestions { get; set; }
         public string TableProperties { get; set; }
         public string TableQuestionExtension { get; set; }
         public EngineVariableTable[] ParentTables { get; set; }
@@ -114,6 +116,7 @@ namespace Nfield.DataMap.EngineDataMap
         public string TableIterationId { get; set; }
         public int TableIteration { get; set; }
         public int TableMaxIteration { get; set; }
+        public int TableQuestions { get; set; }
         public string Properties { get; set; }
     }
 

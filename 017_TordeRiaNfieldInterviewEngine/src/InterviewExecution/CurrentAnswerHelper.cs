@@ -1,5 +1,6 @@
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
 {
+    using TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation;
     using System.Collections.Generic;
     using System.Linq;
     using System.Text.RegularExpressions;

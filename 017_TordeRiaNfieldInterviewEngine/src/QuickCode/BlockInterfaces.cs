@@ -9,10 +9,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     {
     }
 
-    internal interface IIntroBlock : ICompoundBlock
-    {
-    }
-
     internal interface IBlockBlock : ICompoundBlock
     {
     }
@@ -53,6 +49,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     {
         IField Field { get; }
         IArgument ListReferenceArgument { get; }
+        IUseButtonsBlock CreateCloneForLanguage();
     }
 
     public interface IVariableBlock : IBlock

@@ -39,7 +39,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
         /// </summary>
         void AddQuotaVariable(IQuestionBlock questionBlock, IVariableReferenceArgument variableReferenceArgument);
 
-        (IQuestionBlock question, IVariableReferenceArgument variable) FindQuotaVariable(
+        (IQuestionBlock Question, IVariableReferenceArgument VariableReference) FindQuotaVariable(
             int questionNumber);
     }
 }

@@ -3,7 +3,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     /// <summary>
     /// A repeat block shown as a matrix, with an optional id.
     /// </summary>
-    internal interface IMatrixBlock : IRepeatBlock
+    internal interface IMatrixBlock : IRepeatBlock, IControlBlock, IInputItemConstraintContainer
     {
         ITransposeTypeArgument Transpose { get; }
 

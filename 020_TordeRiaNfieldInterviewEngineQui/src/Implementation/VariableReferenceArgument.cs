@@ -27,7 +27,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
 
 		public int Index { get; private set; }
 
-		public IArgument ArrayIndex { get; private set; }
+		public IArgument ArrayIndex { get; set; }
 
 		/// <summary>
 		/// Must run after LoadFrom, since Index chooses the table entry; the document must be an

@@ -1,3 +1,4 @@
+using Nfield.DataMap.EngineDataMap;
 using TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation;
 using TordeRia.Nfield.InterviewEngine.Builders;
 using TordeRia.Nfield.InterviewEngine.Extensions;

@@ -117,7 +117,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
     {
       // A question number that names a whole form resolves to the form's first item, so values are
       // read from and written to item 1.
-      var inputItem = _blockFinder.FindQuestion(block, question.GetQuestionNumber(), null, true);
+      IInputItem inputItem = _blockFinder.FindQuestion(block, question.GetQuestionNumber(), null, true);
       if (inputItem != null && inputItem.QuestionType == QuickCodeQuestionType.Form)
       {
         inputItem = _blockFinder.FindQuestionFormItem(block, question.GetQuestionNumber(), 1);

@@ -70,7 +70,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
                             {
                                 break;
                             }
-                            parent = parent.Parent;
+                            parent = parent.Parent as IBlock;
                         }
                         // The walk reached the top without meeting the question's base level, so
                         // the question is out of context and dropped.

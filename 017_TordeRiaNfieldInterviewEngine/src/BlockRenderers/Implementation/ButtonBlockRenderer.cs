@@ -60,7 +60,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
             // The constraint text is "value;text", for example "3;Don't know", and goes to the
             // current group.
             currentSegmentBuilder.AddConstraint(currentSegmentBuilder.CurrentGroupBuilder, ConstraintName.UserButton, string.Format(CultureInfo.InvariantCulture, "{0};{1}", buttonValue, buttonText));
-            currentSegmentBuilder.AddButtons(ButtonDefinition.CreateUserButton(constraintParameter, buttonText));
+            currentSegmentBuilder.AddButtons(new[] { ButtonDefinition.CreateUserButton(constraintParameter, buttonText) });
 
             return Task.FromResult(false);
         }

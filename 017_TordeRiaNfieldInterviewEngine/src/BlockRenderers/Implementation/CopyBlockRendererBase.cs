@@ -129,7 +129,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
                 // value.
                 using (new LanguageScope(context))
                 {
-                    variableValuesHelper.SetVariableValues(quotaReference.VariableReference, targetValues, (answer, isArrayReference) => _answerHelper.GetValueForAnswerAsText(quotaReference.Question, context, answer, isValueUsedForConditionEvaluation: false).ToTrimmedString());
+                    variableValuesHelper.SetVariableValues(quotaReference.VariableReference, targetValues, (answer, isArrayReference) => _answerHelper.GetValueForAnswerAsText(quotaReference.Question, context, answer, false).ToTrimmedString());
                 }
             }
         }

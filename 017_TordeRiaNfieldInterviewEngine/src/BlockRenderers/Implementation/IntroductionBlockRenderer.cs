@@ -42,11 +42,11 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
         switch (block.BlockType)
         {
           case BlockType.Intro:
-            IIntroBlock introBlock = newBlock.FindIntroBlock(language);
+            ICompoundBlock introBlock = newBlock.FindIntroBlock(language);
             introductionBlock = introBlock ?? newBlock.IntroBlock;
             break;
           case BlockType.Introduction:
-            IIntroductionBlock introductionBlock2 = newBlock.FindIntroductionBlock(language);
+            ICompoundBlock introductionBlock2 = newBlock.FindIntroductionBlock(language);
             introductionBlock = introductionBlock2 ?? newBlock.IntroductionBlock; ;
             break;
         }
@@ -79,7 +79,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
       // only.
       if (context.Survey.CanShowButton(ButtonDefinition.Start))
       {
-        segmentBuilder.AddButtons(ButtonDefinition.Start);
+        segmentBuilder.AddButtons(new[] { ButtonDefinition.Start });
       }
 
       await HandleSubBlocksAsync(introductionBlock, context, cancellationToken);

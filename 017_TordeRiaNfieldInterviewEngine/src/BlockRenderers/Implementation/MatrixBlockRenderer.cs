@@ -49,7 +49,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
             var position = context.GetExtension<IPosition>();
             var containerExtension = context.GetExtension<IExecutingBlockContainer>();
             var executingBlock = containerExtension.GetExecutingBlock(block.ExecutionId);
-            IExecutingRepeat executingRepeat = executingBlock;
+            IExecutingRepeat executingRepeat = (IExecutingRepeat)executingBlock;
 
             // The outer repeat is passed in before this block becomes current, and Deactivate
             // below returns what is restored as the current repeat. Keep these two steps paired.

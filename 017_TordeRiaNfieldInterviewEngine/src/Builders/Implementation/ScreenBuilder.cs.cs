@@ -124,7 +124,7 @@ namespace TordeRia.Nfield.InterviewEngine.Builders.Implementation
                            ErrorMessages = this.ErrorMessages,
                            Styles = this.ExecutionContext.Styles,
                            ContainsMatrix = this.ContainsMatrix,
-                           MatrixExtensions = new MatrixExtensions()
+                           MatrixExtensions = new TordeRia.Nfield.InterviewEngine.MatrixExtensions()
                            {
                                Directive = this.MatrixExtensions.Directive,
                                Options = this.MatrixExtensions.Options,

@@ -35,7 +35,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.DataMap
         {
             var variablesInTable = new List<EngineVariable>();
 
-            var currentDocumentElementBlock = Position.Current.Block;
+            IDocumentElement<IBlock> currentDocumentElementBlock = Position.Current.Block;
             IDocumentElement<IBlock> nextDocumentElementBlock = null;
 
             var dataMapBuilder = ExecutionContext.GetExtension<IDataMapBuilder>();

@@ -1,12 +1,24 @@
+using System.Collections.Generic;
 using ProtoBuf;
 
 namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 {
     /// <summary>
-    /// Carries no fields; it exists as a state type that can be registered and serialized.
+    /// The external data fetched during the interview and the read position in it, so going back
+    /// and resuming give the same data again.
     /// </summary>
     [ProtoContract(AsReferenceDefault = true)]
-    public class ExternalDataState : IState
+    internal class ExternalDataState : IState
     {
+        public ExternalDataState()
+        {
+            History = new List<ExternalData>();
+        }
+
+        [ProtoMember(1)]
+        public IList<ExternalData> History { get; set; }
+
+        [ProtoMember(2)]
+        public int CurrentIndex { get; set; }
     }
 }

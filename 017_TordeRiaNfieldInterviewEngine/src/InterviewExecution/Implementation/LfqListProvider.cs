@@ -66,7 +66,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
             {
                 var result = _lfqListAccessor == null
                     ? null
-                    : await _lfqListAccessor.GetListAsync(ExecutionContext.InterviewContext, quotaVariableName, Enumerable.Empty<KeyValuePair<string, string>>(), cancellationToken);
+                    : await _lfqListAccessor.GetListAsync(ExecutionContext, quotaVariableName, Enumerable.Empty<KeyValuePair<string, string>>(), cancellationToken);
                 list = new LfqList
                 {
                     VariableName = quotaVariableName,

@@ -259,7 +259,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
             var screenId = AnswerHistory.Current != null ? AnswerHistory.Current.ScreenId : Guid.NewGuid().ToString();
 
             var newScreenBuilder = _screenBuilderFactory.CreateScreenBuilder(screenId);
-            ExecutionContext.RegisterExtension(newScreenBuilder);
+            ExecutionContext.RegisterExtension<IScreenBuilder>(newScreenBuilder);
 
             var randomizer = ExecutionContext.GetExtension<IRandomizer>();
             // Resets matrix position and visible questions because both are rebuilt while the

@@ -160,7 +160,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
         /// <summary>
         /// Returns a tuple of nulls when the question number has no quota variable.
         /// </summary>
-        public (IQuestionBlock question, IVariableReferenceArgument variable) FindQuotaVariable(int questionNumber)
+        public (IQuestionBlock Question, IVariableReferenceArgument VariableReference) FindQuotaVariable(int questionNumber)
         {
             this._quotaVariabes.TryGetValue(questionNumber, out (IQuestionBlock question, IVariableReferenceArgument variable) quotaVariableTuple);
             return quotaVariableTuple;
