@@ -83,6 +83,7 @@ namespace TordeRia.Nfield.InterviewEngine
             Resolver.AddInstanceBinding<IInterviewStateStorageStrategy>(Options.InterviewStateStorageStrategy);
             Resolver.AddInstanceBinding(Options.LfqListAccessor);
             Resolver.AddInstanceBinding(Options.RequestExecutor);
+            Resolver.AddInstanceBinding(Options.ExternalDataAccessor);
         }
 
         internal void Verify()

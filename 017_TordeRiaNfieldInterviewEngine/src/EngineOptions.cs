@@ -32,6 +32,8 @@ namespace TordeRia.Nfield.InterviewEngine
 
         public IRequestExecutor RequestExecutor { get; set; }
 
+        public IExternalDataAccessor ExternalDataAccessor { get; set; }
+
         public EngineStateHandling EngineStateHandling { get; set; }
 
         /// <summary>

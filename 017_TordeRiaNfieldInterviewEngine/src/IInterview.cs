@@ -68,6 +68,12 @@ namespace TordeRia.Nfield.InterviewEngine
 
         Task<InterviewResult> HandleStopAsync(InterviewData interviewData, CancellationToken cancellationToken);
 
+        /// <summary>Saves the interview's state and stops it.</summary>
+        Task<InterviewResult> SaveBackupAndExitAsync(InterviewData interviewData, CancellationToken cancellationToken);
+
+        /// <summary>Saves the interview's resume data and pauses it, so it can be resumed later.</summary>
+        Task<InterviewResult> SaveResumableBackupAndExitAsync(InterviewData interviewData, CancellationToken cancellationToken);
+
         Task HandleTimeoutAsync(CancellationToken cancellationToken);
 
         DateTime LastActivity { get; }

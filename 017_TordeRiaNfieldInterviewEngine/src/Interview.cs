@@ -439,6 +439,18 @@ namespace TordeRia.Nfield.InterviewEngine
             }
         }
 
+        public async Task<InterviewResult> SaveBackupAndExitAsync(InterviewData interviewData, CancellationToken cancellationToken)
+        {
+            await SaveAsync(cancellationToken);
+            return await HandleStopAsync(interviewData, cancellationToken);
+        }
+
+        public async Task<InterviewResult> SaveResumableBackupAndExitAsync(InterviewData interviewData, CancellationToken cancellationToken)
+        {
+            await SaveResumeDataAsync(cancellationToken);
+            return await HandlePauseAsync(interviewData, cancellationToken);
+        }
+
         public InterviewResult EndWithReason(SystemResponseCode reason, string errorText)
         {
             // An error text takes precedence over the reason. Without one, continuable reasons
