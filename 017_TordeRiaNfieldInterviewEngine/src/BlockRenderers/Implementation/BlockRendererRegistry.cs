@@ -31,14 +31,8 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
                 }
             });
 
-            scanner.ScanAllClassAttributes<QuestionInputItemRendererDefinitionAttribute>((attribute, type) =>
-            {
-                if (!registeredRendererTypes.Contains(type))
-                {
-                    dependencyResolver.AddTypeBinding(type, type, BindingBehavior.Singleton);
-                    registeredRendererTypes.Add(type);
-                }
-            });
+            // Input item renderers are bound by QuestionTypeInputItemRendererRegistry, which the
+            // resolver registers in every mode; binding them here too would bind them twice.
         }
 
         public BlockRendererRegistry(IDependencyResolver dependencyResolver)
