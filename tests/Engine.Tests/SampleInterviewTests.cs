@@ -23,7 +23,7 @@ namespace Engine.Tests
             {
                 SoundRecorder = Host, Stopwatch = Host, StopwatchFactory = Host, Logger = Host, QuotaOvershootCalculator = Host,
                 PerformanceMeter = Host, InterviewingMetrics = Host, OrientationProvider = Host, LfqListAccessor = Host,
-                RequestExecutor = Host, InterviewStateStorageStrategy = new MemoryStateStorage(),
+                RequestExecutor = Host, ExternalDataAccessor = Host, InterviewStateStorageStrategy = new MemoryStateStorage(),
                 EngineStateHandling = EngineStateHandling.Capi, EngineMode = EngineMode.Screen
             });
             return engine;

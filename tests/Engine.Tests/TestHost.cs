@@ -67,7 +67,7 @@ namespace Engine.Tests
         public Task<bool> ExistsAsync(StateType stateType, IInterviewStateKey stateKey, CancellationToken cancellationToken) => Task.FromResult(_states.ContainsKey(Key(stateType, stateKey)));
     }
 
-    internal sealed class HostServices : ISoundRecorder, IStopwatch, IStopwatchFactory, ILogger, IQuotaOvershootCalculator, IPerformanceMeter, IOrientationProvider, ILfqListAccessor, IRequestExecutor, IInterviewingMetrics, IInterviewingMetricsLimits
+    internal sealed class HostServices : ISoundRecorder, IStopwatch, IStopwatchFactory, ILogger, IQuotaOvershootCalculator, IPerformanceMeter, IOrientationProvider, ILfqListAccessor, IRequestExecutor, IInterviewingMetrics, IInterviewingMetricsLimits, IExternalDataAccessor
     {
         private readonly System.Diagnostics.Stopwatch _stopwatch = System.Diagnostics.Stopwatch.StartNew();
         public double Elapsed => _stopwatch.Elapsed.TotalSeconds;
@@ -89,6 +89,7 @@ namespace Engine.Tests
         public Task<LfqListResult> GetListAsync(IInterviewContext interviewContext, string variableName, IEnumerable<KeyValuePair<string, string>> sampleVariableValues, CancellationToken cancellationToken) => Task.FromResult(new LfqListResult { Levels = new string[0] });
         public Task<IRequestDescription> GetRequestAsync(IInterviewContext interviewContext, string requestName, Func<string, string> variableValueCallback, CancellationToken cancellationToken) => Task.FromResult<IRequestDescription>(null);
         public Task<ResponseData> ExecuteRequestAsync(IRequestDescription requestDescription, CancellationToken cancellationToken) => Task.FromResult<ResponseData>(null);
+        public Task<IExternalData> GetDataAsync(IInterviewContext interviewContext, string userQuery, CancellationToken cancellationToken) => Task.FromResult<IExternalData>(null);
         public IInterviewingMetricsLimits Limits => this;
         public int BlockExecutionCountLog => int.MaxValue;
         public int BlockExecutionCountWarn => int.MaxValue;
