@@ -34,6 +34,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
         /// <summary>
         /// The field holds answers to SELECT(X,option-UoM) question
         /// </summary>
-        UseOrderOfMentions = 32
+        UseOrderOfMentions = 32,
+        NumericCoding = 64
     }
 }

@@ -6,7 +6,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
     using System.Linq;
     using System.Text;
 
-    using TordeRia.DependencyInjection;
+    using TordeRia.Nfield.InterviewEngine.DependencyInjection;
     using TordeRia.Nfield.InterviewEngine.QuickCode;
 
     [Binding(typeof(IOldDataFactory), Behavior = BindingBehavior.Singleton)]
