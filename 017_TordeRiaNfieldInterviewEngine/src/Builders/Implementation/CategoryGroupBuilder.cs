@@ -14,7 +14,7 @@ namespace TordeRia.Nfield.InterviewEngine.Builders.Implementation
     /// order is fixed on the first call to GenerateDisplayOrder.
     /// </summary>
     [Binding(typeof(CategoryGroupBuilder))]
-    internal class CategoryGroupBuilder : ICategoryGroupBuilder
+    internal class CategoryGroupBuilder : ICategoryGroupBuilder, IDisplayOrderGenerator
     {
         private readonly IList<ICategoryBuilder> _categories = new List<ICategoryBuilder>();
         private readonly ICategoryBuilderFactory _categoryBuilderFactory;

@@ -12,7 +12,7 @@ namespace TordeRia.Nfield.InterviewEngine.Builders.Implementation
     /// reorders its paragraphs.
     /// </summary>
     [Binding(typeof(GroupBuilder))]
-    internal class GroupBuilder : IGroupBuilder
+    internal class GroupBuilder : IGroupBuilder, IDisplayOrderGenerator
     {
         private readonly IParagraphBuilderFactory _paragraphBuilderFactory;
         private readonly IList<IParagraphBuilder> _paragraphBuilders = new List<IParagraphBuilder>();

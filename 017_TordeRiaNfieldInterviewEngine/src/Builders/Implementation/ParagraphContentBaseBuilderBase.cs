@@ -8,7 +8,7 @@ namespace TordeRia.Nfield.InterviewEngine.Builders.Implementation
     /// Common base for content builders; content that has no ordering yields an empty display
     /// order.
     /// </summary>
-    internal abstract class ParagraphContentBaseBuilderBase<TContent> : IParagraphContentBuilder<TContent>
+    internal abstract class ParagraphContentBaseBuilderBase<TContent> : IParagraphContentBuilder<TContent>, IDisplayOrderGenerator
         where TContent : ParagraphContentBase
     {
         public string Filter { get; set; }
