@@ -181,6 +181,10 @@ namespace TordeRia.Nfield.InterviewEngine
                 InterviewSampleRecord.InitializeVariables(UrlLanguage);
             }
 
+            // The record's header items (interview number, start time, duration, screen count)
+            // must exist before answers are stored.
+            InterviewQuestionData.InitializeHeader();
+
             ForceLanguage(UrlLanguage);
             InitializePredefinedVariables();
             RespondentData.InitializeVariables(false);
@@ -341,6 +345,7 @@ namespace TordeRia.Nfield.InterviewEngine
         {
             _context.InterviewStartTime = DateTime.UtcNow;
             _context.CurrentPageType = CurrentPageType.Questionnaire;
+            InterviewQuestionData.StoreInterviewStartTime();
 
             using (new StartEndLogger(_log, InterviewId, "HandleStart"))
             {

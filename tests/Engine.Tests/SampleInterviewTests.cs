@@ -44,12 +44,40 @@ namespace Engine.Tests
             return interview;
         }
 
+        private static Task<InterviewResult> NextAsync(IInterview interview, InterviewResult current, params (string id, string value)[] answers)
+        {
+            return interview.HandleOkAsync(Data(interview, current, answers), CancellationToken.None);
+        }
+
+        private static InterviewData Data(IInterview interview, InterviewResult current, params (string id, string value)[] answers)
+        {
+            return new InterviewData
+            {
+                InterviewId = interview.InterviewId,
+                ScreenId = current.Screen.ScreenId,
+                HistoryOrder = current.Screen.HistoryOrder,
+                Answers = answers.Select(a => new Answer { AnswerId = a.id, Value = a.value }).ToList()
+            };
+        }
+
+        private static string Page(InterviewResult result) => result.Screen?.ActiveSegments.Single().SegmentId;
+
+        private static Segment Segment(InterviewResult result) => result.Screen.ActiveSegments.Single();
+
         [Fact]
         public async Task Explore()
         {
             var interview = await StartAsync();
-            var result = await interview.HandleStartAsync(new InterviewData { InterviewId = interview.InterviewId }, CancellationToken.None);
-            _output.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented));
+            var r = await interview.HandleStartAsync(new InterviewData { InterviewId = interview.InterviewId }, CancellationToken.None);
+            _output.WriteLine(Page(r));
+            r = await NextAsync(interview, r, ("Q1", "Q1-1"));
+            _output.WriteLine(Page(r) + " " + Segment(r).ValidationErrorText);
+            r = await NextAsync(interview, r, ("Q2-1", "Q2-1"), ("Q2-2", "Q2-2"));
+            _output.WriteLine(Page(r) + " " + Segment(r).ValidationErrorText);
+            r = await NextAsync(interview, r, ("Q3", "games"));
+            _output.WriteLine(Page(r) + " " + Segment(r).ValidationErrorText);
+            r = await NextAsync(interview, r, ("Q4", "30"));
+            _output.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(r.Status));
         }
     }
 }
