@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Nfield.DataMap.EngineDataMap;
+using TordeRia.Nfield.InterviewEngine.DataMap;
 using System.Threading;
 using System.Threading.Tasks;
 using QuickCodeWriter;
@@ -64,20 +69,134 @@ namespace Engine.Tests
 
         private static Segment Segment(InterviewResult result) => result.Screen.ActiveSegments.Single();
 
+        /// <summary>The category ids the screen shows as chosen.</summary>
+        private static string[] ChosenCategories(InterviewResult result) =>
+            JToken.FromObject(result.Screen).SelectTokens("$..Categories[*]")
+                .Where(c => c["Answer"] != null && c["Answer"].Type != JTokenType.Null)
+                .Select(c => (string)c["CategoryId"]).ToArray();
+
         [Fact]
-        public async Task Explore()
+        public async Task InterviewRunsFromStartToEnd()
         {
             var interview = await StartAsync();
-            var r = await interview.HandleStartAsync(new InterviewData { InterviewId = interview.InterviewId }, CancellationToken.None);
-            _output.WriteLine(Page(r));
-            r = await NextAsync(interview, r, ("Q1", "Q1-1"));
-            _output.WriteLine(Page(r) + " " + Segment(r).ValidationErrorText);
-            r = await NextAsync(interview, r, ("Q2-1", "Q2-1"), ("Q2-2", "Q2-2"));
-            _output.WriteLine(Page(r) + " " + Segment(r).ValidationErrorText);
-            r = await NextAsync(interview, r, ("Q3", "games"));
-            _output.WriteLine(Page(r) + " " + Segment(r).ValidationErrorText);
-            r = await NextAsync(interview, r, ("Q4", "30"));
-            _output.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(r.Status));
+            var survey = (TestSurvey)interview.Survey;
+
+            var result = await interview.HandleStartAsync(new InterviewData { InterviewId = interview.InterviewId }, CancellationToken.None);
+            Assert.Equal("Q1", Page(result));
+            Assert.Contains("Do you own a tablet?", JToken.FromObject(result.Screen).ToString());
+            result = await NextAsync(interview, result, ("Q1", "Q1-1"));
+            Assert.Equal("Q2", Page(result));
+            result = await NextAsync(interview, result, ("Q2-1", "Q2-1"), ("Q2-3", "Q2-3"));
+            Assert.Equal("Q3", Page(result));
+            result = await NextAsync(interview, result, ("Q3", "Reading the news"));
+            Assert.Equal("Q4", Page(result));
+            result = await NextAsync(interview, result, ("Q4", "42"));
+
+            Assert.True(result.Status.InterviewFinished);
+            Assert.Equal(InterviewStatusCode.Completed, result.Status.StatusCode);
+            var stored = Assert.Single(survey.StoredData);
+            var closedRecord = Encoding.ASCII.GetString(stored.ClosedAnswerData.SelectMany(r => r).ToArray());
+            Assert.Contains("42", closedRecord);
+            Assert.Contains("Reading the news", Encoding.ASCII.GetString(stored.OpenEndedAnswerData.SelectMany(r => r).ToArray()));
+        }
+
+        [Fact]
+        public async Task ConditionSkipsTheOpenQuestion()
+        {
+            var interview = await StartAsync();
+            var result = await interview.HandleStartAsync(new InterviewData { InterviewId = interview.InterviewId }, CancellationToken.None);
+            result = await NextAsync(interview, result, ("Q1", "Q1-2"));
+            result = await NextAsync(interview, result, ("Q2", "Q2-4"));
+
+            Assert.Equal("Q4", Page(result));
+        }
+
+        [Fact]
+        public async Task EmptyRequiredAnswerKeepsThePage()
+        {
+            var interview = await StartAsync();
+            var result = await interview.HandleStartAsync(new InterviewData { InterviewId = interview.InterviewId }, CancellationToken.None);
+            result = await NextAsync(interview, result);
+
+            Assert.Equal("Q1", Page(result));
+            Assert.Equal(ValidationErrorCode.AnswerRequired, Segment(result).ValidationError);
+            Assert.False(string.IsNullOrEmpty(Segment(result).ValidationErrorText));
+        }
+
+        [Fact]
+        public async Task NumberOutOfRangeKeepsThePage()
+        {
+            var interview = await StartAsync();
+            var result = await interview.HandleStartAsync(new InterviewData { InterviewId = interview.InterviewId }, CancellationToken.None);
+            result = await NextAsync(interview, result, ("Q1", "Q1-2"));
+            result = await NextAsync(interview, result, ("Q2", "Q2-4"));
+            result = await NextAsync(interview, result, ("Q4", "12"));
+
+            Assert.Equal("Q4", Page(result));
+            Assert.Equal(ValidationErrorCode.LessThenMinimum, Segment(result).ValidationError);
+            Assert.False(result.Status.InterviewFinished);
+        }
+
+        [Fact]
+        public async Task ExclusiveAnswerCannotBeGivenWithOthers()
+        {
+            var interview = await StartAsync();
+            var result = await interview.HandleStartAsync(new InterviewData { InterviewId = interview.InterviewId }, CancellationToken.None);
+            result = await NextAsync(interview, result, ("Q1", "Q1-2"));
+            result = await NextAsync(interview, result, ("Q2-1", "Q2-1"), ("Q2", "Q2-4"));
+
+            Assert.Equal("Q2", Page(result));
+            Assert.Equal(ValidationErrorCode.ExclusiveCategory, Segment(result).ValidationError);
+        }
+
+        [Fact]
+        public async Task BackReturnsToThePreviousQuestionWithItsAnswer()
+        {
+            var interview = await StartAsync();
+            var result = await interview.HandleStartAsync(new InterviewData { InterviewId = interview.InterviewId }, CancellationToken.None);
+            result = await NextAsync(interview, result, ("Q1", "Q1-1"));
+            result = await interview.HandleBackAsync(Data(interview, result), CancellationToken.None);
+
+            Assert.Equal("Q1", Page(result));
+            Assert.Equal(new[] { "Q1-1" }, ChosenCategories(result));
+        }
+
+        [Fact]
+        public async Task SavedInterviewIsRestoredOnTheSamePage()
+        {
+            var interview = await StartAsync();
+            var result = await interview.HandleStartAsync(new InterviewData { InterviewId = interview.InterviewId }, CancellationToken.None);
+            result = await NextAsync(interview, result, ("Q1", "Q1-1"));
+            result = await NextAsync(interview, result, ("Q2-2", "Q2-2"));
+            Assert.Equal("Q3", Page(result));
+            await interview.SaveAsync(CancellationToken.None);
+
+            var restored = SharedEngine.Value.InterviewFactory.CreateInterview();
+            restored.DomainId = interview.DomainId;
+            restored.Survey = interview.Survey;
+            restored.InterviewId = interview.InterviewId;
+            await restored.RestoreAsync(InterviewRestoreStrategy.FromState, InterviewRestorePurpose.ContinueInterview, 0, CancellationToken.None);
+            result = await restored.RenderCurrentScreenAsync(CancellationToken.None);
+
+            Assert.Equal("Q3", Page(result));
+            result = await restored.HandleBackAsync(Data(restored, result), CancellationToken.None);
+            Assert.Equal(new[] { "Q2-2" }, ChosenCategories(result));
+        }
+
+        [Fact]
+        public async Task DataMapListsTheSampleVariables()
+        {
+            var variables = new List<EngineVariable>();
+            var dataMap = await DataMapGenerator.CreateDataMapAsync(QuickCodeFileWriter.Write(SampleQuestionnaire.Create()), null, CancellationToken.None);
+            await foreach (var variable in dataMap)
+            {
+                variables.Add(variable);
+            }
+
+            var questions = variables.Where(v => v.QuestionNumber > 0).ToList();
+            Assert.Equal(new[] { 1, 2, 3, 4 }, questions.Select(v => v.QuestionNumber).ToArray());
+            Assert.Equal(new[] { 1, 2 }, questions[0].Codes.Select(c => c.Code).ToArray());
+            Assert.Equal("Do you own a tablet?", questions[0].QuestionText);
         }
     }
 }
