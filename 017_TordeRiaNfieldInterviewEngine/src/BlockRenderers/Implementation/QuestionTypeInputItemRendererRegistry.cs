@@ -11,8 +11,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
     class QuestionTypeInputItemRendererRegistry : IQuestionTypeInputItemRendererRegistry
     {
         /// <summary>
-        /// Scans all types with QuestionInputItemRendererDefinitionAttribute and maps each question
-        /// type to a lazily resolved renderer.
+        /// Binds each type with QuestionInputItemRendererDefinitionAttribute once, as a singleton.
         /// </summary>
         [StaticInitMethod]
         public static void RegisterInputItems(IDependencyResolver dependencyResolver)
@@ -33,17 +32,25 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
                         dependencyResolver.AddTypeBinding(type, type, BindingBehavior.Singleton, false);
                         registeredRendererTypes.Add(type);
                     }
-                    // Dictionary.Add throws if two renderers claim the same question type.
-                    Creators.Add(attribute.QuestionType,
-                        new Lazy<IQuestionTypeInputItemRenderer>(() => dependencyResolver.Resolve<IQuestionTypeInputItemRenderer>(type)));
                 });
         }
 
         /// <summary>
-        /// Static and filled only by RegisterInputItems, so lookups before that call find nothing.
+        /// Each engine's registry maps question types to renderers of its own resolver, so two
+        /// engines in one process (an interview engine and the data map's) keep apart.
         /// </summary>
-        internal static readonly IDictionary<QuickCodeQuestionType, Lazy<IQuestionTypeInputItemRenderer>> Creators =
+        private readonly IDictionary<QuickCodeQuestionType, Lazy<IQuestionTypeInputItemRenderer>> Creators =
             new Dictionary<QuickCodeQuestionType, Lazy<IQuestionTypeInputItemRenderer>>();
+
+        public QuestionTypeInputItemRendererRegistry(IDependencyResolver dependencyResolver)
+        {
+            Ensure.ArgumentNotNull(dependencyResolver, "dependencyResolver");
+
+            // Dictionary.Add throws if two renderers claim the same question type.
+            new ClassScanner().ScanAllClassAttributes<QuestionInputItemRendererDefinitionAttribute>((attribute, type) =>
+                Creators.Add(attribute.QuestionType,
+                    new Lazy<IQuestionTypeInputItemRenderer>(() => dependencyResolver.Resolve<IQuestionTypeInputItemRenderer>(type))));
+        }
 
         public IQuestionTypeInputItemRenderer GetRendererForQuestionType(QuickCodeQuestionType questionType)
         {
