@@ -120,6 +120,7 @@ namespace TordeRia.Nfield.InterviewEngine.DataMap
                 EngineStateHandling = EngineStateHandling.Web,
                 LfqListAccessor = new LfqListAccessor(),
                 RequestExecutor = new RequestExecutor(),
+                ExternalDataAccessor = new ExternalDataAccessor(),
                 AzureStorageCdnUrl = null,
                 EngineMode = EngineMode.DataMap,
                 QuestionnaireMode = QuestionnaireMode.DataMap
@@ -419,6 +420,15 @@ namespace TordeRia.Nfield.InterviewEngine.DataMap
                 return Task.FromResult(result);
             }
 #pragma warning restore CA1822 // Mark members as static
+        }
+
+        private sealed class ExternalDataAccessor : IExternalDataAccessor
+        {
+            // The data map does not depend on a respondent's data, so no external data is found.
+            public Task<IExternalData> GetDataAsync(IInterviewContext interviewContext, string userQuery, CancellationToken cancellationToken)
+            {
+                return Task.FromResult<IExternalData>(null);
+            }
         }
 
         private sealed class RequestExecutor : IRequestExecutor
