@@ -13,7 +13,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
     /// reorganised so that per-answer actions become if blocks alongside the question.
     /// </summary>
     [BlockDefinition(BlockType.Question)]
-    internal class QuestionBlock : InputItemConstraintContainerBase, IQuestionBlock
+    internal class QuestionBlock : InputItemConstraintContainerBase, IQuestionBlock, IControlBlockHolder
     {
         private readonly Dictionary<int, ResponseBlock> _responseBlocks = new Dictionary<int, ResponseBlock>();
         private readonly Dictionary<string, ResponseBlock> _responseIdToResponseBlockMapping = new Dictionary<string, ResponseBlock>();

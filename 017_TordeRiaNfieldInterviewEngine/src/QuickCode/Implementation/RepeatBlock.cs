@@ -11,7 +11,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
     /// the constructors.
     /// </summary>
     [BlockDefinition(BlockType.Repeat)]
-    internal class RepeatBlock : InputItemConstraintContainerBase, IRepeatBlock
+    internal class RepeatBlock : InputItemConstraintContainerBase, IRepeatBlock, IControlBlockHolder
     {
         public RepeatBlock()
         {
