@@ -184,6 +184,27 @@ namespace Engine.Tests
         }
 
         [Fact]
+        public async Task PausedInterviewResumesOnTheSamePage()
+        {
+            var interview = await StartAsync();
+            var result = await interview.HandleStartAsync(new InterviewData { InterviewId = interview.InterviewId }, CancellationToken.None);
+            result = await NextAsync(interview, result, ("Q1", "Q1-1"));
+            result = await NextAsync(interview, result, ("Q2-3", "Q2-3"));
+            await interview.SaveResumableBackupAndExitAsync(Data(interview, result), CancellationToken.None);
+
+            var resumed = SharedEngine.Value.InterviewFactory.CreateInterview();
+            resumed.DomainId = interview.DomainId;
+            resumed.Survey = interview.Survey;
+            resumed.InterviewId = interview.InterviewId;
+            await resumed.RestoreAsync(InterviewRestoreStrategy.FromResumeData, InterviewRestorePurpose.ContinueInterview, 0, CancellationToken.None);
+            result = await resumed.RenderCurrentScreenAsync(CancellationToken.None);
+
+            Assert.Equal("Q3", Page(result));
+            result = await resumed.HandleBackAsync(Data(resumed, result), CancellationToken.None);
+            Assert.Equal(new[] { "Q2-3" }, ChosenCategories(result));
+        }
+
+        [Fact]
         public async Task DataMapListsTheSampleVariables()
         {
             var variables = new List<EngineVariable>();
