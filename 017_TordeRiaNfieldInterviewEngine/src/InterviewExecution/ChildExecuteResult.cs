@@ -21,7 +21,13 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
         /// Result to stop and to wait for UI input, when the containing block is evaluated in an expression context
         /// </summary>
         StopAndUnwind,
+        /// <summary>
+        /// Result to end the walk over the children, without waiting for input
+        /// </summary>
         Break,
+        /// <summary>
+        /// Result to go into the child's own children
+        /// </summary>
         Block
     }
 }

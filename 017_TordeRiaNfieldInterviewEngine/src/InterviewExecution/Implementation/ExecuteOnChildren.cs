@@ -35,7 +35,8 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation {
 				// Execute block
 				var executeResult = await actionToPerform(subBlock);
 				
-				if (executeResult == ChildExecuteResult.Stop) {
+				// Break ends the walk over the children as Stop does, without waiting for input.
+				if (executeResult == ChildExecuteResult.Stop || executeResult == ChildExecuteResult.Break) {
 					break;
 				}
 
