@@ -24,5 +24,8 @@ namespace TordeRia.Nfield.InterviewEngine
         /// The engine performs also the state management.
         /// </summary>
         Capi = 3,
+
+        /// <summary>The offline app's name for Capi: the whole state goes to storage on each request.</summary>
+        FullRoundtripOnly = Capi,
     }
 }
