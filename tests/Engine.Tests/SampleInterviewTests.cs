@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Nfield.DataMap.EngineDataMap;
+using Nfield.DataMap.Extensions;
 using TordeRia.Nfield.InterviewEngine.DataMap;
 using System.Threading;
 using System.Threading.Tasks;
@@ -214,10 +215,12 @@ namespace Engine.Tests
                 variables.Add(variable);
             }
 
-            var questions = variables.Where(v => v.QuestionNumber > 0).ToList();
-            Assert.Equal(new[] { 1, 2, 3, 4 }, questions.Select(v => v.QuestionNumber).ToArray());
-            Assert.Equal(new[] { 1, 2 }, questions[0].Codes.Select(c => c.Code).ToArray());
-            Assert.Equal("Do you own a tablet?", questions[0].QuestionText);
+            var map = variables.CreateMap().ToList();
+            Assert.Equal(new[] { "Q1", "Q2", "Q3", "Q4" }, map.Select(q => q.QuestionId).ToArray());
+            Assert.Equal("Do you own a tablet?", map[0].Text);
+            Assert.Equal(new[] { "Yes", "No" }, map[0].AvailableAnswers.Select(a => a.Value).ToArray());
+            Assert.True(map[1].AllowsMultipleAnswers);
+            Assert.Equal(new[] { "SingleOrMulti", "SingleOrMulti", "Text", "Number" }, map.Select(q => q.Type).ToArray());
         }
     }
 }
