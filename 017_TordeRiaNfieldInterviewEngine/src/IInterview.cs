@@ -3,7 +3,6 @@ namespace TordeRia.Nfield.InterviewEngine
     using Newtonsoft.Json.Linq;
     using TordeRia.Nfield.InterviewEngine.InterviewExecution;
     using TordeRia.Nfield.InterviewEngine.Interfaces;
-    using TordeRia.Nfield.InterviewEngine.NfieldCore;
     using global::Nfield.DataMap.EngineDataMap;
     using System;
     using System.Collections.Generic;
@@ -68,6 +67,12 @@ namespace TordeRia.Nfield.InterviewEngine
         Task<InterviewResult> HandlePauseAsync(InterviewData interviewData, CancellationToken cancellationToken);
 
         Task<InterviewResult> HandleStopAsync(InterviewData interviewData, CancellationToken cancellationToken);
+
+        /// <summary>Saves the interview's state and stops it.</summary>
+        Task<InterviewResult> SaveBackupAndExitAsync(InterviewData interviewData, CancellationToken cancellationToken);
+
+        /// <summary>Saves the interview's resume data and pauses it, so it can be resumed later.</summary>
+        Task<InterviewResult> SaveResumableBackupAndExitAsync(InterviewData interviewData, CancellationToken cancellationToken);
 
         Task HandleTimeoutAsync(CancellationToken cancellationToken);
 

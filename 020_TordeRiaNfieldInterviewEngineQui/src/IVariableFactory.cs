@@ -3,8 +3,8 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     /// <summary>
     /// Internal: reads one variable definition from the stream.
     /// </summary>
-    interface IVariableFactory
+    public interface IVariableFactory
     {
-        IVariableDefinition ReadFromStream(IStreamReader streamReader);
+        IVariableDefinition ReadFromStream(System.IO.Stream streamReader);
     }
 }

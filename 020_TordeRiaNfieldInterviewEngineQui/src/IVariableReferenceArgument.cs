@@ -8,10 +8,10 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     public interface IVariableReferenceArgument : IArgument
     {
         int Index { get; }
-        IArgument ArrayIndex { get; }
+        IArgument ArrayIndex { get; set; }
         /// <summary>
         /// Returns a reference with its array index read from the stream.
         /// </summary>
-        IVariableReferenceArgument LoadArrayIndex(IDocumentElement<IBlock> loadingParent, IStreamReader reader);
+        IVariableReferenceArgument LoadArrayIndex(IDocumentElement<IBlock> loadingParent, System.IO.Stream reader, IArgumentFactory argumentFactory, IBlockFactory blockFactory);
     }
 }

@@ -10,8 +10,6 @@ using TordeRia.Nfield.InterviewEngine.Extensions;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation;
 using TordeRia.Nfield.InterviewEngine.Interfaces;
-using TordeRia.Nfield.InterviewEngine.Language;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 
 namespace TordeRia.Nfield.InterviewEngine.DataMap
@@ -122,6 +120,7 @@ namespace TordeRia.Nfield.InterviewEngine.DataMap
                 EngineStateHandling = EngineStateHandling.Web,
                 LfqListAccessor = new LfqListAccessor(),
                 RequestExecutor = new RequestExecutor(),
+                ExternalDataAccessor = new ExternalDataAccessor(),
                 AzureStorageCdnUrl = null,
                 EngineMode = EngineMode.DataMap,
                 QuestionnaireMode = QuestionnaireMode.DataMap
@@ -421,6 +420,15 @@ namespace TordeRia.Nfield.InterviewEngine.DataMap
                 return Task.FromResult(result);
             }
 #pragma warning restore CA1822 // Mark members as static
+        }
+
+        private sealed class ExternalDataAccessor : IExternalDataAccessor
+        {
+            // The data map does not depend on a respondent's data, so no external data is found.
+            public Task<IExternalData> GetDataAsync(IInterviewContext interviewContext, string userQuery, CancellationToken cancellationToken)
+            {
+                return Task.FromResult<IExternalData>(null);
+            }
         }
 
         private sealed class RequestExecutor : IRequestExecutor
