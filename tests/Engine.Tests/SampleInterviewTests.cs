@@ -2,25 +2,22 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Nfield.DataMap.EngineDataMap;
 using Nfield.DataMap.Extensions;
-using TordeRia.Nfield.InterviewEngine.DataMap;
-using System.Threading;
-using System.Threading.Tasks;
 using QuickCodeWriter;
-using SurveyLinkType = TordeRia.Nfield.SurveyLinkType;
 using TordeRia.Nfield.InterviewEngine;
+using TordeRia.Nfield.InterviewEngine.DataMap;
 using Xunit;
-using Xunit.Abstractions;
+using SurveyLinkType = TordeRia.Nfield.SurveyLinkType;
 
 namespace Engine.Tests
 {
+    /// <summary>The sample questionnaire run through the engine as its host drives it.</summary>
     public class SampleInterviewTests
     {
-        private readonly ITestOutputHelper _output;
-        public SampleInterviewTests(ITestOutputHelper output) { _output = output; }
-
         private static readonly HostServices Host = new HostServices();
         private static readonly Lazy<TordeRia.Nfield.InterviewEngine.Engine> SharedEngine = new Lazy<TordeRia.Nfield.InterviewEngine.Engine>(() =>
         {
