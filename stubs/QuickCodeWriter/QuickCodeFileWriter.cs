@@ -104,7 +104,8 @@ namespace QuickCodeWriter
                 w.Write(question.Position);
                 w.Write(question.Length);
                 w.Write(question.Fraction);
-                w.Write((int)(question.MultipleAnswers ? FieldOptions.Multiple : FieldOptions.None));
+                // A multiple answer field holds one column a code: code n sets column n to 1.
+                w.Write((int)(question.MultipleAnswers ? FieldOptions.Multiple | FieldOptions.NumericCoding : FieldOptions.None));
 
                 WriteText(w, BlockType.Text, question.Text, question.Line);
                 if (question.Minimum.HasValue)

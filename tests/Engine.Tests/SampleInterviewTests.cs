@@ -93,9 +93,13 @@ namespace Engine.Tests
             Assert.True(result.Status.InterviewFinished);
             Assert.Equal(InterviewStatusCode.Completed, result.Status.StatusCode);
             var stored = Assert.Single(survey.StoredData);
-            var closedRecord = Encoding.ASCII.GetString(stored.ClosedAnswerData.SelectMany(r => r).ToArray());
-            Assert.Contains("42", closedRecord);
-            Assert.Contains("Reading the news", Encoding.ASCII.GetString(stored.OpenEndedAnswerData.SelectMany(r => r).ToArray()));
+            // The closed record holds each answer at its question's field (Q1 at 61, Q2 at 62-65,
+            // Q4 at 106-107); the open answer goes to the open records.
+            var closedRecord = Encoding.Unicode.GetString(stored.ClosedAnswerData.Single());
+            Assert.Equal("1", closedRecord.Substring(60, 1));
+            Assert.Equal("1010", closedRecord.Substring(61, 4));
+            Assert.Equal("42", closedRecord.Substring(105, 2));
+            Assert.Contains("Reading the news", Encoding.Unicode.GetString(stored.OpenEndedAnswerData.SelectMany(r => r).ToArray()));
         }
 
         [Fact]
