@@ -1,6 +1,5 @@
 using System;
 using TordeRia.Nfield.InterviewEngine.DependencyInjection;
-using TordeRia.Nfield.InterviewEngine.Factories;
 using TordeRia.Nfield.InterviewEngine.Helpers;
 using TordeRia.Nfield.InterviewEngine.Interfaces;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;
@@ -84,6 +83,7 @@ namespace TordeRia.Nfield.InterviewEngine
             Resolver.AddInstanceBinding<IInterviewStateStorageStrategy>(Options.InterviewStateStorageStrategy);
             Resolver.AddInstanceBinding(Options.LfqListAccessor);
             Resolver.AddInstanceBinding(Options.RequestExecutor);
+            Resolver.AddInstanceBinding(Options.ExternalDataAccessor);
         }
 
         internal void Verify()
