@@ -2,10 +2,12 @@ namespace ServiceClient.Tests
 {
     using System;
     using System.IO;
+    using System.IO.Compression;
     using System.Linq;
     using System.Net;
     using System.Net.Http;
     using System.Net.Sockets;
+    using System.Security.Cryptography;
     using System.Text;
     using System.Threading;
     using System.Threading.Tasks;
@@ -100,6 +102,37 @@ namespace ServiceClient.Tests
             Assert.Equal(2, details.Translations.Count);
             Assert.Contains(settings, s => s.Setting == "Orientation" && s.Value == "Portrait" && s.SurveyId == "SampleSurvey");
             await Assert.ThrowsAsync<ApiException>(() => new SurveySettingsClient(_http).GetAsync("OtherSurvey", CancellationToken.None));
+        }
+
+        [Fact]
+        public async Task QuickCodeDownloadMatchesTheSurveysHash()
+        {
+            await SignIn("interviewer", "interviewer1");
+            var survey = Assert.Single(await new SurveysClient(_http).GetAllAsync(CancellationToken.None));
+
+            using (var response = await new QuickCodeClient(_http).GetAsync(survey.SurveyId, CancellationToken.None))
+            using (var content = new MemoryStream())
+            {
+                response.Stream.CopyTo(content);
+                Assert.Equal(File.ReadAllBytes(Path.Combine(_dataFolder, "Surveys", "SampleSurvey", "questionnaire.qck")), content.ToArray());
+                Assert.Equal(Convert.ToBase64String(MD5.HashData(content.ToArray())), survey.QuickCodeMD5);
+                Assert.Equal(content.Length, survey.QuickCodeSize);
+            }
+        }
+
+        [Fact]
+        public async Task DefaultTemplateDownloadMatchesTheSignInHash()
+        {
+            var signIn = await SignIn("interviewer", "interviewer1");
+
+            using (var response = await new DefaultTemplateClient(_http).GetAsync(CancellationToken.None))
+            using (var content = new MemoryStream())
+            {
+                response.Stream.CopyTo(content);
+                Assert.Equal(Convert.ToBase64String(MD5.HashData(content.ToArray())), signIn.DefaultTemplateHash);
+                content.Position = 0;
+                Assert.Contains(new ZipArchive(content).Entries, e => e.FullName == "DefaultTemplate.dll");
+            }
         }
 
         [Fact]
