@@ -39,6 +39,7 @@ namespace Core.Tests
             var environmentInfo = Substitute.For<IEnvironmentInfo>();
             environmentInfo.ExternalStoragePath.Returns(Root);
             environmentInfo.PublicImagesFolder.Returns(Path.Combine(Root, "images"));
+            environmentInfo.AvailableStorageSpace.Returns(10L * 1024 * 1024 * 1024);
             environmentInfo.GetDatabasePath(Arg.Any<string>()).Returns(c => Path.Combine(Root, "databases", c.Arg<string>() + ".db"));
             var environmentFuncs = Substitute.For<IEnvironmentFuncs>();
             Settings = Substitute.For<ISettingsManager>();

@@ -19,7 +19,8 @@ namespace Nfield.Capi.Client.Core.Utilities
 
 		    var dbDataParameter = command.CreateParameter();
 		    dbDataParameter.ParameterName = parameterName;
-		    dbDataParameter.Value = parameterValue;
+		    // SQLite takes DBNull, not null, for an SQL NULL.
+		    dbDataParameter.Value = parameterValue ?? System.DBNull.Value;
 		    dbDataParameter.DbType = parameterType;
 		    dbDataParameter.Direction = direction;
             
