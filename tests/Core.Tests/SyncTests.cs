@@ -101,26 +101,59 @@ namespace Core.Tests
             Directory.Delete(_dataFolder, true);
         }
 
-        [Fact]
-        public async Task AFullSyncBringsTheAssignedSurveyToTheDevice()
+        private async Task<SyncResult> FullSyncAsync(bool isInitialLogOn)
         {
-            var signIn = await _host.Resolver.Resolve<IAuthenticationHandler>().AuthenticateToServerAsync("demo", "interviewer", "interviewer1");
-            Assert.Equal(AuthenticationStatus.Success, signIn.Status);
-
             // The syncing screen is the sync plugin: it hears the progress.
             var syncPlugin = Substitute.For<ISyncPlugin>();
             _host.Resolver.AddBindings(new ReplaceInstanceBinder<ISyncPlugin>(syncPlugin));
             var result = await _host.Resolver.Resolve<ISyncFunction>().ExecuteAsync(new SyncParameters
             {
                 SyncType = SyncType.Full,
-                IsInitialLogOn = true,
+                IsInitialLogOn = isInitialLogOn,
                 CancellationToken = CancellationToken.None,
                 SyncPlugin = syncPlugin
             });
 
             Assert.True(result.Status == Nfield.Capi.Client.Core.Commands.CommandStatusCode.Ok, result.SyncResultCode + " " + result.Exception);
+            return result;
+        }
+
+        [Fact]
+        public async Task AFullSyncBringsTheAssignedSurveyToTheDevice()
+        {
+            var signIn = await _host.Resolver.Resolve<IAuthenticationHandler>().AuthenticateToServerAsync("demo", "interviewer", "interviewer1");
+            Assert.Equal(AuthenticationStatus.Success, signIn.Status);
+
+            await FullSyncAsync(true);
+
             Assert.Contains(_host.Resolver.Resolve<IGetSurveysFunction>().Execute(), s => s.SurveyId == "SampleSurvey");
             Assert.Equal(2, _host.Resolver.Resolve<Nfield.Capi.Client.Core.Repositories.ISamplingPointsRepository>().GetSamplingPoints("SampleSurvey").Count());
+        }
+
+        /// <summary>
+        /// A result the interviewer ended on the device goes to the server with the next full sync,
+        /// signed and built into interview data by the cmdlets the upload invokes by name.
+        /// </summary>
+        [Fact]
+        public async Task AnEndedInterviewIsUploadedByTheNextFullSync()
+        {
+            await _host.Resolver.Resolve<IAuthenticationHandler>().AuthenticateToServerAsync("demo", "interviewer", "interviewer1");
+            await FullSyncAsync(true);
+
+            _host.Resolver.Resolve<Nfield.Capi.Client.Core.Repositories.IInterviewResultsRepository>().AddResult(new TordeRia.Nfield.Models.InterviewResult
+            {
+                SurveyId = "SampleSurvey",
+                InterviewId = "interview-1",
+                DomainId = _host.Resolver.Resolve<Nfield.Capi.Client.Core.ClientData.ICurrentUser>().DomainId,
+                InterviewerId = "00000001",
+                Reason = 18,
+                IsModified = true,
+                LastContactDate = DateTime.UtcNow
+            });
+            await FullSyncAsync(false);
+
+            var uploads = Directory.GetFiles(Path.Combine(_dataFolder, "Uploads", "InterviewResults", "SampleSurvey"));
+            Assert.Contains("interview-1", File.ReadAllText(Assert.Single(uploads)));
         }
     }
 }
