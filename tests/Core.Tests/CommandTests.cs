@@ -25,6 +25,29 @@ namespace Core.Tests
             }
         }
 
+        /// <summary>
+        /// With a callback id the page gets Ok at once and polls the command's own result.
+        /// </summary>
+        [Fact]
+        public async Task ACommandWithACallbackIdHandsItsResultToThePagesPoll()
+        {
+            using (var host = new CoreHost())
+            {
+                host.SignIn();
+                host.StoreSurveyWithAddress();
+
+                var result = await host.Resolver.Resolve<ICommandProcessor>()
+                    .ProcessCommandAsync("GetSurveyDetails", "{\"SurveyId\":\"S1\"}", "callback-1", CancellationToken.None);
+                var callback = host.Resolver.Resolve<ICommandCallbackResultsManager>().DequeueCallback();
+
+                Assert.Equal(CommandStatusCode.Ok, result.Status.StatusCode);
+                Assert.Equal(CommandCallbackDequeueResult.CallbackDequeueStatus.Success, callback.DequeueStatus);
+                var message = string.Join(string.Empty, callback.Callback);
+                Assert.Contains("callback-1", message);
+                Assert.Contains("Survey one", message);
+            }
+        }
+
         [Fact]
         public async Task AnUnknownCommandGivesAnErrorResult()
         {
