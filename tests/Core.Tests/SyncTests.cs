@@ -155,5 +155,54 @@ namespace Core.Tests
             var uploads = Directory.GetFiles(Path.Combine(_dataFolder, "Uploads", "InterviewResults", "SampleSurvey"));
             Assert.Contains("interview-1", File.ReadAllText(Assert.Single(uploads)));
         }
+
+        /// <summary>
+        /// The synced questionnaire runs: the engine is set up as the app's web server sets it up,
+        /// an interview starts and its first screen renders.
+        /// </summary>
+        [Fact]
+        public async Task AnInterviewOnTheSyncedSurveyStartsAndShowsItsFirstScreen()
+        {
+            await _host.Resolver.Resolve<IAuthenticationHandler>().AuthenticateToServerAsync("demo", "interviewer", "interviewer1");
+            await FullSyncAsync(true);
+
+            var resolver = _host.Resolver;
+            resolver.AddBindings(new TypeBinder<Nancy.ViewEngines.IViewLocator>(typeof(Nfield.Capi.Client.Core.CompiledViewLocator), BindingBehavior.Singleton));
+            resolver.AddBindings(new TypeBinder<TordeRia.Nfield.InterviewEngine.IEngine>(typeof(TordeRia.Nfield.InterviewEngine.Engine), BindingBehavior.Singleton));
+            resolver.AddBindings(new ReplaceInstanceBinder<Nfield.Capi.Client.Core.Interviewing.ICapiPerformanceMeter>(Substitute.For<Nfield.Capi.Client.Core.Interviewing.ICapiPerformanceMeter>()));
+            resolver.AddBindings(new ReplaceInstanceBinder<Nfield.Capi.Client.Core.Media.ICapiSoundRecorder>(Substitute.For<Nfield.Capi.Client.Core.Media.ICapiSoundRecorder>()));
+            resolver.AddBindings(new ReplaceInstanceBinder<Nfield.Capi.Client.Core.Interviewing.ICapiOrientationProvider>(Substitute.For<Nfield.Capi.Client.Core.Interviewing.ICapiOrientationProvider>()));
+            var engine = (TordeRia.Nfield.InterviewEngine.Engine)resolver.Resolve<TordeRia.Nfield.InterviewEngine.IEngine>();
+            engine.Initialize(new TordeRia.Nfield.InterviewEngine.EngineOptions
+            {
+                Stopwatch = resolver.Resolve<TordeRia.Nfield.InterviewEngine.Interfaces.IStopwatch>(),
+                StopwatchFactory = resolver.Resolve<TordeRia.Nfield.InterviewEngine.Interfaces.IStopwatchFactory>(),
+                SoundRecorder = resolver.Resolve<TordeRia.Nfield.InterviewEngine.ISoundRecorder>(),
+                Logger = resolver.Resolve<TordeRia.Nfield.InterviewEngine.ILogger>(),
+                QuotaOvershootCalculator = resolver.Resolve<TordeRia.Nfield.InterviewEngine.IQuotaOvershootCalculator>(),
+                PerformanceMeter = resolver.Resolve<TordeRia.Nfield.InterviewEngine.IPerformanceMeter>(),
+                OrientationProvider = resolver.Resolve<TordeRia.Nfield.InterviewEngine.IOrientationProvider>(),
+                InterviewStateStorageStrategy = resolver.Resolve<TordeRia.Nfield.InterviewEngine.InterviewExecution.IInterviewStateStorageStrategy>(),
+                LfqListAccessor = resolver.Resolve<TordeRia.Nfield.InterviewEngine.ILfqListAccessor>(),
+                EngineStateHandling = TordeRia.Nfield.InterviewEngine.EngineStateHandling.FullRoundtripOnly,
+                InterviewingMetrics = resolver.Resolve<TordeRia.Nfield.InterviewEngine.IInterviewingMetrics>(),
+                RequestExecutor = resolver.Resolve<TordeRia.Nfield.InterviewEngine.Interfaces.IRequestExecutor>(),
+                ExternalDataAccessor = resolver.Resolve<TordeRia.Nfield.InterviewEngine.IExternalDataAccessor>()
+            });
+
+            // What PrepareInterviewing's SetupCurrentInterviewRepository sets for a survey without addresses.
+            var repository = resolver.Resolve<Nfield.Capi.Client.Core.Repositories.ICurrentInterviewRepository>();
+            repository.SurveyId = "SampleSurvey";
+            repository.InterviewId = "interview-2";
+            repository.AddressSampleData = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
+            var runner = resolver.Resolve<Nfield.Capi.Client.Core.Interviewing.IInterviewRunner>();
+            var domainId = resolver.Resolve<Nfield.Capi.Client.Core.ClientData.ICurrentUser>().DomainId;
+
+            var location = runner.StartInterview("SampleSurvey", "00000001", domainId);
+            Assert.True(location.Contains("interview-2"), location);
+            var screen = runner.ContinueInterview("SampleSurvey", "interview-2");
+
+            Assert.NotNull(screen.Screen);
+        }
     }
 }

@@ -16,12 +16,16 @@ using TordeRia.DependencyInjection;
 using TordeRia.Json;
 using TordeRia.Logging;
 using TordeRia.Nfield.InterviewEngine;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
+using TordeRia.Nfield.InterviewEngine.InterviewExecution;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 using TordeRia.Nfield.Models;
 using Nfield.Capi.Client.Core.Model;
 using Nfield.Capi.Client.Core.Media;
 using Serilog;
+using System.Threading;
+using ILogger = Serilog.ILogger;
+using InterviewResult = TordeRia.Nfield.Models.InterviewResult;
+using SurveyLinkType = TordeRia.Nfield.SurveyLinkType;
 
 namespace Nfield.Capi.Client.Core.Interviewing
 {
@@ -35,6 +39,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
         private readonly IEngine _engine;
         private readonly ICurrentInterviewRepository _currentInterviewRepository;
         private readonly IInterviewWriter _interviewWriter;
+        private readonly ISurveyAuditLogsRepository _surveyAuditLogsRepository;
          internal Stream QuickCodeStream;
         internal readonly IDictionary<string, IDictionary<string, string>> Translations = new Dictionary<string, IDictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
 
@@ -46,7 +51,8 @@ namespace Nfield.Capi.Client.Core.Interviewing
             IRawInterviewResultRepository rawInterviewResultRepository,
             IJsonConverter jsonConverter,
             ICapturedMediaFileCleaner capturedMediaFileCleaner,
-            IInterviewWriter interviewWriter)
+            IInterviewWriter interviewWriter,
+            ISurveyAuditLogsRepository surveyAuditLogsRepository)
         {
             Ensure.ArgumentNotNull(surveyId, "surveyId");
             Ensure.ArgumentNotNull(engine, "engine");
@@ -64,6 +70,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
             this._jsonConverter = jsonConverter;
             this._capturedMediaFileCleaner = capturedMediaFileCleaner;
             this._interviewWriter = interviewWriter;
+            this._surveyAuditLogsRepository = surveyAuditLogsRepository;
         }
 
         public string Id { get; }
@@ -71,6 +78,10 @@ namespace Nfield.Capi.Client.Core.Interviewing
         public long ETag { get; set; }
 
         public string DomainId => string.Empty;
+
+        public string ParentSurveyId => null;
+
+        public string QuotaVersion => null;
 
         public bool AllowOnlyKnownRespondents => false;
 
@@ -114,7 +125,12 @@ namespace Nfield.Capi.Client.Core.Interviewing
             _log.WithCustomProperty("ElapsedMilliseconds", stopWatch.ElapsedMilliseconds).Verbose("Quickcode successfully loaded");
         }
 
-        public IEnumerable<KeyValuePair<string, string>> GetSampleRecord(string interviewId, string respondentKey, SurveyLinkType interviewType)
+        public Task<IEnumerable<KeyValuePair<string, string>>> GetSampleRecordAsync(string interviewId, string respondentKey, SurveyLinkType interviewType, CancellationToken cancellationToken)
+        {
+            return Task.FromResult(GetSampleRecord(respondentKey));
+        }
+
+        private IEnumerable<KeyValuePair<string, string>> GetSampleRecord(string respondentKey)
         {
             Unused.Parameter(respondentKey);
 
@@ -143,9 +159,9 @@ namespace Nfield.Capi.Client.Core.Interviewing
             return sampleRecord;
         }
 
-        public IEnumerable<KeyValuePair<string, string>> CreateSampleRecord(string interviewId, string respondentKey, SurveyLinkType interviewType)
+        public Task<IEnumerable<KeyValuePair<string, string>>> CreateSampleRecordAsync(string interviewId, string respondentKey, SurveyLinkType interviewType, CancellationToken cancellationToken)
         {
-            return this.GetSampleRecord(interviewId, respondentKey, interviewType);
+            return this.GetSampleRecordAsync(interviewId, respondentKey, interviewType, cancellationToken);
         }
 
         public byte[] GetResumeData(int sampleRecordId)
@@ -156,10 +172,10 @@ namespace Nfield.Capi.Client.Core.Interviewing
 
         public bool IsInterviewAutomatedStoringEnabled()
         {
-            return _interviewWriter.IsInterviewAutomatedStoringEnabled();
+            return _interviewWriter.IsInterviewAutomatedStoringEnabled;
         }
 
-        public async Task StoreTempCapiInterviewDataAsync(IResumeData interviewResumeData)
+        public async Task StoreTempCapiInterviewDataAsync(IResumeData interviewResumeData, CancellationToken cancellationToken)
         {
             if (interviewResumeData == null)
             {
@@ -185,18 +201,21 @@ namespace Nfield.Capi.Client.Core.Interviewing
             await _interviewWriter.StoreTempCapiInterviewDataAsync(tempData.Serialize());
         }
 
-        public void DeleteTempCapiInterviewData()
+        public Task DeleteTempCapiInterviewDataAsync(CancellationToken cancellationToken)
         {
-            _interviewWriter.DeleteTempCapiInterviewData();
+            _interviewWriter.DeleteCurrentInterviewerTempInterviewData();
+            return Task.CompletedTask;
         }
 
-        public void StoreDataCapi(
+        public Task StoreDataCapiAsync(
             string interviewId,
             int interviewNumber,
             IInterviewAnswerData interviewAnswerData,
             IEnumerable<KeyValuePair<string, string>> sampleRecord,
             int reason,
-            IEnumerable<string> referencedRecordings)
+            IEnumerable<string> referencedRecordings,
+            string lastRuntimeId,
+            CancellationToken cancellationToken)
         {
             Unused.Parameter(interviewNumber);
             Ensure.ArgumentNotNull(interviewAnswerData, "interviewAnswerData");
@@ -220,17 +239,12 @@ namespace Nfield.Capi.Client.Core.Interviewing
                 .Debug("Storing data");
             LogInterviewData(interviewResult);
             
-            _currentInterviewRepository.StoreData(interviewResult, sampleRecord);
+            _currentInterviewRepository.StoreData(interviewResult, sampleRecord, lastRuntimeId);
             _capturedMediaFileCleaner.CleanInterviewFilesExcept(Id, interviewId, referencedRecordings);
+            return Task.CompletedTask;
         }
 
-        public Task StoreDataOnlineAsync(
-            string interviewId,
-            int interviewNumber,
-            IInterviewAnswerData interviewAnswerData,
-            IEnumerable<KeyValuePair<string, string>> changesToSampleRecord,
-            int reason, 
-            JObject paraData)
+        public Task StoreDataOnlineAsync(StorableOnlineInterviewData storableData, CancellationToken cancellationToken)
         {
             throw new NotSupportedException();
         }
@@ -265,7 +279,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
 
         public string QuotaStructure { get; }
 
-        public Button GetLocalizedButton(ButtonDefinition button, string language, SurveyLinkType linkType = SurveyLinkType.Public)
+        public Button GetLocalizedButton(ButtonDefinition button, string language, SurveyLinkType linkType)
         {
             Unused.Parameter(linkType);
             Ensure.ArgumentNotNull(button, "button");
@@ -278,7 +292,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
         }
 
         public ErrorMessage GetLocalizedErrorMessage(ErrorMessageDefinition errorMessage, string language,
-            SurveyLinkType linkType = SurveyLinkType.Public)
+            SurveyLinkType linkType)
         {
             Unused.Parameter(linkType);
             Ensure.ArgumentNotNull(errorMessage, "errorMessage");
@@ -294,7 +308,8 @@ namespace Nfield.Capi.Client.Core.Interviewing
         {
             IDictionary<string, string> translations;
             string translation;
-            if (Translations.TryGetValue(language, out translations) &&
+            // A questionnaire that sets no language asks with none: the default texts apply.
+            if (language != null && Translations.TryGetValue(language, out translations) &&
                 translations.TryGetValue(key, out translation))
             {
                 return translation;
@@ -351,9 +366,29 @@ namespace Nfield.Capi.Client.Core.Interviewing
             base.Dispose(disposing);
         }
 
-        public Task StoreParaDataAsync(JObject paraData, int interviewNumber)
+        public Task StoreParaDataAsync(JObject paraData, int interviewNumber, CancellationToken cancellationToken)
         {
             throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Each audit log entry of the interview becomes a row of the survey's audit log, which the
+        /// interview result carries at upload.
+        /// </summary>
+        public Task StoreAuditLogAsync(AuditLogEntry auditLogEntry, CancellationToken cancellationToken)
+        {
+            Ensure.ArgumentNotNull(auditLogEntry, "auditLogEntry");
+            _surveyAuditLogsRepository.StoreSurveyAuditLog(new SurveyAuditLog(Id, auditLogEntry.InterviewId)
+            {
+                QuestionId = auditLogEntry.QuestionId,
+                QuestionType = auditLogEntry.QuestionType,
+                QuestionVariable = auditLogEntry.QuestionVariable,
+                SequentialOrder = auditLogEntry.SequentialOrder,
+                ElapsedTime = auditLogEntry.ElapsedTime,
+                NavigationAction = auditLogEntry.NavigationAction,
+                ActionDateTime = auditLogEntry.ActionDateTime
+            });
+            return Task.CompletedTask;
         }
     }
 }
