@@ -7,9 +7,9 @@ using TordeRia.Logging;
 using TordeRia.Nfield;
 using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using TordeRia.Nfield.InterviewEngine.Extensions;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 using TordeRia.Nfield.Interviewing.Contracts.Data;
 using TordeRia.Nfield.Models;
+using InterviewResult = TordeRia.Nfield.Models.InterviewResult;
 using TordeRia.Utilities;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Localization;
@@ -246,7 +246,7 @@ namespace Nfield.Capi.Client.Core.Repositories
             // Contact outcomes are recorded only for country-census surveys outside test mode.
             // This assumes a last contact exists for the address; if it does not, the lookup
             // returns nothing and the next line fails.
-            if (surveyData.SurveyType.HasFeatures(SurveyFeatures.CountryCensus) && !IsTest)
+            if (surveyData.SurveyType.HasFeatures(SurveyFeatures.Addresses) && !IsTest)
             {
                 var lastContact = _contactsRepository.GetLastContactForAddress(AddressId, SamplingPointId, SurveyId);
 

@@ -37,9 +37,8 @@ namespace Nfield.Capi.Client.Core.Repositories
             User result = null;
             string domainId = null;
 
-            using (var connection = DatabaseRegistry.MasterDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.MasterDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
 
                 using (var command = connection.CreateCommand())
                 {
@@ -96,13 +95,61 @@ namespace Nfield.Capi.Client.Core.Repositories
             return result;
         }
 
+        /// <summary>
+        /// The user with this domain and interviewer id, stored under another sync URL, now gets
+        /// syncUrl; null when there is no such user.
+        /// </summary>
+        public User FindEquivalentUserAndUpdateUrl(string domainId, string interviewerId, Uri syncUrl)
+        {
+            Ensure.ArgumentNotNullOrEmptyString(domainId, "domainId");
+            Ensure.ArgumentNotNullOrEmptyString(interviewerId, "interviewerId");
+            Ensure.ArgumentNotNull(syncUrl, "syncUrl");
+
+            User result = null;
+
+            using (var connection = DatabaseRegistry.MasterDatabase.CreateAndOpenConnection())
+            {
+
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandType = CommandType.Text;
+                    command.CommandText = "SELECT * FROM Users WHERE DomainId = @domainId AND InterviewerId = @interviewerId";
+                    command.AddInputParameter("domainId", domainId, DbType.String);
+                    command.AddInputParameter("interviewerId", interviewerId, DbType.String);
+
+                    using (IDataReader reader = _retry.RetryReader(command))
+                    {
+                        if (reader.Read())
+                        {
+                            result = CreateUserFromReader(reader);
+                        }
+                    }
+                }
+
+                if (result != null)
+                {
+                    using (var command = connection.CreateCommand())
+                    {
+                        command.CommandType = CommandType.Text;
+                        command.CommandText = "UPDATE Users SET SynchronizationUrl = @syncUrl WHERE DomainId = @domainId";
+                        command.AddInputParameter("syncUrl", syncUrl.AbsoluteUri, DbType.String);
+                        command.AddInputParameter("domainId", domainId, DbType.String);
+                        _retry.RetryNonQuery(command);
+                    }
+
+                    result.SynchronizationUrl = syncUrl;
+                }
+            }
+
+            return result;
+        }
+
         public void AddUser(User user)
         {
             Ensure.ArgumentNotNull(user, "user");
 
-            using (var connection = DatabaseRegistry.MasterDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.MasterDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
 
                 using (var command = connection.CreateCommand())
                 {
@@ -162,9 +209,8 @@ namespace Nfield.Capi.Client.Core.Repositories
         {
             Ensure.ArgumentNotNullOrEmptyString(domainId, "domainId");
 
-            using (var connection = DatabaseRegistry.MasterDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.MasterDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
 
                 using (var command = connection.CreateCommand())
                 {
@@ -194,9 +240,8 @@ namespace Nfield.Capi.Client.Core.Repositories
             {
                 User result = null;
 
-                using (var connection = DatabaseRegistry.MasterDatabase.CreateConnection())
+                using (var connection = DatabaseRegistry.MasterDatabase.CreateAndOpenConnection())
                 {
-                    connection.Open();
 
                     using (var command = connection.CreateCommand())
                     {
@@ -233,9 +278,8 @@ namespace Nfield.Capi.Client.Core.Repositories
         {
             Ensure.ArgumentNotNull(user, "user");
 
-            using (var connection = DatabaseRegistry.MasterDatabase.CreateConnection())
+            using (var connection = DatabaseRegistry.MasterDatabase.CreateAndOpenConnection())
             {
-                connection.Open();
 
                 using (var command = connection.CreateCommand())
                 {
