@@ -117,7 +117,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
     {
       // A question number that names a whole form resolves to the form's first item, so values are
       // read from and written to item 1.
-      var inputItem = _blockFinder.FindQuestion(block, question.GetQuestionNumber(), null, true);
+      IInputItem inputItem = _blockFinder.FindQuestion(block, question.GetQuestionNumber(), null, true);
       if (inputItem != null && inputItem.QuestionType == QuickCodeQuestionType.Form)
       {
         inputItem = _blockFinder.FindQuestionFormItem(block, question.GetQuestionNumber(), 1);
@@ -371,7 +371,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
       if (expressionResult is IBlockEvaluatorResult blockResult)
       {
         // Block results are finalized before being turned to text, so dynamic parts are resolved.
-        IBlock finalizedBlock = blockResult.FinalizeBlock(_dynamicBlockFactory, evaluatorContext);
+        IBlock finalizedBlock = blockResult.FinalizeBlock(_dynamicBlockFactory, evaluatorContext).Block;
         return finalizedBlock.ToString();
       }
       return expressionResult.ToString();
