@@ -1,4 +1,4 @@
-using System.Diagnostics.CodeAnalysis;
+using System.Net.Http;
 using TordeRia;
 using TordeRia.DependencyInjection;
 
@@ -15,20 +15,20 @@ namespace Nfield.Capi.Client.Core.Communication
             _dependencyResolver = dependencyResolver;
         }
 
-        /// <summary>
-        /// Cookie store refresh defaults to true when the caller does not pass a value.
-        /// </summary>
-        [SuppressMessage("Microsoft.Design", "CA1026:DefaultParametersShouldNotBeUsed")]
-        public IWebClient Create(string baseAddress, string userAgent, string capiClientVersion, bool refreshCookieStore = true)
+        public IWebClient Create(string baseAddress, HttpClient httpClient)
+        {
+            return Create(baseAddress, httpClient, true);
+        }
+
+        public IWebClient Create(string baseAddress, HttpClient httpClient, bool refreshCookieStore)
         {
             // These keys must match the constructor parameter names of the resolved IWebClient,
             // because arguments are injected by name.
             var parameters = new System.Collections.Generic.Dictionary<string, object>
             {
-                { "baseUri", baseAddress },
-                { "userAgent", userAgent },
-                { "capiClientVersion", capiClientVersion},
-                {"refreshCookieStore",refreshCookieStore }
+                { "baseAddress", baseAddress },
+                { "httpClient", httpClient },
+                { "refreshCookieStore", refreshCookieStore }
             };
 
             return _dependencyResolver.ResolveWithInjectedArguments<IWebClient>(parameters);
