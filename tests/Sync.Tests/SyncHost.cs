@@ -85,6 +85,10 @@ namespace Sync.Tests
             Resolver.AddBindings(new ReplaceInstanceBinder<IProgressBar>(Substitute.For<IProgressBar>()));
             Resolver.AddBindings(new ReplaceInstanceBinder<IServiceRetryUtility>(retry));
             Resolver.AddBindings(new ReplaceInstanceBinder<ISyncPlugin>(Substitute.For<ISyncPlugin>()));
+            // The interview web server's parts (the app's EmbedIO server stands in for both), not
+            // started here.
+            Resolver.AddBindings(new ReplaceInstanceBinder<IInterviewServiceManager>(Substitute.For<IInterviewServiceManager>()));
+            Resolver.AddBindings(new ReplaceInstanceBinder<ILightweightWebserverEngine>(Substitute.For<ILightweightWebserverEngine>()));
             AddBindingsForServiceClients();
         }
 
