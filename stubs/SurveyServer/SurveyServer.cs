@@ -370,6 +370,13 @@ namespace SurveyServer
         private IList<SurveySettingModel> Settings(string surveyId)
         {
             var settings = _data.Read<List<SurveySettingModel>>("Surveys", surveyId, "settings.json") ?? new List<SurveySettingModel>();
+            // The package ETag the app stores with each interview: the QuickCode's hash, unless
+            // settings.json names one.
+            if (!settings.Any(x => x.Setting == "SurveyPackageLiveETag"))
+            {
+                settings.Add(new SurveySettingModel { Setting = "SurveyPackageLiveETag", Value = FileFacts(Path.Combine(_data.SurveyFolder(surveyId), "questionnaire.qck")).Item1 ?? string.Empty });
+            }
+
             settings.ForEach(setting => setting.SurveyId = surveyId);
             return settings;
         }

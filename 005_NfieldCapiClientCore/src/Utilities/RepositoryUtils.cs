@@ -19,7 +19,8 @@ namespace Nfield.Capi.Client.Core.Utilities
 
 		    var dbDataParameter = command.CreateParameter();
 		    dbDataParameter.ParameterName = parameterName;
-		    dbDataParameter.Value = parameterValue;
+		    // Microsoft.Data.Sqlite refuses a null value; DBNull is the SQL NULL the callers mean.
+		    dbDataParameter.Value = parameterValue ?? System.DBNull.Value;
 		    dbDataParameter.DbType = parameterType;
 		    dbDataParameter.Direction = direction;
             
