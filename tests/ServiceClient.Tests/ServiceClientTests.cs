@@ -95,7 +95,7 @@ namespace ServiceClient.Tests
             var settings = await new SurveySettingsClient(_http).GetAsync(survey.SurveyId, CancellationToken.None);
 
             Assert.Equal("SampleSurvey", survey.SurveyId);
-            Assert.Equal("Advanced", survey.SurveyType);
+            Assert.Equal("EuroBarometerAdvanced", survey.SurveyType);
             Assert.Equal("Sample household survey", details.SurveyName);
             Assert.Equal(2, details.Translations.Count);
             Assert.Contains(settings, s => s.Setting == "Orientation" && s.Value == "Portrait" && s.SurveyId == "SampleSurvey");
