@@ -89,6 +89,8 @@ namespace Sync.Tests
             // started here.
             Resolver.AddBindings(new ReplaceInstanceBinder<IInterviewServiceManager>(Substitute.For<IInterviewServiceManager>()));
             Resolver.AddBindings(new ReplaceInstanceBinder<ILightweightWebserverEngine>(Substitute.For<ILightweightWebserverEngine>()));
+            // No class implements the location capture yet; setting a response code stops it.
+            Resolver.AddBindings(new ReplaceInstanceBinder<Nfield.Capi.Client.Core.Localization.ISurveyLocationCapture>(Substitute.For<Nfield.Capi.Client.Core.Localization.ISurveyLocationCapture>()));
             AddBindingsForServiceClients();
         }
 

@@ -1,9 +1,13 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Nfield.Capi.Client.Core.Business;
+using Nfield.Capi.Client.Core.Business.Models;
+using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Commands;
 using Nfield.Capi.Client.Core.Repositories;
+using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using Xunit;
 
 namespace Sync.Tests
@@ -30,6 +34,67 @@ namespace Sync.Tests
                 Assert.True(File.Exists(host.Paths.DefaultTemplateDllFile));
                 Assert.NotNull(r.Resolve<IGetLastFullSyncFunction>().Execute(true));
                 Assert.Contains("\"SyncType\":\"Full\",\"IsSuccessful\":true", File.ReadAllText(Path.Combine(host.DataFolder, "Uploads", "SyncStatus.log")));
+            }
+        }
+
+        [Fact]
+        public async Task ASecondSyncBringsAChangeOnTheServer()
+        {
+            using (var host = new SyncHost())
+            {
+                await host.SignInAsync();
+                Assert.Equal(CommandStatusCode.Ok, (await host.SyncAsync(true)).Status);
+                var survey = Path.Combine(host.DataFolder, "Surveys", SyncHost.SurveyId);
+                var details = JObject.Parse(File.ReadAllText(Path.Combine(survey, "survey.json")));
+                details["SurveyName"] = "Renamed survey";
+                File.WriteAllText(Path.Combine(survey, "survey.json"), details.ToString());
+                var points = JArray.Parse(File.ReadAllText(Path.Combine(survey, "samplingpoints.json")));
+                points.Add(new JObject { ["SamplingPointId"] = "SP03", ["Name"] = "Church Road", ["FieldworkOfficeId"] = "FO1", ["FieldworkOfficeName"] = "Town office" });
+                File.WriteAllText(Path.Combine(survey, "samplingpoints.json"), points.ToString());
+
+                var result = await host.SyncAsync(false);
+
+                Assert.True(result.Status == CommandStatusCode.Ok, result.Exception?.ToString());
+                Assert.Equal("Renamed survey", host.Resolver.Resolve<ISurveysRepository>().FindSurvey(SyncHost.SurveyId).SurveyName);
+                Assert.NotNull(host.Resolver.Resolve<ISamplingPointsRepository>().FindSamplingPoint(SyncHost.SurveyId, "SP03"));
+            }
+        }
+
+        [Fact]
+        public async Task AFinishedInterviewIsUploadedToTheServer()
+        {
+            using (var host = new SyncHost())
+            {
+                await host.SignInAsync();
+                Assert.Equal(CommandStatusCode.Ok, (await host.SyncAsync(true)).Status);
+                var address = new AddressIdentifier { SurveyId = SyncHost.SurveyId, SamplingPointId = "SP01", AddressId = "A0101", InterviewerId = host.Resolver.Resolve<ICurrentUser>().InterviewerId };
+                Assert.True(host.Resolver.Resolve<ISetResponseCodeFunction>().Execute(address, new SurveyResponseCodeModel { ResponseCode = 201, IsDefinite = true }));
+                var interviewId = host.Resolver.Resolve<IInterviewResultsRepository>().FindResultByAddressId("A0101", "SP01", SyncHost.SurveyId).InterviewId;
+
+                var result = await host.SyncAsync(false);
+
+                Assert.True(result.Status == CommandStatusCode.Ok, result.Exception?.ToString());
+                var uploads = Directory.GetFiles(Path.Combine(host.DataFolder, "Uploads", "InterviewResults", SyncHost.SurveyId));
+                Assert.Contains(uploads, file => File.ReadAllText(file).Contains(interviewId));
+                Assert.Null(host.Resolver.Resolve<IInterviewResultsRepository>().FindResultByInterviewId(interviewId));
+            }
+        }
+
+        [Fact]
+        public async Task AnUnreachableServerGivesASyncErrorAndLeavesTheData()
+        {
+            using (var host = new SyncHost())
+            {
+                await host.SignInAsync();
+                Assert.Equal(CommandStatusCode.Ok, (await host.SyncAsync(true)).Status);
+                host.StopServer();
+
+                var result = await host.SyncAsync(false);
+
+                Assert.Equal(CommandStatusCode.Error, result.Status);
+                Assert.Equal(SyncResultCode.ServerError, result.SyncResultCode);
+                Assert.Equal("Sample household survey", host.Resolver.Resolve<ISurveysRepository>().FindSurvey(SyncHost.SurveyId).SurveyName);
+                Assert.Equal(3, host.Resolver.Resolve<IAddressesRepository>().GetAddresses(SyncHost.SurveyId, "SP01").Count());
             }
         }
     }
