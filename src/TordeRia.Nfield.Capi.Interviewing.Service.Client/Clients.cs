@@ -155,9 +155,10 @@ namespace TordeRia.Nfield.Capi.Interviewing.Service.Client
 
         public async Task<byte[]> GetAsync(string surveyId, IEnumerable<string> samplingPointIds, Action<long> progress, CancellationToken cancellationToken)
         {
-            // samplingPointIds%5B0%5D=a&samplingPointIds%5B1%5D=b: the ids as an indexed list.
+            // samplingPointIds%5B0%5D=a&samplingPointIds%5B1%5D=b: the ids as an indexed list; the
+            // caller hands them in already URL-encoded.
             var query = string.Join("&", (samplingPointIds ?? Enumerable.Empty<string>()).Select((id, i) =>
-                string.Format(CultureInfo.InvariantCulture, "samplingPointIds%5B{0}%5D={1}", i, Escape(id))));
+                string.Format(CultureInfo.InvariantCulture, "samplingPointIds%5B{0}%5D={1}", i, id)));
             using (var response = await GetFileAsync("Survey/" + Escape(surveyId) + "/SamplingPointImages?" + query, cancellationToken).ConfigureAwait(false))
             using (var result = new MemoryStream())
             {

@@ -58,6 +58,7 @@ namespace Sync.Tests
             var deviceInformation = Substitute.For<IDeviceInformation>();
             deviceInformation.AppVersionName.Returns("2.0");
             var environmentFuncs = Substitute.For<IEnvironmentFuncs>();
+            environmentFuncs.Encode(Arg.Any<string>()).Returns(c => Uri.EscapeDataString(c.Arg<string>()));
             Settings = Substitute.For<ISettingsManager>();
             Settings.GetApiUri().Returns(c => new Uri(_server.BaseUrl));
             Settings.GetBlockedSurveys().Returns(new List<KeyValuePair<string, string>>());

@@ -145,6 +145,7 @@ public partial class RootSyncingPage : ContentPage, IExtraInit
                     {
                         CancellationToken = default,
                         IsInitialLogOn = isInitialLogOn,
+                        SyncPlugin = _syncPluginProvider.CurrentSyncPlugin,
                     };
                     SyncResult result = await _syncFunction
                         .ExecuteAsync(syncParameters)
