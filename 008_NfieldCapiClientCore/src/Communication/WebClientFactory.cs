@@ -15,6 +15,9 @@ namespace Nfield.Capi.Client.Core.Communication
             _dependencyResolver = dependencyResolver;
         }
 
+        /// <summary>
+        /// Cookie store refresh defaults to true when the caller does not pass a value.
+        /// </summary>
         public IWebClient Create(string baseAddress, HttpClient httpClient)
         {
             return Create(baseAddress, httpClient, true);
@@ -26,7 +29,7 @@ namespace Nfield.Capi.Client.Core.Communication
             // because arguments are injected by name.
             var parameters = new System.Collections.Generic.Dictionary<string, object>
             {
-                { "baseAddress", baseAddress },
+                { "baseUri", baseAddress },
                 { "httpClient", httpClient },
                 { "refreshCookieStore", refreshCookieStore }
             };
