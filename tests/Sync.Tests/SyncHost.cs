@@ -90,8 +90,7 @@ namespace Sync.Tests
             // started here.
             Resolver.AddBindings(new ReplaceInstanceBinder<IInterviewServiceManager>(Substitute.For<IInterviewServiceManager>()));
             Resolver.AddBindings(new ReplaceInstanceBinder<ILightweightWebserverEngine>(Substitute.For<ILightweightWebserverEngine>()));
-            // No class implements the location capture yet; setting a response code stops it.
-            Resolver.AddBindings(new ReplaceInstanceBinder<Nfield.Capi.Client.Core.Localization.ISurveyLocationCapture>(Substitute.For<Nfield.Capi.Client.Core.Localization.ISurveyLocationCapture>()));
+            Resolver.AddBindings(new ReplaceInstanceBinder<ILocationManager>(Substitute.For<ILocationManager>()));
             AddBindingsForServiceClients();
         }
 
