@@ -24,10 +24,9 @@ using Xunit;
 namespace Sync.Tests
 {
     /// <summary>
-    /// The survey server stand-in on a loopback port over a copy of its sample data (with the
-    /// sample questionnaire's QuickCode and the sample page template as the default template), and
-    /// the core joined as the app joins it: the bootstrapper scans the app's assemblies (less the
-    /// MAUI ones), then the device's parts and the service clients are bound as MauiProgram binds
+    /// The survey server stand-in on a loopback port over a copy of its sample data, and the core
+    /// joined as the app joins it: the bootstrapper scans the app's assemblies (less the MAUI ones),
+    /// then the device's parts and the service clients are bound as MauiProgram binds
     /// them, with every device file in a temporary folder.
     /// </summary>
     public sealed class SyncHost : IDisposable
@@ -166,10 +165,6 @@ namespace Sync.Tests
                 File.Copy(file, target);
             }
 
-            var survey = Path.Combine(dataFolder, "Surveys", SurveyId);
-            QuickCodeWriter.QuickCodeFileWriter.WriteFile(QuickCodeWriter.SampleQuestionnaire.Create(), Path.Combine(survey, "questionnaire.qck"));
-            Directory.CreateDirectory(Path.Combine(dataFolder, "DefaultTemplate"));
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "SampleTemplate.dll"), Path.Combine(dataFolder, "DefaultTemplate", "DefaultTemplate.dll"));
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Nfield.Capi.Client.Core.Business;
@@ -95,6 +97,23 @@ namespace Sync.Tests
                 Assert.Equal(SyncResultCode.ServerError, result.SyncResultCode);
                 Assert.Equal("Sample household survey", host.Resolver.Resolve<ISurveysRepository>().FindSurvey(SyncHost.SurveyId).SurveyName);
                 Assert.Equal(3, host.Resolver.Resolve<IAddressesRepository>().GetAddresses(SyncHost.SurveyId, "SP01").Count());
+            }
+        }
+
+        [Fact]
+        public async Task AnEndedInterviewStartsTheAutomaticSyncAfterSignIn()
+        {
+            using (var host = new SyncHost())
+            {
+                var settings = Path.Combine(host.DataFolder, "Surveys", SyncHost.SurveyId, "settings.json");
+                File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"AutomaticSynchronization\", \"Value\": \"False\"", "\"AutomaticSynchronization\", \"Value\": \"True\""));
+                await host.SignInAsync();
+                Assert.Equal(CommandStatusCode.Ok, (await host.SyncAsync(true)).Status);
+
+                host.Resolver.Resolve<ICmdletInvoker>().InvokeCmdlet("KickoffAutoSync", new { SurveyId = SyncHost.SurveyId });
+
+                var log = Path.Combine(host.DataFolder, "Uploads", "SyncStatus.log");
+                Assert.True(SpinWait.SpinUntil(() => File.ReadAllText(log).Contains("\"SyncType\":\"Auto\""), TimeSpan.FromSeconds(20)));
             }
         }
     }
