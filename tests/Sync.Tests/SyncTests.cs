@@ -22,10 +22,14 @@ namespace Sync.Tests
             using (var host = new SyncHost())
             {
                 await host.SignInAsync();
+                var logs = host.Paths.PathForDomainLogs(host.Resolver.Resolve<ICurrentUser>().DomainId);
+                Directory.CreateDirectory(logs);
+                File.WriteAllText(Path.Combine(logs, "1.2.closed"), "log");
 
                 var result = await host.SyncAsync(true);
 
                 Assert.True(result.Status == CommandStatusCode.Ok, result.Exception?.ToString());
+                Assert.True(File.Exists(Path.Combine(host.DataFolder, "Uploads", "CapiClientLog", SyncHost.DomainName, "00000001", "1.2.closed")));
                 var r = host.Resolver;
                 Assert.Equal("Sample household survey", r.Resolve<ISurveysRepository>().FindSurvey(SyncHost.SurveyId).SurveyName);
                 Assert.Equal(new[] { "SP01", "SP02" }, r.Resolve<ISamplingPointsRepository>().GetSamplingPoints(SyncHost.SurveyId).Select(p => p.SamplingPointId).OrderBy(x => x));
