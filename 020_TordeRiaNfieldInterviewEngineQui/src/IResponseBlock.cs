@@ -6,8 +6,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
     public interface IResponseBlock : ICompoundBlock
     {
 
-        string DisplayCode { get; }
-
         ICompoundBlock DisplayText { get; }
 
         string AnswerCode { get; }
@@ -18,5 +16,13 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
         string ColumnOffset { get; }
 
         QuestionnaireItemOptions Options { get; }
+
+        int ResponseCode { get; }
+
+        string Id { get; }
+
+        IPropertiesBlock Properties { get; }
+
+        IResponseBlock BaseResponseBlock { get; }
     }
 }

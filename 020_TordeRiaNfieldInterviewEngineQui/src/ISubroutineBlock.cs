@@ -8,6 +8,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode
 
         string SubroutineName { get; }
 
-        int NextOrder { get; }
+        int GenerateCallOrder();
     }
 }

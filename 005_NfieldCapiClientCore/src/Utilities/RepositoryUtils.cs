@@ -19,7 +19,8 @@ namespace Nfield.Capi.Client.Core.Utilities
 
 		    var dbDataParameter = command.CreateParameter();
 		    dbDataParameter.ParameterName = parameterName;
-		    dbDataParameter.Value = parameterValue;
+		    // SQLite takes DBNull, not null, for an SQL NULL.
+		    dbDataParameter.Value = parameterValue ?? System.DBNull.Value;
 		    dbDataParameter.DbType = parameterType;
 		    dbDataParameter.Direction = direction;
             
@@ -43,5 +44,22 @@ namespace Nfield.Capi.Client.Core.Utilities
 
 		    command.Parameters.Add(CreateParameter(parameterName, parameterValue, parameterType, ParameterDirection.Input, command));
 	    }
+
+        /// <summary>
+        /// Leaves the DbType unset, so the provider takes the type from the value.
+        /// </summary>
+        public static void AddInputParameter(
+            this IDbCommand command,
+            string parameterName,
+            object parameterValue)
+        {
+            Ensure.ArgumentNotNull(command, nameof(command));
+
+            var dbDataParameter = command.CreateParameter();
+            dbDataParameter.ParameterName = parameterName;
+            dbDataParameter.Value = parameterValue ?? System.DBNull.Value;
+            dbDataParameter.Direction = ParameterDirection.Input;
+            command.Parameters.Add(dbDataParameter);
+        }
     }
 }
