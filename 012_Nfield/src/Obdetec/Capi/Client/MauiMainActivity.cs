@@ -15,17 +15,17 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Media;
 using TordeRia.DependencyInjection;
-using Obdetec.Capi.Client.Core.Business;
-using Obdetec.Capi.Client.Core.FormsInterfaces;
-using Obdetec.Capi.Client.Core.Media;
-using Obdetec.Capi.Client.Maui.Core.Logging;
-using Obdetec.Capi.Client.Maui.Models;
-using Obdetec.Capi.Client.Maui.UI;
-using Obdetec.Capi.Client.Maui.Views;
+using Nfield.Capi.Client.Core.Business;
+using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core.Media;
+using Nfield.Capi.Client.Maui.Core.Logging;
+using Nfield.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Maui.UI;
+using Nfield.Capi.Client.Maui.Views;
 using TordeRia;
 using Serilog;
 
-namespace Obdetec.Capi.Client;
+namespace Nfield.Capi.Client;
 
 [SupportedOSPlatform("android21.0")]
 [IntentFilter(new[] { "android.intent.action.VIEW" }, Categories = new[] { "android.intent.category.DEFAULT", "android.intent.category.BROWSABLE" }, DataScheme = "capi-client")]

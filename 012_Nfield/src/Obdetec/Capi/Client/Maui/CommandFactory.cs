@@ -1,4 +1,4 @@
-using Obdetec.Capi.Client.Maui.ViewModels;
+using Nfield.Capi.Client.Maui.ViewModels;
 using Microsoft.Maui.Dispatching;
 using Serilog;
 using System;
@@ -8,7 +8,7 @@ using System.Windows.Input;
 using TordeRia.DependencyInjection;
 using Command = Microsoft.Maui.Controls.Command;
 
-namespace Obdetec.Capi.Client.Maui
+namespace Nfield.Capi.Client.Maui
 {
     // ReSharper disable once UnusedMember.Global because the class is used with the dependecy injection
 

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using TordeRia.DependencyInjection;
 using Serilog;
 
-namespace Obdetec.Capi.Client.Maui
+namespace Nfield.Capi.Client.Maui
 {
     /// <summary>
     /// Reads secrets from the embedded resource "secrets.json". Nested values are addressed by
@@ -36,7 +36,7 @@ namespace Obdetec.Capi.Client.Maui
 
         // Const
 
-        private const string Namespace = "Obdetec.Capi.Client.Maui";
+        private const string Namespace = "Nfield.Capi.Client.Maui";
         private const string UserSecretsFileName = "secrets.json";
 
         private UserSecretsManager()

@@ -1,11 +1,11 @@
 using Android.Media;
 using TordeRia;
 using TordeRia.DependencyInjection;
-using Obdetec.Capi.Client.Core.Media;
+using Nfield.Capi.Client.Core.Media;
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Obdetec.Capi.Client.Media
+namespace Nfield.Capi.Client.Media
 {
     /// <summary>
     ///   IAudioPlayer implementation on Android

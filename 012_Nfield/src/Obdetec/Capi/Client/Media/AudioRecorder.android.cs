@@ -2,12 +2,12 @@ using Android.App;
 using Android.Media;
 using TordeRia;
 using TordeRia.DependencyInjection;
-using Obdetec.Capi.Client.Core.Media;
+using Nfield.Capi.Client.Core.Media;
 using Serilog;
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Obdetec.Capi.Client.Media
+namespace Nfield.Capi.Client.Media
 {
     /// <summary>
     /// The audio recorder implementation.

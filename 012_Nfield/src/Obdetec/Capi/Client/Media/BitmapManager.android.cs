@@ -1,12 +1,12 @@
 using Android.Graphics;
 using TordeRia;
 using TordeRia.DependencyInjection;
-using Obdetec.Capi.Client.Core.AndroidWrap;
-using Obdetec.Capi.Client.Core.Media;
+using Nfield.Capi.Client.Core.AndroidWrap;
+using Nfield.Capi.Client.Core.Media;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 
-namespace Obdetec.Capi.Client.Media
+namespace Nfield.Capi.Client.Media
 {
     /// <inheritdoc />
     [Binding(typeof(IBitmapManager), Behavior = BindingBehavior.Singleton)]

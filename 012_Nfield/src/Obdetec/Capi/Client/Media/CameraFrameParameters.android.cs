@@ -1,9 +1,9 @@
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Net;
-using Obdetec.Capi.Client.Core.CommandParameters;
+using Nfield.Capi.Client.Core.CommandParameters;
 
-namespace Obdetec.Capi.Client.Media
+namespace Nfield.Capi.Client.Media
 {
     /// <summary>
     /// Wrapper class for the initialization parameters of <see cref="CameraFrame"/>.

@@ -6,21 +6,21 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
 using TordeRia;
 using TordeRia.DependencyInjection;
-using Obdetec.Capi.Client.Core.FormsInterfaces;
-using Obdetec.Capi.Client.Core.Infrastructure;
-using Obdetec.Capi.Client.Maui.Views;
-using Obdetec.Capi.Client.Maui.Resources;
+using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core.Infrastructure;
+using Nfield.Capi.Client.Maui.Views;
+using Nfield.Capi.Client.Maui.Resources;
 using Microsoft.ApplicationInsights;
 using Serilog;
 using CommunityToolkit.Maui;
 using System.Globalization;
-using Obdetec.Capi.Client.Maui.Core.Logging.AppInsights;
+using Nfield.Capi.Client.Maui.Core.Logging.AppInsights;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Storage;
 using Microsoft.Maui.Devices;
 using Microsoft.ApplicationInsights.Extensibility;
 
-namespace Obdetec.Capi.Client.Maui.App;
+namespace Nfield.Capi.Client.Maui.App;
 
 public partial class App : Microsoft.Maui.Controls.Application
 {
@@ -90,7 +90,7 @@ public partial class App : Microsoft.Maui.Controls.Application
     public void Init()
     {
         // Culture is set before any page is built so resource strings load in the chosen language.
-        Obdetec.Capi.Client.Maui.App.Resources.StringResources.Culture = GetCultureInfo();
+        Nfield.Capi.Client.Maui.App.Resources.StringResources.Culture = GetCultureInfo();
 
         // Apply default server URL if not set (using China distribution)
         if (Distribution == AppDistribution.China && _settingsManager.GetSetting(SettingKey.ServerUrl).IsNullOrEmpty()) 
@@ -219,27 +219,27 @@ internal class MauiCapiClientAppBootstrapper : CapiClientBootstrapper
             new AssemblyBinder(Assembly.Load("TordeRia.Utilities.Extensions.Monodroid"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("TordeRia.Obdetec.Core.Shared"));
+            new AssemblyBinder(Assembly.Load("TordeRia.Nfield.Core.Shared"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("TordeRia.Obdetec.TemplateHelpers.Android"));
+            new AssemblyBinder(Assembly.Load("TordeRia.Nfield.TemplateHelpers.Android"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("Obdetec.Capi.Client.Core"));
+            new AssemblyBinder(Assembly.Load("Nfield.Capi.Client.Core"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("Obdetec.Capi.Client.Core.DataAccess"));
+            new AssemblyBinder(Assembly.Load("Nfield.Capi.Client.Core.DataAccess"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("Obdetec.Capi.Client.Core.MasterDatabase"));
+            new AssemblyBinder(Assembly.Load("Nfield.Capi.Client.Core.MasterDatabase"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("Obdetec.Capi.Client.Core.DomainDatabase"));
+            new AssemblyBinder(Assembly.Load("Nfield.Capi.Client.Core.DomainDatabase"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("Obdetec.Capi.Client.Maui.Core"));
+            new AssemblyBinder(Assembly.Load("Nfield.Capi.Client.Maui.Core"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("Obdetec.Capi.Client.Maui.App"));
+            new AssemblyBinder(Assembly.Load("Nfield.Capi.Client.Maui.App"));
     }
 }

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-namespace Obdetec.Capi.Client.Maui.Converters;
+namespace Nfield.Capi.Client.Maui.Converters;
 
 /// <summary>
 /// Binding helper that turns any value into true when it is non-null, e.g. for visibility.

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-namespace Obdetec.Capi.Client.Maui.Converters;
+namespace Nfield.Capi.Client.Maui.Converters;
 
 /// <summary>
 /// Uppercases display text; non-string sources throw rather than convert.

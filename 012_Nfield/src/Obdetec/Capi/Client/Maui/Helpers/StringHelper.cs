@@ -1,13 +1,13 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using TordeRia;
-using Obdetec.Capi.Client.Core.ClientData;
-using Obdetec.Capi.Client.Core.CommandParameters;
-using Obdetec.Capi.Client.Core.Business.Models;
-using Obdetec.Capi.Client.Maui.App.Resources;
+using Nfield.Capi.Client.Core.ClientData;
+using Nfield.Capi.Client.Core.CommandParameters;
+using Nfield.Capi.Client.Core.Business.Models;
+using Nfield.Capi.Client.Maui.App.Resources;
 using Newtonsoft.Json.Linq;
 
-namespace Obdetec.Capi.Client.Maui.Helpers;
+namespace Nfield.Capi.Client.Maui.Helpers;
 
 public static class StringHelper
 {

@@ -1,4 +1,4 @@
-namespace Obdetec.Capi.Client.Maui.Models;
+namespace Nfield.Capi.Client.Maui.Models;
 
 /// <summary>
 /// Display data for one calendar appointment entry; the times and address arrive as ready-made

@@ -2,9 +2,9 @@ using System.Windows.Input;
 
 using TordeRia;
 
-using R = Obdetec.Capi.Client.Maui.App.Resources.StringResources;
+using R = Nfield.Capi.Client.Maui.App.Resources.StringResources;
 
-namespace Obdetec.Capi.Client.Maui.Models;
+namespace Nfield.Capi.Client.Maui.Models;
 
 /// <summary>
 /// One entry of a list item's context menu. The shown text is always derived from the id, so it

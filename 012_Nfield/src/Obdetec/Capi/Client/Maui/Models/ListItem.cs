@@ -1,4 +1,4 @@
-namespace Obdetec.Capi.Client.Maui.Models;
+namespace Nfield.Capi.Client.Maui.Models;
 
 /// <summary>
 /// Display data for one list row, including its optional context menu.

@@ -2,9 +2,9 @@ using System.Globalization;
 
 using TordeRia;
 
-using Obdetec.Capi.Client.Core.Business.Models;
+using Nfield.Capi.Client.Core.Business.Models;
 
-namespace Obdetec.Capi.Client.Maui.Models;
+namespace Nfield.Capi.Client.Maui.Models;
 
 /// <summary>
 /// Location state shown while waiting for enough accuracy to start an interview. Each String*

@@ -1,4 +1,4 @@
-namespace Obdetec.Capi.Client.Maui.Models;
+namespace Nfield.Capi.Client.Maui.Models;
 
 /// <summary>
 /// Holds either an action id or a navigation id as one int; MenuType records which.

@@ -1,4 +1,4 @@
-namespace Obdetec.Capi.Client.Maui.Models;
+namespace Nfield.Capi.Client.Maui.Models;
 
 /// <summary>
 /// One entry of the app menu, identified by a MenuId that is either an action or a navigation item.

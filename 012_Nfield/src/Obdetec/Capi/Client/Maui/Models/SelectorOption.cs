@@ -1,4 +1,4 @@
-namespace Obdetec.Capi.Client.Maui.Models;
+namespace Nfield.Capi.Client.Maui.Models;
 
 /// <summary>
 /// One choice in a selector setting, shown by its Value text.

@@ -1,6 +1,6 @@
-using Obdetec.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core.FormsInterfaces;
 
-namespace Obdetec.Capi.Client.Maui.Models;
+namespace Nfield.Capi.Client.Maui.Models;
 
 /// <summary>
 /// Plain setting data: a key, its kind, and its stored value and display text.

@@ -1,6 +1,6 @@
 using TordeRia;
 
-namespace Obdetec.Capi.Client.Maui.Models;
+namespace Nfield.Capi.Client.Maui.Models;
 
 /// <summary>
 /// One row in the tree of sampling choices. Expandable rows group choices and are indented by

@@ -1,6 +1,6 @@
 using TordeRia;
 
-namespace Obdetec.Capi.Client.Maui.Models;
+namespace Nfield.Capi.Client.Maui.Models;
 
 /// <summary>
 /// Outcome of a view action, with a type and a message for the user.

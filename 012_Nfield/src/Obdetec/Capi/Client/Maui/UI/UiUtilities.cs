@@ -1,9 +1,9 @@
 using System.Collections.ObjectModel;
-using Obdetec.Capi.Client.Maui.Models;
-using Obdetec.Capi.Client.Maui.Views;
+using Nfield.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Maui.Views;
 using TordeRia;
 
-namespace Obdetec.Capi.Client.Maui.UI;
+namespace Nfield.Capi.Client.Maui.UI;
 
 /// <summary>
 /// Shares one lock across both refresh methods so a selection change and a plain refresh never

@@ -1,8 +1,8 @@
-using Obdetec.Capi.Client.Core;
-using Obdetec.Capi.Client.Core.AppUpdates;
-using Obdetec.Capi.Client.Core.FormsInterfaces;
-using Obdetec.Capi.Client.Maui.App.Resources;
-using Obdetec.Capi.Client.Maui.ViewModels.Settings;
+using Nfield.Capi.Client.Core;
+using Nfield.Capi.Client.Core.AppUpdates;
+using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Maui.App.Resources;
+using Nfield.Capi.Client.Maui.ViewModels.Settings;
 using TordeRia;
 using System;
 using System.Windows.Input;
@@ -10,7 +10,7 @@ using Serilog;
 
 #pragma warning disable CA1816
 
-namespace Obdetec.Capi.Client.Maui.Views
+namespace Nfield.Capi.Client.Maui.Views
 {
     public partial class AboutPage
     {

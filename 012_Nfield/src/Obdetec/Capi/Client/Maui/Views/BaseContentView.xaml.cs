@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-namespace Obdetec.Capi.Client.Maui.Views;
+namespace Nfield.Capi.Client.Maui.Views;
 
 public partial class BaseContentView : ContentView
 {

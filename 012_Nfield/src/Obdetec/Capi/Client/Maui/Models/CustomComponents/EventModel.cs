@@ -1,4 +1,4 @@
-namespace Obdetec.Capi.Client.Maui.Models.CustomComponents;
+namespace Nfield.Capi.Client.Maui.Models.CustomComponents;
 
 /// <summary>
 /// One calendar event, with a name and description shown between its start and end times.

@@ -1,6 +1,6 @@
-using Obdetec.Capi.Client.Maui.ViewModels;
+using Nfield.Capi.Client.Maui.ViewModels;
 
-namespace Obdetec.Capi.Client.Maui.Models.Settings;
+namespace Nfield.Capi.Client.Maui.Models.Settings;
 
 /// <summary>
 /// Base for a settings row bound to a view model. Changes are reported under SettingName rather

@@ -1,9 +1,9 @@
 using System.Collections.ObjectModel;
 
-using Obdetec.Capi.Client.Core.FormsInterfaces;
-using Obdetec.Capi.Client.Maui.ViewModels;
+using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Maui.ViewModels;
 
-namespace Obdetec.Capi.Client.Maui.Models.Settings;
+namespace Nfield.Capi.Client.Maui.Models.Settings;
 
 /// <summary>
 /// A setting chosen from a list of selectable options.

@@ -1,9 +1,9 @@
-using Obdetec.Capi.Client.Core.Commands;
+using Nfield.Capi.Client.Core.Commands;
 using Serilog;
 using EmbedIO;
 using TordeRia.Json;
 
-namespace Obdetec.Capi.Client.Maui.Server.EmbedIO;
+namespace Nfield.Capi.Client.Maui.Server.EmbedIO;
 
 internal class CommandCallBackModule : InterviewModuleBase
 {

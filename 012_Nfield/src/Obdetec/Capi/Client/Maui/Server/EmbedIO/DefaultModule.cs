@@ -1,9 +1,9 @@
-using Obdetec.Capi.Client.Core.FormsInterfaces;
-using Obdetec.Capi.Client.Maui.Mimetypes;
+using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Maui.Mimetypes;
 using Serilog;
 using EmbedIO;
 
-namespace Obdetec.Capi.Client.Maui.Server.EmbedIO;
+namespace Nfield.Capi.Client.Maui.Server.EmbedIO;
 
 internal class DefaultModule : InterviewModuleBase
 {

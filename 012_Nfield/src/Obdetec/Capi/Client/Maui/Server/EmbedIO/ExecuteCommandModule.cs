@@ -1,11 +1,11 @@
 using System.Linq;
-using Obdetec.Capi.Client.Core.Commands;
+using Nfield.Capi.Client.Core.Commands;
 using Serilog;
 using EmbedIO;
 using TordeRia.Json;
 using TordeRia.Logging;
 
-namespace Obdetec.Capi.Client.Maui.Server.EmbedIO;
+namespace Nfield.Capi.Client.Maui.Server.EmbedIO;
 
 internal class ExecuteCommandModule : InterviewModuleBase
 {

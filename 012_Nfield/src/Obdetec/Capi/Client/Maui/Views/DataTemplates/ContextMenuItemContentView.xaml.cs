@@ -1,9 +1,9 @@
 using Microsoft.Maui.Controls.Xaml;
-using Obdetec.Capi.Client.Core.Logging;
-using Obdetec.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Core.Logging;
+using Nfield.Capi.Client.Maui.Models;
 using TordeRia;
 
-namespace Obdetec.Capi.Client.Maui.Views.DataTemplates;
+namespace Nfield.Capi.Client.Maui.Views.DataTemplates;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ContextMenuItemContentView

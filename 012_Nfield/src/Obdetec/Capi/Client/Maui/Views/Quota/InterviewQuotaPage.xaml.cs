@@ -1,23 +1,23 @@
 using System.Windows.Input;
-using Obdetec.Capi.Client.Core.Business.Models;
-using Obdetec.Capi.Client.Maui.Models;
-using Obdetec.Capi.Client.Maui.App.Resources;
-using Obdetec.Capi.Client.Maui.Helpers;
-using Obdetec.Capi.Client.Maui.ViewModels;
-using Obdetec.Capi.Client.Maui.ViewModels.Quota;
-using Obdetec.Capi.Client.Maui.ViewModels.Root;
+using Nfield.Capi.Client.Core.Business.Models;
+using Nfield.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Maui.App.Resources;
+using Nfield.Capi.Client.Maui.Helpers;
+using Nfield.Capi.Client.Maui.ViewModels;
+using Nfield.Capi.Client.Maui.ViewModels.Quota;
+using Nfield.Capi.Client.Maui.ViewModels.Root;
 using Microsoft.Maui.Controls.Xaml;
 
-using Obdetec.Capi.Client.Core;
-using Obdetec.Capi.Client.Core.Business;
-using Obdetec.Capi.Client.Core.ClientData;
-using Obdetec.Capi.Client.Core.CommandParameters;
-using Obdetec.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core;
+using Nfield.Capi.Client.Core.Business;
+using Nfield.Capi.Client.Core.ClientData;
+using Nfield.Capi.Client.Core.CommandParameters;
+using Nfield.Capi.Client.Core.FormsInterfaces;
 using TordeRia;
 using Serilog;
 using ILogger = Serilog.ILogger;
 
-namespace Obdetec.Capi.Client.Maui.Views.Quota;
+namespace Nfield.Capi.Client.Maui.Views.Quota;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class QuotaListViewPage : ContentPage, IBusiable

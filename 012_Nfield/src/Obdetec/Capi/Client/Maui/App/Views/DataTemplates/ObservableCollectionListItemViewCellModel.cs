@@ -1,9 +1,9 @@
 using Microsoft.Maui.Controls;
-using Obdetec.Capi.Client.Maui.ViewModels.DataTemplates;
+using Nfield.Capi.Client.Maui.ViewModels.DataTemplates;
 using System.Collections.ObjectModel;
 using System.Linq;
 
-namespace Obdetec.Capi.Client.Maui.App.Views.DataTemplates;
+namespace Nfield.Capi.Client.Maui.App.Views.DataTemplates;
 
 /// <summary>
 /// Collection that re-notifies every item whenever one item's context button is clicked.

@@ -8,17 +8,16 @@ using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.CommandParameters;
-using Nfield.Capi.Client.Forms.Helpers;
-using Nfield.Capi.Client.Forms.Models;
-using Nfield.Capi.Client.Forms.Resources;
-using Nfield.Capi.Client.Forms.ViewModels.DataTemplates;
-using Nfield.Capi.Client.Forms.ViewModels.Quota;
-using Nfield.Capi.Client.Forms.Views;
+using Nfield.Capi.Client.Maui.Helpers;
+using Nfield.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Maui.App.Resources;
+using Nfield.Capi.Client.Maui.ViewModels.DataTemplates;
+using Nfield.Capi.Client.Maui.ViewModels.Quota;
+using Nfield.Capi.Client.Maui.Views;
 using TordeRia;
 using Serilog;
-using Xamarin.Forms;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.Root
+namespace Nfield.Capi.Client.Maui.ViewModels.Root
 {
     public class QuotaListViewModel : BaseListViewModel, IExpectResult
     {

@@ -1,13 +1,13 @@
+using Resources = Nfield.Capi.Client.Maui.App.Resources;
 using Nfield.Capi.Client.Core;
 using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.FormsInterfaces;
-using Nfield.Capi.Client.Forms.ViewModels.SharedContent;
+using Nfield.Capi.Client.Maui.ViewModels.SharedContent;
 using Serilog;
-using Xamarin.Forms;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.Address
+namespace Nfield.Capi.Client.Maui.ViewModels.Address
 {
     /// <summary>
     /// Lists addresses that have appointments. Each one shows the survey, the sampling point and

@@ -1,3 +1,4 @@
+using Resources = Nfield.Capi.Client.Maui.App.Resources;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -6,12 +7,12 @@ using Nfield.Capi.Client.Core;
 using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
-using Nfield.Capi.Client.Forms.Models;
+using Nfield.Capi.Client.Maui.Models;
 using TordeRia;
 using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using Serilog;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.Address
+namespace Nfield.Capi.Client.Maui.ViewModels.Address
 {
     /// <summary>
     /// Lets the interviewer pick a response code for the current address and save it. Some codes

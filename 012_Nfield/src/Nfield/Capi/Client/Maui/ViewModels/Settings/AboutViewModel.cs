@@ -1,13 +1,13 @@
+using Resources = Nfield.Capi.Client.Maui.App.Resources;
 using System;
 using Nfield.Capi.Client.Core;
 using Nfield.Capi.Client.Core.AppUpdates;
 using Nfield.Capi.Client.Core.FormsInterfaces;
 using TordeRia;
 using Serilog;
-using Xamarin.Forms;
 using SettingKey = Nfield.Capi.Client.Core.FormsInterfaces.SettingKey;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.Settings
+namespace Nfield.Capi.Client.Maui.ViewModels.Settings
 {
     /// <summary>
     /// Backs the About screen: app version, device id, privacy policy link and any newer available
@@ -80,7 +80,7 @@ namespace Nfield.Capi.Client.Forms.ViewModels.Settings
             {
                 // Falls back to a fixed name when no platform is set, so AppInfo is not queried.
                 if (Device.RuntimePlatform == null) return "Nfield CAPI";
-                return Xamarin.Essentials.AppInfo.Name;
+                return AppInfo.Name;
             }
         }
 

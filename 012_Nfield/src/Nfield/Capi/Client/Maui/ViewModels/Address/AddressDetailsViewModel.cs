@@ -1,9 +1,9 @@
 using Nfield.Capi.Client.Core.ClientData;
-using Nfield.Capi.Client.Forms.Resources;
+using Nfield.Capi.Client.Maui.App.Resources;
 using TordeRia;
 using Serilog;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.Address
+namespace Nfield.Capi.Client.Maui.ViewModels.Address
 {
     /// <summary>
     /// View model for the address details page; only sets the page title.

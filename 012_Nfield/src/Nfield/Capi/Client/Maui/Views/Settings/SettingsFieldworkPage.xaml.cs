@@ -1,15 +1,14 @@
-using Nfield.Capi.Client.Forms.Bootstrappers.Cofiguration;
-using Nfield.Capi.Client.Forms.Commands;
-using Xamarin.Forms;
-using Nfield.Capi.Client.Forms.ViewModels.Settings;
+using Nfield.Capi.Client.Maui.Bootstrappers.Cofiguration;
+using Nfield.Capi.Client.Maui.Commands;
+using Nfield.Capi.Client.Maui.ViewModels.Settings;
 using System.CodeDom.Compiler;
-using Xamarin.Forms.Xaml;
+using Microsoft.Maui.Controls.Xaml;
 using System;
 using Serilog;
 using Nfield.Capi.Client.Core.FormsInterfaces;
 using TordeRia;
 
-namespace Nfield.Capi.Client.Forms.Views.Settings
+namespace Nfield.Capi.Client.Maui.Views.Settings
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsFieldworkPage : ContentPage

@@ -3,12 +3,11 @@ using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.FormsInterfaces;
-using Nfield.Capi.Client.Forms.ViewModels.SharedContent;
-using Nfield.Capi.Client.Forms.Resources;
+using Nfield.Capi.Client.Maui.ViewModels.SharedContent;
+using Nfield.Capi.Client.Maui.App.Resources;
 using Serilog;
-using Xamarin.Forms;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.Address
+namespace Nfield.Capi.Client.Maui.ViewModels.Address
 {
     public class AddressListViewModel : AddressRootListContentViewModel
     {
@@ -38,7 +37,7 @@ namespace Nfield.Capi.Client.Forms.ViewModels.Address
             var appointmentInfo = addressItem?.Contacts != null && addressItem.Contacts.Any() ? string.Empty : StringResources.address_is_new;
             // Reads colours from the application resource dictionary, so Application.Current must
             // exist and define DefaultTintColor and AccentDark.
-            var backgroundColor = ((Color)Xamarin.Forms.Application.Current.Resources["DefaultTintColor"]).ToHex();
+            var backgroundColor = ((Color)Application.Current.Resources["DefaultTintColor"]).ToHex();
             var iconImage = "ic_action_home_work.png";
             var lastResponse = addressItem?.LastResponseCodeDescription ?? string.Empty;
             var pendingResponse = string.Empty;
@@ -53,7 +52,7 @@ namespace Nfield.Capi.Client.Forms.ViewModels.Address
                 var endTime = addressItem?.AppointmentEndDate?.ToLocalTime().ToShortTimeString();
                 appointmentInfo = string.Concat(StringResources.address_has_appointment, "  -  ", appointmentDate, " ", startTime, " - ", endTime);
                 iconImage = "ic_action_today.png";
-                backgroundColor = ((Color)Xamarin.Forms.Application.Current.Resources["AccentDark"]).ToHex();
+                backgroundColor = ((Color)Application.Current.Resources["AccentDark"]).ToHex();
             }
 
             return (iconImage, lastResponse, pendingResponse, appointmentInfo, backgroundColor);

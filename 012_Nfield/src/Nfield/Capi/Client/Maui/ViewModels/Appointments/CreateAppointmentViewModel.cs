@@ -5,17 +5,16 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Input;
 using Nfield.Capi.Client.Core.Business;
-using Nfield.Capi.Client.Forms.ViewModels.SharedContent;
-using Nfield.Capi.Client.Forms.Models;
-using Nfield.Capi.Client.Forms.Models.CustomComponents;
-using Nfield.Capi.Client.Forms.Resources;
+using Nfield.Capi.Client.Maui.ViewModels.SharedContent;
+using Nfield.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Maui.Models.CustomComponents;
+using Nfield.Capi.Client.Maui.App.Resources;
 using TordeRia;
 using Serilog;
-using Xamarin.Forms;
 using Xamarin.Plugin.Calendar.Enums;
 using Xamarin.Plugin.Calendar.Models;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.Appointments
+namespace Nfield.Capi.Client.Maui.ViewModels.Appointments
 {
     /// <summary>
     /// Calendar view model: groups appointments by calendar day in Events and fills

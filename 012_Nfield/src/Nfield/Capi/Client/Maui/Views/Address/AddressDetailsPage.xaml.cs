@@ -3,18 +3,17 @@ using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.FormsInterfaces;
-using Nfield.Capi.Client.Forms.Models;
-using Nfield.Capi.Client.Forms.Resources;
-using Nfield.Capi.Client.Forms.ViewModels;
-using Nfield.Capi.Client.Forms.ViewModels.Address;
+using Nfield.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Maui.App.Resources;
+using Nfield.Capi.Client.Maui.ViewModels;
+using Nfield.Capi.Client.Maui.ViewModels.Address;
 using Serilog;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
+using Microsoft.Maui.Controls.Xaml;
 
-namespace Nfield.Capi.Client.Forms.Views.Address
+namespace Nfield.Capi.Client.Maui.Views.Address
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddressDetailsPage : ContentPage, IBusiable
@@ -92,7 +91,7 @@ namespace Nfield.Capi.Client.Forms.Views.Address
 
         protected override void OnAppearing()
         {
-          WindowSoftInputModeAdjustManager.SetResize();
+          (Application.Current as App.App)?.SetResize();
             // A fresh view model is bound on every appearance, replacing the one made in the
             // constructor, so the editor never shows text left from a previous visit until
             // AppearingCommand reloads it.
@@ -109,7 +108,7 @@ namespace Nfield.Capi.Client.Forms.Views.Address
 
         protected override void OnDisappearing()
         {
-          WindowSoftInputModeAdjustManager.SetPan();
+          (Application.Current as App.App)?.SetPan();
           // ViewModel is cleared on leaving, so ShowBusy and IsBusy read false and
           // BackButtonTapped does nothing until OnAppearing rebuilds it.
           ViewModel = null;

@@ -1,10 +1,10 @@
 using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
-using Nfield.Capi.Client.Forms.Models;
-using Nfield.Capi.Client.Forms.Resources;
-using Nfield.Capi.Client.Forms.UI;
-using Nfield.Capi.Client.Forms.ViewModels.DataTemplates;
-using Nfield.Capi.Client.Forms.Views;
+using Nfield.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Maui.App.Resources;
+using Nfield.Capi.Client.Maui.UI;
+using Nfield.Capi.Client.Maui.ViewModels.DataTemplates;
+using Nfield.Capi.Client.Maui.Views;
 using TordeRia;
 using TordeRia.Nfield;
 using Serilog;
@@ -15,9 +15,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Xamarin.Forms;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.SamplingPoints
+namespace Nfield.Capi.Client.Maui.ViewModels.SamplingPoints
 {
     public class SamplingPointListViewModel : BaseListViewModel, IExpectResult
     {

@@ -2,12 +2,11 @@ using System;
 using System.Linq;
 using System.Windows.Input;
 using Nfield.Capi.Client.Core.Logging;
-using Nfield.Capi.Client.Forms.Models;
-using Nfield.Capi.Client.Forms.Views.DataTemplates;
+using Nfield.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Maui.Views.DataTemplates;
 using TordeRia;
-using Xamarin.Forms;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.DataTemplates
+namespace Nfield.Capi.Client.Maui.ViewModels.DataTemplates
 {
     /// <summary>
     /// Cell view model for one address-list row; holds the row data plus commands for the main

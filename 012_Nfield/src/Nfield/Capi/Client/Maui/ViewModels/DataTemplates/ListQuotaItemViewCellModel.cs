@@ -1,7 +1,7 @@
-using Nfield.Capi.Client.Forms.Models;
+using Nfield.Capi.Client.Maui.Models;
 using TordeRia;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.DataTemplates
+namespace Nfield.Capi.Client.Maui.ViewModels.DataTemplates
 {
     /// <summary>
     /// Cell view model for one quota-tree node; the node is required and replaced only through the

@@ -1,16 +1,15 @@
 using System;
 using System.Windows.Input;
-using Nfield.Capi.Client.Forms.ViewModels;
-using Nfield.Capi.Client.Forms.ViewModels.Settings;
+using Nfield.Capi.Client.Maui.ViewModels;
+using Nfield.Capi.Client.Maui.ViewModels.Settings;
 using Serilog;
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
+using Microsoft.Maui.Controls.Xaml;
 using Nfield.Capi.Client.Core.FormsInterfaces;
-using Nfield.Capi.Client.Forms.UI;
+using Nfield.Capi.Client.Maui.UI;
 using Nfield.Capi.Client.Core.Logging;
 using Nfield.Capi.Client.Core.ClientData;
 
-namespace Nfield.Capi.Client.Forms.Views.Settings
+namespace Nfield.Capi.Client.Maui.Views.Settings
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsDiagnosticsPage : ContentPage
