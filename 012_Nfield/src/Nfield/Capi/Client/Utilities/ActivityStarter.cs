@@ -1,11 +1,8 @@
-using System;
-using System.Collections.Generic;
-using Android.App;
 using Android.Content;
-using Obdetec.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core.FormsInterfaces;
 using TordeRia.DependencyInjection;
 
-namespace Obdetec.Capi.Client.Utilities
+namespace Nfield.Capi.Client.Utilities
 {
     [Binding(typeof(IActivityStarter), Behavior = BindingBehavior.Singleton)]
     public class ActivityStarter : IActivityStarter
@@ -14,7 +11,7 @@ namespace Obdetec.Capi.Client.Utilities
         {
             // The intent is disposed once the call returns, after StartActivityForResult has
             // already handed it to Android.
-            using (var intent = new Intent(Application.Context, type))
+            using (var intent = new Intent(Android.App.Application.Context, type))
             {
                 if (extras != null)
                 {
@@ -45,7 +42,7 @@ namespace Obdetec.Capi.Client.Utilities
                 }
                 // Needs a current activity, since the result of this request code returns to it
                 // and not to the application context.
-                Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.StartActivityForResult(intent, requestCode);
+                MauiMainApplication.CurrentActivity.StartActivityForResult(intent, requestCode);
             }
         }
     }

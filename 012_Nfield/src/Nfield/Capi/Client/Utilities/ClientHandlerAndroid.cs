@@ -1,12 +1,10 @@
-using System;
 using System.Net;
-using System.Net.Http;
-using Obdetec.Capi.Client.Core.Communication;
+using Nfield.Capi.Client.Core.Communication;
 using TordeRia.DependencyInjection;
 using Serilog;
 using Xamarin.Android.Net;
 
-namespace Obdetec.Capi.Client.Utilities
+namespace Nfield.Capi.Client.Utilities
 {
     [Binding(typeof(IClientHandler), Behavior = BindingBehavior.Singleton)]
     public class ClientHandlerAndroid : IClientHandler

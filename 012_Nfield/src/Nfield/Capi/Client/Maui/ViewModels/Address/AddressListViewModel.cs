@@ -3,6 +3,7 @@ using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Maui.UI;
 using Nfield.Capi.Client.Maui.ViewModels.SharedContent;
 using Nfield.Capi.Client.Maui.App.Resources;
 using Serilog;
@@ -13,7 +14,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Address
     {
         internal override string AddressListTitle => StringResources.empty_addresses_list;
 
-        public AddressListViewModel(ILogger logger, ICurrentUser currentUser, IPrepareInterviewingFunction prepareInterviewingFunction, ISettingsManager settingsManager, IGetSurveyFunction getSurveyFunction) : base(logger, currentUser, prepareInterviewingFunction, settingsManager, getSurveyFunction)
+        public AddressListViewModel(ILogger logger, ICurrentUser currentUser, IPrepareInterviewingFunction prepareInterviewingFunction, ISettingsManager settingsManager, IDialogs dialogs, ICommandFactory commandFactory, IGetSurveyFunction getSurveyFunction) : base(logger, currentUser, prepareInterviewingFunction, settingsManager, dialogs, commandFactory, getSurveyFunction)
         {
             LoadingText = StringResources.address_loading;
         }
@@ -31,7 +32,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Address
         /// one row. Rows with an appointment get the calendar icon, the AccentDark colour and
         /// appointment text; other rows show "new" only when they have no contacts.
         /// </summary>
-        internal override (string, string, string, string, string) SetItemValues(AddressItem addressItem)
+        internal override (string icon, string title, string subtitle, string description, string description2Line) SetItemValues(AddressItem addressItem)
         {
             var appointmentDate = addressItem.AppointmentDate?.ToLocalTime().ToShortDateString();
             var appointmentInfo = addressItem?.Contacts != null && addressItem.Contacts.Any() ? string.Empty : StringResources.address_is_new;

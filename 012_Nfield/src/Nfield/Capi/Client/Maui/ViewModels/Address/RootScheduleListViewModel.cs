@@ -4,6 +4,7 @@ using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Maui.UI;
 using Nfield.Capi.Client.Maui.ViewModels.SharedContent;
 using Serilog;
 
@@ -17,7 +18,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Address
     {
         internal override string AddressListTitle => Resources.StringResources.empty_appointments_list;
 
-        public RootScheduleListViewModel(ILogger logger, ICurrentUser currentUser, IPrepareInterviewingFunction prepareInterviewingFunction, ISettingsManager settingsManager, IGetSurveyFunction getSurveyFunction) : base(logger, currentUser, prepareInterviewingFunction, settingsManager, getSurveyFunction)
+        public RootScheduleListViewModel(ILogger logger, ICurrentUser currentUser, IPrepareInterviewingFunction prepareInterviewingFunction, ISettingsManager settingsManager, IDialogs dialogs, ICommandFactory commandFactory, IGetSurveyFunction getSurveyFunction) : base(logger, currentUser, prepareInterviewingFunction, settingsManager, dialogs, commandFactory, getSurveyFunction)
         {
             LoadingText = Resources.StringResources.root_schedule_loading;
         }
@@ -26,7 +27,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Address
         /// The occurenceDate slot carries the whole "date start - end" text, not just the date. It
         /// is empty when there is no AppointmentDate.
         /// </summary>
-        internal override (string icon, string title, string description, string occurenceDate, string color) SetItemValues(AddressItem addressItem)
+        internal override (string icon, string title, string subtitle, string description, string description2Line) SetItemValues(AddressItem addressItem)
         {
             // This cast expects the application resources to hold a Color under
             // "DefaultTintColor".

@@ -5,27 +5,26 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Input;
 using Nfield.Capi.Client.Core.Business;
-using Nfield.Capi.Client.Maui.ViewModels.SharedContent;
+using Nfield.Capi.Client.Maui.App.Models.CalendarControls;
 using Nfield.Capi.Client.Maui.Models;
 using Nfield.Capi.Client.Maui.Models.CustomComponents;
 using Nfield.Capi.Client.Maui.App.Resources;
+using Plugin.Maui.Calendar.Models;
 using TordeRia;
 using Serilog;
-using Xamarin.Plugin.Calendar.Enums;
-using Xamarin.Plugin.Calendar.Models;
 
 namespace Nfield.Capi.Client.Maui.ViewModels.Appointments
 {
     /// <summary>
     /// Calendar view model: groups appointments by calendar day in Events and fills
-    /// CalendarItemData with the selected day's count and time slots.
+    /// CalendarData with the selected day's count and appointments.
     /// </summary>
     public class CreateAppointmentViewModel : BaseViewModel
     {
         private DateTime _monthYear = DateTime.Today;
         private DateTime _selectedDate = DateTime.Today;
         private DateTime _initialSelectedTime = DateTime.Now;
-        private CalendarItem _calendarItemData;
+        private CalendarModel _calendarData;
 
         private CultureInfo _culture = CultureInfo.InvariantCulture;
         private readonly ILogger _logger;
@@ -36,13 +35,13 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Appointments
         internal readonly DateTime _today;
         private bool _hasDateSelected;
 
-        public CalendarItem CalendarItemData
+        public CalendarModel CalendarData
         {
-            get => _calendarItemData;
+            get => _calendarData;
             set
             {
-                _calendarItemData = value;
-                OnPropertyChanged(nameof(CalendarItemData));
+                _calendarData = value;
+                OnPropertyChanged(nameof(CalendarData));
             }
         }
 
@@ -91,11 +90,9 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Appointments
 
             LoadingText = StringResources.create_appointment_loading;
 
-            _calendarItemData = new CalendarItem();
-            _calendarItemData.ExpandableAreaTitle = StringResources.create_appointment_expandable_area_title;
-            _calendarItemData.DayInfoText = StringResources.create_appointment_empty_day;
-            _calendarItemData.ExpandableAreaType = ExpandableType.FullItem;
-            CalendarItemData = _calendarItemData;
+            _calendarData = new CalendarModel();
+            _calendarData.DayInfoText = StringResources.create_appointment_empty_day;
+            CalendarData = _calendarData;
         }
 
         /// <summary>
@@ -135,51 +132,43 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Appointments
             }
 
             // Reset first so the empty-day text shows when today has no appointments.
-            _calendarItemData.DayInfoText = StringResources.create_appointment_empty_day;
+            _calendarData.DayInfoText = StringResources.create_appointment_empty_day;
             if (Events.ContainsKey(_today))
             {
-                _calendarItemData.ExpandableAreaItems =
-                    GenerateExpandableItems(Events[_today] as ICollection<EventModel>);
-                _calendarItemData.DayInfoText = $"{Events[_today].Count} {StringResources.create_appointment_amount_day}";
+                _calendarData.CalendarEventItems =
+                    GenerateEventItems(Events[_today] as ICollection<EventModel>);
+                _calendarData.DayInfoText = $"{Events[_today].Count} {StringResources.create_appointment_amount_day}";
             }
 
-            CalendarItemData = _calendarItemData;
+            CalendarData = _calendarData;
         }
 
         /// <summary>
-        /// Produces two entries per event: a time-range row and a row holding its two-digit
-        /// position. Null or empty input gives an empty list.
+        /// One row per event: its two-digit position, its time range and its address. Null or
+        /// empty input gives an empty list.
         /// </summary>
-        private static IList<ListExpandableAreaItem> GenerateExpandableItems(ICollection<EventModel> daySelectedEvents)
+        private static IList<CalendarEventItem> GenerateEventItems(ICollection<EventModel> daySelectedEvents)
         {
+            var eventItems = new List<CalendarEventItem>();
             if (daySelectedEvents == null || daySelectedEvents.Count == 0)
             {
-                return new List<ListExpandableAreaItem>();
+                return eventItems;
             }
 
-            var expandableItems = new List<ListExpandableAreaItem>();
-
             var index = 0;
-
             foreach (var evt in daySelectedEvents)
             {
                 index++;
-                expandableItems.Add(new ListExpandableAreaItem {
-                    Name = $"{evt.Starting.ToString("HH:mm", CultureInfo.InvariantCulture)} - {evt.Ending.ToString("HH:mm", CultureInfo.InvariantCulture)}",
-                    MainDescription = evt.Name,
-                    Image = ImageSource.FromFile("ic_action_alarm.png")
-                });
-
-                // Pads the 1-based position to two digits: 3 becomes "03", 12 stays "12".
-                expandableItems.Add(new ListExpandableAreaItem
+                eventItems.Add(new CalendarEventItem
                 {
-                    Name = index < 10 ? $"0{index}": index.ToString(CultureInfo.InvariantCulture),
+                    // Pads the 1-based position to two digits: 3 becomes "03", 12 stays "12".
+                    Number = index < 10 ? $"0{index}" : index.ToString(CultureInfo.InvariantCulture),
+                    FromToTimes = $"{evt.Starting.ToString("HH:mm", CultureInfo.InvariantCulture)} - {evt.Ending.ToString("HH:mm", CultureInfo.InvariantCulture)}",
+                    AddressDescription = evt.Name
                 });
-
-              
             }
 
-            return expandableItems;
+            return eventItems;
         }
 
         public EventCollection Events { get;  }
@@ -208,32 +197,19 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Appointments
         {
             _logger.Debug($"DayTapped: {date}");
             SelectedDate = date;
-            if (_calendarItemData.ExpandableAreaItems != null)
-            {
-                _calendarItemData.ExpandableAreaItems.Clear();
-            }
             if (Events.ContainsKey(date))
             {
-                _calendarItemData.ExpandableAreaItems =
-                    GenerateExpandableItems(Events[date] as ICollection<EventModel>);
-                _calendarItemData.DayInfoText = $"{Events[date].Count} {StringResources.create_appointment_amount_day}";
+                _calendarData.CalendarEventItems =
+                    GenerateEventItems(Events[date] as ICollection<EventModel>);
+                _calendarData.DayInfoText = $"{Events[date].Count} {StringResources.create_appointment_amount_day}";
             }
             else
             {
-                _calendarItemData.ExpandableAreaItems = null;
-                _calendarItemData.DayInfoText = StringResources.create_appointment_empty_day;
+                _calendarData.CalendarEventItems = null;
+                _calendarData.DayInfoText = StringResources.create_appointment_empty_day;
             }
-            // When the area is already expanded, RefreshExpandableStatus is called to refresh it
-            // for the new items; otherwise the same instance is reassigned to raise the change
-            // notification.
-            if (_calendarItemData.ExpandableAreaExpanded)
-            {
-                CalendarItemData = _calendarItemData.RefreshExpandableStatus();
-            }
-            else
-            {
-                CalendarItemData = _calendarItemData;
-            }
+            // The same instance is reassigned to raise the change notification for its texts.
+            CalendarData = _calendarData;
         }
     }
 }

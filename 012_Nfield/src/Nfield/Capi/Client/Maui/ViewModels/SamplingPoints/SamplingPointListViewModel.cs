@@ -22,9 +22,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.SamplingPoints
     {
         internal SignInParameter _signInParam;
         private readonly ILogger _logger;
-        private readonly IUiUtilities _iUiUtilities;
         private readonly IGetSurveyFunction _getSurveyFunction;
-        private readonly ListView _samplingPointsListView;
         private readonly INotifications _notifications;
 
         public ObservableCollection<ListItemViewCellModel> SamplingPointList { get; }
@@ -33,19 +31,13 @@ namespace Nfield.Capi.Client.Maui.ViewModels.SamplingPoints
         public SamplingPointListViewModel(
             ILogger logger,
             INotifications notifications,
-            IUiUtilities iUiUtilities,
-            ListView samplingPointsListView,
             IGetSurveyFunction getSurveyFunction)
         {
             Ensure.ArgumentNotNull(logger, nameof(logger));
-            Ensure.ArgumentNotNull(iUiUtilities, nameof(iUiUtilities));
-            Ensure.ArgumentNotNull(samplingPointsListView, nameof(samplingPointsListView));
             Ensure.ArgumentNotNull(notifications, nameof(notifications));
             Ensure.ArgumentNotNull(getSurveyFunction, nameof(getSurveyFunction));
 
             _logger = logger.ForContext(GetType());
-            _samplingPointsListView = samplingPointsListView;
-            _iUiUtilities = iUiUtilities;
             _notifications = notifications;
             _getSurveyFunction = getSurveyFunction;
 
@@ -64,8 +56,6 @@ namespace Nfield.Capi.Client.Maui.ViewModels.SamplingPoints
             // checks whether it is empty.
             SamplingPoints = new(result);
             CreateGenericListItem(mainActionButtonCommand, displayInstructionsButtonCommand);
-            // Runs after the list is rebuilt so that every new item starts collapsed.
-            _iUiUtilities.CollapseAll(SamplingPointList);
         }
 
         public Task ProcessResultAsync(ViewResult viewResult)
@@ -145,10 +135,6 @@ namespace Nfield.Capi.Client.Maui.ViewModels.SamplingPoints
 
                     MainActionButtonText = mainActionButtonText,
 
-                    ExpandableAreaType = ExpandableType.FullItem,
-                    ExpandableAreaTitle = StringResources.list_sync_info_to_sync_counts_title,
-                    ExpandableAreaItems = GetExpandableItemListFromCounts(samplingPoint.SyncInfo, samplingPoint.IsBlocked),
-
                     ContextMenuItems = GetContextMenu(samplingPoint, displayInstructionsButtonCommand),
                     WarningText = samplingPoint.IsBlocked ? StringResources.sample_list_warning_sync_required : null,
                 })
@@ -157,10 +143,6 @@ namespace Nfield.Capi.Client.Maui.ViewModels.SamplingPoints
                     // a sync first.
                     MainActionButtonTapped = samplingPoint.IsBlocked ? null : mainButtonCommand,
                 };
-
-                // Each item reports its expand taps here, so only one item stays expanded and the
-                // list scrolls to it.
-                item.OnElementClickedToShow += OnElementClickedCallback;
 
                 SamplingPointList.Add(item);
             }
@@ -190,17 +172,6 @@ namespace Nfield.Capi.Client.Maui.ViewModels.SamplingPoints
             }
 
             return items;
-        }
-
-        [SuppressMessage("ReSharper", "EventExceptionNotDocumented")]
-        internal void OnElementClickedCallback(object o, EventArgs e)
-        {
-            var itemSelected = o as ListItemViewCellModel;
-            // Collapses every other item; the list scrolls only when CollapseAll returns true.
-            if (_iUiUtilities.CollapseAll(SamplingPointList, itemSelected))
-            {
-                _iUiUtilities.ListViewScroll(_samplingPointsListView, itemSelected, ScrollToPosition.Center);
-            }
         }
     }
 }
