@@ -146,12 +146,12 @@ public partial class App : Microsoft.Maui.Controls.Application
         // mapper, so it applies to controls created afterwards.
         Microsoft.Maui.Handlers.EntryHandler.Mapper.AppendToMapping("Entry", (handler, view) =>
         {
-            handler.PlatformView.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.ParseColor("#F1F1F1"));
+            ((Android.Widget.EditText)handler.PlatformView).BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.ParseColor("#F1F1F1"));
         });
 
         Microsoft.Maui.Handlers.EditorHandler.Mapper.AppendToMapping("Editor", (handler, view) =>
         {
-            handler.PlatformView.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.ParseColor("#F1F1F1"));
+            ((Android.Widget.EditText)handler.PlatformView).BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.ParseColor("#F1F1F1"));
         });
     }
         

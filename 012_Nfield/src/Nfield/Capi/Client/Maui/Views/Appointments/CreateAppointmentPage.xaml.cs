@@ -63,6 +63,53 @@ namespace Nfield.Capi.Client.Maui.Views.Appointments
         /// </value>
         public Color StaticResource { get; private set; }
 
+        public CreateAppointmentPage(
+            ILogger logger,
+            IMainNavigationPage mainNavigationPage,
+            ICommandFactory commandFactory,
+            IGetAppointmentsFunction getAppointmentsFunction,
+            ICreateAppointmentFunction createAppointmentFunction,
+            ICurrentUser currentUser,
+            IAnimationHelper animationHelper,
+            ICalendarBuilder calendarBuilder,
+            IAppCenterEventTraker appCenterEventTraker)
+        {
+            Ensure.ArgumentNotNull(logger, nameof(logger));
+            Ensure.ArgumentNotNull(mainNavigationPage, nameof(mainNavigationPage));
+            Ensure.ArgumentNotNull(commandFactory, nameof(commandFactory));
+            Ensure.ArgumentNotNull(getAppointmentsFunction, nameof(getAppointmentsFunction));
+            Ensure.ArgumentNotNull(createAppointmentFunction, nameof(createAppointmentFunction));
+            Ensure.ArgumentNotNull(currentUser, nameof(currentUser));
+            Ensure.ArgumentNotNull(animationHelper, nameof(animationHelper));
+            Ensure.ArgumentNotNull(calendarBuilder, nameof(calendarBuilder));
+            Ensure.ArgumentNotNull(appCenterEventTraker, nameof(appCenterEventTraker));
+
+            InitializeComponent();
+
+            _logger = logger.ForContext(GetType());
+            _mainNavigationPage = mainNavigationPage;
+            _commandFactory = commandFactory;
+            _getAppointmentsFunction = getAppointmentsFunction;
+            _createAppointmentFunction = createAppointmentFunction;
+            _currentUser = currentUser;
+            _animationHelper = animationHelper;
+            _calendarBuilder = calendarBuilder;
+            _appCenterEventTraker = appCenterEventTraker;
+
+            BindingContext = _viewModel = new CreateAppointmentViewModel(_logger);
+            eventsListView.ItemTemplate = LoadDataTemplate();
+
+            // The appointments are read and the calendar built off the page's thread; the built
+            // calendar is placed on the page by OnCalendarBuilt.
+            AppearingCommand = commandFactory.Create<object, ICalendarWrapper>(_viewModel, nameof(AppearingCommand), _ =>
+            {
+                _viewModel.LoadCalendarEvents(_getAppointmentsFunction);
+                return _calendarBuilder.Build(_viewModel);
+            }, OnCalendarBuilt, true, Dispatcher);
+
+            SaveCommand = commandFactory.Create<AppointmentItem, bool>(_viewModel, nameof(SaveCommand), _createAppointmentFunction.Execute, OnSave, true, Dispatcher);
+        }
+
         /// <summary>
         /// On appearing.
         /// </summary>

@@ -1,7 +1,4 @@
-using Nfield.Capi.Client.Maui.Bootstrappers.Cofiguration;
-using Nfield.Capi.Client.Maui.Commands;
 using Nfield.Capi.Client.Maui.ViewModels.Settings;
-using System.CodeDom.Compiler;
 using Microsoft.Maui.Controls.Xaml;
 using System;
 using Serilog;

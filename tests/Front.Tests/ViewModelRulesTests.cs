@@ -1,0 +1,55 @@
+using Nfield.Capi.Client.Core.Business;
+using Nfield.Capi.Client.Core.ClientData;
+using Nfield.Capi.Client.Maui.App.Resources;
+using Nfield.Capi.Client.Maui.ViewModels.Address;
+using Nfield.Capi.Client.Maui.Views;
+using TordeRia.Nfield.Capi.Interviewing.Service.Client;
+using Xunit;
+
+namespace Front.Tests;
+
+public class ViewModelRulesTests
+{
+    /// <summary>
+    /// Sign-in with an empty user name is not sent: the field is marked with the app's message.
+    /// </summary>
+    [Fact]
+    public void SignInRefusesAnEmptyUserName()
+    {
+        var app = AppFixture.Current;
+
+        var (placeholder, busy, param) = app.Run(() =>
+        {
+            var page = new SignInPage();
+            page._domainEntry.Text = "domain";
+            page._userNameEntry.Text = string.Empty;
+            page._passwordEntry.Text = "secret";
+            page.SignInButtonClick(null, EventArgs.Empty);
+            return (page._userNameEntry.Placeholder, page._viewModel.IsBusy, page._viewModel.SignInParam);
+        });
+
+        Assert.Contains(StringResources.signin_required, placeholder);
+        Assert.False(busy);
+        Assert.Equal(string.Empty, param.UserName);
+    }
+
+    /// <summary>
+    /// The response-code page offers only the codes the survey marks selectable.
+    /// </summary>
+    [Fact]
+    public void ResponseCodePageOffersOnlySelectableCodes()
+    {
+        var app = AppFixture.Current;
+        var viewModel = new AddressResponseCodeViewModel(Serilog.Log.Logger, app.Resolver.Resolve<ISetResponseCodeFunction>(), app.Resolver.Resolve<ICurrentUser>());
+
+        viewModel.OnResponseCodes(new[]
+        {
+            new SurveyResponseCodeModel { ResponseCode = 1, Description = "Refused", IsSelectable = true },
+            new SurveyResponseCodeModel { ResponseCode = 2, Description = "Completed", IsSelectable = false },
+            new SurveyResponseCodeModel { ResponseCode = 3, Description = "Unknown", IsSelectable = null }
+        });
+
+        var option = Assert.Single(viewModel.ResponseCodeOptions);
+        Assert.Equal("Refused", option.Value);
+    }
+}
