@@ -67,7 +67,7 @@ namespace Nfield.Capi.Client.Maui.UI
 			await _environmentFuncs.ShowDialogNotCancelableByTouchingOutside(StringResources.dialogs_server_url_title,
 				StringResources.dialogs_server_url_alert, StringResources.dialogs_buttons_ok).ConfigureAwait(true);
 
-			await RootPage.PushAsync(NavigationItemId.Settings).ConfigureAwait(true);
+			await RootPage.PushAsync(NavigationItemId.Settings, false).ConfigureAwait(true);
 		}
 
 		public async Task ShowPermissionsRequired()

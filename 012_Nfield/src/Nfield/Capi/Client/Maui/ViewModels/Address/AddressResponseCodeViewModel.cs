@@ -119,10 +119,10 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Address
                             // Pushing first and then popping with Success keeps this order of
                             // navigation. ConfigureAwait(true) resumes on the UI context before
                             // the pop.
-                            await RootPage.PushAsync(NavigationItemId.CreateAppointment).ConfigureAwait(true);
+                            await RootPage.PushAsync(NavigationItemId.CreateAppointment, false).ConfigureAwait(true);
                         }
 
-                        await RootPage.PopAsync(new ViewResult(ViewResultType.Success, "Success")).ConfigureAwait(false);
+                        await RootPage.PopAsync(new ViewResult(ViewResultType.Success, "Success"), true).ConfigureAwait(false);
                     }
                     else
                     {
