@@ -13,6 +13,7 @@ namespace Nfield.Capi.Client.Maui.Controls { }
 namespace Nfield.Capi.Client.Maui.Events { }
 namespace Nfield.Capi.Client.Maui.Services { }
 namespace Nfield.Capi.Client.Maui.UI.Models { }
+namespace Nfield.Capi.Client.Maui.Utilities { }
 namespace Nfield.Capi.Client.Maui.ViewModels.ListItems { }
 namespace Nfield.Capi.Client.UI.Pages { }
 namespace Nfield.Constants.Shared { }

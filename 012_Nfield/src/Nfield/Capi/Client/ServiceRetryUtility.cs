@@ -3,7 +3,7 @@ using Serilog;
 using TordeRia;
 using TordeRia.Logging;
 
-namespace Nfield.Capi.Client.Maui.Utilities;
+namespace Nfield.Capi.Client;
 
 /// <summary>
 /// The asynchronous twin of RetryUtility: runs a service call up to maxRetryCount times and stops

@@ -1,6 +1,6 @@
 using Nfield.Capi.Client.Core.Communication;
 
-namespace Nfield.Capi.Client.Maui.Utilities;
+namespace Nfield.Capi.Client;
 
 /// <summary>
 /// Relays the byte counts of running uploads and downloads to whoever listens (the syncing page's
