@@ -19,6 +19,7 @@ public class EnvironmentFuncs : IEnvironmentFuncs
     internal const int RequestCameraRecordCode = 2;
 
     private const string ResourcesFolder = "Resources";
+    private const string WebViewCacheFolder = "WebView";
 
     public Func<string, string, int> LogMethodVerbose => Android.Util.Log.Verbose;
     public Func<string, string, int> LogMethodDebug => Android.Util.Log.Debug;
@@ -103,12 +104,16 @@ public class EnvironmentFuncs : IEnvironmentFuncs
     }
 
     /// <summary>
-    /// The interview pages are served fresh by the app's own server; the web view keeps no cache
-    /// of them between interviews.
+    /// Removes what the web view cached of the interview pages; the app's own server serves them
+    /// afresh for the next interview.
     /// </summary>
     public void ClearWebCache()
     {
-        Android.Webkit.WebStorage.Instance.DeleteAllData();
+        var webViewCache = Path.Combine(FileSystem.CacheDirectory, WebViewCacheFolder);
+        if (Directory.Exists(webViewCache))
+        {
+            Directory.Delete(webViewCache, true);
+        }
     }
 
     public bool ExistsAssetFile(string filePath)
@@ -135,14 +140,14 @@ public class EnvironmentFuncs : IEnvironmentFuncs
     }
 
     /// <summary>
-    /// Duration in milliseconds, as the media file states it.
+    /// Duration in milliseconds, as a media player finds it once the file is prepared.
     /// </summary>
     public int MediaDuration(string mediaPath)
     {
-        using var retriever = new Android.Media.MediaMetadataRetriever();
-        retriever.SetDataSource(mediaPath);
-        var duration = retriever.ExtractMetadata(Android.Media.MetadataKey.Duration);
-        return int.TryParse(duration, out var milliseconds) ? milliseconds : 0;
+        using var player = new Android.Media.MediaPlayer();
+        player.SetDataSource(mediaPath);
+        player.Prepare();
+        return player.Duration;
     }
 
     public long ElapsedRealtime() => Android.OS.SystemClock.ElapsedRealtime();
@@ -168,7 +173,7 @@ public class EnvironmentFuncs : IEnvironmentFuncs
 
     public void QuitApplication()
     {
-        MauiMainApplication.CurrentActivity?.FinishAffinity();
+        MauiMainApplication.CurrentActivity?.Finish();
         Microsoft.Maui.Controls.Application.Current?.Quit();
     }
 
