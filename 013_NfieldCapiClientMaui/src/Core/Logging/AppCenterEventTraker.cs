@@ -122,7 +122,7 @@ public class AppCenterEventTraker : IAppCenterEventTraker
     }
 
     /// <inheritdoc />
-    public void TrackCrash(Exception exception, IDictionary<string, string> properties, params object[] attachments)
+    public void TrackCrash(Exception exception, IDictionary<string, string> properties, params Microsoft.AppCenter.Crashes.ErrorAttachmentLog[] attachments)
     {
         // Flushed right away because a crash may end the process before buffered telemetry is
         // sent.

@@ -3,6 +3,7 @@ using TordeRia.Nfield.InterviewEngine;
 using Nfield.Capi.Client.Core.FormsInterfaces;
 using Nfield.Capi.Client.Core.Interviewing;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Nfield.Capi.Client.Maui.Core.Orientation;
 

@@ -9,6 +9,7 @@ using Nfield.Capi.Client.Media;
 using Nfield.Capi.Client.UI.VideoCapture;
 using Serilog;
 using _Microsoft.Android.Resource.Designer;
+using View = Android.Views.View;
 
 namespace Nfield.Capi.Client;
 

@@ -9,6 +9,7 @@ using Nfield.Capi.Client.Maui.Core.Logging;
 using Nfield.Capi.Client.UI.VideoView;
 using Serilog;
 using _Microsoft.Android.Resource.Designer;
+using View = Android.Views.View;
 
 namespace Nfield.Capi.Client;
 

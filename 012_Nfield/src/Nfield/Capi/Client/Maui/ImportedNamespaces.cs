@@ -17,3 +17,4 @@ namespace Nfield.Capi.Client.Maui.Utilities { }
 namespace Nfield.Capi.Client.Maui.ViewModels.ListItems { }
 namespace Nfield.Capi.Client.UI.Pages { }
 namespace Nfield.Constants.Shared { }
+namespace TordeRia.Nfield.Interviewing.Extensions { }

@@ -2,6 +2,8 @@ using Android.Content.Res;
 using Android.Graphics;
 using Android.Net;
 using Nfield.Capi.Client.Core.CommandParameters;
+using Color = Android.Graphics.Color;
+using Uri = Android.Net.Uri;
 
 namespace Nfield.Capi.Client.Media
 {

@@ -44,7 +44,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Location
             LoadingText = StringResources.location_loading;
 
             // Define a default to avoid null references.
-            _locationStatusData = new LocationStatus(new Core.Business.Models.InterviewLocationContext())
+            _locationStatusData = new LocationStatus(new Nfield.Capi.Client.Core.Business.Models.InterviewLocationContext())
             {
                 CanContinue = false,
                 IsAccuracyAchieved = false,
@@ -59,7 +59,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Location
         /// Returns how many seconds to wait for GPS only when an accuracy is required, not yet
         /// reached, and a wait is configured; otherwise null.
         /// </summary>
-        public int? LoadInterviewLocationContext(Core.Business.Models.InterviewLocationContext locationContext)
+        public int? LoadInterviewLocationContext(Nfield.Capi.Client.Core.Business.Models.InterviewLocationContext locationContext)
         {
             _logger.Debug("Loading Interview Location Context");
             int? waitForGpsSeconds = null;
@@ -184,7 +184,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Location
         {
             bool result = false;
 
-            Core.Business.Models.InterviewLocationContext interviewLocationContext = _locationStatusData.InterviewLocationContext;
+            Nfield.Capi.Client.Core.Business.Models.InterviewLocationContext interviewLocationContext = _locationStatusData.InterviewLocationContext;
             // Keeps a position only when its accuracy is positive and no worse than the best so
             // far; a lower number is better, so 8 replaces 12 but 15 does not.
             if (location != null && location.Accuracy > 0 && (interviewLocationContext.CurrentAccuracy == null || interviewLocationContext.CurrentAccuracy >= location.Accuracy))

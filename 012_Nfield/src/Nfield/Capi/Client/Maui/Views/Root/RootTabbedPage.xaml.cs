@@ -23,7 +23,7 @@ namespace Nfield.Capi.Client.Maui.Views.Root
         /// Tab request from the last Initialize call. It is null after construction and after each
         /// OnDisappearing, so a later appearance without Initialize falls back to the survey list.
         /// </summary>
-        internal Core.Business.Models.TabbedPageParameter InitParameters;
+        internal Nfield.Capi.Client.Core.Business.Models.TabbedPageParameter InitParameters;
 
         private readonly IDialogs _dialogs;
         private readonly IMainNavigationPage _navigationPage;
