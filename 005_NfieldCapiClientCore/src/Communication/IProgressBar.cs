@@ -11,6 +11,8 @@ namespace Nfield.Capi.Client.Core.Communication
 
         event EventHandler<DownloadDataProgressEventArgs> DownloadDataProgress;
 
+        event EventHandler<SlowConnectionEventArgs> SlowConnection;
+
         void OnDownloadDataProgress(long progress);
 
         void OnUploadFileProgress(long progress);

@@ -39,6 +39,11 @@ namespace Nfield.Capi.Client.Core.FormsInterfaces
         void OpenLocationSettings();
 
         /// <summary>
+        /// Locks the screen to an orientation, or unlocks it with Any.
+        /// </summary>
+        void SetRequestedOrientation(AllowedRequestedOrientations orientation);
+
+        /// <summary>
         /// OpenPdf and OpenImage are marked obsolete, so new callers should not depend on them.
         /// </summary>
         [Obsolete("Must be replaced with Xamarin.Essentials Launcher.OpenAsync Nfield.Capi.Client.Forms.Core")]
@@ -81,6 +86,11 @@ namespace Nfield.Capi.Client.Core.FormsInterfaces
 
         void ShowPopupMenu(
             object view, IEnumerable<string> commands, Action<string> itemClickedCommand);
+
+        /// <summary>
+        /// A dialog with only the OK button, which cannot be dismissed by tapping outside it.
+        /// </summary>
+        Task<bool> ShowDialogNotCancelableByTouchingOutside(string titleText, string messageText, string OkText);
 
         /// <summary>
         /// The dialog cannot be dismissed by tapping outside it. The result is true or false

@@ -1,5 +1,7 @@
 namespace Nfield.Capi.Client.Core.FormsInterfaces
 {
+    using System;
+
     /// <summary>
     /// Device, locale and storage information from the platform.
     /// </summary>
@@ -38,5 +40,7 @@ namespace Nfield.Capi.Client.Core.FormsInterfaces
         int PortraitMode { get; }
 
         int LandscapeMode { get; }
+
+        Version AppVersion { get; }
     }
 }

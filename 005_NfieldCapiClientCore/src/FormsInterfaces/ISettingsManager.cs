@@ -70,7 +70,54 @@ namespace Nfield.Capi.Client.Core.FormsInterfaces
 
         UseOldQuotaPage,
 
-        ShowAllAddresses
+        ShowAllAddresses,
+
+        // The keys the MAUI app and its settings manager read and write.
+        AppUserName,
+
+        AskToCopyAddress,
+
+        BuildNumber,
+
+        ConfirmToStartSyncWhenDeviceIsArmed,
+
+        DevelopmentTools,
+
+        DeviceSignInDomain,
+
+        DontAskToCopyAddressUntilOtherThan,
+
+        EnableKeyboardResizeMode,
+
+        FormulaEditorEnabled,
+
+        FormulaJumpSettingsAllowed,
+
+        IsDeviceSignIn,
+
+        IsSecurityAdministrator,
+
+        LastWorkingAddress,
+
+        LoggingValue,
+
+        MultiLevelQuotasEnabled,
+
+        Offline,
+
+        SampleScope,
+
+        ScrollToCurrentAddress,
+
+        ShowNavigationBar,
+
+        ShowScreenMessages,
+
+        SyncPerformanceLevel,
+
+        Version,
+
+        WdAppKey
     }
 
     /// <summary>

@@ -7,6 +7,6 @@ namespace Nfield.Capi.Client.Core.Plugins
         /// <summary>
         /// The plugin currently in use.
         /// </summary>
-        ISyncPlugin CurrentSyncPlugin { get; }
+        ISyncPlugin CurrentSyncPlugin { get; set; }
     }
 }

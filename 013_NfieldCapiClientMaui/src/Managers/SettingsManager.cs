@@ -50,15 +50,15 @@ public class SettingsManager : ISettingsManager
             case SettingKey.Version:
             case SettingKey.LastDomainName:
             case SettingKey.LastUserName:
-            case SettingKey.LastPasswordUpdate:
+            case SettingKey.PasswordStoreTime:
             case SettingKey.BlockedSurveys:
-            case SettingKey.BlockedSamplingPoints:
+            case SettingKey.BlockedSamplingpoints:
             case SettingKey.SampleScope:
             case SettingKey.ShowNavigationBar:
             case SettingKey.WdAppKey:
                 return _preferences.Get(key.ToString(), string.Empty);
 
-            case SettingKey.UserPassword:
+            case SettingKey.Password:
                 // Blocks the calling thread on secure storage. A read failure is logged and comes
                 // back as null rather than throwing.
                 return AsyncHelper.RunSync(async () => await GetPasswordAsync());
@@ -110,7 +110,7 @@ public class SettingsManager : ISettingsManager
             case SettingKey.ShowNavigationBar:
                 return _preferences.Get(key.ToString(), true);
 
-            case SettingKey.IsWdTesting:
+            case SettingKey.WdTesting:
                 // Kept only in memory, so it resets to false whenever the process restarts.
                 return _isWdTesting;
 
@@ -126,7 +126,7 @@ public class SettingsManager : ISettingsManager
     public void SetSetting(SettingKey key, string newValue)
     {
         // Masked so the password never reaches the log.
-        var loggedValue = key == SettingKey.UserPassword ? "***" : newValue;
+        var loggedValue = key == SettingKey.Password ? "***" : newValue;
         _logger.Debug($"Set setting key:{key} newValue:{loggedValue}");
 
         switch (key)
@@ -140,15 +140,15 @@ public class SettingsManager : ISettingsManager
             case SettingKey.Version:
             case SettingKey.LastDomainName:
             case SettingKey.LastUserName:
-            case SettingKey.LastPasswordUpdate:
+            case SettingKey.PasswordStoreTime:
             case SettingKey.BlockedSurveys:
-            case SettingKey.BlockedSamplingPoints:
+            case SettingKey.BlockedSamplingpoints:
             case SettingKey.SampleScope:
             case SettingKey.WdAppKey:
                 _preferences.Set(key.ToString(), newValue);
                 break;
 
-            case SettingKey.UserPassword:
+            case SettingKey.Password:
                 AsyncHelper.RunSync(async () => await SetPasswordAsync(newValue));
                 break;
 
@@ -183,7 +183,7 @@ public class SettingsManager : ISettingsManager
                 _preferences.Set(key.ToString(), newValue);
                 break;
 
-            case SettingKey.IsWdTesting:
+            case SettingKey.WdTesting:
                 _isWdTesting = newValue;
                 break;
         }
@@ -229,7 +229,7 @@ public class SettingsManager : ISettingsManager
     {
         try
         {
-            return await _securedStorageWrapper.GetAsync(SettingKey.UserPassword.ToString()).ConfigureAwait(false);
+            return await _securedStorageWrapper.GetAsync(SettingKey.Password.ToString()).ConfigureAwait(false);
         }
         catch (Exception ex)
         {
@@ -242,12 +242,12 @@ public class SettingsManager : ISettingsManager
     {
         try
         {
-            await _securedStorageWrapper.SetAsync(SettingKey.UserPassword.ToString(), password)
+            await _securedStorageWrapper.SetAsync(SettingKey.Password.ToString(), password)
                 .ConfigureAwait(false);
 
             // Updated only after the secure write succeeds, so the timestamp is never newer than
             // the stored password.
-            SetSetting(SettingKey.LastPasswordUpdate, DateTime.UtcNow.ToString(CultureInfo.InvariantCulture));
+            SetSetting(SettingKey.PasswordStoreTime, DateTime.UtcNow.ToString(CultureInfo.InvariantCulture));
         }
         catch (Exception ex)
         {
@@ -282,7 +282,7 @@ public class SettingsManager : ISettingsManager
 
     public IList<KeyValuePair<string, string>> GetBlockedSamplingPoints()
     {
-        var resultBlockedSamplingPointsList = CreateBlockedList(GetSetting(SettingKey.BlockedSamplingPoints));
+        var resultBlockedSamplingPointsList = CreateBlockedList(GetSetting(SettingKey.BlockedSamplingpoints));
         _logger.Debug($"Get Current Blocked SamplingPoints List:{resultBlockedSamplingPointsList}");
         return resultBlockedSamplingPointsList;
     }
@@ -292,7 +292,7 @@ public class SettingsManager : ISettingsManager
         var samplingPointsString = CreateBlockedSurveysString(newBlockedSamplingPointsList);
 
         _logger.Debug("Set Current Blocked SamplingPoints List:" + samplingPointsString);
-        SetSetting(SettingKey.BlockedSamplingPoints, samplingPointsString);
+        SetSetting(SettingKey.BlockedSamplingpoints, samplingPointsString);
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ using TordeRia.DependencyInjection;
 using Nfield.Capi.Client.Core.FormsInterfaces;
 using Serilog;
 using Timer = System.Timers.Timer;
+using GeolocationError = GeolocatorPlugin.Abstractions.GeolocationError;
 
 namespace Nfield.Capi.Client.Maui.Core.Location;
 

@@ -169,10 +169,10 @@ public class AppCenterEventTraker : IAppCenterEventTraker
         TrackEvent(StartAppSettings, new Dictionary<string, string>
         {
             {SyncDb, SettingsManager.GetBool(SettingKey.ConfirmToStartSyncWhenDeviceIsArmed).ToOnOff()},
-            {DeviceSignIn, SettingsManager.GetBool(SettingKey.ConfirmDeviceSignIn).ToOnOff()},
-            {HasDeviceId, string.IsNullOrEmpty(SettingsManager.GetSetting(SettingKey.DeviceGuid)).ToYesNo()},
+            {DeviceSignIn, SettingsManager.GetBool(SettingKey.IsDeviceSignIn).ToOnOff()},
+            {HasDeviceId, string.IsNullOrEmpty(SettingsManager.GetSetting(SettingKey.EditDeviceId)).ToYesNo()},
             {DisplayPrevAddress, string.IsNullOrEmpty(SettingsManager.GetSetting(SettingKey.LastWorkingAddress)).ToYesNo()},
-            {LogLevel, SettingsManager.GetSetting(SettingKey.ApplicationlogLevel)},
+            {LogLevel, SettingsManager.GetSetting(SettingKey.LoggingValue)},
         });
     }
 
@@ -289,7 +289,7 @@ public class AppCenterEventTraker : IAppCenterEventTraker
         };
 
         // Size and time ranges are only reported for successful syncs.
-        if (syncResult != null && syncResult.Status.Is(SyncResultCode.Success))
+        if (syncResult != null && syncResult.Status.Is(SyncResultCode.OK))
         {
             // Rounded to the nearest 5 MB, e.g. 7.4 MB gives 5 and 7.6 MB gives 10.
             var uploadedRange = Math.Round(syncResult.UploadedSizeInMbs * 1.0 / MbRange) * MbRange;

@@ -54,7 +54,7 @@ public class OrientationManager : ICapiOrientationProvider
                 break;
             // Any enum value other than Portrait or Landscape unlocks orientation.
             default:
-                _environmentFuncs.SetRequestedOrientation(AllowedRequestedOrientations.Any);
+                _environmentFuncs.SetRequestedOrientation(AllowedRequestedOrientations.Sensor);
                 break;
         }
     }

@@ -11,6 +11,7 @@ using TordeRia.DependencyInjection;
 using System.Runtime.Versioning;
 using Button = Android.Widget.Button;
 using Dialog = Android.App.Dialog;
+using Color = Android.Graphics.Color;
 using BCL = System;
 using Nfield.Capi.Client.Core.Media;
 using Nfield.Capi.Client.UI.VideoView;
@@ -181,13 +182,13 @@ public class MediaPlayerActivity : LifecycleLoggingMediaPlayerActivity, ICustomV
         // button at the bottom, Left at the top.
         switch (_cameraFrameParameters.AlignmentVertical)
         {
-            case Alignment.Right:
+            case Alignment.End:
                 nextButtonLayoutParams.AddRule(LayoutRules.AlignParentBottom);
                 break;
             case Alignment.Center:
                 nextButtonLayoutParams.AddRule(LayoutRules.AlignParentBottom);
                 break;
-            case Alignment.Left:
+            case Alignment.Start:
                 nextButtonLayoutParams.AddRule(LayoutRules.AlignParentTop);
                 break;
         }
@@ -196,13 +197,13 @@ public class MediaPlayerActivity : LifecycleLoggingMediaPlayerActivity, ICustomV
         // the left, a left-aligned one on the right.
         switch (_cameraFrameParameters.AlignmentHorizontal)
         {
-            case Alignment.Right:
+            case Alignment.End:
                 nextButtonLayoutParams.AddRule(LayoutRules.AlignParentLeft);
                 break;
             case Alignment.Center:
                 nextButtonLayoutParams.AddRule(LayoutRules.CenterHorizontal);
                 break;
-            case Alignment.Left:
+            case Alignment.Start:
                 nextButtonLayoutParams.AddRule(LayoutRules.AlignParentRight);
                 break;
         }

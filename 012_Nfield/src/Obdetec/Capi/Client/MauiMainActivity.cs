@@ -24,6 +24,7 @@ using Nfield.Capi.Client.Maui.UI;
 using Nfield.Capi.Client.Maui.Views;
 using TordeRia;
 using Serilog;
+using _Microsoft.Android.Resource.Designer;
 
 namespace Nfield.Capi.Client;
 
@@ -256,14 +257,14 @@ public class MauiMainActivity : MauiAppCompatActivity
     public static bool IsShowingAllAddresses()
     {
         var setting = DependencyResolverProvider.Current.Resolve<ISettingsManager>();
-        return setting.GetBool(SettingKey.IsShowingAllAddresses);
+        return setting.GetBool(SettingKey.ShowAllAddresses);
     }
 
     [Export("SetShowingAllAddresses")]
     public static void SetShowingAllAddresses(bool value)
     {
         var setting = DependencyResolverProvider.Current.Resolve<ISettingsManager>();
-        setting.SetBool(SettingKey.IsShowingAllAddresses, value);
+        setting.SetBool(SettingKey.ShowAllAddresses, value);
     }
 
     [Export("SignOut")]

@@ -1,7 +1,6 @@
 // Namespaces the app's files import where no type of this program lives (left from older
 // layouts of the code). Declaring them lets those using directives stand as written.
 namespace Nfield.Api.ViewModels { }
-namespace Nfield.Capi.Client.Commands { }
 namespace Nfield.Capi.Client.Core.Business.Exceptions { }
 namespace Nfield.Capi.Client.Core.ClientData.Interviews { }
 namespace Nfield.Capi.Client.Core.Monitoring.DataContracts { }

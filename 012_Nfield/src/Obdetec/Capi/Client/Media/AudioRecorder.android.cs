@@ -42,7 +42,7 @@ namespace Nfield.Capi.Client.Media
                 throw new InvalidOperationException("Media recorder is already started");
             }
 
-            _mediaRecorder = new MediaRecorder(Application.Context);
+            _mediaRecorder = new MediaRecorder(Android.App.Application.Context);
             _mediaRecorder.Error += _mediaRecorder_Error;
             _mediaRecorder.Info += _mediaRecorder_Info;
 

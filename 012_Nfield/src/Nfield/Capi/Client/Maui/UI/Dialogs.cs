@@ -102,7 +102,7 @@ namespace Nfield.Capi.Client.Maui.UI
 
             if (result)
             {
-                _settingsManager.SetBool(SettingKey.ChinaPrivacyAccepted, true);
+                _settingsManager.SetBool(SettingKey.PrivacyPolicyAccepted, true);
             }
             else
             {

@@ -132,7 +132,7 @@ public class SignInViewModel : BaseViewModel
     /// </summary>
     public void RefreshDeviceSignIn()
     {
-        if (DeviceSignIn && !_settingsManager.GetBool(SettingKey.FastDeviceSignIn))
+        if (DeviceSignIn && !_settingsManager.GetBool(SettingKey.IsDeviceSignIn))
         {
             DeviceSignIn = false;
         }

@@ -104,7 +104,7 @@ public partial class SignInPage : ContentPage
           this._viewModel.UserName = lastSignedInUser.UserName;
         })).ConfigureAwait(true);
       // Fast device sign-in overrides the prefilled user name with the stored app user name.
-      if (this._settingsManager.GetBool(SettingKey.FastDeviceSignIn))
+      if (this._settingsManager.GetBool(SettingKey.IsDeviceSignIn))
       {
         this._viewModel.DeviceSignIn = true;
         this._viewModel.UserName = this._settingsManager.GetSetting(SettingKey.AppUserName);
@@ -160,13 +160,13 @@ public partial class SignInPage : ContentPage
     if (this._dialogsFlowOnProgress)
       return;
     this._dialogsFlowOnProgress = true;
-    if (App.App.Distribution == AppDistribution.CnApp && !this._settingsManager.GetBool(SettingKey.IsChinaPrivacyPolicyAcceptedSettingKey))
+    if (App.App.Distribution == AppDistribution.China && !this._settingsManager.GetBool(SettingKey.PrivacyPolicyAccepted))
     {
       await this._dialogs.ShowChinaPrivacyPolicy().ConfigureAwait(true);
     }
     if (!allPermissionsGranted)
     {
-      if (App.App.Distribution == AppDistribution.CnApp)
+      if (App.App.Distribution == AppDistribution.China)
       {
         await this._dialogs.ShowChinaPermissionsRequired().ConfigureAwait(true);
       }
@@ -326,11 +326,11 @@ public partial class SignInPage : ContentPage
     {
       // With fast device sign-in enabled, Back first returns from regular sign-in to device
       // sign-in and refills the stored credentials; only a second press quits.
-      if (this._settingsManager.GetBool(SettingKey.FastDeviceSignIn) && !this._viewModel.DeviceSignIn)
+      if (this._settingsManager.GetBool(SettingKey.IsDeviceSignIn) && !this._viewModel.DeviceSignIn)
       {
         this._viewModel.DeviceSignIn = true;
         this._userNameEntry.Text = this._settingsManager.GetSetting(SettingKey.AppUserName);
-        this._domainEntry.Text = this._settingsManager.GetSetting(SettingKey.AppDomainName);
+        this._domainEntry.Text = this._settingsManager.GetSetting(SettingKey.DeviceSignInDomain);
       }
       else
         this._environmentFuncs.QuitApplication();

@@ -25,6 +25,7 @@ using RelativeLayout = Android.Widget.RelativeLayout;
 using Semaphore = Java.Util.Concurrent.Semaphore;
 using Size = Android.Util.Size;
 using Surface = Android.Views.Surface;
+using RectF = Android.Graphics.RectF;
 
 namespace Nfield.Capi.Client.UI.VideoCapture;
 
@@ -525,13 +526,13 @@ public class CameraSurfaceManager : ICameraSurfaceManager, IDisposable
             
         switch (_frameParameters.AlignmentHorizontal)
         {
-            case Alignment.Left:
+            case Alignment.Start:
                 layoutParams.AddRule(LayoutRules.AlignParentLeft);
                 break;
             case Alignment.Center:
                 layoutParams.AddRule(LayoutRules.CenterHorizontal);
                 break;
-            case Alignment.Right:
+            case Alignment.End:
                 layoutParams.AddRule(LayoutRules.AlignParentRight);
                 break;
         }

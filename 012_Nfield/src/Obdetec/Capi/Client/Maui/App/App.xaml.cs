@@ -39,11 +39,11 @@ public partial class App : Microsoft.Maui.Controls.Application
         {
             return AppInfo.PackageName.EndsWith("china", StringComparison.OrdinalIgnoreCase)
                 ? AppDistribution.China
-                : AppDistribution.Normal;
+                : AppDistribution.Global;
         }
         catch
         {
-            return AppDistribution.Normal;
+            return AppDistribution.Global;
         }
     }
         
@@ -93,9 +93,9 @@ public partial class App : Microsoft.Maui.Controls.Application
         Nfield.Capi.Client.Maui.App.Resources.StringResources.Culture = GetCultureInfo();
 
         // Apply default server URL if not set (using China distribution)
-        if (Distribution == AppDistribution.China && _settingsManager.GetSetting(SettingKey.ServerUrl).IsNullOrEmpty()) 
+        if (Distribution == AppDistribution.China && _settingsManager.GetSetting(SettingKey.ApiUrl).IsNullOrEmpty()) 
         {
-            _settingsManager.SetSetting(SettingKey.ServerUrl, "https://server-cn.example/");
+            _settingsManager.SetSetting(SettingKey.ApiUrl, "https://server-cn.example/");
         }
 
         // Telemetry starts before the main page so its startup is captured.

@@ -1,4 +1,3 @@
-using Resources = Nfield.Capi.Client.Maui.App.Resources;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -14,6 +13,7 @@ using Serilog;
 
 namespace Nfield.Capi.Client.Maui.ViewModels.Address
 {
+    using Resources = Nfield.Capi.Client.Maui.App.Resources;
     /// <summary>
     /// Lets the interviewer pick a response code for the current address and save it. Some codes
     /// then lead on to booking an appointment.

@@ -1,4 +1,3 @@
-using Resources = Nfield.Capi.Client.Maui.App.Resources;
 using Nfield.Capi.Client.Core;
 using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
@@ -10,6 +9,7 @@ using Serilog;
 
 namespace Nfield.Capi.Client.Maui.ViewModels.Address
 {
+    using Resources = Nfield.Capi.Client.Maui.App.Resources;
     /// <summary>
     /// Lists addresses that have appointments. Each one shows the survey, the sampling point and
     /// the appointment's date and time range.

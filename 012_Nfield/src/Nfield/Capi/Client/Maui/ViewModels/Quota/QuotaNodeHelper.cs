@@ -19,9 +19,9 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Quota
             Ensure.ArgumentNotNull(jNode, nameof(jNode));
 
             string id = (string)jNode["id"];
-            TreeNodeType nodeType = id == null ? TreeNodeType.Empty : TreeNodeType.Leaf;
+            TreeNodeType nodeType = id == null ? TreeNodeType.Expandable : TreeNodeType.Selectable;
             string nodeName = (string)jNode["name"];
-            string variableId = nodeType == TreeNodeType.Empty ? nodeName : parentVariableId;
+            string variableId = nodeType == TreeNodeType.Expandable ? nodeName : parentVariableId;
             JToken target = jNode["target"];
             JToken successfulCount = jNode["successfulCount"];
             JToken isSelectionOptional = jNode["isSelectionOptional"];

@@ -100,7 +100,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Root
             // A null survey leaves SurveyId null, and the navigation URL is built from that null
             // value.
             _currentUser.SurveyId = survey?.SurveyId;
-            _currentUser.NavigationUrl = StringHelper.GetStartInterviewNavigationUrl(StartInterviewType.Quota,
+            _currentUser.NavigationUrl = StringHelper.GetStartInterviewNavigationUrl(StartInterviewType.Start,
                 _currentUser);
             await RootPage.NavigateTo(NavigationItemId.WebUI).ConfigureAwait(false);
         }
@@ -116,11 +116,11 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Root
             QuotaList.Clear();
             // The total-target node gets level -1, and its Id is passed as the parent path to
             // every top-level variable built at level 0.
-            TotalTargetNodeItem = _quotaNodeHelper.CreateNode(root, -1);
+            TotalTargetNodeItem = _quotaNodeHelper.CreateNode(root, -1, new List<string>(), null);
 
             foreach (var item in root["attributes"])
             {
-                var treeNodeItem = _quotaNodeHelper.CreateNodesCascade(item, 0, new List<string> { TotalTargetNodeItem.Id });
+                var treeNodeItem = _quotaNodeHelper.CreateNodesCascade(item, 0, new List<string> { TotalTargetNodeItem.Id }, TotalTargetNodeItem.VariableId);
                 TreeNodeData.Add(treeNodeItem);
             }
 
@@ -138,7 +138,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Root
 
             // A blank node flagged IsLastItem is always added as the final row after all
             // variables.
-            var lastItem = _quotaNodeHelper.CreateNode(new JObject(), -1);
+            var lastItem = _quotaNodeHelper.CreateNode(new JObject(), -1, new List<string>(), null);
             lastItem.IsLastItem = true;
             QuotaList.Add(new ListQuotaItemViewCellModel(lastItem));
         }

@@ -126,7 +126,7 @@ public class RootSurveyListViewModel : BaseListViewModel, IExpectResult
     {
         _currentUser.SurveyId = survey?.SurveyId ?? string.Empty;
         // The URL is built from _currentUser, so SurveyId has to be assigned before this call.
-        _currentUser.NavigationUrl = StringHelper.GetStartInterviewNavigationUrl(StartInterviewType.New, _currentUser);
+        _currentUser.NavigationUrl = StringHelper.GetStartInterviewNavigationUrl(StartInterviewType.Start, _currentUser);
         await RootPage.NavigateTo(NavigationItemId.WebUI).ConfigureAwait(false);
     }
 
@@ -191,7 +191,7 @@ public class RootSurveyListViewModel : BaseListViewModel, IExpectResult
                     Image = ImageSource.FromFile(imageFileName),
                     ImageTintColor = imageTint,
                     Title = survey.SurveyName,
-                    Subtitle = GetXOfYString(survey.SyncInfo),
+                    Subtitle = StringHelper.GetXOfYString(survey.SyncInfo),
                     Description = survey.WorkPackageDescription ?? string.Empty,
                     MainActionButtonText = survey.SurveyType == SurveyType.Capi && QuotaType.None == survey.QuotaType || hideQuota
                         ? StringResources.root_survey_buttons_start
@@ -233,7 +233,7 @@ public class RootSurveyListViewModel : BaseListViewModel, IExpectResult
 
             if (result)
             {
-                _appCenterEventTraker.TrackUIUsage(UiUsage.OngoingInterviewResumed);
+                _appCenterEventTraker.TrackUIUsage(UiUsage.ContinueOnGoing);
                 // User and navigation state change only when preparation succeeds. On failure the
                 // user stays on this screen and the temp data is left in place.
                 if (await _prepareInterviewingAction.ExecuteAsync(interviewStartContext,
@@ -247,13 +247,13 @@ public class RootSurveyListViewModel : BaseListViewModel, IExpectResult
                     _currentUser.NavigationUrl = StringHelper.GetStartInterviewNavigationUrl(
                         interviewStartContext.IsInterviewingResuming
                             ? StartInterviewType.Resume
-                            : StartInterviewType.New, _currentUser);
+                            : StartInterviewType.Start, _currentUser);
                     await RootPage.NavigateTo(NavigationItemId.WebUI).ConfigureAwait(false);
                 }
             }
             else
             {
-                _appCenterEventTraker.TrackUIUsage(UiUsage.OngoingInterviewDiscarded);
+                _appCenterEventTraker.TrackUIUsage(UiUsage.DiscardOnGoing);
                 _discardOngoingInterviewDataAction.Execute(interviewStartContext);
             }
         }

@@ -177,7 +177,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Root
                     Id = viewModel.GetHashCode().ToString(CultureInfo.InvariantCulture)
                 };
 
-                if (syncHistory.SyncResult == SyncResultCode.Success)
+                if (syncHistory.SyncResult == SyncResultCode.OK)
                 {
                     item.Image = ImageSource.FromFile("ic_action_sync.svg");
                     item.Title = StringResources.root_sync_item_title;

@@ -1,3 +1,4 @@
+using Nfield.Capi.Client.Maui.Helpers;
 using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Maui.Models;
@@ -130,7 +131,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.SamplingPoints
                     Id = samplingPoint.SamplingPointId,
                     Image = ImageSource.FromFile(iconName),
                     Title = samplingPoint.Name,
-                    Subtitle = GetXOfYString(samplingPoint.SyncInfo),
+                    Subtitle = StringHelper.GetXOfYString(samplingPoint.SyncInfo),
                     Description = samplingPoint.Description,
 
                     MainActionButtonText = mainActionButtonText,

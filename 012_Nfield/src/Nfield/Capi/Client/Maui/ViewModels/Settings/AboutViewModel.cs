@@ -1,4 +1,3 @@
-using Resources = Nfield.Capi.Client.Maui.App.Resources;
 using System;
 using Nfield.Capi.Client.Core;
 using Nfield.Capi.Client.Core.AppUpdates;
@@ -9,6 +8,7 @@ using SettingKey = Nfield.Capi.Client.Core.FormsInterfaces.SettingKey;
 
 namespace Nfield.Capi.Client.Maui.ViewModels.Settings
 {
+    using Resources = Nfield.Capi.Client.Maui.App.Resources;
     /// <summary>
     /// Backs the About screen: app version, device id, privacy policy link and any newer available
     /// version.
@@ -72,7 +72,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Settings
         /// <summary>
         /// The China distribution uses its own privacy policy link.
         /// </summary>
-        public bool IsChina => App.Distribution == AppDistribution.China;
+        public bool IsChina => App.App.Distribution == AppDistribution.China;
 
         public string AppName
         {
@@ -87,12 +87,14 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Settings
         public AboutViewModel(ILogger logger,
             ISettingsManager settingsManager,
             ICommandFactory commandFactory,
+            IEnvironmentFuncs environmentFuncs,
             IDeviceInformation deviceInformation,
             ILatestAppVersionInfoGetter latestAppVersionInfoGetter)
         {
             Ensure.ArgumentNotNull(settingsManager, nameof(settingsManager));
             Ensure.ArgumentNotNull(deviceInformation, nameof(deviceInformation));
             Ensure.ArgumentNotNull(commandFactory, nameof(commandFactory));
+            Ensure.ArgumentNotNull(environmentFuncs, nameof(environmentFuncs));
             Ensure.ArgumentNotNull(logger, nameof(logger));
             Ensure.ArgumentNotNull(latestAppVersionInfoGetter, nameof(latestAppVersionInfoGetter));
 
@@ -106,7 +108,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Settings
         {
             _logger.Debug(nameof(FillVersionAndDeviceInfo));
             AppVersion = _deviceInformation.AppVersionName;
-            DeviceId = _settingsManager.GetSetting(SettingKey.DeviceId);
+            DeviceId = _settingsManager.GetSetting(SettingKey.EditDeviceId);
             PrivacyPolicyUri = IsChina ? Resources.StringResources.china_about_privacy_policy_uri: Resources.StringResources.about_privacy_policy_uri;
             var lastVersionInfo = _latestAppVersionInfoGetter.GetAppLastVersion();
             var appDeviceInfo = _deviceInformation.EnvironmentInfo.AppVersion;
@@ -138,8 +140,8 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Settings
             {
                 // Appending to a null string yields just the appended text, so a missing setting
                 // still shows the distribution line.
-                var text = _settingsManager.GetSetting(SettingKey.AppVersionInfo);
-                text += $"App Distribution: {App.Distribution}\n";
+                var text = _settingsManager.GetSetting(SettingKey.Version);
+                text += $"App Distribution: {App.App.Distribution}\n";
                 AppVersion = text;
             }
             else

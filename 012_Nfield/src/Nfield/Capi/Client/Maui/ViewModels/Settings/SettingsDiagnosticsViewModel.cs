@@ -106,16 +106,16 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Settings
 
             _syncDBSetting = new SettingBool(this, nameof(SyncDBSetting))
             {
-                Key = SettingKey.SyncDB,
+                Key = SettingKey.SyncDb,
                 Title = App.Resources.StringResources.settings_sync_db_title,
                 Description = App.Resources.StringResources.settings_sync_db_description,
-                Value = _settingsManager.GetBool(SettingKey.SyncDB),
+                Value = _settingsManager.GetBool(SettingKey.SyncDb),
                 IsEnabled = true
             };
 
             // With no stored level, "information" is treated as current. Options are matched by
             // ordinal comparison, so a stored value that differs in case selects no option.
-            var currentLoggingLevel = _settingsManager.GetSetting(SettingKey.TraceLevel) ?? "information";
+            var currentLoggingLevel = _settingsManager.GetSetting(SettingKey.LoggingValue) ?? "information";
 
             // This must be built before the options are added, because each option copies its
             // IsEnabled.
@@ -123,7 +123,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Settings
                 this,
                 nameof(LoggingLevelSetting))
             {
-                Key = SettingKey.TraceLevel,
+                Key = SettingKey.LoggingValue,
                 Title = App.Resources.StringResources.settings_logging_level_title,
                 IsEnabled = true
             };
@@ -153,10 +153,10 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Settings
             // construction.
             _deviceIdSetting = new SettingInput(this, nameof(DeviceIdSetting))
             {
-                Key = SettingKey.DeviceId,
+                Key = SettingKey.EditDeviceId,
                 Title = App.Resources.StringResources.settings_device_id_title,
                 Description = App.Resources.StringResources.settings_device_id_description,
-                Value = _settingsManager.GetSetting(SettingKey.DeviceId),
+                Value = _settingsManager.GetSetting(SettingKey.EditDeviceId),
                 IsEnabled = _currentUser.IsSupervisor
             };
 

@@ -6,10 +6,10 @@ using Nfield.Capi.Client.Core.FormsInterfaces;
 using Nfield.Capi.Client.Maui.Models.Settings;
 using Nfield.Capi.Client.Maui.Views;
 using Serilog;
-using Resources = Nfield.Capi.Client.Maui.App.Resources;
 
 namespace Nfield.Capi.Client.Maui.ViewModels.Settings
 {
+	using Resources = Nfield.Capi.Client.Maui.App.Resources;
 	/// <summary>
 	/// Holds the fieldwork toggles shown on the settings tab; each one is read from the settings
 	/// manager once, when the view model is built.
@@ -96,10 +96,10 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Settings
 
 			this._keyboardBehaviorSetting = new SettingBool(this, "KeyboardBehaviorSetting")
 			{
-				Key = SettingKey.KeyboardBehavior,
+				Key = SettingKey.InterviewingKeyboardBehavior,
 				Title = Resources.StringResources.settings_interviewing_keyboard_behavior_title,
 				Description = Resources.StringResources.settings_interviewing_keyboard_behavior_description,
-				Value = this._settingsManager.GetBool(SettingKey.KeyboardBehavior),
+				Value = this._settingsManager.GetBool(SettingKey.InterviewingKeyboardBehavior),
 				IsEnabled = true
 			};
 
@@ -205,6 +205,30 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Settings
 			if (item is CheckedChangedEventArgs == false)
 			{
 				this.KeyboardBehaviorSetting = _keyboardBehaviorSetting;
+			}
+		}
+
+		public void UseOldQuotaPageClickSettingCommand(EventArgs item)
+		{
+			if (item == null)
+			{
+				return;
+			}
+
+			_logger.Debug($"Running UseOldQuotaPageClickSettingCommand params: {item}");
+
+			var newValue = !_useOldQuotaPageSetting.Value;
+			if (item is CheckedChangedEventArgs args)
+			{
+				newValue = args.Value;
+			}
+
+			_useOldQuotaPageSetting.Value = newValue;
+			_settingsManager.SetBool(_useOldQuotaPageSetting.Key, _useOldQuotaPageSetting.Value);
+
+			if (item is CheckedChangedEventArgs == false)
+			{
+				this.UseOldQuotaPageSetting = _useOldQuotaPageSetting;
 			}
 		}
 	}

@@ -10,10 +10,10 @@ using Nfield.Capi.Client.Core.Logging;
 using Nfield.Capi.Client.Maui.Models;
 using Nfield.Capi.Client.Maui.Models.Settings;
 using Nfield.Capi.Client.Maui.UI;
-using Resources = Nfield.Capi.Client.Maui.App.Resources;
 
 namespace Nfield.Capi.Client.Maui.ViewModels.Settings
 {
+	using Resources = Nfield.Capi.Client.Maui.App.Resources;
 	/// <summary>
 	/// Lets the user pick the regional server and the sync mode; changing the server clears the
 	/// session and signs the user out.
@@ -88,7 +88,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Settings
 			this.Title = Resources.StringResources.settings_tab_network;
 
 			string syncModeSetting = _settingsManager.GetSetting(SettingKey.SyncMode);
-			string serverSetting = _settingsManager.GetSetting(SettingKey.ServerUrl);
+			string serverSetting = _settingsManager.GetSetting(SettingKey.ApiUrl);
 
 			// A saved URL that matches none of the listed regions goes into the editable "other"
 			// option, so a custom server is kept and shown selected.
@@ -103,7 +103,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Settings
 			// copies _serverSetting.IsEnabled into each option.
 			_serverSetting = new SettingSelector(this, "ServerSetting")
 			{
-				Key = SettingKey.ServerUrl,
+				Key = SettingKey.ApiUrl,
 				Title = Resources.StringResources.settings_location_title,
 				IsEnabled = true
 			};

@@ -1,7 +1,7 @@
-using Resources = Nfield.Capi.Client.Maui.App.Resources;
 
 namespace Nfield.Capi.Client.Maui.ViewModels.Settings
 {
+	using Resources = Nfield.Capi.Client.Maui.App.Resources;
 	/// <summary>
 	/// Gives the settings page its title. The tabs themselves have their own view models.
 	/// </summary>

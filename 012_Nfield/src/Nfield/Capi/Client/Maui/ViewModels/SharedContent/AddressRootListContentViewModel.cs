@@ -53,7 +53,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.SharedContent
 				_showAllAddresses = value;
 				// Each change is written back to settings, and the filtered list is re-raised so
 				// the view rebuilds it.
-				_settingsManager.SetBool(SettingKey.DisplayHiddenSamplingPoints, value);
+				_settingsManager.SetBool(SettingKey.ShowAllAddresses, value);
 				OnPropertyChanged(nameof(ShowAllAddresses));
 				OnPropertyChanged(nameof(AddressObservableList));
 				OnPropertyChanged("ShowHideIcon");
@@ -101,7 +101,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.SharedContent
 			AllAddressObservableList = new ObservableCollection<ListItemViewCellModel>();
 			// Runs after AllAddressObservableList is created, because this setter raises
 			// notifications for the filtered list, which reads it.
-			ShowAllAddresses = _settingsManager.GetBool(SettingKey.DisplayHiddenSamplingPoints);
+			ShowAllAddresses = _settingsManager.GetBool(SettingKey.ShowAllAddresses);
 		}
 
 		public async Task<NavigationTarjet> PrepareAndGetNavigationTarget(object id)

@@ -174,10 +174,10 @@ namespace Nfield.Capi.Client.Maui.Views.Address
             // precedence over a copied address.
             if (ViewModel.AddressDetails == null && _settingsManager.GetBool(SettingKey.CopyAddress))
             {
-                ViewModel.AddressDetails = _settingsManager.GetSetting(SettingKey.DesignatedCopyAddressResult);
+                ViewModel.AddressDetails = _settingsManager.GetSetting(SettingKey.CopyAddressValue);
                 // The copied address is cleared after one use so it prefills only the next page
                 // that finds no stored details.
-                _settingsManager.SetSetting(SettingKey.DesignatedCopyAddressResult, string.Empty);
+                _settingsManager.SetSetting(SettingKey.CopyAddressValue, string.Empty);
             }
         }
     }

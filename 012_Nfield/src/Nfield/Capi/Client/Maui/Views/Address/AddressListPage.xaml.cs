@@ -103,7 +103,7 @@ public partial class AddressListPage : ContentPage
     /// </summary>
     internal void AddAddressButtonClicked(object sender, EventArgs e)
     {
-        _appCenterEventTraker.TrackUIUsage(UiUsage.AddAddressClick);
+        _appCenterEventTraker.TrackUIUsage(UiUsage.AddAddress);
         AddAddressCommand.Execute(null);
     }
 
@@ -127,5 +127,15 @@ public partial class AddressListPage : ContentPage
         // Toggles the filter; the toolbar icon and text follow through their bindings to
         // ShowHideIcon and ShowHideText.
         ViewModel.ShowAllAddresses = !ViewModel.ShowAllAddresses;
+    }
+
+    /// <summary>
+    /// The addresses are read off the page's thread and handed to the shared list content, which
+    /// builds the rows with the commands of SetUpBaseCommands.
+    /// </summary>
+    internal void SetUpCommands()
+    {
+        AppearingCommand = _commandFactory.Create<IEnumerable<AddressItem>>(ViewModel, nameof(AppearingCommand), _getAddressesFunction.Execute, _addressRootListContentView.OnGetAddressesAction, true, Dispatcher);
+        AddAddressCommand = _commandFactory.Create(ViewModel, nameof(AddAddressCommand), AddAddress);
     }
 }

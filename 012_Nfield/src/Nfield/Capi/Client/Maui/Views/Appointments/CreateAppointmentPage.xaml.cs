@@ -116,7 +116,7 @@ namespace Nfield.Capi.Client.Maui.Views.Appointments
         protected override void OnAppearing()
         {
             AppearingCommand.Execute(default);
-            _appCenterEventTraker.TrackUIUsage(UiUsage.AppointmentLoad);
+            _appCenterEventTraker.TrackUIUsage(UiUsage.ShowAppointment);
         }
 
         internal void OnButtonClicked(object sender, EventArgs e)
@@ -136,7 +136,7 @@ namespace Nfield.Capi.Client.Maui.Views.Appointments
         /// <exception cref="System.ArgumentNullException">calendarWrapper.</exception>
         public void OnCalendarBuilt(ICalendarWrapper calendarWrapper)
         {
-            _appCenterEventTraker.TrackUIUsage(UiUsage.AppointmentCalendarBuilt);
+            _appCenterEventTraker.TrackUIUsage(UiUsage.ExpandCalendar);
             _logger.Debug("Executing OnCalendarBuilt");
 
             Ensure.ArgumentNotNull(calendarWrapper, nameof(calendarWrapper));
@@ -169,7 +169,7 @@ namespace Nfield.Capi.Client.Maui.Views.Appointments
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         internal void TapSaveCommand(object sender, EventArgs e)
         {
-            _appCenterEventTraker.TrackUIUsage(UiUsage.AppointmentSave);
+            _appCenterEventTraker.TrackUIUsage(UiUsage.SaveAppointment);
             // Saving only happens after a date is picked. Without one, the tap records the usage
             // event and does nothing else.
             if (_viewModel.HasDateSelected)
@@ -220,7 +220,7 @@ namespace Nfield.Capi.Client.Maui.Views.Appointments
             // True returns Success to the previous page. False returns Failed with the localized
             // save-error text.
             var viewResult = new ViewResult(
-                                result ? ViewResultType.Success : ViewResultType.Failed,
+                                result ? ViewResultType.Success : ViewResultType.Error,
                                 result ? "Success" : StringResources.create_appointment_save_error);
             // The pop is not awaited, so this returns before navigation finishes.
             _mainNavigationPage.PopAsync(viewResult, false).ConfigureAwait(false);

@@ -40,7 +40,7 @@ internal class MarqueeScrollView : ScrollView
             {
                 // Assumes a child already exists when Width is first set; with no children this
                 // index throws.
-                _content = (View)Children[0];
+                _content = (View)Content;
                 _content.PropertyChanged += ContentChanged;
             }
         }

@@ -71,7 +71,7 @@ namespace Nfield.Capi.Client.Maui.Views.DataTemplates
             // Button text may be null, or the sender may be a non-Button, so an empty name is
             // recorded instead.
             var buttonName = (sender as Button)?.Text ?? string.Empty;
-            _appCenterEventTraker.TrackUIUsage(UiUsage.MainActionButton, GetPage(sender), buttonName);
+            _appCenterEventTraker.TrackUIUsage(UiUsage.CardButtonClicked, GetPage(sender), buttonName);
 
             _viewModel.MainActionButtonTapped.Execute(_viewModel.ListItemData.Id);
         }
@@ -98,7 +98,7 @@ namespace Nfield.Capi.Client.Maui.Views.DataTemplates
 
         internal void OnContextMenuClicked(object sender, EventArgs e)
         {
-            _appCenterEventTraker.TrackUIUsage(UiUsage.ContextMenu, GetPage(sender));
+            _appCenterEventTraker.TrackUIUsage(UiUsage.ContextMenuClicked, GetPage(sender));
             if (_viewModel == null)
             {
                 _viewModel = BindingContext as ListItemViewCellModel;

@@ -73,13 +73,13 @@ namespace Nfield.Capi.Client.Maui.Views.Location
             // The result handler touches the arc, so it is dispatched back to this page's
             // dispatcher.
             AppearingCommand = commandFactory.Create<InterviewLocationContext>(_viewModel, nameof(AppearingCommand), getInterviewLocationContextFunction.Execute,
-                OnGetInterviewLocationContextFunction, configureAwait: true, this.Dispatcher);
+                OnGetInterviewLocationContextFunction, showBusy: true, this.Dispatcher);
             DisappearingCommand = commandFactory.Create(_viewModel, nameof(DisappearingCommand), _ =>
             {
                 // Stopping on disappearing keeps location updates from running while another page
                 // is on top.
                 _viewModel.StopLocation();
-            }, configureAwait: false);
+            }, showBusy: false);
             ContinueCommand = commandFactory.Create<InterviewLocationContext>(_viewModel, nameof(ContinueCommand),
                 async locationContext =>
                 {
@@ -89,7 +89,7 @@ namespace Nfield.Capi.Client.Maui.Views.Location
                     // result; a failed save still leaves this screen, reported as Failed.
                     bool saveResult = _saveInterviewLocationContextFunction.Execute(locationContext);
                     ViewResult viewResult = new(
-                        saveResult ? ViewResultType.Succeded : ViewResultType.Failed,
+                        saveResult ? ViewResultType.Success : ViewResultType.Error,
                         saveResult ? "Location Saved" : "Error Saving Location");
 
                     await _mainNavigationPage.PopAsync(viewResult, true).ConfigureAwait(false);

@@ -1,5 +1,6 @@
 using System.Windows.Input;
 using Nfield.Capi.Client.Core.Business;
+using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.FormsInterfaces;
 using Nfield.Capi.Client.Maui.UI;
@@ -91,5 +92,13 @@ public partial class RootScheduleListPage
             ViewModel.HasShadow = true;
         }
     }
-    
+
+    /// <summary>
+    /// The addresses with appointments are read off the page's thread and handed to the shared
+    /// list content, which builds the rows with the commands of SetUpBaseCommands.
+    /// </summary>
+    internal void SetUpCommands()
+    {
+        AppearingCommand = _commandFactory.Create<IEnumerable<AddressItem>>(ViewModel, nameof(AppearingCommand), _getAppointmentsFunction.Execute, _addressRootListContentView.OnGetAddressesAction, true, Dispatcher);
+    }
 }

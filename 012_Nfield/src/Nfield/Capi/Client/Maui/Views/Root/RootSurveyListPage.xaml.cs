@@ -148,6 +148,18 @@ public partial class RootSurveyListPage
         ViewModel.HasShadow = true;
     }
 
+    /// <summary>
+    /// The surveys are read off the page's thread; the row buttons send the survey id back as the
+    /// command parameter.
+    /// </summary>
+    internal void SetUpCommands()
+    {
+        AppearingCommand = _commandFactory.Create<IEnumerable<SurveyItem>>(ViewModel, nameof(AppearingCommand), _getSurveysFunction.Execute, OnGetSurveysAction, true, Dispatcher);
+        MainActionButtonCommand = _commandFactory.Create(ViewModel, nameof(MainActionButtonCommand), OnMainActionButton);
+        TestButtonCommand = _commandFactory.Create(ViewModel, nameof(TestButtonCommand), OnTestButton);
+        DisplayPdfButtonCommand = _commandFactory.Create(ViewModel, nameof(DisplayPdfButtonCommand), OnDisplayPdfButton);
+    }
+
     internal void OnGetSurveysAction(IEnumerable<SurveyItem> result)
     {
         _logger.Debug($"Running OnGetSurveyListCommand params: {result}");
@@ -190,18 +202,18 @@ public partial class RootSurveyListPage
 			// interview.
 			if (survey.QuotaType == QuotaType.None || hideQuotaPage)
 			{
-				_appCenterEventTraker.TrackUIUsage(UiUsage.RootPageOpenInterviewDirectly);
+				_appCenterEventTraker.TrackUIUsage(UiUsage.StartSurvey);
 				await StartInterview(survey, false).ConfigureAwait(true);
 			}
 			else
 			{
-				_appCenterEventTraker.TrackUIUsage(UiUsage.RootPageOpenQuotaList, _settingsManager.GetBool(SettingKey.MultiLevelQuotasEnabled) ? "Old" : "New");
+				_appCenterEventTraker.TrackUIUsage(UiUsage.OpenQuota, _settingsManager.GetBool(SettingKey.MultiLevelQuotasEnabled) ? "Old" : "New");
 				await ViewModel.OpenQuota(survey).ConfigureAwait(true);
             }
 		}
 		else
 		{
-			_appCenterEventTraker.TrackUIUsage(UiUsage.RootPageOpenSamplingPointList);
+			_appCenterEventTraker.TrackUIUsage(UiUsage.OpenSamplingPointsList);
 			await ViewModel.OpenSamplingPoints(survey).ConfigureAwait(true);
 		}
 	}

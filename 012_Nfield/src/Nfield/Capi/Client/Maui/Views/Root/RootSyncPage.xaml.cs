@@ -146,8 +146,8 @@ namespace Nfield.Capi.Client.Maui.Views.Root
         {
             // GetFullSyncs produces the data and OnGetFullSyncsAction hands it to the view model.
             // The page's Dispatcher is passed along with them.
-            AppearingCommand = _commandFactory.Create<RootSyncViewModel.LastSyncs>(ViewModel, nameof(ViewModel.AppearingCommand), GetFullSyncs, OnGetFullSyncsAction, doAction: true, Dispatcher);
-            SyncButtonCommand = _commandFactory.Create(ViewModel, nameof(ViewModel.SyncButtonCommand), o => Sync());
+            AppearingCommand = _commandFactory.Create<RootSyncViewModel.LastSyncs>(ViewModel, nameof(AppearingCommand), GetFullSyncs, OnGetFullSyncsAction, showBusy: true, Dispatcher);
+            SyncButtonCommand = _commandFactory.Create(ViewModel, nameof(SyncButtonCommand), o => Sync());
         }
 
         public async Task ProcessResult(ViewResult viewResult)

@@ -124,9 +124,9 @@ public partial class RootSyncingPage : ContentPage, IExtraInit
         // The sync delegate may run off the UI thread. The result is handed to OnComplete through
         // this page's dispatcher.
         AppearingCommand = _commandFactory.CreateAsync(
-            owner: ViewModel,
-            commandName: nameof(AppearingCommand),
-            executeDelegate: async (object e) =>
+            busiable: ViewModel,
+            name: nameof(AppearingCommand),
+            func: async (object e) =>
             {
                 try
                 {
@@ -157,17 +157,17 @@ public partial class RootSyncingPage : ContentPage, IExtraInit
                     _logger.Error(ex, "Error running AppearingCommand");
 
                     // Turn any exception into an Error result so that OnComplete still runs and
-                    // the back button is released. SyncResultCode.Undefined is the key for the
+                    // the back button is released. SyncResultCode.UnknownError is the key for the
                     // error message lookup.
                     return new SyncResult
                     {
                         Status = CommandStatusCode.Error,
-                        SyncResultCode = SyncResultCode.Undefined,
+                        SyncResultCode = SyncResultCode.UnknownError,
                     };
                 }
             },
-            updateUIDelegate: OnComplete,
-            mustRunOnUIThread: false,
+            callback: OnComplete,
+            showBusy: false,
             dispatcher: this.Dispatcher
         );
     }

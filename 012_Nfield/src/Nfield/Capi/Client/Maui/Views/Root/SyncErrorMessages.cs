@@ -18,13 +18,13 @@ namespace Nfield.Capi.Client.Maui.Views.Root
         public static readonly IReadOnlyDictionary<SyncResultCode, string> Dictionary =
             new Dictionary<SyncResultCode, string>
             {
-                { SyncResultCode.CliendError, StringResources.root_syncing_error_unknown_error },
-                { SyncResultCode.BackendUnavailable, StringResources.root_syncing_error_unknown_host },
+                { SyncResultCode.UnknownError, StringResources.root_syncing_error_unknown_error },
+                { SyncResultCode.UnknownHost, StringResources.root_syncing_error_unknown_host },
                 { SyncResultCode.WrongCredentials, StringResources.root_syncing_error_wrong_credentials },
-                { SyncResultCode.Timeout, StringResources.root_syncing_error_time_out },
-                { SyncResultCode.CaptivePortal, StringResources.root_syncing_error_sign_version_error },
+                { SyncResultCode.TimeOut, StringResources.root_syncing_error_time_out },
+                { SyncResultCode.SignVersionError, StringResources.root_syncing_error_sign_version_error },
                 { SyncResultCode.ServerError, StringResources.root_syncing_error_server_error },
-                { SyncResultCode.NotEnoughDisckSpace, StringResources.root_syncing_error_not_enough_space },
+                { SyncResultCode.NotEnoughSpace, StringResources.root_syncing_error_not_enough_space },
                 { SyncResultCode.DomainInactive, StringResources.root_syncing_error_domain_inactive },
                 { SyncResultCode.CertificateError, StringResources.root_syncing_error_sign_certificate_error }
             };

@@ -9,6 +9,7 @@ using Nfield.Capi.Client.Maui.Models;
 using Nfield.Capi.Client.Maui.ViewModels.DataTemplates;
 using Nfield.Capi.Client.Maui.ViewModels.SamplingPoints;
 using Serilog;
+using TordeRia;
 using System.Windows.Input;
 
 namespace Nfield.Capi.Client.Maui.Views.SamplingPoint;
@@ -61,7 +62,7 @@ public partial class SamplingPointListPage : ContentPage
         SetUpBindingContext();
         // On each appearing the sampling points are fetched again with the busy state shown, and
         // the result goes to OnGetSamplingPointsAction.
-        AppearingCommand = commandFactory.Create<IEnumerable<SamplingPointItem>>(_viewModel, nameof(AppearingCommand), getSamplingPointsFunction.Execute, OnGetSamplingPointsAction, useBusyState: true, Dispatcher);
+        AppearingCommand = commandFactory.Create<IEnumerable<SamplingPointItem>>(_viewModel, nameof(AppearingCommand), getSamplingPointsFunction.Execute, OnGetSamplingPointsAction, showBusy: true, Dispatcher);
         MainActionButtonCommand = commandFactory.Create(_viewModel, nameof(MainActionButtonCommand), async id =>
         {
             string stringId = id as string;
@@ -132,7 +133,7 @@ public partial class SamplingPointListPage : ContentPage
             // SurveyId must be set before the navigation URL is built, because the URL is built
             // from _currentUser.
             _currentUser.SurveyId = surveyId;
-            _currentUser.NavigationUrl = StringHelper.GetStartInterviewNavigationUrl(StartInterviewType.Interviewing, _currentUser);
+            _currentUser.NavigationUrl = StringHelper.GetStartInterviewNavigationUrl(StartInterviewType.Start, _currentUser);
             await mainNavigationPage.NavigateTo(NavigationItemId.WebUI).ConfigureAwait(false);
         }
     }

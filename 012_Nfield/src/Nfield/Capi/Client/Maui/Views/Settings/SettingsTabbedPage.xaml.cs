@@ -7,6 +7,7 @@ using Nfield.Capi.Client.Core.Logging;
 using Nfield.Capi.Client.Maui.UI;
 using Nfield.Capi.Client.Maui.ViewModels.Settings;
 using Serilog;
+using TordeRia;
 
 namespace Nfield.Capi.Client.Maui.Views.Settings;
 

@@ -36,7 +36,7 @@ internal class CommandCallBackModule : InterviewModuleBase
             {
                 case CommandCallbackDequeueResult.CallbackDequeueStatus.Success:
                     var commandResult = _jsonConverter.SerializeObject(callbackDequeueResult.Callback);
-                    FillResponse(context.Response, 200, commandResult);
+                    FillResponse(context.Response, 200, commandResult, "application/json");
                     break;
                 // Every status other than Success, including an empty queue, answers 204 with an
                 // empty body.

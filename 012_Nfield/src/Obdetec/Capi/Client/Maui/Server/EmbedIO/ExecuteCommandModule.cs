@@ -42,7 +42,7 @@ internal class ExecuteCommandModule : InterviewModuleBase
             // stop the command.
             var result = await HandleApiCommandAsync(context.Route["commandName"], commandParameters, callbackId, CancellationToken.None);
 
-            FillResponse(context.Response, 200, result);
+            FillResponse(context.Response, 200, result, "application/json");
         }
         catch (Exception ex)
         {

@@ -31,7 +31,7 @@ public partial class ContextMenuItemContentView
 
     internal void TapItemCommand(object sender, EventArgs e)
     {
-        _appCenterEventTraker.TrackUIUsage(UiUsage.MenusContextOpen, _data.Name);
+        _appCenterEventTraker.TrackUIUsage(UiUsage.ContextMenuClicked, _data.Name);
         // Runs the entry's action with the parent item's id, not the entry itself.
         _data.Action.Execute(_data.ParentId);
     }

@@ -113,7 +113,7 @@ private readonly IGetQuotaFuction _getQuotaFuction;
             };
             if (await _prepareInterviewingFunction.ExecuteAsync(parameters, _currentUser.InterviewerId).ConfigureAwait(true))
             {
-                _currentUser.NavigationUrl = StringHelper.GetStartInterviewNavigationUrl(StartInterviewType.StartInterview, _currentUser);
+                _currentUser.NavigationUrl = StringHelper.GetStartInterviewNavigationUrl(StartInterviewType.Start, _currentUser);
 
                 // With an address the quota page is taken off the root stack, so coming back does
                 // not return here; without one the page stays and the selection is marked invalid.
@@ -187,7 +187,7 @@ private readonly IGetQuotaFuction _getQuotaFuction;
 
         // Wave quotas get their counts refreshed from the server first, then the quota is read
         // again so the list shows the refreshed counts.
-        if (_quotaItem.Type == QuotaType.WaveQuota)
+        if (_quotaItem.Type == QuotaType.JointTargets)
         {
             // The result is kept on the view model so that OnGetQuotaAction can pick the toast or
             // the unassigned handling after the list is built.
@@ -212,7 +212,7 @@ private readonly IGetQuotaFuction _getQuotaFuction;
 
         // Only wave quotas were synced in GetQuotaAction, so other quota types show no sync
         // outcome.
-        if (result.Type == QuotaType.WaveQuota)
+        if (result.Type == QuotaType.JointTargets)
         {
             switch (this.ViewModel.UpdateJoinTargetsCountsResult)
             {
@@ -220,18 +220,18 @@ private readonly IGetQuotaFuction _getQuotaFuction;
                     this.ShowHigherNotification(StringResources.quota_toast_sync_success);
 
                     break;
-                case UpdateJoinTargetsCountsResult.Failed:
+                case UpdateJoinTargetsCountsResult.ApiError:
                     this.ShowHigherNotification(StringResources.quota_toast_sync_failed);
 
                     break;
-                case UpdateJoinTargetsCountsResult.NoNetwork:
+                case UpdateJoinTargetsCountsResult.NoInternetConnection:
                     this.ShowHigherNotification(StringResources.quota_toast_sync_no_network);
 
                     break;
                 // The interviewer is no longer assigned: the survey or sampling point is blocked
                 // before the page is popped with an error result, so it stays blocked after
                 // leaving.
-                case UpdateJoinTargetsCountsResult.Unassigned:
+                case UpdateJoinTargetsCountsResult.InterviewerUnassigned:
                     this.BlockElement(this._currentUser.InterviewerId);
                     this._mainNavigationPage.PopAsync(new ViewResult(ViewResultType.Error, StringResources.quota_toast_sync_unassigned), false).ConfigureAwait(true);
 
