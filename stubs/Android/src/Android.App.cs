@@ -96,6 +96,9 @@ namespace Android.App
 
         public bool IsFinishing { get; private set; }
 
+        /// <summary>The orientation the activity asked for; a plain device's screen does not turn.</summary>
+        public Content.PM.ScreenOrientation RequestedOrientation { get; set; } = Content.PM.ScreenOrientation.Sensor;
+
         public IWindowManager WindowManager { get; } = new WindowManager();
 
         internal ActivityState State { get; set; }

@@ -147,6 +147,14 @@ namespace Android.Content.PM
         ScreenSize = 0x400,
     }
 
+    /// <summary>The orientations an activity can ask the screen for.</summary>
+    public enum ScreenOrientation
+    {
+        Landscape = 0,
+        Portrait = 1,
+        Sensor = 4,
+    }
+
     public enum LaunchMode
     {
         Multiple = 0,
@@ -214,6 +222,11 @@ namespace Android.Content.Res
 
     public class Resources : Java.Lang.Object
     {
+        /// <summary>A set of style values; a plain device draws no styles, so it only names them.</summary>
+        public class Theme : Java.Lang.Object
+        {
+        }
+
         public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
 
         public Configuration Configuration { get; } = new Configuration();

@@ -43,6 +43,11 @@ namespace Android.Views
         public ContextThemeWrapper(Context baseContext, int themeResId)
             : base(baseContext) => ThemeResId = themeResId;
 
+        public ContextThemeWrapper(Context baseContext, Content.Res.Resources.Theme theme)
+            : base(baseContext)
+        {
+        }
+
         protected ContextThemeWrapper(IntPtr handle, JniHandleOwnership transfer)
             : base(handle, transfer)
         {

@@ -12,6 +12,8 @@ public class ProgressBar : IProgressBar
 
     public event EventHandler<DownloadDataProgressEventArgs> DownloadDataProgress;
 
+    public event EventHandler<SlowConnectionEventArgs> SlowConnection;
+
     public void OnDownloadDataProgress(long progress)
     {
         DownloadDataProgress?.Invoke(this, new DownloadDataProgressEventArgs { BytesDownloaded = progress });

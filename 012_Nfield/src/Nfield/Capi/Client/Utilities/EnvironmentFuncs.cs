@@ -43,6 +43,20 @@ public class EnvironmentFuncs : IEnvironmentFuncs
 
     public void OpenLocationSettings() => AppInfo.ShowSettingsUI();
 
+    /// <summary>
+    /// Android's screen orientations share the values of AllowedRequestedOrientations.
+    /// </summary>
+    public void SetRequestedOrientation(AllowedRequestedOrientations orientation)
+    {
+        MainThread.BeginInvokeOnMainThread(() =>
+        {
+            if (MauiMainApplication.CurrentActivity != null)
+            {
+                MauiMainApplication.CurrentActivity.RequestedOrientation = (Android.Content.PM.ScreenOrientation)(int)orientation;
+            }
+        });
+    }
+
     public void OpenPdf(string path) => OpenFile(path);
 
     public void OpenImage(string path) => OpenFile(path);
@@ -192,6 +206,11 @@ public class EnvironmentFuncs : IEnvironmentFuncs
                 itemClickedCommand(chosen);
             }
         });
+    }
+
+    public Task<bool> ShowDialogNotCancelableByTouchingOutside(string titleText, string messageText, string OkText)
+    {
+        return ShowDialogNotCancelableByTouchingOutside(titleText, messageText, OkText, null, false);
     }
 
     public Task<bool> ShowDialogNotCancelableByTouchingOutside(string titleText, string messageText, string OkText, string cancelText)
