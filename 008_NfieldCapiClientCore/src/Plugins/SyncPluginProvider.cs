@@ -31,6 +31,12 @@ namespace Nfield.Capi.Client.Core.Plugins
                 // concurrent first calls.
                 return this._currentSyncPlugin ?? (this._currentSyncPlugin = this.CreateSyncPlugin());
             }
+
+            // The syncing screen sets itself, so the sync reports its progress to that screen.
+            set
+            {
+                this._currentSyncPlugin = value;
+            }
         }
 
         private ISyncPlugin CreateSyncPlugin()
