@@ -21,5 +21,10 @@ namespace Nfield.Capi.Client.Core.Business.Models
         public double? Latitude { get; set; }
 
         public bool IsGeolocationEnabled { get; set; }
+
+        /// <summary>
+        /// How the location check stands, as the location page last set it.
+        /// </summary>
+        public string LocationValidationState { get; set; }
     }
 }

@@ -3,6 +3,7 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Networking;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core.Commands;
 using Nfield.Capi.Client.Core.Logging;
 using Nfield.Capi.Client.Core.Logic.Services.TrackingService;
 using Nfield.Capi.Client.Maui.Core.Logging.AppInsights;
@@ -181,7 +182,7 @@ public class AppCenterEventTraker : IAppCenterEventTraker
     {
         // The start time gates the whole event; once pulled, a second call finds nothing and sends
         // no event.
-        var time = PullEventTrackInfo(EventInfo.TimeOnStartInterview) as DateTime?;
+        var time = PullEventTrackInfo(EventInfo.StartInterview) as DateTime?;
         // Needed for Multiple calls for TrackStartInterview that lead to Nullreference
         if (time.HasValue)
         {
@@ -289,7 +290,7 @@ public class AppCenterEventTraker : IAppCenterEventTraker
         };
 
         // Size and time ranges are only reported for successful syncs.
-        if (syncResult != null && syncResult.Status.Is(SyncResultCode.OK))
+        if (syncResult != null && syncResult.Status.Is(CommandStatusCode.Ok))
         {
             // Rounded to the nearest 5 MB, e.g. 7.4 MB gives 5 and 7.6 MB gives 10.
             var uploadedRange = Math.Round(syncResult.UploadedSizeInMbs * 1.0 / MbRange) * MbRange;
@@ -321,7 +322,7 @@ public class AppCenterEventTraker : IAppCenterEventTraker
         }
 
         // syncParameters is dereferenced without a null check, so it must not be null.
-        if (syncParameters.SyncType.Is(TordeRia.Nfield.SyncType.SyncDB))
+        if (syncParameters.SyncType.Is(TordeRia.Nfield.Capi.Interviewing.Service.Client.SyncType.Full))
         {
             properties.Add(nameof(SyncParameters.SyncType), $"{syncParameters.SyncType} - {nameof(syncResult.IsInitialLogon)}: {syncResult?.IsInitialLogon}");
         }

@@ -16,7 +16,7 @@ public class OrientationManager : ICapiOrientationProvider
     /// <summary>
     /// Until a value is set, Any is applied, leaving rotation unrestricted.
     /// </summary>
-    private InterviewOrientation _requiredOrientation = InterviewOrientation.Any;
+    private InterviewOrientation _requiredOrientation = InterviewOrientation.None;
 
     public OrientationManager(ILogger logger, IEnvironmentFuncs environmentFuncs)
     {

@@ -16,4 +16,3 @@ namespace Nfield.Capi.Client.Maui.Utilities { }
 namespace Nfield.Capi.Client.Maui.ViewModels.ListItems { }
 namespace Nfield.Capi.Client.UI.Pages { }
 namespace Nfield.Constants.Shared { }
-namespace TordeRia.Nfield.Interviewing.Extensions { }

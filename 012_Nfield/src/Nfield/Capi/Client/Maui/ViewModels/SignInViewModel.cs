@@ -187,7 +187,7 @@ public class SignInViewModel : BaseViewModel
                 await RootPage.NavigateTo(synced ? NavigationItemId.Root : NavigationItemId.Syncing).ConfigureAwait(true);
                 break;
             case AuthenticationStatus.ErrorServerWrongCredentials:
-            case AuthenticationStatus.ErrorLocalWrongCredentials:
+            case AuthenticationStatus.LocalSignInFailed:
                 ErrorMessage = StringResources.signin_error_wrong_credentials;
                 break;
             case AuthenticationStatus.ErrorServerDomainInactive:

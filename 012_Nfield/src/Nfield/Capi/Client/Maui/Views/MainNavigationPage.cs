@@ -35,7 +35,7 @@ namespace Nfield.Capi.Client.Maui.Views
             FlyoutLayoutBehavior = FlyoutLayoutBehavior.Popover;
 
             // Replaces any earlier registration so resolvers always get this latest instance.
-            DependencyResolverProvider.Current.AddBindings(new InstanceBinder<IMainNavigationPage>(this) { ReplaceExistingBindings = true });
+            DependencyResolverProvider.Current.AddBindings(new InstanceBinder<IMainNavigationPage>(this) { ReplaceExistingBinding = true });
         }
 
         public async Task NavigateTo(NavigationItemId pageId)

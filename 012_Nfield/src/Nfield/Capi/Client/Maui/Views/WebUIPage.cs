@@ -94,7 +94,7 @@ public partial class WebUIPage : ContentPage, IDisposable, IBusiable
         // The back button is declared in the toolbar but removed up front; the Navigated handler
         // adds it back only on survey, sampling-point and address screens.
         ToolbarItems.Remove(backButton);
-        _appCenterEventTraker.PushEventTrackInfo(EventInfo.InterviewingWebUIPage, DateTime.UtcNow);
+        _appCenterEventTraker.PushEventTrackInfo(EventInfo.StartInterview, DateTime.UtcNow);
 
         EnsureViewModel(logger, environmentFuncs, settingsManager, commandProcessor, jsonConverter, navigationProvider, currentUser, currentInterviewRepository, locationManager);
 

@@ -513,13 +513,13 @@ public class CameraSurfaceManager : ICameraSurfaceManager, IDisposable
 
         switch (_frameParameters.AlignmentVertical)
         {
-            case Alignment.Top:
+            case Alignment.Start:
                 layoutParams.AddRule(LayoutRules.AlignParentTop);
                 break;
             case Alignment.Center:
                 layoutParams.AddRule(LayoutRules.CenterVertical);
                 break;
-            case Alignment.Bottom:
+            case Alignment.End:
                 layoutParams.AddRule(LayoutRules.AlignParentBottom);
                 break;
         }

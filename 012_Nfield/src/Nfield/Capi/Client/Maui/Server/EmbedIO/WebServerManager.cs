@@ -187,7 +187,7 @@ public static class WebServerManager
             OrientationProvider = orientationProvider,
             InterviewStateStorageStrategy = interviewStateStorageStrategy,
             LfqListAccessor = lfqListAccessor,
-            EngineStateHandling = EngineStateHandling.FullRoundtripOnly,
+            EngineStateHandling = EngineStateHandling.Capi,
             InterviewingMetrics = interviewingMetrics,
             RequestExecutor = requestExecutor
         };

@@ -124,14 +124,14 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Settings
 			// listed here gets no server options at all.
 			switch (App.App.Distribution)
 			{
-				case AppDistribution.MarketResearch:
+				case AppDistribution.Global:
 					_serverSetting.Options.Add(settingSelectorOptionAmerica);
 					_serverSetting.Options.Add(settingSelectorOptionAsia);
 					_serverSetting.Options.Add(settingSelectorOptionChina);
 					_serverSetting.Options.Add(settingSelectorOptionEurope);
 					_serverSetting.Options.Add(settingSelectorOptionOther);
 					break;
-				case AppDistribution.ChinaField:
+				case AppDistribution.China:
 					_serverSetting.Options.Add(settingSelectorOptionChina);
 					_serverSetting.Options.Add(settingSelectorOptionOther);
 
