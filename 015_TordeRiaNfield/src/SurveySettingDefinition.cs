@@ -27,14 +27,15 @@ namespace TordeRia.Nfield
         private static IEnumerable<SurveySettingDefinition> _all;
 
         /// <summary>
-        /// Setters are private and only set in initializers here, so instances cannot be changed
-        /// from outside; that is why CA2104 is suppressed on every field.
-        /// </summary>
-        /// <summary>
         /// Whether the app skips a survey's quota page and starts interviews straight away.
         /// </summary>
         [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
         public static readonly SurveySettingDefinition HideQuotaPage = new SurveySettingDefinition { Name = "HideQuotaPage", VisibleThroughPublicApi = false, WritableThroughPublicApi = false, Validator = new BooleanValidator() };
+
+        /// <summary>
+        /// Setters are private and only set in initializers here, so instances cannot be changed
+        /// from outside; that is why CA2104 is suppressed on every field.
+        /// </summary>
         [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
         public static readonly SurveySettingDefinition AllowOnlyKnownRespondents = new SurveySettingDefinition { Name = "AllowOnlyKnownRespondents", VisibleThroughPublicApi = true, WritableThroughPublicApi = true, Validator = new BooleanValidator() };
         /// <summary>
