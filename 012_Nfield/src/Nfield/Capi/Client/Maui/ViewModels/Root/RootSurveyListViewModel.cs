@@ -193,7 +193,7 @@ public class RootSurveyListViewModel : BaseListViewModel, IExpectResult
                     Title = survey.SurveyName,
                     Subtitle = StringHelper.GetXOfYString(survey.SyncInfo),
                     Description = survey.WorkPackageDescription ?? string.Empty,
-                    MainActionButtonText = survey.SurveyType == SurveyType.Capi && QuotaType.None == survey.QuotaType || hideQuota
+                    MainActionButtonText = survey.SurveyType == SurveyType.Basic && QuotaType.None == survey.QuotaType || hideQuota
                         ? StringResources.root_survey_buttons_start
                         : StringResources.root_survey_buttons_open,
                     WarningText = GetWarningText(survey, isLocationDisabled),

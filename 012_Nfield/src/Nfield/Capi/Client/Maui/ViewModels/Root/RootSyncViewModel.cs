@@ -13,6 +13,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using ImageSource = Microsoft.Maui.Controls.ImageSource;
 using StringResources = Nfield.Capi.Client.Maui.App.Resources.StringResources;
+using SyncType = TordeRia.Nfield.Capi.Interviewing.Service.Client.SyncType;
 
 namespace Nfield.Capi.Client.Maui.ViewModels.Root
 {

@@ -110,12 +110,12 @@ namespace Nfield.Capi.Client.Maui.ViewModels.SamplingPoints
                     }
                 }
                 var mainActionButtonText = StringResources.sample_list_buttons_open;
-                // Core and test surveys always show "open"; other survey types show "start" only
+                // Surveys worked by address always show "open"; other survey types show "start" only
                 // when the survey hides the quota page.
                 switch (samplingPoint.SurveyType)
                 {
-                    case SurveyType.CoreSurvey:
-                    case SurveyType.TestSurvey:
+                    case SurveyType.EuroBarometer:
+                    case SurveyType.EuroBarometerAdvanced:
                         break;
                     default:
                         {

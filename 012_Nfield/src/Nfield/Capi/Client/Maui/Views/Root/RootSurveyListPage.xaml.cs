@@ -189,7 +189,7 @@ public partial class RootSurveyListPage
 		_currentUser.AddressId = null; 
       
 		// Surveys of any type other than CAPI go to the sampling point list.
-		if (survey.SurveyType == SurveyType.CAPI)
+		if (survey.SurveyType == SurveyType.Basic)
 		{
 			var hideQuotaPageSetting = survey.Settings.FirstOrDefault(s => s.Setting == (string)SurveySettingDefinition.HideQuotaPage);
 			var hideQuotaPage = false;

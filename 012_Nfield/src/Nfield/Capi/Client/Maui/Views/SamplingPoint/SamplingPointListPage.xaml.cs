@@ -10,6 +10,7 @@ using Nfield.Capi.Client.Maui.ViewModels.DataTemplates;
 using Nfield.Capi.Client.Maui.ViewModels.SamplingPoints;
 using Serilog;
 using TordeRia;
+using TordeRia.Nfield;
 using System.Windows.Input;
 
 namespace Nfield.Capi.Client.Maui.Views.SamplingPoint;
@@ -76,9 +77,9 @@ public partial class SamplingPointListPage : ContentPage
             // A new sampling point is chosen, so any address picked earlier is cleared.
             _currentUser.AddressId = null;
 
-            // Responsive web and self-install points always go to the address list. Other survey
+            // Points of surveys worked by address always go to the address list. Other survey
             // types go to the quota page or straight to an interview.
-            if (selectedSamplingPoint.SurveyType == SurveyType.ResponsiveWeb || selectedSamplingPoint.SurveyType == SurveyType.SelfInstall)
+            if (selectedSamplingPoint.SurveyType == SurveyType.EuroBarometer || selectedSamplingPoint.SurveyType == SurveyType.EuroBarometerAdvanced)
             {
                 await mainNavigationPage.PushAsync(NavigationItemId.Addresses, false).ConfigureAwait(false);
             }
@@ -93,7 +94,7 @@ public partial class SamplingPointListPage : ContentPage
                 {
                     var startInterviewCommandParameter = new StartInterviewCommandParameter
                     {
-                        HasWorkPackage = selectedSamplingPoint.QuotaType != default,
+                        HasWorkPackage = _getSurveyFunction.Execute(selectedSamplingPoint.SurveyId)?.QuotaType is QuotaType quotaType && quotaType != default,
                         IsTest = false,
                         IsInterviewingResuming = false,
                         SurveyId = selectedSamplingPoint.SurveyId,
