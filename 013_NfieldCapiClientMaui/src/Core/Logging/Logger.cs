@@ -609,8 +609,14 @@ namespace Nfield.Capi.Client.Maui.Core.Logging
         }
 
         [System.Security.SecurityCritical]
-        protected override void OnDispose()
+        protected override void Dispose(bool disposing)
         {
+            base.Dispose(disposing);
+            if (!disposing)
+            {
+                return;
+            }
+
             _logFile.Dispose();
             _unexpectedErrorsLogFile.Dispose();
         }

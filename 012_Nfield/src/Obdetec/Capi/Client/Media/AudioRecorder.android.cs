@@ -179,8 +179,14 @@ namespace Nfield.Capi.Client.Media
 
         /// <inheritdoc />
         [System.Security.SecurityCritical]
-        protected override void OnDispose()
+        protected override void Dispose(bool disposing)
         {
+            base.Dispose(disposing);
+            if (!disposing)
+            {
+                return;
+            }
+
             _mediaRecorder?.Dispose();
         }
     }
