@@ -11,8 +11,8 @@ namespace Nfield.Capi.Client.Core.Business.Models
     public class SyncResult
     {
         public SyncTemplatesStatus NeedsReboot { get; internal set; }
-        public CommandStatusCode Status { get; internal set; }
-        public SyncResultCode SyncResultCode { get; internal set; }
+        public CommandStatusCode Status { get; set; }
+        public SyncResultCode SyncResultCode { get; set; }
         public bool UnAssignedFromSurvey { get; internal set; }
         public bool IsInitialLogon { get; internal set; }
         public Exception Exception { get; internal set; }
