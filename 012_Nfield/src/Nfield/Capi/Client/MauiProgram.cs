@@ -90,9 +90,13 @@ namespace Nfield.Capi.Client
             resolver.AddBindings(new ReplaceInstanceBinder<INavigationPagesList>(new NavigationPagesDictionary(environmentFuncs)));
             resolver.AddBindings(new ReplaceInstanceBinder<IRetryUtility>(new RetryUtility(Nfield.Capi.Client.Maui.Core.Logging.Logger.Instance)));
             resolver.AddBindings(new ReplaceInstanceBinder<IServiceRetryUtility>(new ServiceRetryUtility(Nfield.Capi.Client.Maui.Core.Logging.Logger.Instance)));
-            // The "as" cast binds null when the resolved provider does not implement ISyncPlugin,
-            // rather than throwing here.
-            resolver.AddBindings(new ReplaceInstanceBinder<ISyncPlugin>(resolver.Resolve<ISyncPluginProvider>() as ISyncPlugin));
+            // The provider is bound as the sync plugin only when it is one; the container takes no
+            // null instance, so otherwise the binding is left as it was.
+            var syncPlugin = resolver.Resolve<ISyncPluginProvider>() as ISyncPlugin;
+            if (syncPlugin != null)
+            {
+                resolver.AddBindings(new ReplaceInstanceBinder<ISyncPlugin>(syncPlugin));
+            }
             AddBindingsForServiceClients(resolver);
         }
         /// <summary>
