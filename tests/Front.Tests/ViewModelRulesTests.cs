@@ -1,8 +1,10 @@
 using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Maui.App.Resources;
+using Nfield.Capi.Client.Maui.Models;
 using Nfield.Capi.Client.Maui.ViewModels.Address;
 using Nfield.Capi.Client.Maui.Views;
+using Nfield.Capi.Client.Maui.Views.Appointments;
 using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using Xunit;
 
@@ -51,5 +53,48 @@ public class ViewModelRulesTests
 
         var option = Assert.Single(viewModel.ResponseCodeOptions);
         Assert.Equal("Refused", option.Value);
+    }
+
+    /// <summary>
+    /// The menu offers sign-out only while someone is signed in.
+    /// </summary>
+    [Fact]
+    public void MenuOffersSignOutOnlyWhenSignedIn()
+    {
+        var app = AppFixture.Current;
+        var currentUser = app.Resolver.Resolve<ICurrentUser>();
+
+        var (signedIn, signedOut) = app.Run(() =>
+        {
+            var menu = new MainMenuPage();
+            var signOut = menu.MenuItems.Single(m => m.Id.ActionItemId == ActionItemId.SignOut);
+            currentUser.UserName = "interviewer";
+            menu.UpdateSignOutButtonStatus();
+            var shownSignedIn = signOut.IsVisible;
+            currentUser.Reset();
+            menu.UpdateSignOutButtonStatus();
+            return (shownSignedIn, signOut.IsVisible);
+        });
+
+        Assert.True(signedIn);
+        Assert.False(signedOut);
+    }
+
+    /// <summary>
+    /// An appointment hour past 23 is not taken: the entry keeps the hour it had.
+    /// </summary>
+    [Fact]
+    public void AppointmentHourPastTheDayKeepsThePreviousHour()
+    {
+        var app = AppFixture.Current;
+
+        var text = app.Run(() =>
+        {
+            var entry = new Entry { Text = "9" };
+            CreateAppointmentPage.ValidateNumber(entry, new TextChangedEventArgs("9", "24"), 23);
+            return entry.Text;
+        });
+
+        Assert.Equal("9", text);
     }
 }
