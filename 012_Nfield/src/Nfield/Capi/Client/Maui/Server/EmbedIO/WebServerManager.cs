@@ -56,6 +56,11 @@ public static class WebServerManager
         ServerCancellationTokenSorce.Cancel();
     }
 
+    /// <summary>
+    /// Whether the server has been created and listens for the interview pages.
+    /// </summary>
+    internal static bool IsListening => Server?.State == WebServerState.Listening;
+
     private static WebServer CreateWebServer()
     {
         try
