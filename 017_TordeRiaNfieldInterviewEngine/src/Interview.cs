@@ -14,7 +14,6 @@ using TordeRia.Nfield.InterviewEngine.Helpers;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution;
 using TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation;
 using TordeRia.Nfield.InterviewEngine.Interfaces;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 using Nfield.DataMap;
 using Nfield.DataMap.EngineDataMap;
@@ -64,7 +63,7 @@ namespace TordeRia.Nfield.InterviewEngine
             context.Interview = this;
             _performanceMeter = performanceMeter;
             _resumeDataFactory = resumeDataFactory;
-            Extensions = new ExtensionCollection<IInterview>(this);
+            Extensions = new Helpers.ExtensionCollection<IInterview>(this);
             RegisterResolvedExtensions(extensions);
         }
 
@@ -181,6 +180,10 @@ namespace TordeRia.Nfield.InterviewEngine
                 await InterviewSampleRecord.InitializeAsync(cancellationToken);
                 InterviewSampleRecord.InitializeVariables(UrlLanguage);
             }
+
+            // The record's header items (interview number, start time, duration, screen count)
+            // must exist before answers are stored.
+            InterviewQuestionData.InitializeHeader();
 
             ForceLanguage(UrlLanguage);
             InitializePredefinedVariables();
@@ -342,6 +345,7 @@ namespace TordeRia.Nfield.InterviewEngine
         {
             _context.InterviewStartTime = DateTime.UtcNow;
             _context.CurrentPageType = CurrentPageType.Questionnaire;
+            InterviewQuestionData.StoreInterviewStartTime();
 
             using (new StartEndLogger(_log, InterviewId, "HandleStart"))
             {
@@ -438,6 +442,18 @@ namespace TordeRia.Nfield.InterviewEngine
                 var result = await MaintainStandardBookKeepingAndHandleAsync(interviewData, ButtonDefinition.Close, () => CreateResultAsync(SetStopped(), ButtonDefinition.Close, cancellationToken), cancellationToken);
                 return result;
             }
+        }
+
+        public async Task<InterviewResult> SaveBackupAndExitAsync(InterviewData interviewData, CancellationToken cancellationToken)
+        {
+            await SaveAsync(cancellationToken);
+            return await HandleStopAsync(interviewData, cancellationToken);
+        }
+
+        public async Task<InterviewResult> SaveResumableBackupAndExitAsync(InterviewData interviewData, CancellationToken cancellationToken)
+        {
+            await SaveResumeDataAsync(cancellationToken);
+            return await HandlePauseAsync(interviewData, cancellationToken);
         }
 
         public InterviewResult EndWithReason(SystemResponseCode reason, string errorText)

@@ -5,7 +5,6 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
     using System.Threading.Tasks;
 
     using TordeRia.Nfield.InterviewEngine.Builders;
-    using TordeRia.Nfield.InterviewEngine.Expression.AstNodes;
     using TordeRia.Nfield.InterviewEngine.Helpers;
     using TordeRia.Nfield.InterviewEngine.InterviewExecution;
     using TordeRia.Nfield.InterviewEngine.QuickCode;
@@ -61,7 +60,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
             // The constraint text is "value;text", for example "3;Don't know", and goes to the
             // current group.
             currentSegmentBuilder.AddConstraint(currentSegmentBuilder.CurrentGroupBuilder, ConstraintName.UserButton, string.Format(CultureInfo.InvariantCulture, "{0};{1}", buttonValue, buttonText));
-            currentSegmentBuilder.AddButtons(ButtonDefinition.CreateUserButton(constraintParameter, buttonText));
+            currentSegmentBuilder.AddButtons(new[] { ButtonDefinition.CreateUserButton(constraintParameter, buttonText) });
 
             return Task.FromResult(false);
         }

@@ -4,7 +4,6 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
     using System.IO;
     using TordeRia.Nfield.InterviewEngine.Extensions;
     using TordeRia.Nfield.InterviewEngine.Helpers;
-    using TordeRia.Nfield.QuestionnaireCompiler.Serialization;
     using TordeRia.Nfield.StructuredDocuments;
 
     /// <summary>
@@ -12,7 +11,7 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
     /// the constructors.
     /// </summary>
     [BlockDefinition(BlockType.Repeat)]
-    internal class RepeatBlock : InputItemConstraintContainerBase, IRepeatBlock
+    internal class RepeatBlock : InputItemConstraintContainerBase, IRepeatBlock, IControlBlockHolder
     {
         public RepeatBlock()
         {
