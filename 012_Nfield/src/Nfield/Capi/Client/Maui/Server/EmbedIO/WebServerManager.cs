@@ -192,7 +192,7 @@ public static class WebServerManager
             OrientationProvider = orientationProvider,
             InterviewStateStorageStrategy = interviewStateStorageStrategy,
             LfqListAccessor = lfqListAccessor,
-            EngineStateHandling = EngineStateHandling.Capi,
+            EngineStateHandling = EngineStateHandling.FullRoundtripOnly,
             InterviewingMetrics = interviewingMetrics,
             RequestExecutor = requestExecutor
         };
