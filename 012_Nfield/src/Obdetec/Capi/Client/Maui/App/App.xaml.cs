@@ -157,6 +157,8 @@ public partial class App : Microsoft.Maui.Controls.Application
         
     protected override void OnStart()
     {
+        // The interview pages are served by the app's own web server from the start on.
+        Nfield.Capi.Client.Maui.Server.EmbedIO.WebServerManager.StartWebServer();
     }
 
     protected override void OnSleep()
