@@ -11,6 +11,8 @@ using TordeRia.Nfield.InterviewEngine;
 using Nfield.Capi.Client.Core.Repositories;
 using Nfield.Capi.Client.Core.Utilities;
 using Serilog;
+using ILogger = Serilog.ILogger;
+using InterviewOrientation = TordeRia.Nfield.InterviewEngine.InterviewOrientation;
 
 namespace Nfield.Capi.Client.Core.Interviewing
 {
@@ -146,7 +148,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
                     case "Landscape":
                         return InterviewOrientation.Landscape;
                     case "DeviceOrientation":
-                        return InterviewOrientation.DeviceOrientation;
+                        return InterviewOrientation.Sensor;
                 }
             }
             // Portrait is used when no setting exists or its value is unrecognised.
