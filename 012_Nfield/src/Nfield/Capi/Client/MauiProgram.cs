@@ -44,6 +44,18 @@ namespace Nfield.Capi.Client
         {
         }
         /// <summary>
+        /// Builds the app: the resolver first (the bootstrapper's assembly bindings, then the
+        /// Android service instances), since App resolves its services when it is created.
+        /// </summary>
+        public static MauiApp CreateMauiApp()
+        {
+            Bootstrapper = new Nfield.Capi.Client.Maui.App.MauiCapiClientAppBootstrapper().Bootstrap();
+            AddBindings(DependencyResolverProvider.Current);
+            return MauiApp.CreateBuilder()
+                .UseMauiApp<Nfield.Capi.Client.Maui.App.App>()
+                .Build();
+        }
+        /// <summary>
         /// Registers the Android service instances. Each ReplaceInstanceBinder replaces any earlier
         /// binding for that interface. Order matters: every Resolve call here reads a binding made
         /// above it or before this method.
