@@ -2,7 +2,8 @@
 // Preferences and SecureStorage kept in files in the app's data folder, VersionTracking (MAUI's
 // own, over those preferences), AppInfo, FileSystem, Connectivity, DeviceInfo and MainThread. They
 // are installed through MAUI's own internal setters, so the app keeps calling the static classes
-// as written.
+// as written. Permissions have no setter: their checks and requests are answered inside MAUI as
+// on a device where the user has granted the app what it asks for.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,6 +12,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
+using HarmonyLib;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
@@ -44,7 +46,29 @@ namespace AndroidHost
             var versionTrackingType = typeof(VersionTracking).Assembly.GetType("Microsoft.Maui.ApplicationModel.VersionTrackingImplementation", true);
             var versionTracking = Activator.CreateInstance(versionTrackingType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { preferences, appInfo }, null);
             Call(typeof(VersionTracking), "SetDefault", versionTracking);
+
+            var harmony = new Harmony("AndroidHost.Permissions");
+            var permission = typeof(Permissions.BasePlatformPermission);
+            harmony.Patch(permission.GetMethod(nameof(Permissions.BasePlatformPermission.CheckStatusAsync)), new HarmonyMethod(typeof(DeviceServices), nameof(Granted)));
+            harmony.Patch(permission.GetMethod(nameof(Permissions.BasePlatformPermission.RequestAsync)), new HarmonyMethod(typeof(DeviceServices), nameof(Granted)));
+            harmony.Patch(permission.GetMethod(nameof(Permissions.BasePlatformPermission.ShouldShowRationale)), new HarmonyMethod(typeof(DeviceServices), nameof(NoRationale)));
+            harmony.Patch(permission.GetMethod(nameof(Permissions.BasePlatformPermission.EnsureDeclared)), new HarmonyMethod(typeof(DeviceServices), nameof(Declared)));
         }
+
+        // Harmony prefixes: each sets the answer and skips MAUI's body, which only throws here.
+        private static bool Granted(ref Task<PermissionStatus> __result)
+        {
+            __result = Task.FromResult(PermissionStatus.Granted);
+            return false;
+        }
+
+        private static bool NoRationale(ref bool __result)
+        {
+            __result = false;
+            return false;
+        }
+
+        private static bool Declared() => false;
 
         private static void Call(Type type, string name, params object[] arguments)
         {
