@@ -40,6 +40,7 @@ namespace AndroidHost
             Call(typeof(FileSystem), "SetCurrent", new HostFileSystem(dataFolder));
             Call(typeof(Connectivity), "SetCurrent", new HostConnectivity());
             Call(typeof(DeviceInfo), "SetCurrent", new HostDeviceInfo());
+            Microsoft.Maui.Controls.DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new FontNamedSizes());
 
             var versionTrackingType = typeof(VersionTracking).Assembly.GetType("Microsoft.Maui.ApplicationModel.VersionTrackingImplementation", true);
             var versionTracking = Activator.CreateInstance(versionTrackingType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { preferences, appInfo }, null);
