@@ -60,7 +60,9 @@ namespace AndroidHost
                 var page = pages.Pop();
                 if (page.Handler == null)
                 {
-                    page.Handler = page is IStackNavigationView ? new ScreenNavigationHandler() : new ScreenPageHandler();
+                    IViewHandler handler = page is IStackNavigationView ? new ScreenNavigationHandler() : new ScreenPageHandler();
+                    handler.SetMauiContext(Window.Handler.MauiContext);
+                    page.Handler = handler;
                 }
                 switch (page)
                 {
