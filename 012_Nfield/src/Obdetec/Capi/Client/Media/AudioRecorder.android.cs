@@ -2,12 +2,12 @@ using Android.App;
 using Android.Media;
 using TordeRia;
 using TordeRia.DependencyInjection;
-using Obdetec.Capi.Client.Core.Media;
+using Nfield.Capi.Client.Core.Media;
 using Serilog;
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Obdetec.Capi.Client.Media
+namespace Nfield.Capi.Client.Media
 {
     /// <summary>
     /// The audio recorder implementation.
@@ -42,7 +42,7 @@ namespace Obdetec.Capi.Client.Media
                 throw new InvalidOperationException("Media recorder is already started");
             }
 
-            _mediaRecorder = new MediaRecorder(Application.Context);
+            _mediaRecorder = new MediaRecorder(Android.App.Application.Context);
             _mediaRecorder.Error += _mediaRecorder_Error;
             _mediaRecorder.Info += _mediaRecorder_Info;
 
@@ -179,8 +179,14 @@ namespace Obdetec.Capi.Client.Media
 
         /// <inheritdoc />
         [System.Security.SecurityCritical]
-        protected override void OnDispose()
+        protected override void Dispose(bool disposing)
         {
+            base.Dispose(disposing);
+            if (!disposing)
+            {
+                return;
+            }
+
             _mediaRecorder?.Dispose();
         }
     }

@@ -1,9 +1,11 @@
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Net;
-using Obdetec.Capi.Client.Core.CommandParameters;
+using Nfield.Capi.Client.Core.CommandParameters;
+using Color = Android.Graphics.Color;
+using Uri = Android.Net.Uri;
 
-namespace Obdetec.Capi.Client.Media
+namespace Nfield.Capi.Client.Media
 {
     /// <summary>
     /// Wrapper class for the initialization parameters of <see cref="CameraFrame"/>.

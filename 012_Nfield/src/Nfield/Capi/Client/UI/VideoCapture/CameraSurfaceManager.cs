@@ -25,6 +25,7 @@ using RelativeLayout = Android.Widget.RelativeLayout;
 using Semaphore = Java.Util.Concurrent.Semaphore;
 using Size = Android.Util.Size;
 using Surface = Android.Views.Surface;
+using RectF = Android.Graphics.RectF;
 
 namespace Nfield.Capi.Client.UI.VideoCapture;
 
@@ -512,26 +513,26 @@ public class CameraSurfaceManager : ICameraSurfaceManager, IDisposable
 
         switch (_frameParameters.AlignmentVertical)
         {
-            case Alignment.Top:
+            case Alignment.Start:
                 layoutParams.AddRule(LayoutRules.AlignParentTop);
                 break;
             case Alignment.Center:
                 layoutParams.AddRule(LayoutRules.CenterVertical);
                 break;
-            case Alignment.Bottom:
+            case Alignment.End:
                 layoutParams.AddRule(LayoutRules.AlignParentBottom);
                 break;
         }
             
         switch (_frameParameters.AlignmentHorizontal)
         {
-            case Alignment.Left:
+            case Alignment.Start:
                 layoutParams.AddRule(LayoutRules.AlignParentLeft);
                 break;
             case Alignment.Center:
                 layoutParams.AddRule(LayoutRules.CenterHorizontal);
                 break;
-            case Alignment.Right:
+            case Alignment.End:
                 layoutParams.AddRule(LayoutRules.AlignParentRight);
                 break;
         }

@@ -13,6 +13,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using ImageSource = Microsoft.Maui.Controls.ImageSource;
 using StringResources = Nfield.Capi.Client.Maui.App.Resources.StringResources;
+using SyncType = TordeRia.Nfield.Capi.Interviewing.Service.Client.SyncType;
 
 namespace Nfield.Capi.Client.Maui.ViewModels.Root
 {
@@ -177,7 +178,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Root
                     Id = viewModel.GetHashCode().ToString(CultureInfo.InvariantCulture)
                 };
 
-                if (syncHistory.SyncResult == SyncResultCode.Success)
+                if (syncHistory.SyncResult == SyncResultCode.OK)
                 {
                     item.Image = ImageSource.FromFile("ic_action_sync.svg");
                     item.Title = StringResources.root_sync_item_title;

@@ -9,6 +9,8 @@ using Nfield.Capi.Client.Maui.Models;
 using Nfield.Capi.Client.Maui.ViewModels.DataTemplates;
 using Nfield.Capi.Client.Maui.ViewModels.SamplingPoints;
 using Serilog;
+using TordeRia;
+using TordeRia.Nfield;
 using System.Windows.Input;
 
 namespace Nfield.Capi.Client.Maui.Views.SamplingPoint;
@@ -61,7 +63,7 @@ public partial class SamplingPointListPage : ContentPage
         SetUpBindingContext();
         // On each appearing the sampling points are fetched again with the busy state shown, and
         // the result goes to OnGetSamplingPointsAction.
-        AppearingCommand = commandFactory.Create<IEnumerable<SamplingPointItem>>(_viewModel, nameof(AppearingCommand), getSamplingPointsFunction.Execute, OnGetSamplingPointsAction, useBusyState: true, Dispatcher);
+        AppearingCommand = commandFactory.Create<IEnumerable<SamplingPointItem>>(_viewModel, nameof(AppearingCommand), getSamplingPointsFunction.Execute, OnGetSamplingPointsAction, showBusy: true, Dispatcher);
         MainActionButtonCommand = commandFactory.Create(_viewModel, nameof(MainActionButtonCommand), async id =>
         {
             string stringId = id as string;
@@ -75,9 +77,9 @@ public partial class SamplingPointListPage : ContentPage
             // A new sampling point is chosen, so any address picked earlier is cleared.
             _currentUser.AddressId = null;
 
-            // Responsive web and self-install points always go to the address list. Other survey
+            // Points of surveys worked by address always go to the address list. Other survey
             // types go to the quota page or straight to an interview.
-            if (selectedSamplingPoint.SurveyType == SurveyType.ResponsiveWeb || selectedSamplingPoint.SurveyType == SurveyType.SelfInstall)
+            if (selectedSamplingPoint.SurveyType == SurveyType.EuroBarometer || selectedSamplingPoint.SurveyType == SurveyType.EuroBarometerAdvanced)
             {
                 await mainNavigationPage.PushAsync(NavigationItemId.Addresses, false).ConfigureAwait(false);
             }
@@ -92,7 +94,7 @@ public partial class SamplingPointListPage : ContentPage
                 {
                     var startInterviewCommandParameter = new StartInterviewCommandParameter
                     {
-                        HasWorkPackage = selectedSamplingPoint.QuotaType != default,
+                        HasWorkPackage = _getSurveyFunction.Execute(selectedSamplingPoint.SurveyId)?.QuotaType is QuotaType quotaType && quotaType != default,
                         IsTest = false,
                         IsInterviewingResuming = false,
                         SurveyId = selectedSamplingPoint.SurveyId,
@@ -132,7 +134,7 @@ public partial class SamplingPointListPage : ContentPage
             // SurveyId must be set before the navigation URL is built, because the URL is built
             // from _currentUser.
             _currentUser.SurveyId = surveyId;
-            _currentUser.NavigationUrl = StringHelper.GetStartInterviewNavigationUrl(StartInterviewType.Interviewing, _currentUser);
+            _currentUser.NavigationUrl = StringHelper.GetStartInterviewNavigationUrl(StartInterviewType.Start, _currentUser);
             await mainNavigationPage.NavigateTo(NavigationItemId.WebUI).ConfigureAwait(false);
         }
     }

@@ -1,9 +1,9 @@
 using Microsoft.Maui.Controls.Xaml;
-using Obdetec.Capi.Client.Core.Logging;
-using Obdetec.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Core.Logging;
+using Nfield.Capi.Client.Maui.Models;
 using TordeRia;
 
-namespace Obdetec.Capi.Client.Maui.Views.DataTemplates;
+namespace Nfield.Capi.Client.Maui.Views.DataTemplates;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ContextMenuItemContentView
@@ -31,7 +31,7 @@ public partial class ContextMenuItemContentView
 
     internal void TapItemCommand(object sender, EventArgs e)
     {
-        _appCenterEventTraker.TrackUIUsage(UiUsage.MenusContextOpen, _data.Name);
+        _appCenterEventTraker.TrackUIUsage(UiUsage.ContextMenuClicked, _data.Name);
         // Runs the entry's action with the parent item's id, not the entry itself.
         _data.Action.Execute(_data.ParentId);
     }
