@@ -1,0 +1,87 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using AndroidHost;
+using Nfield.Capi.Client;
+using Nfield.Capi.Client.Core.Business;
+using Nfield.Capi.Client.Core.Business.Models;
+using Nfield.Capi.Client.Core.Communication;
+using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core.Plugins;
+using Nfield.Capi.Client.Maui.Server.EmbedIO;
+using TordeRia.DependencyInjection;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Interview.Tests;
+
+/// <summary>
+/// The app started once as the device starts it (host, bootstrapper, platform bindings), pointed
+/// at the survey server stand-in over a copy of its sample data, signed in and synced; its web
+/// server answers on 127.0.0.1:8080 as it does for the WebView.
+/// </summary>
+public sealed class InterviewApp
+{
+    public const string SurveyId = "SampleSurvey";
+    private static readonly Lazy<InterviewApp> Instance = new(() => new InterviewApp());
+
+    public static InterviewApp Current => Instance.Value;
+
+    public Host Host { get; }
+
+    public IDependencyResolver Resolver { get; private set; }
+
+    public string ServerData { get; }
+
+    public HttpClient Web { get; } = new(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri("http://127.0.0.1:8080") };
+
+    private readonly SurveyServer.SurveyServer _server;
+
+    private InterviewApp()
+    {
+        var root = Path.Combine(Path.GetTempPath(), "interview-tests-" + Guid.NewGuid().ToString("N"));
+        ServerData = Path.Combine(root, "server");
+        var sample = Path.Combine(AppContext.BaseDirectory, "SampleData");
+        foreach (var file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(ServerData, Path.GetRelativePath(sample, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+            File.Copy(file, target);
+        }
+        var survey = Path.Combine(ServerData, "Surveys", SurveyId);
+        QuickCodeWriter.QuickCodeFileWriter.WriteFile(QuickCodeWriter.SampleQuestionnaire.Create(), Path.Combine(survey, "questionnaire.qck"));
+        Directory.CreateDirectory(Path.Combine(ServerData, "DefaultTemplate"));
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "SampleTemplate.dll"), Path.Combine(ServerData, "DefaultTemplate", "DefaultTemplate.dll"));
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        _server = new SurveyServer.SurveyServer(port, ServerData);
+        _server.Start();
+
+        Host = Host.Install(Path.Combine(root, "device"), typeof(MauiProgram).Assembly);
+        Run(() =>
+        {
+            new Nfield.Capi.Client.Maui.App.MauiCapiClientAppBootstrapper().Bootstrap();
+            Resolver = DependencyResolverProvider.Current;
+            typeof(MauiProgram).GetMethod("AddBindings", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, new object[] { Resolver });
+            Resolver.Resolve<ISettingsManager>().SetSetting(SettingKey.ApiUrl, _server.BaseUrl);
+            MauiProgram.AddBindingsForServiceClients(Resolver);
+            // The syncing page's view model makes itself the sync plugin.
+            Resolver.Resolve<Nfield.Capi.Client.Maui.ViewModels.Root.RootSyncingViewModel>();
+        });
+        var signIn = Resolver.Resolve<ISignInFunction>().ExecuteAsync(
+            new SignInParameter { DomainName = "demo", UserName = "interviewer", Password = "interviewer1" }).GetAwaiter().GetResult();
+        Assert.Equal(AuthenticationStatus.Success, signIn.Status);
+        var sync = Resolver.Resolve<ISyncFunction>().ExecuteAsync(new SyncParameters
+        {
+            IsInitialLogOn = true,
+            SyncPlugin = Resolver.Resolve<ISyncPluginProvider>().CurrentSyncPlugin
+        }).GetAwaiter().GetResult();
+        Assert.True(sync.Status == Nfield.Capi.Client.Core.Commands.CommandStatusCode.Ok, sync.Exception?.ToString());
+        WebServerManager.StartWebServer();
+    }
+
+    public void Run(Action action) => Host.Looper.Run(action).GetAwaiter().GetResult();
+}
