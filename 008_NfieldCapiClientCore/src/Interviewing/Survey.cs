@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Repositories;
@@ -16,12 +17,15 @@ using TordeRia.DependencyInjection;
 using TordeRia.Json;
 using TordeRia.Logging;
 using TordeRia.Nfield.InterviewEngine;
-using TordeRia.Nfield.InterviewEngine.NfieldCore;
+using TordeRia.Nfield.InterviewEngine.InterviewExecution;
 using TordeRia.Nfield.InterviewEngine.QuickCode;
 using TordeRia.Nfield.Models;
 using Nfield.Capi.Client.Core.Model;
 using Nfield.Capi.Client.Core.Media;
 using Serilog;
+using ILogger = Serilog.ILogger;
+using InterviewResult = TordeRia.Nfield.Models.InterviewResult;
+using SurveyLinkType = TordeRia.Nfield.SurveyLinkType;
 
 namespace Nfield.Capi.Client.Core.Interviewing
 {
@@ -35,6 +39,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
         private readonly IEngine _engine;
         private readonly ICurrentInterviewRepository _currentInterviewRepository;
         private readonly IInterviewWriter _interviewWriter;
+        private readonly ISurveyAuditLogsRepository _surveyAuditLogsRepository;
          internal Stream QuickCodeStream;
         internal readonly IDictionary<string, IDictionary<string, string>> Translations = new Dictionary<string, IDictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
 
@@ -46,7 +51,8 @@ namespace Nfield.Capi.Client.Core.Interviewing
             IRawInterviewResultRepository rawInterviewResultRepository,
             IJsonConverter jsonConverter,
             ICapturedMediaFileCleaner capturedMediaFileCleaner,
-            IInterviewWriter interviewWriter)
+            IInterviewWriter interviewWriter,
+            ISurveyAuditLogsRepository surveyAuditLogsRepository)
         {
             Ensure.ArgumentNotNull(surveyId, "surveyId");
             Ensure.ArgumentNotNull(engine, "engine");
@@ -64,6 +70,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
             this._jsonConverter = jsonConverter;
             this._capturedMediaFileCleaner = capturedMediaFileCleaner;
             this._interviewWriter = interviewWriter;
+            this._surveyAuditLogsRepository = surveyAuditLogsRepository;
         }
 
         public string Id { get; }
@@ -71,6 +78,8 @@ namespace Nfield.Capi.Client.Core.Interviewing
         public long ETag { get; set; }
 
         public string DomainId => string.Empty;
+
+        public string ParentSurveyId => null;
 
         public bool AllowOnlyKnownRespondents => false;
 
@@ -114,6 +123,11 @@ namespace Nfield.Capi.Client.Core.Interviewing
             _log.WithCustomProperty("ElapsedMilliseconds", stopWatch.ElapsedMilliseconds).Verbose("Quickcode successfully loaded");
         }
 
+        public Task<IEnumerable<KeyValuePair<string, string>>> GetSampleRecordAsync(string interviewId, string respondentKey, SurveyLinkType interviewType, CancellationToken cancellationToken)
+        {
+            return Task.FromResult(GetSampleRecord(interviewId, respondentKey, interviewType));
+        }
+
         public IEnumerable<KeyValuePair<string, string>> GetSampleRecord(string interviewId, string respondentKey, SurveyLinkType interviewType)
         {
             Unused.Parameter(respondentKey);
@@ -143,9 +157,9 @@ namespace Nfield.Capi.Client.Core.Interviewing
             return sampleRecord;
         }
 
-        public IEnumerable<KeyValuePair<string, string>> CreateSampleRecord(string interviewId, string respondentKey, SurveyLinkType interviewType)
+        public Task<IEnumerable<KeyValuePair<string, string>>> CreateSampleRecordAsync(string interviewId, string respondentKey, SurveyLinkType interviewType, CancellationToken cancellationToken)
         {
-            return this.GetSampleRecord(interviewId, respondentKey, interviewType);
+            return Task.FromResult(this.GetSampleRecord(interviewId, respondentKey, interviewType));
         }
 
         public byte[] GetResumeData(int sampleRecordId)
@@ -156,10 +170,10 @@ namespace Nfield.Capi.Client.Core.Interviewing
 
         public bool IsInterviewAutomatedStoringEnabled()
         {
-            return _interviewWriter.IsInterviewAutomatedStoringEnabled();
+            return _interviewWriter.IsInterviewAutomatedStoringEnabled;
         }
 
-        public async Task StoreTempCapiInterviewDataAsync(IResumeData interviewResumeData)
+        public async Task StoreTempCapiInterviewDataAsync(IResumeData interviewResumeData, CancellationToken cancellationToken)
         {
             if (interviewResumeData == null)
             {
@@ -185,18 +199,21 @@ namespace Nfield.Capi.Client.Core.Interviewing
             await _interviewWriter.StoreTempCapiInterviewDataAsync(tempData.Serialize());
         }
 
-        public void DeleteTempCapiInterviewData()
+        public Task DeleteTempCapiInterviewDataAsync(CancellationToken cancellationToken)
         {
-            _interviewWriter.DeleteTempCapiInterviewData();
+            _interviewWriter.DeleteCurrentInterviewerTempInterviewData();
+            return Task.CompletedTask;
         }
 
-        public void StoreDataCapi(
+        public Task StoreDataCapiAsync(
             string interviewId,
             int interviewNumber,
             IInterviewAnswerData interviewAnswerData,
             IEnumerable<KeyValuePair<string, string>> sampleRecord,
             int reason,
-            IEnumerable<string> referencedRecordings)
+            IEnumerable<string> referencedRecordings,
+            string lastRuntimeId,
+            CancellationToken cancellationToken)
         {
             Unused.Parameter(interviewNumber);
             Ensure.ArgumentNotNull(interviewAnswerData, "interviewAnswerData");
@@ -220,19 +237,30 @@ namespace Nfield.Capi.Client.Core.Interviewing
                 .Debug("Storing data");
             LogInterviewData(interviewResult);
             
-            _currentInterviewRepository.StoreData(interviewResult, sampleRecord);
+            _currentInterviewRepository.StoreData(interviewResult, sampleRecord, lastRuntimeId);
             _capturedMediaFileCleaner.CleanInterviewFilesExcept(Id, interviewId, referencedRecordings);
+            return Task.CompletedTask;
         }
 
-        public Task StoreDataOnlineAsync(
-            string interviewId,
-            int interviewNumber,
-            IInterviewAnswerData interviewAnswerData,
-            IEnumerable<KeyValuePair<string, string>> changesToSampleRecord,
-            int reason, 
-            JObject paraData)
+        public Task StoreDataOnlineAsync(StorableOnlineInterviewData storableData, CancellationToken cancellationToken)
         {
             throw new NotSupportedException();
+        }
+
+        public Task StoreAuditLogAsync(AuditLogEntry auditLogEntry, CancellationToken cancellationToken)
+        {
+            Ensure.ArgumentNotNull(auditLogEntry, "auditLogEntry");
+            _surveyAuditLogsRepository.StoreSurveyAuditLog(new SurveyAuditLog(Id, auditLogEntry.InterviewId)
+            {
+                QuestionId = auditLogEntry.QuestionId,
+                QuestionType = auditLogEntry.QuestionType,
+                QuestionVariable = auditLogEntry.QuestionVariable,
+                SequentialOrder = auditLogEntry.SequentialOrder,
+                ElapsedTime = auditLogEntry.ElapsedTime,
+                NavigationAction = auditLogEntry.NavigationAction,
+                ActionDateTime = auditLogEntry.ActionDateTime
+            });
+            return Task.CompletedTask;
         }
 
 
@@ -265,7 +293,9 @@ namespace Nfield.Capi.Client.Core.Interviewing
 
         public string QuotaStructure { get; }
 
-        public Button GetLocalizedButton(ButtonDefinition button, string language, SurveyLinkType linkType = SurveyLinkType.Public)
+        public string QuotaVersion { get; }
+
+        public Button GetLocalizedButton(ButtonDefinition button, string language, SurveyLinkType linkType)
         {
             Unused.Parameter(linkType);
             Ensure.ArgumentNotNull(button, "button");
@@ -278,7 +308,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
         }
 
         public ErrorMessage GetLocalizedErrorMessage(ErrorMessageDefinition errorMessage, string language,
-            SurveyLinkType linkType = SurveyLinkType.Public)
+            SurveyLinkType linkType)
         {
             Unused.Parameter(linkType);
             Ensure.ArgumentNotNull(errorMessage, "errorMessage");
@@ -351,7 +381,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
             base.Dispose(disposing);
         }
 
-        public Task StoreParaDataAsync(JObject paraData, int interviewNumber)
+        public Task StoreParaDataAsync(JObject paraData, int interviewNumber, CancellationToken cancellationToken)
         {
             throw new NotSupportedException();
         }
