@@ -7,6 +7,7 @@ using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.Communication;
 using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core.Infrastructure;
 using Nfield.Capi.Client.Core.Plugins;
 using Nfield.Capi.Client.Maui.Server.EmbedIO;
 using TordeRia.DependencyInjection;
@@ -40,6 +41,8 @@ public sealed class InterviewApp
 
     private InterviewApp()
     {
+        // The app's server has its port fixed; wait (bounded) while another run holds it.
+        SpinWait.SpinUntil(PortIsFree, TimeSpan.FromMinutes(5));
         var root = Path.Combine(Path.GetTempPath(), "interview-tests-" + Guid.NewGuid().ToString("N"));
         ServerData = Path.Combine(root, "server");
         var sample = Path.Combine(AppContext.BaseDirectory, "SampleData");
@@ -80,7 +83,23 @@ public sealed class InterviewApp
             SyncPlugin = Resolver.Resolve<ISyncPluginProvider>().CurrentSyncPlugin
         }).GetAwaiter().GetResult();
         Assert.True(sync.Status == Nfield.Capi.Client.Core.Commands.CommandStatusCode.Ok, sync.Exception?.ToString());
-        WebServerManager.StartWebServer();
+        Assert.True(Resolver.Resolve<IInterviewServiceManager>().WaitForServiceRunning(), "the app's web server does not listen on 127.0.0.1:8080");
+    }
+
+    private static bool PortIsFree()
+    {
+        try
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 8080);
+            listener.Start();
+            listener.Stop();
+            return true;
+        }
+        catch (SocketException)
+        {
+            Thread.Sleep(500);
+            return false;
+        }
     }
 
     public void Run(Action action) => Host.Looper.Run(action).GetAwaiter().GetResult();

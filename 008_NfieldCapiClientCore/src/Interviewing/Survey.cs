@@ -324,7 +324,8 @@ namespace Nfield.Capi.Client.Core.Interviewing
         {
             IDictionary<string, string> translations;
             string translation;
-            if (Translations.TryGetValue(language, out translations) &&
+            // No language (none switched to yet) reads the default texts.
+            if (language != null && Translations.TryGetValue(language, out translations) &&
                 translations.TryGetValue(key, out translation))
             {
                 return translation;

@@ -180,6 +180,7 @@ public static class WebServerManager
         var lfqListAccessor = ServerResolver.Resolve<ILfqListAccessor>();
         var interviewingMetrics = ServerResolver.Resolve<IInterviewingMetrics>();
         var requestExecutor = ServerResolver.Resolve<IRequestExecutor>();
+        var externalDataAccessor = ServerResolver.Resolve<IExternalDataAccessor>();
 
         var options = new EngineOptions
         {
@@ -194,7 +195,8 @@ public static class WebServerManager
             LfqListAccessor = lfqListAccessor,
             EngineStateHandling = EngineStateHandling.FullRoundtripOnly,
             InterviewingMetrics = interviewingMetrics,
-            RequestExecutor = requestExecutor
+            RequestExecutor = requestExecutor,
+            ExternalDataAccessor = externalDataAccessor
         };
         engine?.Initialize(options);
     }
