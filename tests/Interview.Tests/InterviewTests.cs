@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.CommandParameters;
@@ -11,18 +12,41 @@ public class InterviewTests
     private readonly ITestOutputHelper _out;
     public InterviewTests(ITestOutputHelper o) { _out = o; }
 
+    private static readonly InterviewApp App = InterviewApp.Current;
+
+    /// <summary>
+    /// As the survey list starts an interview: prepares it, then the WebView opens the start URL
+    /// and follows its redirect to the interview's page.
+    /// </summary>
+    private async Task<(string url, string html)> StartAsync(string operation = "Start")
+    {
+        var user = App.Resolver.Resolve<ICurrentUser>();
+        Assert.True(await App.Resolver.Resolve<IPrepareInterviewingFunction>().ExecuteAsync(new StartInterviewCommandParameter
+        {
+            SurveyId = InterviewApp.SurveyId, IsInterviewingResuming = operation == "Resume"
+        }, user.InterviewerId));
+        var start = await App.Web.GetAsync($"/Interview/{InterviewApp.SurveyId}/{user.InterviewerId}/{user.DomainId}/{operation}");
+        var url = start.Headers.Location!.ToString();
+        return (url, await App.Web.GetStringAsync(url));
+    }
+
+    /// <summary>As the page's form posts: its hidden fields, the answers and the button.</summary>
+    private static async Task<string> PostAsync(string url, string html, string button, params (string name, string value)[] answers)
+    {
+        var fields = Regex.Matches(html, "<input type=\"hidden\" name=\"(\\w+)\" value=\"([^\"]*)\"")
+            .Select(m => new KeyValuePair<string, string>(m.Groups[1].Value, m.Groups[2].Value))
+            .Concat(answers.Select(a => new KeyValuePair<string, string>(a.name, a.value)))
+            .Append(new KeyValuePair<string, string>("button-" + button, button));
+        var response = await App.Web.PostAsync(url, new FormUrlEncodedContent(fields));
+        return await response.Content.ReadAsStringAsync();
+    }
+
     [Fact]
     public async Task Scratch()
     {
-        var app = InterviewApp.Current;
-        var user = app.Resolver.Resolve<ICurrentUser>();
-        Assert.True(await app.Resolver.Resolve<IPrepareInterviewingFunction>().ExecuteAsync(new StartInterviewCommandParameter
-        {
-            SurveyId = InterviewApp.SurveyId, IsTest = false, IsInterviewingResuming = false
-        }, user.InterviewerId));
-        var r = await app.Web.GetAsync($"/Interview/SampleSurvey/{user.InterviewerId}/{user.DomainId}/Start");
-        _out.WriteLine(r.StatusCode + " " + r.Headers.Location + "\n" + await r.Content.ReadAsStringAsync());
-        r = await app.Web.GetAsync(r.Headers.Location);
-        _out.WriteLine(r.StatusCode + " " + r.Headers.Location + "\n" + await r.Content.ReadAsStringAsync());
+        var (url, html) = await StartAsync();
+        _out.WriteLine(url + "\n" + html);
+        html = await PostAsync(url, html, "Next", ("answer-q1", "Q1-1"));
+        _out.WriteLine(html);
     }
 }
