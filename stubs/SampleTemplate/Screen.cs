@@ -110,7 +110,8 @@ namespace SampleTemplate.Views.Interview
                 WriteLiteral("\" name=\"");
                 Write(category.NameForInput());
                 WriteLiteral("\" value=\"");
-                Write(category.CategoryId);
+                // The engine takes a category answer whose value is its (lower-case) answer id.
+                Write(category.CategoryId.ToLowerInvariant());
                 WriteLiteral("\"");
                 Write(category.RenderCheckedAttribute());
                 WriteLiteral(" /> ");

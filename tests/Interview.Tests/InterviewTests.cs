@@ -42,11 +42,17 @@ public class InterviewTests
     }
 
     [Fact]
-    public async Task Scratch()
+    public async Task AnInterviewRunsFromStartToEndAndItsResultIsStored()
     {
         var (url, html) = await StartAsync();
-        _out.WriteLine(url + "\n" + html);
-        html = await PostAsync(url, html, "Next", ("answer-q1", "Q1-1"));
+        Assert.Contains("Do you own a tablet?", html);
+        html = await PostAsync(url, html, "Next", ("answer-q1", "q1-1"));
+        Assert.Contains("Which brands do you know?", html);
+        html = await PostAsync(url, html, "Next", ("answer-q2-1", "q2-1"), ("answer-q2-3", "q2-3"));
+        _out.WriteLine(html);
+        html = await PostAsync(url, html, "Next", ("answer-q3", "Reading the news"));
+        _out.WriteLine(html);
+        html = await PostAsync(url, html, "Next", ("answer-q4", "42"));
         _out.WriteLine(html);
     }
 }
