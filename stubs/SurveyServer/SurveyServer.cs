@@ -370,11 +370,12 @@ namespace SurveyServer
         private IList<SurveySettingModel> Settings(string surveyId)
         {
             var settings = _data.Read<List<SurveySettingModel>>("Surveys", surveyId, "settings.json") ?? new List<SurveySettingModel>();
-            // The package ETag the app stores with each interview: the QuickCode's hash, unless
-            // settings.json names one.
+            // The package ETag the app stores with each interview, a whole number: the QuickCode's
+            // write time, unless settings.json names one.
             if (!settings.Any(x => x.Setting == "SurveyPackageLiveETag"))
             {
-                settings.Add(new SurveySettingModel { Setting = "SurveyPackageLiveETag", Value = FileFacts(Path.Combine(_data.SurveyFolder(surveyId), "questionnaire.qck")).Item1 ?? string.Empty });
+                var quickCode = Path.Combine(_data.SurveyFolder(surveyId), "questionnaire.qck");
+                settings.Add(new SurveySettingModel { Setting = "SurveyPackageLiveETag", Value = File.GetLastWriteTimeUtc(quickCode).Ticks.ToString(CultureInfo.InvariantCulture) });
             }
 
             settings.ForEach(setting => setting.SurveyId = surveyId);
