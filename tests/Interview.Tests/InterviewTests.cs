@@ -15,18 +15,20 @@ public class InterviewTests
     private static readonly InterviewApp App = InterviewApp.Current;
 
     /// <summary>
-    /// As the survey list starts an interview: prepares it, then the WebView opens the start URL
-    /// and follows its redirect to the interview's page.
+    /// As the address list starts an interview at an address of the (address) sample survey:
+    /// prepares it, then the WebView opens the start URL and follows its redirect to the page.
     /// </summary>
-    private async Task<(string url, string html)> StartAsync(string operation = "Start")
+    private static async Task<(string url, string html)> StartAsync(string addressId, string operation = "Start")
     {
         var user = App.Resolver.Resolve<ICurrentUser>();
         Assert.True(await App.Resolver.Resolve<IPrepareInterviewingFunction>().ExecuteAsync(new StartInterviewCommandParameter
         {
-            SurveyId = InterviewApp.SurveyId, IsInterviewingResuming = operation == "Resume"
+            HasWorkPackage = true, IsInterviewingResuming = operation == "Resume", SurveyId = InterviewApp.SurveyId,
+            AddressId = addressId, SamplingPointId = "SP01", QuotaLevels = "RootLevelId"
         }, user.InterviewerId));
         var start = await App.Web.GetAsync($"/Interview/{InterviewApp.SurveyId}/{user.InterviewerId}/{user.DomainId}/{operation}");
         var url = start.Headers.Location!.ToString();
+        Console.WriteLine("LOC " + url);
         return (url, await App.Web.GetStringAsync(url));
     }
 
@@ -44,7 +46,7 @@ public class InterviewTests
     [Fact]
     public async Task AnInterviewRunsFromStartToEndAndItsResultIsStored()
     {
-        var (url, html) = await StartAsync();
+        var (url, html) = await StartAsync("A0101");
         Assert.Contains("Do you own a tablet?", html);
         html = await PostAsync(url, html, "Next", ("answer-q1", "q1-1"));
         Assert.Contains("Which brands do you know?", html);
