@@ -77,13 +77,19 @@ public sealed class InterviewApp
         var signIn = Resolver.Resolve<ISignInFunction>().ExecuteAsync(
             new SignInParameter { DomainName = "demo", UserName = "interviewer", Password = "interviewer1" }).GetAwaiter().GetResult();
         Assert.Equal(AuthenticationStatus.Success, signIn.Status);
+        Sync(true);
+        Assert.True(Resolver.Resolve<IInterviewServiceManager>().WaitForServiceRunning(), "the app's web server does not listen on 127.0.0.1:8080");
+    }
+
+    /// <summary>Runs a sync as the syncing page does, with its view model as the plugin.</summary>
+    public void Sync(bool isInitialLogOn)
+    {
         var sync = Resolver.Resolve<ISyncFunction>().ExecuteAsync(new SyncParameters
         {
-            IsInitialLogOn = true,
+            IsInitialLogOn = isInitialLogOn,
             SyncPlugin = Resolver.Resolve<ISyncPluginProvider>().CurrentSyncPlugin
         }).GetAwaiter().GetResult();
         Assert.True(sync.Status == Nfield.Capi.Client.Core.Commands.CommandStatusCode.Ok, sync.Exception?.ToString());
-        Assert.True(Resolver.Resolve<IInterviewServiceManager>().WaitForServiceRunning(), "the app's web server does not listen on 127.0.0.1:8080");
     }
 
     private static bool PortIsFree()

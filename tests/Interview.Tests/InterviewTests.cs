@@ -1,7 +1,9 @@
 using System.Text.RegularExpressions;
 using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.ClientData;
+using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.CommandParameters;
+using Nfield.Capi.Client.Core.Repositories;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -28,7 +30,6 @@ public class InterviewTests
         }, user.InterviewerId));
         var start = await App.Web.GetAsync($"/Interview/{InterviewApp.SurveyId}/{user.InterviewerId}/{user.DomainId}/{operation}");
         var url = start.Headers.Location!.ToString();
-        Console.WriteLine("LOC " + url);
         return (url, await App.Web.GetStringAsync(url));
     }
 
@@ -43,6 +44,22 @@ public class InterviewTests
         return await response.Content.ReadAsStringAsync();
     }
 
+    /// <summary>
+    /// As the WebView hands the end page's address to the native end-of-interview page, which
+    /// runs the end-of-interview function with the reason the page gives.
+    /// </summary>
+    private static EndInterviewParameter End(string html)
+    {
+        var end = Regex.Match(html, "window.location = '([^']*)'").Groups[1].Value;
+        Assert.Contains(ScreensUrls.EndInterview, end);
+        var query = System.Web.HttpUtility.ParseQueryString(new Uri(end).Query);
+        return App.Resolver.Resolve<IEndInterviewFunction>().Execute(new EndInterviewParameter
+        {
+            InterviewId = query["InterviewId"], SurveyId = query["SurveyId"], SamplingPointId = query["SamplingPointId"],
+            AddressId = query["AddressId"], EndReason = int.Parse(query["EndReason"]!), IsSuspended = bool.Parse(query["IsSuspended"]!)
+        });
+    }
+
     [Fact]
     public async Task AnInterviewRunsFromStartToEndAndItsResultIsStored()
     {
@@ -51,10 +68,23 @@ public class InterviewTests
         html = await PostAsync(url, html, "Next", ("answer-q1", "q1-1"));
         Assert.Contains("Which brands do you know?", html);
         html = await PostAsync(url, html, "Next", ("answer-q2-1", "q2-1"), ("answer-q2-3", "q2-3"));
-        _out.WriteLine(html);
+        Assert.Contains("What do you use your tablet for?", html);
         html = await PostAsync(url, html, "Next", ("answer-q3", "Reading the news"));
-        _out.WriteLine(html);
+        Assert.Contains("How old are you?", html);
         html = await PostAsync(url, html, "Next", ("answer-q4", "42"));
-        _out.WriteLine(html);
+        var end = End(html);
+
+        Assert.Equal(18, end.EndReason);
+        var result = App.Resolver.Resolve<IInterviewResultsRepository>().FindResultByInterviewId(end.InterviewId);
+        Assert.Equal(18, result.Reason);
+        Assert.Equal("A0101", result.AddressId);
+        Assert.Contains("42", result.ClosedAnswerData);
+        Assert.Contains("Reading the news", result.OpenEndedAnswerData);
+        Assert.NotEmpty(result.ClosedAnswerDataSignature);
+        Assert.Equal(1, App.Resolver.Resolve<ISamplingPointsRepository>().FindSamplingPoint(InterviewApp.SurveyId, "SP01").Quota.SuccessfulCount);
+
+        App.Sync(false);
+        Assert.Contains(Directory.GetFiles(Path.Combine(App.ServerData, "Uploads", "InterviewResults", InterviewApp.SurveyId)),
+            file => File.ReadAllText(file).Contains(end.InterviewId));
     }
 }
