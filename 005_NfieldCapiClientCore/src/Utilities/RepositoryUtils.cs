@@ -19,7 +19,7 @@ namespace Nfield.Capi.Client.Core.Utilities
 
 		    var dbDataParameter = command.CreateParameter();
 		    dbDataParameter.ParameterName = parameterName;
-		    // Microsoft.Data.Sqlite refuses a null value; DBNull is the SQL NULL the callers mean.
+		    // SQLite takes DBNull, not null, for an SQL NULL.
 		    dbDataParameter.Value = parameterValue ?? System.DBNull.Value;
 		    dbDataParameter.DbType = parameterType;
 		    dbDataParameter.Direction = direction;

@@ -1,34 +1,46 @@
-using System;
-using System.Security.Cryptography;
-using TordeRia.DependencyInjection;
-
 namespace TordeRia.Utilities
 {
+    using System;
+    using System.Security.Cryptography;
+    using System.Text;
+
+    using TordeRia.DependencyInjection;
+
     /// <summary>
-    /// PBKDF2 (SHA-256) over a random 16-byte salt; salt and hash are base64 strings.
+    /// Salted PBKDF2 (SHA-256) hashes of the passwords the device keeps for signing in without the
+    /// server; salt and hash are Base64 text.
     /// </summary>
-    [Binding(typeof(IPasswordHasher))]
+    [Binding(typeof(IPasswordHasher), Behavior = BindingBehavior.Singleton)]
     public class PasswordHasher : IPasswordHasher
     {
-        private const int Iterations = 10000;
-        private const int HashSize = 32;
+        private const int SaltSizeInBytes = 16;
+        private const int HashSizeInBytes = 32;
+        private const int IterationCount = 10000;
 
         public string GenerateSalt()
         {
-            return Convert.ToBase64String(RandomNumberGenerator.GetBytes(16));
+            return Convert.ToBase64String(RandomNumberGenerator.GetBytes(SaltSizeInBytes));
         }
 
         public string HashPassword(string password, string salt)
         {
             Ensure.ArgumentNotNull(password, "password");
-            Ensure.ArgumentNotNull(salt, "salt");
-            return Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromBase64String(salt), Iterations, HashAlgorithmName.SHA256, HashSize));
+            Ensure.ArgumentNotNullOrEmptyString(salt, "salt");
+
+            var hash = Rfc2898DeriveBytes.Pbkdf2(
+                Encoding.UTF8.GetBytes(password), Convert.FromBase64String(salt), IterationCount, HashAlgorithmName.SHA256, HashSizeInBytes);
+            return Convert.ToBase64String(hash);
         }
 
         public bool CheckPassword(string password, string salt, string hash)
         {
-            return hash != null && CryptographicOperations.FixedTimeEquals(
-                Convert.FromBase64String(HashPassword(password, salt)), Convert.FromBase64String(hash));
+            if (password == null || string.IsNullOrEmpty(salt) || string.IsNullOrEmpty(hash))
+            {
+                return false;
+            }
+
+            return CryptographicOperations.FixedTimeEquals(
+                Encoding.ASCII.GetBytes(HashPassword(password, salt)), Encoding.ASCII.GetBytes(hash));
         }
     }
 }
