@@ -52,10 +52,6 @@ public sealed class InterviewApp
             Directory.CreateDirectory(Path.GetDirectoryName(target)!);
             File.Copy(file, target);
         }
-        var survey = Path.Combine(ServerData, "Surveys", SurveyId);
-        QuickCodeWriter.QuickCodeFileWriter.WriteFile(QuickCodeWriter.SampleQuestionnaire.Create(), Path.Combine(survey, "questionnaire.qck"));
-        Directory.CreateDirectory(Path.Combine(ServerData, "DefaultTemplate"));
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "SampleTemplate.dll"), Path.Combine(ServerData, "DefaultTemplate", "DefaultTemplate.dll"));
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;

@@ -25,15 +25,6 @@ namespace Nfield.Capi.Client.Core.Interviewing
             _quotaLoaderFactory = quotaLoaderFactory;
         }
 
-        /// <summary>
-        /// The engine's form: the overshoot of the interview's survey; no message of its own.
-        /// </summary>
-        public System.Threading.Tasks.Task<(bool hasOvershoot, string overshootMessage)> HasOvershootAsync(IInterviewContext interviewContext, IEnumerable<KeyValuePair<string, string>> sampleRecord, System.Threading.CancellationToken cancellationToken)
-        {
-            Ensure.ArgumentNotNull(interviewContext, "interviewContext");
-            return System.Threading.Tasks.Task.FromResult((HasOvershoot(interviewContext.DomainId, interviewContext.SurveyId, sampleRecord), (string)null));
-        }
-
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Security", "CA2123:OverrideLinkDemandsShouldBeIdenticalToBase")]
         public bool HasOvershoot(string domainId, string surveyId, IEnumerable<KeyValuePair<string, string>> sampleRecord)
         {
