@@ -87,4 +87,32 @@ public class InterviewTests
         Assert.Contains(Directory.GetFiles(Path.Combine(App.ServerData, "Uploads", "InterviewResults", InterviewApp.SurveyId)),
             file => File.ReadAllText(file).Contains(end.InterviewId));
     }
+
+    [Fact]
+    public async Task APausedInterviewResumesOnTheSamePage()
+    {
+        var (url, html) = await StartAsync("A0102");
+        html = await PostAsync(url, html, "Next", ("answer-q1", "q1-1"));
+        html = await PostAsync(url, html, "Next", ("answer-q2-2", "q2-2"));
+        Assert.Contains("What do you use your tablet for?", html);
+
+        var end = End(await App.Web.GetStringAsync(url + "/pause"));
+        Assert.True(end.IsSuspended);
+
+        (_, html) = await StartAsync("A0102", "Resume");
+        Assert.Contains("What do you use your tablet for?", html);
+        html = await PostAsync(url, html, "Back");
+        Assert.Contains("value=\"q2-2\" checked=checked", html);
+    }
+
+    [Fact]
+    public async Task AnEmptyRequiredAnswerKeepsThePageWithTheEnginesError()
+    {
+        var (url, html) = await StartAsync("A0103");
+
+        html = await PostAsync(url, html, "Next");
+
+        Assert.Contains("Do you own a tablet?", html);
+        Assert.Contains("<p class=\"error\">An answer is required</p>", html);
+    }
 }
