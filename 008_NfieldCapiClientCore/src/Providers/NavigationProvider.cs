@@ -43,8 +43,42 @@ namespace Nfield.Capi.Client.Core.Providers
             GoToUrl(location, surveyId, isRootPage);
         }
 
+        public void GoToUrl(string location, JObject pageParameters, string surveyId)
+        {
+            GoToUrl(location, pageParameters, surveyId, false);
+        }
+
+        public void GoToUrl(string location, JObject pageParameters)
+        {
+            GoToUrl(location, pageParameters, null, false);
+        }
+
+        public void GoToUrl(string location)
+        {
+            GoToUrl(location, null, false);
+        }
+
+        /// <summary>
+        /// The address GoToUrl would navigate to, with the page parameters stored for the page.
+        /// </summary>
+        public string PrepareAndGetNewUrl(string location, JObject pageParameters, string surveyId, bool isRootPage)
+        {
+            _contextProvider.CurrentPageParameters = pageParameters;
+            return ScreensUrls.BuildUrl(location, SurveyTypeOf(surveyId), isRootPage);
+        }
+
         [SuppressMessage("Microsoft.Design", "CA1026:DefaultParametersShouldNotBeUsed", Justification = "For now we only support languages that support default parameters")]
         public void GoToUrl(string location, string surveyId = null, bool isRootPage = false)
+        {
+            var surveyType = SurveyTypeOf(surveyId);
+
+            // Navigation and soft-input changes touch the UI, which is why they are marshalled
+            // onto the UI thread.
+            _runOnUiThread.RunOnUiThread(() =>
+                                         InternalGoToUrl(location, surveyType, isRootPage));
+        }
+
+        private string SurveyTypeOf(string surveyId)
         {
             string surveyType = null;
 
@@ -53,13 +87,10 @@ namespace Nfield.Capi.Client.Core.Providers
             if (!string.IsNullOrEmpty(surveyId))
             {
                 var survey = _surveysRepository.FindSurvey(surveyId);
-                surveyType = survey.SurveyType().ToString();
+                surveyType = survey.SurveyType.ToString();
             }
 
-            // Navigation and soft-input changes touch the UI, which is why they are marshalled
-            // onto the UI thread.
-            _runOnUiThread.RunOnUiThread(() =>
-                                         InternalGoToUrl(location, surveyType, isRootPage));
+            return surveyType;
         }
 
         private void InternalGoToUrl(string url, string surveyType, bool isRootPage)
