@@ -220,7 +220,7 @@ namespace AndroidHost
 
         private void RenderBars(Page page)
         {
-            var flyout = FlyoutOf(Window.Page);
+            var flyout = Window.Page.Navigation.ModalStack.Count > 0 ? null : FlyoutOf(Window.Page);
             if (flyout != null && !flyout.IsPresented)
             {
                 Touchable("menu", _ => { flyout.IsPresented = true; return null; });
