@@ -3,7 +3,6 @@
 // web page's address), each thing that can be touched numbered; typed lines tap, type, pick a row
 // or an option, answer an alert and go back.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
