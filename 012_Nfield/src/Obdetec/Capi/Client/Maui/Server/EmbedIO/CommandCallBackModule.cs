@@ -1,9 +1,9 @@
-using Obdetec.Capi.Client.Core.Commands;
+using Nfield.Capi.Client.Core.Commands;
 using Serilog;
 using EmbedIO;
 using TordeRia.Json;
 
-namespace Obdetec.Capi.Client.Maui.Server.EmbedIO;
+namespace Nfield.Capi.Client.Maui.Server.EmbedIO;
 
 internal class CommandCallBackModule : InterviewModuleBase
 {
@@ -36,7 +36,7 @@ internal class CommandCallBackModule : InterviewModuleBase
             {
                 case CommandCallbackDequeueResult.CallbackDequeueStatus.Success:
                     var commandResult = _jsonConverter.SerializeObject(callbackDequeueResult.Callback);
-                    FillResponse(context.Response, 200, commandResult);
+                    FillResponse(context.Response, 200, commandResult, "application/json");
                     break;
                 // Every status other than Success, including an empty queue, answers 204 with an
                 // empty body.

@@ -1,11 +1,11 @@
 using System.Linq;
-using Obdetec.Capi.Client.Core.Commands;
+using Nfield.Capi.Client.Core.Commands;
 using Serilog;
 using EmbedIO;
 using TordeRia.Json;
 using TordeRia.Logging;
 
-namespace Obdetec.Capi.Client.Maui.Server.EmbedIO;
+namespace Nfield.Capi.Client.Maui.Server.EmbedIO;
 
 internal class ExecuteCommandModule : InterviewModuleBase
 {
@@ -42,7 +42,7 @@ internal class ExecuteCommandModule : InterviewModuleBase
             // stop the command.
             var result = await HandleApiCommandAsync(context.Route["commandName"], commandParameters, callbackId, CancellationToken.None);
 
-            FillResponse(context.Response, 200, result);
+            FillResponse(context.Response, 200, result, "application/json");
         }
         catch (Exception ex)
         {
