@@ -46,7 +46,7 @@ namespace AndroidHost
             Call(typeof(VersionTracking), "SetDefault", versionTracking);
         }
 
-        private static void Call(Type type, string name, params object[] arguments)
+        internal static void Call(Type type, string name, params object[] arguments)
         {
             var method = type.GetMethod(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
                 ?? throw new MissingMethodException(type.FullName, name);

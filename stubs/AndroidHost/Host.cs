@@ -33,6 +33,8 @@ namespace AndroidHost
             Device.DataDirectory = dataFolder;
             Device.PackageName = AppInfo.PackageName;
             var host = new Host(looper);
+            DeviceServices.Call(typeof(Launcher), "SetDefault", new HostLauncher());
+            DeviceServices.Call(typeof(Microsoft.Maui.Media.Screenshot), "SetDefault", new HostScreenshot(host.Screen, looper));
             Dialog.Shown += (sender, _) =>
             {
                 if (sender is AlertDialog alert)

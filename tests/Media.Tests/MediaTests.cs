@@ -2,7 +2,13 @@ using System.Text;
 using Android.App;
 using Interview.Tests;
 using Nfield.Capi.Client;
+using Nfield.Capi.Client.Core.Business;
+using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
+using Nfield.Capi.Client.Core.Commands;
+using Nfield.Capi.Client.Core.Plugins;
+using Nfield.Capi.Client.Core.Repositories;
+using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using Nfield.Capi.Client.Core.Utilities;
 using Xunit;
 
@@ -53,13 +59,151 @@ public class MediaTests
     public async Task CapturePhoto_StoresThePictureEncryptedAndTellsThePage()
     {
         await Callbacks();
-        var result = await Command("CapturePhoto", "{\"SurveyId\":\"SampleSurvey\",\"InterviewId\":\"7\",\"QuestionId\":\"Q1\",\"PhotoQuality\":0}");
+        var result = await Command("CapturePhoto", "{\"SurveyId\":\"SampleSurvey\",\"InterviewId\":\"7\",\"QuestionId\":\"Q1\",\"PhotoQuality\":\"High\"}");
         var callbacks = await Callbacks();
 
-        Assert.Contains("mediaCaptured('7_Q1.jpg')", callbacks);
+        Has("mediaCaptured('7_Q1.jpg')", result + callbacks);
         var path = App.Resolver.Resolve<IPathProvider>().GetPathForCapturedMediaFile("SampleSurvey", "7", "Q1", "jpg");
         Assert.True(File.Exists(path + ".hmac512"), result + callbacks);
         var stored = File.ReadAllBytes(path);
         Assert.NotEqual(0xFF, stored[0]);
+    }
+
+    [Fact]
+    public async Task CaptureAudio_RecordsUntilStoppedAndStoresTheRecordingEncrypted()
+    {
+        await Callbacks();
+        const string parameters = "{\"SurveyId\":\"SampleSurvey\",\"InterviewId\":\"7\",\"QuestionId\":\"Q2\",\"Duration\":60,\"Action\":\"";
+        var started = await Command("CaptureAudio", parameters + "start\"}");
+        var stopped = await Command("CaptureAudio", parameters + "stoprecord\"}");
+        var callbacks = await Callbacks();
+
+        Has("captureCompleted('7_Q2.mpeg4')", callbacks);
+        var path = App.Resolver.Resolve<IPathProvider>().GetPathForCapturedMediaFile("SampleSurvey", "7", "Q2", "mpeg4");
+        Assert.True(File.Exists(path), started + stopped + callbacks);
+    }
+
+    [Fact]
+    public async Task PlayMedia_PlaysTheSurveysVideoAndTellsThePageWhenItEnded()
+    {
+        await Callbacks();
+        var folder = Path.Combine(App.Resolver.Resolve<IPathProvider>().SurveyImagesPath, "SampleSurvey");
+        Directory.CreateDirectory(folder);
+        File.WriteAllBytes(Path.Combine(folder, "clip.mp4"), Array.Empty<byte>());
+
+        var result = await Command("PlayMedia", "{\"SurveyId\":\"SampleSurvey\",\"InterviewId\":\"7\",\"QuestionId\":\"Q3\",\"FileName\":\"clip.mp4\",\"Action\":0}");
+        var callbacks = await WaitForCallback("mediaEnded");
+
+        Has("\"callbackId\":\"1\"", callbacks + result);
+    }
+
+    [Fact]
+    public async Task PlayAndCapture_RecordsTheRespondentWhileTheVideoPlays()
+    {
+        await Callbacks();
+        var folder = Path.Combine(App.Resolver.Resolve<IPathProvider>().SurveyImagesPath, "SampleSurvey");
+        Directory.CreateDirectory(folder);
+        File.WriteAllBytes(Path.Combine(folder, "clip.mp4"), Array.Empty<byte>());
+
+        var result = await Command("PlayMedia", "{\"SurveyId\":\"SampleSurvey\",\"InterviewId\":\"7\",\"QuestionId\":\"Q4\",\"FileName\":\"clip.mp4\",\"Action\":1}");
+        var callbacks = await WaitForCallback("mediaEnded");
+
+        Has("7_Q4", callbacks);
+        Assert.NotEmpty(Directory.GetFiles(App.Resolver.Resolve<IPathProvider>().GetPathForCapturedMediaFolder("SampleSurvey"), "7_Q4*"));
+    }
+
+    [Fact]
+    public async Task DisplayPdfDocument_OpensTheSurveysInstructions()
+    {
+        await Callbacks();
+        var result = await Command("DisplayPdfDocument", "{\"SurveyId\":\"SampleSurvey\"}");
+        var callbacks = await Callbacks();
+
+        Has("\"callbackId\":\"1\"", callbacks);
+        Has("SampleSurvey.pdf", File.ReadAllText(Path.Combine(Android.App.Device.DataDirectory, "logcat.txt")));
+    }
+
+    [Fact]
+    public async Task LocationTracking_ReportsThePositionsTheDeviceGaveMeanwhile()
+    {
+        Environment.SetEnvironmentVariable("GEOLOCATOR_POSITIONS", "52.37,4.89,12");
+        await Callbacks();
+        var started = await Command("StartLocationTracking", "{\"SurveyId\":\"SampleSurvey\",\"AutoStop\":false}");
+        await Task.Delay(1500);
+        var stopped = await Command("StopLocationTracking", "{\"SurveyId\":\"SampleSurvey\"}");
+        var callbacks = await Callbacks();
+
+        Has("52.37", callbacks);
+        Has("4.89", callbacks);
+    }
+
+    [Fact]
+    public async Task CheckGps_WhenTheSurveyTracksLocation_AsksForGpsUntilTheDeviceHasAPosition()
+    {
+        var settings = Path.Combine(App.ServerData, "Surveys", InterviewApp.SurveyId, "settings.json");
+        File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"LocationTracking\", \"Value\": \"False\"", "\"LocationTracking\", \"Value\": \"True\""));
+        await SyncAsync();
+        Environment.SetEnvironmentVariable("GEOLOCATOR_POSITIONS", null);
+        await Callbacks();
+
+        await Command("CheckGps", "{\"SurveyId\":\"SampleSurvey\"}");
+        var withoutPosition = await Callbacks();
+        Environment.SetEnvironmentVariable("GEOLOCATOR_POSITIONS", "52.37,4.89,12");
+        await Command("CheckGps", "{\"SurveyId\":\"SampleSurvey\"}");
+        var withPosition = await Callbacks();
+
+        Has("GpsDisabled", withoutPosition);
+        Has("\"StatusCode\":\"Cancel\"", withoutPosition);
+        Has("\"StatusCode\":\"Ok\"", withPosition);
+    }
+
+    [Fact]
+    public async Task CapturedPhoto_IsUploadedAtTheNextSync()
+    {
+        var address = new AddressIdentifier { SurveyId = InterviewApp.SurveyId, SamplingPointId = "SP01", AddressId = "A0102", InterviewerId = App.Resolver.Resolve<ICurrentUser>().InterviewerId };
+        Assert.True(App.Resolver.Resolve<ISetResponseCodeFunction>().Execute(address, new SurveyResponseCodeModel { ResponseCode = 201, IsDefinite = true }));
+        var interviewId = App.Resolver.Resolve<IInterviewResultsRepository>().FindResultByAddressId("A0102", "SP01", InterviewApp.SurveyId).InterviewId;
+        await Command("CapturePhoto", "{\"SurveyId\":\"SampleSurvey\",\"InterviewId\":\"" + interviewId + "\",\"QuestionId\":\"Q9\",\"PhotoQuality\":\"Low\"}");
+
+        await SyncAsync();
+
+        var uploaded = Path.Combine(App.ServerData, "Uploads", "CapturedMedia", InterviewApp.SurveyId, interviewId, interviewId + "_Q9.jpg");
+        Assert.True(File.Exists(uploaded), string.Join("\n", Directory.GetFiles(App.ServerData, "*", SearchOption.AllDirectories).Where(f => f.Contains("Uploads"))));
+    }
+
+    private static async Task SyncAsync()
+    {
+        var sync = await App.Resolver.Resolve<ISyncFunction>().ExecuteAsync(new SyncParameters
+        {
+            SyncPlugin = App.Resolver.Resolve<ISyncPluginProvider>().CurrentSyncPlugin
+        });
+        Assert.True(sync.Status == CommandStatusCode.Ok, sync.Exception?.ToString());
+    }
+
+    [Fact]
+    public void TestHooks_AnswerByTheirExportedNames()
+    {
+        _ = App;
+        object Call(string name, params object[] arguments) => typeof(MauiMainActivity).GetMethods()
+            .Single(m => m.GetCustomAttributes(typeof(Java.Interop.ExportAttribute), false).Cast<Java.Interop.ExportAttribute>().Any(a => a.Name == name))
+            .Invoke(null, arguments);
+
+        Assert.Equal(Thread.CurrentThread.CurrentCulture.Name, Call("GetDeviceCultureBackdoor"));
+        Call("SetShowingAllAddresses", true);
+        Assert.Equal(true, Call("IsShowingAllAddresses"));
+        Assert.NotNull(Call("GetLastToastText"));
+        Assert.StartsWith("-->", (string)Call("TakeScreenshot"));
+    }
+
+    private static void Has(string text, string all) => Assert.True(all.Contains(text, StringComparison.Ordinal), all);
+
+    private static async Task<string> WaitForCallback(string text)
+    {
+        var all = string.Empty;
+        for (var until = DateTime.UtcNow.AddSeconds(10); !all.Contains(text) && DateTime.UtcNow < until; await Task.Delay(100))
+        {
+            all += await Callbacks();
+        }
+        return all;
     }
 }

@@ -166,7 +166,8 @@ namespace Nfield.Capi.Client.Core.Media
         }
 
         /// <summary>
-        /// FileName is comma-separated, and each part is resolved under SurveyImagesPath. The
+        /// FileName is comma-separated, and each part is resolved in the survey's folder under
+        /// SurveyImagesPath, where the survey's media are synced. The
         /// result is the sum of MediaDuration for each file.
         /// </summary>
         public int GetMediaDuration()
@@ -177,7 +178,7 @@ namespace Nfield.Capi.Client.Core.Media
             var duration = 0;
             foreach (var fileName in files)
             {
-                duration += _environmentFuncs.MediaDuration(Path.Combine(_pathProvider.SurveyImagesPath, fileName));
+                duration += _environmentFuncs.MediaDuration(Path.Combine(_pathProvider.SurveyImagesPath, _mediaInfo.SurveyId, fileName));
             }
             return duration;
         }

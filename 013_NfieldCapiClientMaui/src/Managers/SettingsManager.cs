@@ -105,6 +105,7 @@ public class SettingsManager : ISettingsManager
             case SettingKey.IsSecurityAdministrator:
             case SettingKey.FormulaJumpSettingsAllowed:
             case SettingKey.DevelopmentTools:
+            case SettingKey.ShowAllAddresses:
                 return _preferences.Get(key.ToString(), false);
 
             case SettingKey.ShowNavigationBar:
@@ -180,6 +181,7 @@ public class SettingsManager : ISettingsManager
             case SettingKey.IsSecurityAdministrator:
             case SettingKey.FormulaJumpSettingsAllowed:
             case SettingKey.DevelopmentTools:
+            case SettingKey.ShowAllAddresses:
                 _preferences.Set(key.ToString(), newValue);
                 break;
 
