@@ -50,7 +50,10 @@ public class MediaTests
         var all = new StringBuilder();
         for (var response = await App.Web.GetAsync("/CommandCallback/1"); response.StatusCode == System.Net.HttpStatusCode.OK; response = await App.Web.GetAsync("/CommandCallback/1"))
         {
-            all.AppendLine(await response.Content.ReadAsStringAsync());
+            foreach (var callback in Newtonsoft.Json.Linq.JArray.Parse(await response.Content.ReadAsStringAsync()))
+            {
+                all.AppendLine((string)callback);
+            }
         }
         return all.ToString();
     }
@@ -167,8 +170,9 @@ public class MediaTests
 
         await SyncAsync();
 
-        var uploaded = Path.Combine(App.ServerData, "Uploads", "CapturedMedia", InterviewApp.SurveyId, interviewId, interviewId + "_Q9.jpg");
-        Assert.True(File.Exists(uploaded), string.Join("\n", Directory.GetFiles(App.ServerData, "*", SearchOption.AllDirectories).Where(f => f.Contains("Uploads"))));
+        var uploaded = Path.Combine(App.ServerData, "Uploads", "CapturedMedia", InterviewApp.SurveyId, interviewId);
+        Assert.Equal(2, Directory.Exists(uploaded) ? Directory.GetFiles(uploaded).Length : 0);
+        Assert.Empty(Directory.GetFiles(App.Resolver.Resolve<IPathProvider>().GetPathForCapturedMediaFolder(InterviewApp.SurveyId), interviewId + "*"));
     }
 
     private static async Task SyncAsync()
