@@ -116,6 +116,17 @@ public class MediaTests
     }
 
     [Fact]
+    public async Task CameraAlignment_EndsWhenTheInterviewerTapsNext()
+    {
+        await Callbacks();
+        var result = await Command("PlayMedia", "{\"SurveyId\":\"SampleSurvey\",\"InterviewId\":\"7\",\"QuestionId\":\"Q5\",\"Action\":2,\"NextButtonText\":\"Next\"}");
+        App.Run(() => Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.FindViewById<Android.Widget.Button>(_Microsoft.Android.Resource.Designer.Resource.Id.button_next).PerformClick());
+        var callbacks = await Callbacks();
+
+        Has("alignmentEnded('True')", result + callbacks);
+    }
+
+    [Fact]
     public async Task DisplayPdfDocument_OpensTheSurveysInstructions()
     {
         await Callbacks();
