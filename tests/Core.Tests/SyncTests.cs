@@ -101,26 +101,108 @@ namespace Core.Tests
             Directory.Delete(_dataFolder, true);
         }
 
-        [Fact]
-        public async Task AFullSyncBringsTheAssignedSurveyToTheDevice()
+        private async Task<SyncResult> FullSyncAsync(bool isInitialLogOn)
         {
-            var signIn = await _host.Resolver.Resolve<IAuthenticationHandler>().AuthenticateToServerAsync("demo", "interviewer", "interviewer1");
-            Assert.Equal(AuthenticationStatus.Success, signIn.Status);
-
             // The syncing screen is the sync plugin: it hears the progress.
             var syncPlugin = Substitute.For<ISyncPlugin>();
             _host.Resolver.AddBindings(new ReplaceInstanceBinder<ISyncPlugin>(syncPlugin));
             var result = await _host.Resolver.Resolve<ISyncFunction>().ExecuteAsync(new SyncParameters
             {
                 SyncType = SyncType.Full,
-                IsInitialLogOn = true,
+                IsInitialLogOn = isInitialLogOn,
                 CancellationToken = CancellationToken.None,
                 SyncPlugin = syncPlugin
             });
 
             Assert.True(result.Status == Nfield.Capi.Client.Core.Commands.CommandStatusCode.Ok, result.SyncResultCode + " " + result.Exception);
+            return result;
+        }
+
+        [Fact]
+        public async Task AFullSyncBringsTheAssignedSurveyToTheDevice()
+        {
+            var signIn = await _host.Resolver.Resolve<IAuthenticationHandler>().AuthenticateToServerAsync("demo", "interviewer", "interviewer1");
+            Assert.Equal(AuthenticationStatus.Success, signIn.Status);
+
+            await FullSyncAsync(true);
+
             Assert.Contains(_host.Resolver.Resolve<IGetSurveysFunction>().Execute(), s => s.SurveyId == "SampleSurvey");
             Assert.Equal(2, _host.Resolver.Resolve<Nfield.Capi.Client.Core.Repositories.ISamplingPointsRepository>().GetSamplingPoints("SampleSurvey").Count());
+        }
+
+        /// <summary>
+        /// A result the interviewer ended on the device goes to the server with the next full sync,
+        /// signed and built into interview data by the cmdlets the upload invokes by name.
+        /// </summary>
+        [Fact]
+        public async Task AnEndedInterviewIsUploadedByTheNextFullSync()
+        {
+            await _host.Resolver.Resolve<IAuthenticationHandler>().AuthenticateToServerAsync("demo", "interviewer", "interviewer1");
+            await FullSyncAsync(true);
+
+            _host.Resolver.Resolve<Nfield.Capi.Client.Core.Repositories.IInterviewResultsRepository>().AddResult(new TordeRia.Nfield.Models.InterviewResult
+            {
+                SurveyId = "SampleSurvey",
+                InterviewId = "interview-1",
+                DomainId = _host.Resolver.Resolve<Nfield.Capi.Client.Core.ClientData.ICurrentUser>().DomainId,
+                InterviewerId = "00000001",
+                Reason = 18,
+                IsModified = true,
+                LastContactDate = DateTime.UtcNow
+            });
+            await FullSyncAsync(false);
+
+            var uploads = Directory.GetFiles(Path.Combine(_dataFolder, "Uploads", "InterviewResults", "SampleSurvey"));
+            Assert.Contains("interview-1", File.ReadAllText(Assert.Single(uploads)));
+        }
+
+        /// <summary>
+        /// The synced questionnaire runs: the engine is set up as the app's web server sets it up,
+        /// an interview starts and its first screen renders.
+        /// </summary>
+        [Fact]
+        public async Task AnInterviewOnTheSyncedSurveyStartsAndShowsItsFirstScreen()
+        {
+            await _host.Resolver.Resolve<IAuthenticationHandler>().AuthenticateToServerAsync("demo", "interviewer", "interviewer1");
+            await FullSyncAsync(true);
+
+            var resolver = _host.Resolver;
+            resolver.AddBindings(new TypeBinder<Nancy.ViewEngines.IViewLocator>(typeof(Nfield.Capi.Client.Core.CompiledViewLocator), BindingBehavior.Singleton));
+            resolver.AddBindings(new TypeBinder<TordeRia.Nfield.InterviewEngine.IEngine>(typeof(TordeRia.Nfield.InterviewEngine.Engine), BindingBehavior.Singleton));
+            resolver.AddBindings(new ReplaceInstanceBinder<Nfield.Capi.Client.Core.Interviewing.ICapiPerformanceMeter>(Substitute.For<Nfield.Capi.Client.Core.Interviewing.ICapiPerformanceMeter>()));
+            resolver.AddBindings(new ReplaceInstanceBinder<Nfield.Capi.Client.Core.Media.ICapiSoundRecorder>(Substitute.For<Nfield.Capi.Client.Core.Media.ICapiSoundRecorder>()));
+            resolver.AddBindings(new ReplaceInstanceBinder<Nfield.Capi.Client.Core.Interviewing.ICapiOrientationProvider>(Substitute.For<Nfield.Capi.Client.Core.Interviewing.ICapiOrientationProvider>()));
+            var engine = (TordeRia.Nfield.InterviewEngine.Engine)resolver.Resolve<TordeRia.Nfield.InterviewEngine.IEngine>();
+            engine.Initialize(new TordeRia.Nfield.InterviewEngine.EngineOptions
+            {
+                Stopwatch = resolver.Resolve<TordeRia.Nfield.InterviewEngine.Interfaces.IStopwatch>(),
+                StopwatchFactory = resolver.Resolve<TordeRia.Nfield.InterviewEngine.Interfaces.IStopwatchFactory>(),
+                SoundRecorder = resolver.Resolve<TordeRia.Nfield.InterviewEngine.ISoundRecorder>(),
+                Logger = resolver.Resolve<TordeRia.Nfield.InterviewEngine.ILogger>(),
+                QuotaOvershootCalculator = resolver.Resolve<TordeRia.Nfield.InterviewEngine.IQuotaOvershootCalculator>(),
+                PerformanceMeter = resolver.Resolve<TordeRia.Nfield.InterviewEngine.IPerformanceMeter>(),
+                OrientationProvider = resolver.Resolve<TordeRia.Nfield.InterviewEngine.IOrientationProvider>(),
+                InterviewStateStorageStrategy = resolver.Resolve<TordeRia.Nfield.InterviewEngine.InterviewExecution.IInterviewStateStorageStrategy>(),
+                LfqListAccessor = resolver.Resolve<TordeRia.Nfield.InterviewEngine.ILfqListAccessor>(),
+                EngineStateHandling = TordeRia.Nfield.InterviewEngine.EngineStateHandling.FullRoundtripOnly,
+                InterviewingMetrics = resolver.Resolve<TordeRia.Nfield.InterviewEngine.IInterviewingMetrics>(),
+                RequestExecutor = resolver.Resolve<TordeRia.Nfield.InterviewEngine.Interfaces.IRequestExecutor>(),
+                ExternalDataAccessor = resolver.Resolve<TordeRia.Nfield.InterviewEngine.IExternalDataAccessor>()
+            });
+
+            // What PrepareInterviewing's SetupCurrentInterviewRepository sets for a survey without addresses.
+            var repository = resolver.Resolve<Nfield.Capi.Client.Core.Repositories.ICurrentInterviewRepository>();
+            repository.SurveyId = "SampleSurvey";
+            repository.InterviewId = "interview-2";
+            repository.AddressSampleData = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
+            var runner = resolver.Resolve<Nfield.Capi.Client.Core.Interviewing.IInterviewRunner>();
+            var domainId = resolver.Resolve<Nfield.Capi.Client.Core.ClientData.ICurrentUser>().DomainId;
+
+            var location = runner.StartInterview("SampleSurvey", "00000001", domainId);
+            Assert.True(location.Contains("interview-2"), location);
+            var screen = runner.ContinueInterview("SampleSurvey", "interview-2");
+
+            Assert.NotNull(screen.Screen);
         }
     }
 }

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Repositories;
@@ -23,6 +22,7 @@ using TordeRia.Nfield.Models;
 using Nfield.Capi.Client.Core.Model;
 using Nfield.Capi.Client.Core.Media;
 using Serilog;
+using System.Threading;
 using ILogger = Serilog.ILogger;
 using InterviewResult = TordeRia.Nfield.Models.InterviewResult;
 using SurveyLinkType = TordeRia.Nfield.SurveyLinkType;
@@ -81,6 +81,8 @@ namespace Nfield.Capi.Client.Core.Interviewing
 
         public string ParentSurveyId => null;
 
+        public string QuotaVersion => null;
+
         public bool AllowOnlyKnownRespondents => false;
 
         public TimeSpan InterviewSessionTimeout => throw new NotSupportedException();
@@ -125,10 +127,10 @@ namespace Nfield.Capi.Client.Core.Interviewing
 
         public Task<IEnumerable<KeyValuePair<string, string>>> GetSampleRecordAsync(string interviewId, string respondentKey, SurveyLinkType interviewType, CancellationToken cancellationToken)
         {
-            return Task.FromResult(GetSampleRecord(interviewId, respondentKey, interviewType));
+            return Task.FromResult(GetSampleRecord(respondentKey));
         }
 
-        public IEnumerable<KeyValuePair<string, string>> GetSampleRecord(string interviewId, string respondentKey, SurveyLinkType interviewType)
+        private IEnumerable<KeyValuePair<string, string>> GetSampleRecord(string respondentKey)
         {
             Unused.Parameter(respondentKey);
 
@@ -159,7 +161,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
 
         public Task<IEnumerable<KeyValuePair<string, string>>> CreateSampleRecordAsync(string interviewId, string respondentKey, SurveyLinkType interviewType, CancellationToken cancellationToken)
         {
-            return Task.FromResult(this.GetSampleRecord(interviewId, respondentKey, interviewType));
+            return this.GetSampleRecordAsync(interviewId, respondentKey, interviewType, cancellationToken);
         }
 
         public byte[] GetResumeData(int sampleRecordId)
@@ -247,22 +249,6 @@ namespace Nfield.Capi.Client.Core.Interviewing
             throw new NotSupportedException();
         }
 
-        public Task StoreAuditLogAsync(AuditLogEntry auditLogEntry, CancellationToken cancellationToken)
-        {
-            Ensure.ArgumentNotNull(auditLogEntry, "auditLogEntry");
-            _surveyAuditLogsRepository.StoreSurveyAuditLog(new SurveyAuditLog(Id, auditLogEntry.InterviewId)
-            {
-                QuestionId = auditLogEntry.QuestionId,
-                QuestionType = auditLogEntry.QuestionType,
-                QuestionVariable = auditLogEntry.QuestionVariable,
-                SequentialOrder = auditLogEntry.SequentialOrder,
-                ElapsedTime = auditLogEntry.ElapsedTime,
-                NavigationAction = auditLogEntry.NavigationAction,
-                ActionDateTime = auditLogEntry.ActionDateTime
-            });
-            return Task.CompletedTask;
-        }
-
 
         public InterviewChannel Channel => InterviewChannel.Capi;
 
@@ -293,8 +279,6 @@ namespace Nfield.Capi.Client.Core.Interviewing
 
         public string QuotaStructure { get; }
 
-        public string QuotaVersion { get; }
-
         public Button GetLocalizedButton(ButtonDefinition button, string language, SurveyLinkType linkType)
         {
             Unused.Parameter(linkType);
@@ -324,7 +308,8 @@ namespace Nfield.Capi.Client.Core.Interviewing
         {
             IDictionary<string, string> translations;
             string translation;
-            if (Translations.TryGetValue(language, out translations) &&
+            // A questionnaire that sets no language asks with none: the default texts apply.
+            if (language != null && Translations.TryGetValue(language, out translations) &&
                 translations.TryGetValue(key, out translation))
             {
                 return translation;
@@ -384,6 +369,26 @@ namespace Nfield.Capi.Client.Core.Interviewing
         public Task StoreParaDataAsync(JObject paraData, int interviewNumber, CancellationToken cancellationToken)
         {
             throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Each audit log entry of the interview becomes a row of the survey's audit log, which the
+        /// interview result carries at upload.
+        /// </summary>
+        public Task StoreAuditLogAsync(AuditLogEntry auditLogEntry, CancellationToken cancellationToken)
+        {
+            Ensure.ArgumentNotNull(auditLogEntry, "auditLogEntry");
+            _surveyAuditLogsRepository.StoreSurveyAuditLog(new SurveyAuditLog(Id, auditLogEntry.InterviewId)
+            {
+                QuestionId = auditLogEntry.QuestionId,
+                QuestionType = auditLogEntry.QuestionType,
+                QuestionVariable = auditLogEntry.QuestionVariable,
+                SequentialOrder = auditLogEntry.SequentialOrder,
+                ElapsedTime = auditLogEntry.ElapsedTime,
+                NavigationAction = auditLogEntry.NavigationAction,
+                ActionDateTime = auditLogEntry.ActionDateTime
+            });
+            return Task.CompletedTask;
         }
     }
 }
