@@ -41,8 +41,9 @@ public sealed class InterviewApp
 
     private InterviewApp()
     {
-        // The app's server has its port fixed; wait (bounded) while another run holds it.
-        SpinWait.SpinUntil(PortIsFree, TimeSpan.FromMinutes(5));
+        // The app's server has its port fixed; wait (bounded) while another run holds it. Test
+        // runs that start the app here take turns through a lock file held until their process ends.
+        SpinWait.SpinUntil(() => TakePortLock() && PortIsFree(), TimeSpan.FromMinutes(5));
         var root = Path.Combine(Path.GetTempPath(), "interview-tests-" + Guid.NewGuid().ToString("N"));
         ServerData = Path.Combine(root, "server");
         var sample = Path.Combine(AppContext.BaseDirectory, "SampleData");
@@ -86,6 +87,22 @@ public sealed class InterviewApp
             SyncPlugin = Resolver.Resolve<ISyncPluginProvider>().CurrentSyncPlugin
         }).GetAwaiter().GetResult();
         Assert.True(sync.Status == Nfield.Capi.Client.Core.Commands.CommandStatusCode.Ok, sync.Exception?.ToString());
+    }
+
+    private static FileStream _portLock;
+
+    private static bool TakePortLock()
+    {
+        try
+        {
+            _portLock ??= new FileStream(Path.Combine(Path.GetTempPath(), "app-web-server-8080.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+            return true;
+        }
+        catch (IOException)
+        {
+            Thread.Sleep(500);
+            return false;
+        }
     }
 
     private static bool PortIsFree()

@@ -156,7 +156,7 @@ public class MediaTests
     {
         var settings = Path.Combine(App.ServerData, "Surveys", InterviewApp.SurveyId, "settings.json");
         File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"LocationTracking\", \"Value\": \"False\"", "\"LocationTracking\", \"Value\": \"True\""));
-        await SyncAsync();
+        App.Sync(false);
         Environment.SetEnvironmentVariable("GEOLOCATOR_POSITIONS", null);
         await Callbacks();
 
@@ -179,20 +179,11 @@ public class MediaTests
         var interviewId = App.Resolver.Resolve<IInterviewResultsRepository>().FindResultByAddressId("A0102", "SP01", InterviewApp.SurveyId).InterviewId;
         await Command("CapturePhoto", "{\"SurveyId\":\"SampleSurvey\",\"InterviewId\":\"" + interviewId + "\",\"QuestionId\":\"Q9\",\"PhotoQuality\":\"Low\"}");
 
-        await SyncAsync();
+        App.Sync(false);
 
         var uploaded = Path.Combine(App.ServerData, "Uploads", "CapturedMedia", InterviewApp.SurveyId, interviewId);
         Assert.Equal(2, Directory.Exists(uploaded) ? Directory.GetFiles(uploaded).Length : 0);
         Assert.Empty(Directory.GetFiles(App.Resolver.Resolve<IPathProvider>().GetPathForCapturedMediaFolder(InterviewApp.SurveyId), interviewId + "*"));
-    }
-
-    private static async Task SyncAsync()
-    {
-        var sync = await App.Resolver.Resolve<ISyncFunction>().ExecuteAsync(new SyncParameters
-        {
-            SyncPlugin = App.Resolver.Resolve<ISyncPluginProvider>().CurrentSyncPlugin
-        });
-        Assert.True(sync.Status == CommandStatusCode.Ok, sync.Exception?.ToString());
     }
 
     [Fact]
