@@ -146,9 +146,12 @@ public class MediaTests
         await Task.Delay(1500);
         var stopped = await Command("StopLocationTracking", "{\"SurveyId\":\"SampleSurvey\"}");
         var callbacks = await Callbacks();
+        await Command("GetLastLocationInfo", string.Empty);
+        var lastLocation = await Callbacks();
 
         Has("52.37", callbacks);
         Has("4.89", callbacks);
+        Has("52.37", lastLocation);
     }
 
     [Fact]
