@@ -111,7 +111,7 @@ public class MediaTests
         var result = await Command("PlayMedia", "{\"SurveyId\":\"SampleSurvey\",\"InterviewId\":\"7\",\"QuestionId\":\"Q4\",\"FileName\":\"clip.mp4\",\"Action\":1}");
         var callbacks = await WaitForCallback("mediaEnded");
 
-        Has("7_Q4", callbacks);
+        Has("mediaEnded('7_Q4.mp4')", callbacks);
         Assert.NotEmpty(Directory.GetFiles(App.Resolver.Resolve<IPathProvider>().GetPathForCapturedMediaFolder("SampleSurvey"), "7_Q4*"));
     }
 

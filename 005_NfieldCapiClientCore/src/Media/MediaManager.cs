@@ -97,11 +97,12 @@ namespace Nfield.Capi.Client.Core.Media
                 // Recording is allowed only when every listed file is video.
                 if (ValidateMimeTypes(new[] { StringMimetypeVideo }, _mediaInfo.FileName))
                 {
-                    // The capture target path is keyed by survey, interview and question.
+                    // The capture target path is keyed by survey, interview and question; the
+                    // player activity adds the recording's extension.
                     var path = _pathProvider.GetPathForCapturedMediaFile(_mediaInfo.SurveyId,
                                                             _mediaInfo.InterviewId,
                                                             _mediaInfo.QuestionId,
-                                                            "mp4");
+                                                            null);
                     _environmentFuncs.OpenVideoWithRecorder(_mediaInfo, _pathProvider.SurveyImagesPath, path);
                     return true;
                 }
