@@ -1,7 +1,7 @@
 // Stands in for what Android does when the app opens a file or takes a screenshot through MAUI
 // Essentials: a plain device has no viewer app, so Launcher logs the VIEW request to the device's
-// log (as the device does with other system screens) and reports it opened when the file or
-// address exists; Screenshot draws the screen as the host shows it (its text) into a picture.
+// log (as the device does with other system screens) and reports a file opened when it exists;
+// Screenshot draws the screen as the host shows it (its text) into a picture.
 using System;
 using System.IO;
 using System.Threading.Tasks;
