@@ -193,16 +193,36 @@ public class MediaTests
     public void TestHooks_AnswerByTheirExportedNames()
     {
         _ = App;
-        object Call(string name, params object[] arguments) => typeof(MauiMainActivity).GetMethods()
-            .Single(m => m.GetCustomAttributes(typeof(Java.Interop.ExportAttribute), false).Cast<Java.Interop.ExportAttribute>().Any(a => a.Name == name))
-            .Invoke(null, arguments);
-
-        Assert.Equal(Thread.CurrentThread.CurrentCulture.Name, Call("GetDeviceCultureBackdoor"));
-        Call("SetShowingAllAddresses", true);
-        Assert.Equal(true, Call("IsShowingAllAddresses"));
-        Assert.NotNull(Call("GetLastToastText"));
-        Assert.StartsWith("-->", (string)Call("TakeScreenshot"));
+        Assert.Equal(Thread.CurrentThread.CurrentCulture.Name, ExportedHook("GetDeviceCultureBackdoor"));
+        ExportedHook("SetShowingAllAddresses", true);
+        Assert.Equal(true, ExportedHook("IsShowingAllAddresses"));
+        Assert.NotNull(ExportedHook("GetLastToastText"));
+        Assert.StartsWith("-->", (string)ExportedHook("TakeScreenshot"));
     }
+
+    [Fact]
+    public async Task SignOutHook_SignsTheInterviewerOutAndShowsSignIn()
+    {
+        var user = App.Resolver.Resolve<ICurrentUser>();
+        Nfield.Capi.Client.Maui.Views.MainNavigationPage main = null;
+        App.Run(() => main = (Nfield.Capi.Client.Maui.Views.MainNavigationPage)new Nfield.Capi.Client.Maui.App.App().MainPage);
+        try
+        {
+            ExportedHook("SignOut");
+
+            Assert.Null(user.UserName);
+            Assert.IsType<Nfield.Capi.Client.Maui.Views.SignInPage>(((NavigationPage)main.Detail).CurrentPage);
+        }
+        finally
+        {
+            await App.Resolver.Resolve<ISignInFunction>().ExecuteAsync(new SignInParameter { DomainName = "demo", UserName = "interviewer", Password = "interviewer1" });
+        }
+    }
+
+    /// <summary>Calls a hook of the main activity by the name it is exported under.</summary>
+    private static object ExportedHook(string name, params object[] arguments) => typeof(MauiMainActivity).GetMethods()
+        .Single(m => m.GetCustomAttributes(typeof(Java.Interop.ExportAttribute), false).Cast<Java.Interop.ExportAttribute>().Any(a => a.Name == name))
+        .Invoke(null, arguments);
 
     private static void Has(string text, string all) => Assert.True(all.Contains(text, StringComparison.Ordinal), all);
 

@@ -77,10 +77,11 @@ namespace Nfield.Capi.Client.Maui.Views
         private async Task LoadFormsPageAsync(NavigationItemId id, dynamic parameters)
         {
             // Detail may only be set on the UI thread, so calls from other threads are marshalled
-            // through the dispatcher.
+            // through the dispatcher. The parameters are passed as object so the call is bound
+            // when compiled and the dispatched work is a plain Task, not a dynamic result.
             if (Dispatcher.IsDispatchRequired)
             {
-                await Dispatcher.DispatchAsync(async () => await LoadFormsPageAuxAsync(id, parameters));
+                await Dispatcher.DispatchAsync(async () => await LoadFormsPageAuxAsync(id, (object)parameters));
             }
             else
             {
