@@ -196,7 +196,8 @@ public class MediaTests
         Assert.Equal(Thread.CurrentThread.CurrentCulture.Name, ExportedHook("GetDeviceCultureBackdoor"));
         ExportedHook("SetShowingAllAddresses", true);
         Assert.Equal(true, ExportedHook("IsShowingAllAddresses"));
-        Assert.NotNull(ExportedHook("GetLastToastText"));
+        App.Resolver.Resolve<Nfield.Capi.Client.Maui.Views.INotifications>().ShowToast("Synchronised");
+        Assert.Equal("Synchronised", ExportedHook("GetLastToastText"));
         Assert.StartsWith("-->", (string)ExportedHook("TakeScreenshot"));
     }
 
