@@ -73,15 +73,18 @@ public class MediaTests
     }
 
     [Fact]
-    public async Task CaptureAudio_RecordsUntilStoppedAndStoresTheRecordingEncrypted()
+    public async Task CaptureAudio_RecordsUntilStoppedStoresTheRecordingEncryptedAndPlaysItBack()
     {
         await Callbacks();
         const string parameters = "{\"SurveyId\":\"SampleSurvey\",\"InterviewId\":\"7\",\"QuestionId\":\"Q2\",\"Duration\":60,\"Action\":\"";
         var started = await Command("CaptureAudio", parameters + "start\"}");
         var stopped = await Command("CaptureAudio", parameters + "stoprecord\"}");
         var callbacks = await Callbacks();
+        await Command("CaptureAudio", parameters + "play\"}");
+        var played = await WaitForCallback("playbackCompleted");
 
         Has("captureCompleted('7_Q2.mpeg4')", callbacks);
+        Has("AudioRecorder.playbackCompleted(null)", played);
         var path = App.Resolver.Resolve<IPathProvider>().GetPathForCapturedMediaFile("SampleSurvey", "7", "Q2", "mpeg4");
         Assert.True(File.Exists(path), started + stopped + callbacks);
     }
