@@ -68,8 +68,8 @@ public class MediaTests
         Has("mediaCaptured('7_Q1.jpg')", result + callbacks);
         var path = App.Resolver.Resolve<IPathProvider>().GetPathForCapturedMediaFile("SampleSurvey", "7", "Q1", "jpg");
         Assert.True(File.Exists(path + ".hmac512"), result + callbacks);
-        var stored = File.ReadAllBytes(path);
-        Assert.NotEqual(0xFF, stored[0]);
+        // Not the camera's JPEG (which starts FF D8 FF) but its encryption.
+        Assert.False(File.ReadAllBytes(path).Take(3).SequenceEqual(new byte[] { 0xFF, 0xD8, 0xFF }));
     }
 
     [Fact]
