@@ -134,7 +134,7 @@ public class MediaTests
     {
         await Callbacks();
         var result = await Command("DisplayPdfDocument", "{\"SurveyId\":\"SampleSurvey\"}");
-        var callbacks = await Callbacks();
+        var callbacks = await WaitForCallback("\"callbackId\":\"1\"");
 
         Has("\"callbackId\":\"1\"", callbacks);
         Has("SampleSurvey.pdf", File.ReadAllText(Path.Combine(Android.App.Device.DataDirectory, "logcat.txt")));
