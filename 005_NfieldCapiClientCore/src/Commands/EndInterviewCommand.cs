@@ -6,9 +6,10 @@ using Nfield.Capi.Client.Core.Utilities;
 using Nfield.Capi.Client.Core.Repositories;
 using TordeRia;
 using TordeRia.Nfield.InterviewEngine;
-using TordeRia.Nfield.ResponseCodes;
 using TordeRia.Utilities;
 using TordeRia.Nfield;
+using InterviewOrientation = TordeRia.Nfield.InterviewEngine.InterviewOrientation;
+using SystemResponseCode = TordeRia.Nfield.SystemResponseCode;
 
 namespace Nfield.Capi.Client.Core.Commands
 {
@@ -66,7 +67,7 @@ namespace Nfield.Capi.Client.Core.Commands
             _cmdletInvoker.SetScreenOrientation(InterviewOrientation.Portrait, true);
 
             // EndReason is an int that is compared as a ResponseCode.
-            bool appCrashed = (ResponseCode)_parameter.EndReason == ResponseCode.AssumedApplicationCrash;
+            bool appCrashed = (SystemResponseCode)_parameter.EndReason == SystemResponseCode.SystemError;
             if (appCrashed)
             {
                 EndWithoutSavingData();
@@ -83,7 +84,7 @@ namespace Nfield.Capi.Client.Core.Commands
         {
             // Paused interviews skip storing the location, ETag and paradata and skip signing.
             // They still go through storage management, cache cleanup, navigation and auto sync.
-            if ((ResponseCode)_parameter.EndReason != ResponseCode.Paused)
+            if ((SystemResponseCode)_parameter.EndReason != SystemResponseCode.Interrupted)
             {
                 _cmdletInvoker.StoreLocation(_parameter.SurveyId, _parameter.InterviewId);
                 _cmdletInvoker.StoreSurveyETag(_parameter.SurveyId, _parameter.InterviewId);
@@ -102,7 +103,7 @@ namespace Nfield.Capi.Client.Core.Commands
             // set, then start auto sync.
             ManageInterviewStorage();
             _cmdletInvoker.CleanCurrentInterviewAndWebCache();
-            _cmdletInvoker.NavigateFromInterview(_parameter.SurveyId, _parameter.InterviewId, _parameter.AddressId, _parameter.SamplingPointId, _parameter.IsSuspended, saveForAutoSync: true);
+            _cmdletInvoker.NavigateFromInterview(_parameter.SurveyId, _parameter.InterviewId, _parameter.AddressId, _parameter.SamplingPointId, _parameter.IsSuspended, dataSaved: true);
             _cmdletInvoker.KickoffAutoSync(_parameter.SurveyId);
         }
 
@@ -118,14 +119,14 @@ namespace Nfield.Capi.Client.Core.Commands
             // starts auto sync.
             _cmdletInvoker.DeleteOnGoingInterviewData(_parameter.SurveyId, _parameter.InterviewId, _parameter.SamplingPointId, _parameter.AddressId);
 
-            _cmdletInvoker.NavigateFromInterview(_parameter.SurveyId, _parameter.InterviewId, _parameter.AddressId, _parameter.SamplingPointId, _parameter.IsSuspended, saveForAutoSync: false);
+            _cmdletInvoker.NavigateFromInterview(_parameter.SurveyId, _parameter.InterviewId, _parameter.AddressId, _parameter.SamplingPointId, _parameter.IsSuspended, dataSaved: false);
         }
 
         private void ManageInterviewStorage()
         {
             // Back removes the interview from active storage. Every other reason, including
             // Paused, adds it.
-            if ((ResponseCode)_parameter.EndReason == ResponseCode.Back)
+            if ((SystemResponseCode)_parameter.EndReason == SystemResponseCode.StoppedByInterviewer)
             {
                 _activeInterviewStorageManager.Remove(_parameter.SurveyId, _parameter.InterviewId);
             }
@@ -140,7 +141,7 @@ namespace Nfield.Capi.Client.Core.Commands
             // The last contact for the address gets the crash code, and its end-interview and
             // end-contact times are set to the same UTC moment.
             var lastContact = _contactsRepository.GetLastContactForAddress(_parameter.AddressId, _parameter.SamplingPointId, _parameter.SurveyId);
-            lastContact.ResponseCode = (int)ResponseCode.AssumedApplicationCrash;
+            lastContact.ResponseCode = (int)SystemResponseCode.SystemError;
 
             var endInterviewDate = DateTime.UtcNow;
             var localEndInterviewDate = endInterviewDate.ToLocalTimeString();

@@ -5,9 +5,9 @@ using Nfield.Capi.Client.Core.Factories;
 using Nfield.Capi.Client.Core.Model;
 using Nfield.Capi.Client.Core.CommandParameters;
 using Serilog;
+using TordeRia.Logging;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Extensions;
-using Nfield.Capi.Client.Core.Model.MasterData;
 
 namespace Nfield.Capi.Client.Core.Commands
 {

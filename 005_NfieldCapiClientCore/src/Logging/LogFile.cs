@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using TordeRia;
 using Nfield.Capi.Client.Core.Utilities;
+using FileAccess = System.IO.FileAccess;
 
 namespace Nfield.Capi.Client.Core.Logging
 {
@@ -349,8 +350,14 @@ namespace Nfield.Capi.Client.Core.Logging
             }
         }
 
-        protected override void OnDispose()
+        protected override void Dispose(bool disposing)
         {
+            base.Dispose(disposing);
+            if (!disposing)
+            {
+                return;
+            }
+
             if (_logFileStream != null)
             {
                 _logFileStream.Dispose();
