@@ -3,6 +3,7 @@ using TordeRia.Nfield.InterviewEngine;
 using Nfield.Capi.Client.Core.FormsInterfaces;
 using Nfield.Capi.Client.Core.Interviewing;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Nfield.Capi.Client.Maui.Core.Orientation;
 
@@ -15,7 +16,7 @@ public class OrientationManager : ICapiOrientationProvider
     /// <summary>
     /// Until a value is set, Any is applied, leaving rotation unrestricted.
     /// </summary>
-    private InterviewOrientation _requiredOrientation = InterviewOrientation.Any;
+    private InterviewOrientation _requiredOrientation = InterviewOrientation.None;
 
     public OrientationManager(ILogger logger, IEnvironmentFuncs environmentFuncs)
     {
@@ -53,7 +54,7 @@ public class OrientationManager : ICapiOrientationProvider
                 break;
             // Any enum value other than Portrait or Landscape unlocks orientation.
             default:
-                _environmentFuncs.SetRequestedOrientation(AllowedRequestedOrientations.Any);
+                _environmentFuncs.SetRequestedOrientation(AllowedRequestedOrientations.Sensor);
                 break;
         }
     }

@@ -1,11 +1,11 @@
 using Android.Media;
 using TordeRia;
 using TordeRia.DependencyInjection;
-using Obdetec.Capi.Client.Core.Media;
+using Nfield.Capi.Client.Core.Media;
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Obdetec.Capi.Client.Media
+namespace Nfield.Capi.Client.Media
 {
     /// <summary>
     ///   IAudioPlayer implementation on Android
@@ -126,8 +126,14 @@ namespace Obdetec.Capi.Client.Media
 
         /// <inheritdoc />
         [System.Security.SecurityCritical]
-        protected override void OnDispose()
+        protected override void Dispose(bool disposing)
         {
+            base.Dispose(disposing);
+            if (!disposing)
+            {
+                return;
+            }
+
             _mediaPlayer?.Dispose();
         }
     }
