@@ -7,8 +7,8 @@ namespace Nfield.Capi.Client.Core.AppUpdates
     public class GlobalLatestAppVersionInfoGetter : LatestAppVersionInfoGetter
     {
         private const string VallenoPolicyUrl = @"www.survey-vendor.example/capi-app-user-privacy-policy""]]]";
-        public GlobalLatestAppVersionInfoGetter()
-            : base(SettingValue.GlobalAppRepository)
+        public GlobalLatestAppVersionInfoGetter(string appRepositoryPage)
+            : base(appRepositoryPage)
         {
         }
 

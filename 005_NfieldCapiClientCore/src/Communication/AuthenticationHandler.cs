@@ -164,16 +164,26 @@ namespace Nfield.Capi.Client.Core.Communication
         {
             _logger.WithCustomProperty("Username", userName).Verbose("Server authentication: initiated.");
 
-            var signInResult = await _signInClient
-                .PostAsync(
-                    new SignInModel
-                    {
-                        DomainName = domainName,
-                        Username = userName,
-                        Password = password,
-                        ClientVersion = _deviceInformation.AppVersionName
-                    }, CancellationToken.None)
-                .ConfigureAwait(false);
+            SignInResult signInResult;
+            try
+            {
+                signInResult = await _signInClient
+                    .PostAsync(
+                        new SignInModel
+                        {
+                            DomainName = domainName,
+                            Username = userName,
+                            Password = password,
+                            ClientVersion = _deviceInformation.AppVersionName
+                        }, CancellationToken.None)
+                    .ConfigureAwait(false);
+            }
+            catch (System.Net.Http.HttpRequestException e)
+            {
+                // No connection to the server: the sign-in page says the server cannot be reached.
+                _logger.Error(e, "Server authentication: server not reached.");
+                return new AuthenticationResult(AuthenticationStatus.ErrorServer, null);
+            }
 
             if (signInResult == null || signInResult.Status == null)
             {

@@ -117,7 +117,12 @@ namespace Nfield.Capi.Client.Core.FormsInterfaces
 
         Version,
 
-        WdAppKey
+        WdAppKey,
+
+        /// <summary>
+        /// The app store page the new-version check reads and links to.
+        /// </summary>
+        AppRepository
     }
 
     /// <summary>

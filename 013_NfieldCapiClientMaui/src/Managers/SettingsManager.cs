@@ -6,6 +6,7 @@ using TordeRia.DependencyInjection;
 using TordeRia.Nfield;
 using Nfield.Capi.Client.Core.FormsInterfaces;
 using Nfield.Capi.Client.Maui.Core.Settings;
+using Nfield.Capi.Client.Core.Settings;
 using Newtonsoft.Json;
 using Serilog;
 
@@ -56,7 +57,12 @@ public class SettingsManager : ISettingsManager
             case SettingKey.SampleScope:
             case SettingKey.ShowNavigationBar:
             case SettingKey.WdAppKey:
+            case SettingKey.AppUserName:
+            case SettingKey.DeviceSignInDomain:
                 return _preferences.Get(key.ToString(), string.Empty);
+
+            case SettingKey.AppRepository:
+                return _preferences.Get(key.ToString(), SettingValue.GlobalAppRepository);
 
             case SettingKey.Password:
                 // Blocks the calling thread on secure storage. A read failure is logged and comes
@@ -105,6 +111,11 @@ public class SettingsManager : ISettingsManager
             case SettingKey.IsSecurityAdministrator:
             case SettingKey.FormulaJumpSettingsAllowed:
             case SettingKey.DevelopmentTools:
+            case SettingKey.IsDeviceSignIn:
+            case SettingKey.ScrollToPrevious:
+            case SettingKey.InterviewingKeyboardBehavior:
+            case SettingKey.UseOldQuotaPage:
+            case SettingKey.PrivacyPolicyAccepted:
                 return _preferences.Get(key.ToString(), false);
 
             case SettingKey.ShowNavigationBar:
@@ -145,6 +156,9 @@ public class SettingsManager : ISettingsManager
             case SettingKey.BlockedSamplingpoints:
             case SettingKey.SampleScope:
             case SettingKey.WdAppKey:
+            case SettingKey.AppUserName:
+            case SettingKey.DeviceSignInDomain:
+            case SettingKey.AppRepository:
                 _preferences.Set(key.ToString(), newValue);
                 break;
 
@@ -180,6 +194,11 @@ public class SettingsManager : ISettingsManager
             case SettingKey.IsSecurityAdministrator:
             case SettingKey.FormulaJumpSettingsAllowed:
             case SettingKey.DevelopmentTools:
+            case SettingKey.IsDeviceSignIn:
+            case SettingKey.ScrollToPrevious:
+            case SettingKey.InterviewingKeyboardBehavior:
+            case SettingKey.UseOldQuotaPage:
+            case SettingKey.PrivacyPolicyAccepted:
                 _preferences.Set(key.ToString(), newValue);
                 break;
 

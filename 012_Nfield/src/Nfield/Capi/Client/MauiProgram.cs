@@ -159,7 +159,7 @@ namespace Nfield.Capi.Client
             }
             else
             {
-                resolver.AddBindings(new ReplaceInstanceBinder<ILatestAppVersionInfoGetter>(new GlobalLatestAppVersionInfoGetter()));
+                resolver.AddBindings(new ReplaceInstanceBinder<ILatestAppVersionInfoGetter>(new GlobalLatestAppVersionInfoGetter(settingsManager.GetSetting(SettingKey.AppRepository))));
             }
             // Built last because it resolves the sign-in client bound above, and takes the same
             // HTTP session as the other clients.

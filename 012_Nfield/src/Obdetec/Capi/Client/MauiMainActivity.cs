@@ -131,7 +131,7 @@ public class MauiMainActivity : MauiAppCompatActivity
                 // The strict mode line is prefixed only when the launching intent's "StrictMode"
                 // extra equals "Yes", ignoring case.
                 version = !"Yes".Equals(this.Intent?.GetStringExtra("StrictMode"), StringComparison.OrdinalIgnoreCase) ? version : "Strict Mode (DEBUG): Enabled\r\n" + version;
-                setting.SetSetting(SettingKey.VersionInfo, version);
+                setting.SetSetting(SettingKey.Version, version);
             }
         }
         catch (Java.IO.FileNotFoundException ex)
