@@ -254,8 +254,9 @@ namespace Nfield.Capi.Client.Maui
                 {
                     if (dispatcher != null)
                     {
-                        // Dispatch only queues the callback, so busy is cleared before the
-                        // callback runs on the UI thread.
+                        // Busy is cleared before the callback is queued, so a command the callback
+                        // starts on the UI thread (a retry on the server) is not refused as busy.
+                        SetIsBusyValue(false, busiable, false);
                         dispatcher.Dispatch(async () => await callback(prevTask.Result).ConfigureAwait(true));
                     }
                     else
@@ -297,6 +298,7 @@ namespace Nfield.Capi.Client.Maui
                 {
                     if (dispatcher != null)
                     {
+                        SetIsBusyValue(false, busiable, false);
                         dispatcher.Dispatch(() => callback(prevTask.Result));
                     }
                     else
