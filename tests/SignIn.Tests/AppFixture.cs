@@ -54,8 +54,12 @@ public sealed class AppFixture
     /// <summary>The page the flyout shows now.</summary>
     public Page CurrentPage => Run(() => ((NavigationPage)((MainNavigationPage)App.MainPage).Detail).CurrentPage);
 
-    /// <summary>Polls on the main thread until the condition holds; false after the timeout.</summary>
-    public bool Until(Func<bool> condition, int seconds = 20)
+    /// <summary>
+    /// Polls on the main thread until the condition holds; false after the timeout. A sign-in
+    /// waits up to 30 s for the app's interview server on port 8080, which another app on this
+    /// machine may hold.
+    /// </summary>
+    public bool Until(Func<bool> condition, int seconds = 100)
     {
         var until = DateTime.UtcNow.AddSeconds(seconds);
         while (DateTime.UtcNow < until)

@@ -34,7 +34,7 @@ public sealed class SignInTests : IDisposable
     {
         _app.SignIn(Domain, User, Password);
 
-        if (!_app.Until(() => _app.CurrentUser.UserName == User && ShownPage() == NavigationItemId.Syncing)) Assert.Fail(State());
+        Assert.True(_app.Until(() => _app.CurrentUser.UserName == User && ShownPage() == NavigationItemId.Syncing));
         Assert.Equal(Domain, _app.Settings.GetSetting(SettingKey.LastDomainName));
     }
 
@@ -76,12 +76,6 @@ public sealed class SignInTests : IDisposable
         _app.SignIn(Domain, User, Password);
 
         Assert.True(_app.Until(() => _app.CurrentUser.UserName == User && ShownPage() == NavigationItemId.Syncing));
-    }
-
-    private string State()
-    {
-        var page = _app.CurrentPage as SignInPage;
-        return _app.Run(() => $"user={_app.CurrentUser.UserName} page={ShownPage()} busy={page?._viewModel.IsBusy} error={page?._viewModel.ErrorMessage} toapp={page?._viewModel.SignInToApp}");
     }
 
     private NavigationItemId ShownPage() =>
