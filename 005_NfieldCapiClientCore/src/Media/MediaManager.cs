@@ -97,11 +97,12 @@ namespace Nfield.Capi.Client.Core.Media
                 // Recording is allowed only when every listed file is video.
                 if (ValidateMimeTypes(new[] { StringMimetypeVideo }, _mediaInfo.FileName))
                 {
-                    // The capture target path is keyed by survey, interview and question.
+                    // The capture target path is keyed by survey, interview and question; the
+                    // player activity adds the recording's extension.
                     var path = _pathProvider.GetPathForCapturedMediaFile(_mediaInfo.SurveyId,
                                                             _mediaInfo.InterviewId,
                                                             _mediaInfo.QuestionId,
-                                                            "mp4");
+                                                            null);
                     _environmentFuncs.OpenVideoWithRecorder(_mediaInfo, _pathProvider.SurveyImagesPath, path);
                     return true;
                 }
@@ -166,7 +167,8 @@ namespace Nfield.Capi.Client.Core.Media
         }
 
         /// <summary>
-        /// FileName is comma-separated, and each part is resolved under SurveyImagesPath. The
+        /// FileName is comma-separated, and each part is resolved in the survey's folder under
+        /// SurveyImagesPath, where the survey's media are synced. The
         /// result is the sum of MediaDuration for each file.
         /// </summary>
         public int GetMediaDuration()
@@ -177,7 +179,7 @@ namespace Nfield.Capi.Client.Core.Media
             var duration = 0;
             foreach (var fileName in files)
             {
-                duration += _environmentFuncs.MediaDuration(Path.Combine(_pathProvider.SurveyImagesPath, fileName));
+                duration += _environmentFuncs.MediaDuration(Path.Combine(_pathProvider.SurveyImagesPath, _mediaInfo.SurveyId, fileName));
             }
             return duration;
         }

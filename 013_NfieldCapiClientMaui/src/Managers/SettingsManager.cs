@@ -116,6 +116,7 @@ public class SettingsManager : ISettingsManager
             case SettingKey.InterviewingKeyboardBehavior:
             case SettingKey.UseOldQuotaPage:
             case SettingKey.PrivacyPolicyAccepted:
+            case SettingKey.ShowAllAddresses:
                 return _preferences.Get(key.ToString(), false);
 
             case SettingKey.ShowNavigationBar:
@@ -199,6 +200,7 @@ public class SettingsManager : ISettingsManager
             case SettingKey.InterviewingKeyboardBehavior:
             case SettingKey.UseOldQuotaPage:
             case SettingKey.PrivacyPolicyAccepted:
+            case SettingKey.ShowAllAddresses:
                 _preferences.Set(key.ToString(), newValue);
                 break;
 
