@@ -59,7 +59,8 @@ namespace Nfield.Capi.Client.Core.Factories
             var model = new SurveyViewModel
                         {
                             SurveyId = surveyData.SurveyId,
-                            SurveyName = surveyData.SurveyName
+                            SurveyName = surveyData.SurveyName,
+                            SurveyType = surveyData.SurveyType
                         };
 
             // With no work package, the targets and the status text are left unset.
@@ -118,7 +119,8 @@ namespace Nfield.Capi.Client.Core.Factories
             var model = new SurveyViewModel
                         {
                             SurveyId = surveyData.SurveyId,
-                            SurveyName = surveyData.SurveyName
+                            SurveyName = surveyData.SurveyName,
+                            SurveyType = surveyData.SurveyType
                         };
 
             var totalTarget = 0;

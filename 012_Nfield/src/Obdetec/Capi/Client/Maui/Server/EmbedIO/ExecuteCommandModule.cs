@@ -30,13 +30,9 @@ internal class ExecuteCommandModule : InterviewModuleBase
             // string.
             var commandParameters = new StreamReader(context.Request.InputStream).ReadToEnd();
 
-            var callbackId = string.Empty;
-            // A callback id is taken only when the route has more than one name, and then the last
-            // one is used; otherwise the id stays empty, not null.
-            if (context.Route.Names.Count() > 1)
-            {
-                callbackId = context.Route.Names.Last();
-            }
+            // The page posts to /ExecuteCommand/{commandName}/{callbackId}: the id is the path
+            // left after this module's route, empty when the page wants the result in the reply.
+            var callbackId = context.Route.SubPath.Trim('/');
             
             // Processing always runs with CancellationToken.None, so an aborted request does not
             // stop the command.
