@@ -108,6 +108,7 @@ public class SettingsManager : ISettingsManager
                 return _preferences.Get(key.ToString(), false);
 
             case SettingKey.ShowNavigationBar:
+            case SettingKey.EnableInterviewAutomatedStoring:
                 return _preferences.Get(key.ToString(), true);
 
             case SettingKey.WdTesting:
