@@ -20,13 +20,13 @@ public class InterviewTests
     /// As the address list starts an interview at an address of the (address) sample survey:
     /// prepares it, then the WebView opens the start URL and follows its redirect to the page.
     /// </summary>
-    private static async Task<(string url, string html)> StartAsync(string addressId, string operation = "Start")
+    internal static async Task<(string url, string html)> StartAsync(string addressId, string operation = "Start", string samplingPointId = "SP01")
     {
         var user = App.Resolver.Resolve<ICurrentUser>();
         Assert.True(await App.Resolver.Resolve<IPrepareInterviewingFunction>().ExecuteAsync(new StartInterviewCommandParameter
         {
             HasWorkPackage = true, IsInterviewingResuming = operation == "Resume", SurveyId = InterviewApp.SurveyId,
-            AddressId = addressId, SamplingPointId = "SP01", QuotaLevels = "RootLevelId"
+            AddressId = addressId, SamplingPointId = samplingPointId, QuotaLevels = "RootLevelId"
         }, user.InterviewerId));
         var start = await App.Web.GetAsync($"/Interview/{InterviewApp.SurveyId}/{user.InterviewerId}/{user.DomainId}/{operation}");
         var url = start.Headers.Location!.ToString();
