@@ -102,4 +102,15 @@ public class PageCommandTests
         Assert.Contains("Do you own a tablet?", html);
         Assert.DoesNotContain(App.Resolver.Resolve<IGetAppointmentsFunction>().Execute(), a => a.AddressId == "A0201");
     }
+
+    [Fact]
+    public async Task ARecordedAnswerIsHandedToThePageThroughTheEvalPlugin()
+    {
+        var capture = new { SurveyId = InterviewApp.SurveyId, InterviewId = Guid.NewGuid().ToString(), QuestionId = "q3", Duration = 10 };
+        await CommandAsync("CaptureAudio", new { capture.SurveyId, capture.InterviewId, capture.QuestionId, capture.Duration, Action = "start" }, "\"callbackId\"");
+
+        var eval = await CommandAsync("CaptureAudio", new { capture.SurveyId, capture.InterviewId, capture.QuestionId, capture.Duration, Action = "stoprecord" }, "captureCompleted");
+
+        Assert.Equal("EvalPlugin", (string)eval["from"]!);
+    }
 }
