@@ -71,7 +71,7 @@ namespace AndroidHost
 
         private static bool Declared() => false;
 
-        private static void Call(Type type, string name, params object[] arguments)
+        internal static void Call(Type type, string name, params object[] arguments)
         {
             var method = type.GetMethod(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
                 ?? throw new MissingMethodException(type.FullName, name);

@@ -30,8 +30,8 @@ internal class ExecuteCommandModule : InterviewModuleBase
             // string.
             var commandParameters = new StreamReader(context.Request.InputStream).ReadToEnd();
 
-            // The page posts to /ExecuteCommand/{commandName}/{callbackId}: the id is the path
-            // left after this module's route, empty when the page wants the result in the reply.
+            // The callback id is the path segment after the command name
+            // (/ExecuteCommand/{commandName}/{callbackId}); without it the id stays empty, not null.
             var callbackId = context.Route.SubPath.Trim('/');
             
             // Processing always runs with CancellationToken.None, so an aborted request does not
