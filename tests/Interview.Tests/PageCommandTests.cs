@@ -102,5 +102,4 @@ public class PageCommandTests
         Assert.Contains("Do you own a tablet?", html);
         Assert.DoesNotContain(App.Resolver.Resolve<IGetAppointmentsFunction>().Execute(), a => a.AddressId == "A0201");
     }
-
 }
