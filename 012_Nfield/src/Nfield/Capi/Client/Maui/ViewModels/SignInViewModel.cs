@@ -182,9 +182,12 @@ public class SignInViewModel : BaseViewModel
                 ResetToDefaultSignInOptions();
                 _uiUtilities.UpdateSignOutButtonStatus();
                 // A user who never synced on this device has nothing to work on yet, so the first
-                // page is the synchronisation.
-                var synced = _syncHistoryRepository.GetLastSuccessfulFullSync(_currentUser.InterviewerId) != null;
-                await RootPage.NavigateTo(synced ? NavigationItemId.Root : NavigationItemId.Syncing).ConfigureAwait(true);
+                // page is the synchronisation, told it is the first sign-in so it opens the survey
+                // list when done.
+                if (_syncHistoryRepository.GetLastSuccessfulFullSync(_currentUser.InterviewerId) != null)
+                    await RootPage.NavigateTo(NavigationItemId.Root).ConfigureAwait(true);
+                else
+                    await RootPage.NavigateTo(NavigationItemId.Syncing, new TabbedPageParameter { IsInitialLogon = true }).ConfigureAwait(true);
                 break;
             case AuthenticationStatus.ErrorServerWrongCredentials:
             case AuthenticationStatus.LocalSignInFailed:
