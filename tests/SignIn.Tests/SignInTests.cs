@@ -1,7 +1,9 @@
+using Nfield.Capi.Client.Core.DataAccess;
 using Nfield.Capi.Client.Core.FormsInterfaces;
 using Nfield.Capi.Client.Maui.App.Resources;
 using Nfield.Capi.Client.Maui.Models;
 using Nfield.Capi.Client.Maui.Views;
+using Nfield.Capi.Client.Maui.Views.Root;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -36,6 +38,16 @@ public sealed class SignInTests : IDisposable
 
         Assert.True(_app.Until(() => _app.CurrentUser.UserName == User && ShownPage() == NavigationItemId.Syncing));
         Assert.Equal(Domain, _app.Settings.GetSetting(SettingKey.LastDomainName));
+        // The page shows without a window here, so its appearing is played as the screen would.
+        var syncing = (RootSyncingPage)_app.CurrentPage;
+        _app.Run(() => syncing.AppearingCommand.Execute(null));
+        Assert.True(_app.Until(() => ShownPage() == NavigationItemId.Root && ((TabbedPage)((NavigationPage)((MainNavigationPage)_app.App.MainPage).Detail).CurrentPage).CurrentPage is RootSurveyListPage));
+
+        // The other tests sign in as a user who never synced.
+        using var cnn = _app.Resolver.Resolve<IDatabaseRegistry>().CurrentDomainDatabase.CreateAndOpenConnection();
+        using var cmd = cnn.CreateCommand();
+        cmd.CommandText = "DELETE FROM SyncHistory";
+        cmd.ExecuteNonQuery();
     }
 
     [Fact]
