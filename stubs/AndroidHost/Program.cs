@@ -30,6 +30,11 @@ namespace AndroidHost
             {
                 Preferences.Set(SettingKey.ApiUrl.ToString(), args[1]);
             }
+            if (args.Length > 1 && !Preferences.ContainsKey(SettingKey.AppRepository.ToString()))
+            {
+                // About's new-version check reads the app store page from this setting.
+                Preferences.Set(SettingKey.AppRepository.ToString(), args[1]);
+            }
             await host.Looper.Run(() => StartApp(host));
             await host.RunConsole(Console.In, Console.Out);
             return 0;
