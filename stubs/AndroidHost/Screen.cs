@@ -3,7 +3,6 @@
 // web page's address), each thing that can be touched numbered; typed lines tap, type, pick a row
 // or an option, answer an alert and go back.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -60,7 +59,9 @@ namespace AndroidHost
                 var page = pages.Pop();
                 if (page.Handler == null)
                 {
-                    page.Handler = page is IStackNavigationView ? new ScreenNavigationHandler() : new ScreenPageHandler();
+                    IViewHandler handler = page is IStackNavigationView ? new ScreenNavigationHandler() : new ScreenPageHandler();
+                    handler.SetMauiContext(Window.Handler.MauiContext);
+                    page.Handler = handler;
                 }
                 switch (page)
                 {
@@ -218,7 +219,7 @@ namespace AndroidHost
 
         private void RenderBars(Page page)
         {
-            var flyout = FlyoutOf(Window.Page);
+            var flyout = Window.Page.Navigation.ModalStack.Count > 0 ? null : FlyoutOf(Window.Page);
             if (flyout != null && !flyout.IsPresented)
             {
                 Touchable("menu", _ => { flyout.IsPresented = true; return null; });
