@@ -24,6 +24,9 @@ namespace AndroidHost
         private HashSet<int> _textInputs = new HashSet<int>();
         private StringBuilder _text;
 
+        private static readonly MethodInfo FlushPendingActions =
+            typeof(Page).GetMethod("FlushPendingActions", BindingFlags.Instance | BindingFlags.NonPublic);
+
         public Window Window { get; private set; }
 
         /// <summary>
@@ -62,6 +65,9 @@ namespace AndroidHost
                     IViewHandler handler = page is IStackNavigationView ? new ScreenNavigationHandler() : new ScreenPageHandler();
                     handler.SetMauiContext(Window.Handler.MauiContext);
                     page.Handler = handler;
+                    // MAUI keeps a page's dialogs asked for before this until the page is navigated
+                    // to; the platform shows it now, so they go out.
+                    FlushPendingActions.Invoke(page, new object[] { page, EventArgs.Empty });
                 }
                 switch (page)
                 {

@@ -17,10 +17,11 @@ namespace Start.Tests
 
             await host.Looper.Run(() => Program.StartApp(host));
 
-            var screen = await host.WaitFor("button \"Sign in\"", TimeSpan.FromSeconds(60));
+            // No server URL yet: the sign-in page asks for one, and Ok leads to the network settings.
+            var screen = await host.WaitFor("ALERT No target URL to sign in.", TimeSpan.FromSeconds(60));
             Assert.StartsWith("== Sign in ==", screen);
-            Assert.Contains("entry \"Username\"", screen);
-            Assert.Contains("entry \"Password\"", screen);
+            Assert.Null(await host.Execute("tap 1"));
+            await host.WaitFor("== Network ==", TimeSpan.FromSeconds(60));
         }
     }
 }
