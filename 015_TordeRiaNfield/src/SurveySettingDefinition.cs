@@ -27,6 +27,12 @@ namespace TordeRia.Nfield
         private static IEnumerable<SurveySettingDefinition> _all;
 
         /// <summary>
+        /// Whether the app skips a survey's quota page and starts interviews straight away.
+        /// </summary>
+        [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
+        public static readonly SurveySettingDefinition HideQuotaPage = new SurveySettingDefinition { Name = "HideQuotaPage", VisibleThroughPublicApi = false, WritableThroughPublicApi = false, Validator = new BooleanValidator() };
+
+        /// <summary>
         /// Setters are private and only set in initializers here, so instances cannot be changed
         /// from outside; that is why CA2104 is suppressed on every field.
         /// </summary>
@@ -98,6 +104,16 @@ namespace TordeRia.Nfield
             };
         [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
         public static readonly SurveySettingDefinition SurveyAutomaticSynchronization = new SurveySettingDefinition { Name = "AutomaticSynchronization", VisibleThroughPublicApi = true, WritableThroughPublicApi = true, SendToCapiClient = true, IsEditableWhenSurveyStarted = true, DefaultValue = bool.FalseString, Validator = new BooleanValidator() };
+        /// <summary>
+        /// What a partial (automatic) sync uploads besides the results, as the client's upload reads
+        /// them: captured media, paradata with the closed answers, and the open answers.
+        /// </summary>
+        [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
+        public static readonly SurveySettingDefinition MediaFilesAutomaticSynchronization = new SurveySettingDefinition { Name = "MediaFilesAutomaticSynchronization", VisibleThroughPublicApi = true, WritableThroughPublicApi = true, SendToCapiClient = true, IsEditableWhenSurveyStarted = true, DefaultValue = bool.FalseString, Validator = new BooleanValidator() };
+        [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
+        public static readonly SurveySettingDefinition ParadataAndClosedAnswersAutomaticSynchronization = new SurveySettingDefinition { Name = "ParadataAndClosedAnswersAutomaticSynchronization", VisibleThroughPublicApi = true, WritableThroughPublicApi = true, SendToCapiClient = true, IsEditableWhenSurveyStarted = true, DefaultValue = bool.FalseString, Validator = new BooleanValidator() };
+        [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
+        public static readonly SurveySettingDefinition OpenAnswersAutomaticSynchronization = new SurveySettingDefinition { Name = "OpenAnswersAutomaticSynchronization", VisibleThroughPublicApi = true, WritableThroughPublicApi = true, SendToCapiClient = true, IsEditableWhenSurveyStarted = true, DefaultValue = bool.FalseString, Validator = new BooleanValidator() };
         [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
         public static readonly SurveySettingDefinition SurveyOrientation = new SurveySettingDefinition { Name = "Orientation", VisibleThroughPublicApi = true, WritableThroughPublicApi = true, SendToCapiClient = true, DefaultValue = "Portrait", Validator = new SurveyOrientationValidator() };
         [SuppressMessage("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]

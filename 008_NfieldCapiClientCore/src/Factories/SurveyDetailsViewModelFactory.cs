@@ -2,6 +2,7 @@ namespace Nfield.Capi.Client.Core.Factories
 {
     using System;
     using System.Globalization;
+    using System.IO;
     using System.Linq;
 
     using TordeRia;
@@ -40,15 +41,15 @@ namespace Nfield.Capi.Client.Core.Factories
             var result = new SurveyDetailsViewModel();
 
             // An unknown survey type leaves the empty model from above, with no SurveyId.
-            switch (surveyData.SurveyType())
+            switch (surveyData.SurveyType)
             {
                 case SurveyType.Basic:
                     result = CreateModelForBasicSurvey(surveyData);
                     break;
-                case SurveyType.AdvancedCapi:
+                case SurveyType.Advanced:
                     result = this.CreateModelForAdvancedSurvey(surveyData);
                     break;
-                case SurveyType.AdvancedCapiAppointment:
+                case SurveyType.EuroBarometer:
                     result = this.CreateModelForJalmetecSurvey(surveyData);
                     break;
             }
@@ -62,7 +63,6 @@ namespace Nfield.Capi.Client.Core.Factories
             // SingleOrDefault throws if the survey has more than one matching setting.
             var quotaTargetTypeSurveySetting = surveyData.Settings.SingleOrDefault(
                 setting =>
-                setting.SurveyId.Equals(result.SurveyId, StringComparison.OrdinalIgnoreCase) &&
                 setting.Setting.Equals(SurveySettingDefinition.QuotaTargetType, StringComparison.OrdinalIgnoreCase));
 
             if (quotaTargetTypeSurveySetting != null)
@@ -72,7 +72,6 @@ namespace Nfield.Capi.Client.Core.Factories
 
             var automaticSynchronizationSetting = surveyData.Settings.SingleOrDefault(
                 setting =>
-                setting.SurveyId.Equals(result.SurveyId, StringComparison.OrdinalIgnoreCase) &&
                 setting.Setting.Equals(SurveySettingDefinition.SurveyAutomaticSynchronization, StringComparison.OrdinalIgnoreCase));
 
             // by default automatic synchronization is disabled

@@ -6,21 +6,21 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
 using TordeRia;
 using TordeRia.DependencyInjection;
-using Obdetec.Capi.Client.Core.FormsInterfaces;
-using Obdetec.Capi.Client.Core.Infrastructure;
-using Obdetec.Capi.Client.Maui.Views;
-using Obdetec.Capi.Client.Maui.Resources;
+using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core.Infrastructure;
+using Nfield.Capi.Client.Maui.Views;
+using Nfield.Capi.Client.Maui.Resources;
 using Microsoft.ApplicationInsights;
 using Serilog;
 using CommunityToolkit.Maui;
 using System.Globalization;
-using Obdetec.Capi.Client.Maui.Core.Logging.AppInsights;
+using Nfield.Capi.Client.Maui.Core.Logging.AppInsights;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Storage;
 using Microsoft.Maui.Devices;
 using Microsoft.ApplicationInsights.Extensibility;
 
-namespace Obdetec.Capi.Client.Maui.App;
+namespace Nfield.Capi.Client.Maui.App;
 
 public partial class App : Microsoft.Maui.Controls.Application
 {
@@ -39,11 +39,11 @@ public partial class App : Microsoft.Maui.Controls.Application
         {
             return AppInfo.PackageName.EndsWith("china", StringComparison.OrdinalIgnoreCase)
                 ? AppDistribution.China
-                : AppDistribution.Normal;
+                : AppDistribution.Global;
         }
         catch
         {
-            return AppDistribution.Normal;
+            return AppDistribution.Global;
         }
     }
         
@@ -90,12 +90,12 @@ public partial class App : Microsoft.Maui.Controls.Application
     public void Init()
     {
         // Culture is set before any page is built so resource strings load in the chosen language.
-        Obdetec.Capi.Client.Maui.App.Resources.StringResources.Culture = GetCultureInfo();
+        Nfield.Capi.Client.Maui.App.Resources.StringResources.Culture = GetCultureInfo();
 
         // Apply default server URL if not set (using China distribution)
-        if (Distribution == AppDistribution.China && _settingsManager.GetSetting(SettingKey.ServerUrl).IsNullOrEmpty()) 
+        if (Distribution == AppDistribution.China && _settingsManager.GetSetting(SettingKey.ApiUrl).IsNullOrEmpty()) 
         {
-            _settingsManager.SetSetting(SettingKey.ServerUrl, "https://server-cn.example/");
+            _settingsManager.SetSetting(SettingKey.ApiUrl, "https://server-cn.example/");
         }
 
         // Telemetry starts before the main page so its startup is captured.
@@ -146,17 +146,19 @@ public partial class App : Microsoft.Maui.Controls.Application
         // mapper, so it applies to controls created afterwards.
         Microsoft.Maui.Handlers.EntryHandler.Mapper.AppendToMapping("Entry", (handler, view) =>
         {
-            handler.PlatformView.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.ParseColor("#F1F1F1"));
+            ((Android.Widget.EditText)handler.PlatformView).BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.ParseColor("#F1F1F1"));
         });
 
         Microsoft.Maui.Handlers.EditorHandler.Mapper.AppendToMapping("Editor", (handler, view) =>
         {
-            handler.PlatformView.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.ParseColor("#F1F1F1"));
+            ((Android.Widget.EditText)handler.PlatformView).BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.ParseColor("#F1F1F1"));
         });
     }
         
     protected override void OnStart()
     {
+        // The interview pages are served by the app's own web server from the start on.
+        Nfield.Capi.Client.Maui.Server.EmbedIO.WebServerManager.StartWebServer();
     }
 
     protected override void OnSleep()
@@ -219,27 +221,27 @@ internal class MauiCapiClientAppBootstrapper : CapiClientBootstrapper
             new AssemblyBinder(Assembly.Load("TordeRia.Utilities.Extensions.Monodroid"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("TordeRia.Obdetec.Core.Shared"));
+            new AssemblyBinder(Assembly.Load("TordeRia.Nfield.Core.Shared"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("TordeRia.Obdetec.TemplateHelpers.Android"));
+            new AssemblyBinder(Assembly.Load("TordeRia.Nfield.TemplateHelpers.Android"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("Obdetec.Capi.Client.Core"));
+            new AssemblyBinder(Assembly.Load("Nfield.Capi.Client.Core"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("Obdetec.Capi.Client.Core.DataAccess"));
+            new AssemblyBinder(Assembly.Load("Nfield.Capi.Client.Core.DataAccess"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("Obdetec.Capi.Client.Core.MasterDatabase"));
+            new AssemblyBinder(Assembly.Load("Nfield.Capi.Client.Core.MasterDatabase"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("Obdetec.Capi.Client.Core.DomainDatabase"));
+            new AssemblyBinder(Assembly.Load("Nfield.Capi.Client.Core.DomainDatabase"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("Obdetec.Capi.Client.Maui.Core"));
+            new AssemblyBinder(Assembly.Load("Nfield.Capi.Client.Maui.Core"));
 
         yield return
-            new AssemblyBinder(Assembly.Load("Obdetec.Capi.Client.Maui.App"));
+            new AssemblyBinder(Assembly.Load("Nfield.Capi.Client.Maui.App"));
     }
 }

@@ -63,13 +63,60 @@ namespace Nfield.Capi.Client.Maui.Views.Appointments
         /// </value>
         public Color StaticResource { get; private set; }
 
+        public CreateAppointmentPage(
+            ILogger logger,
+            IMainNavigationPage mainNavigationPage,
+            ICommandFactory commandFactory,
+            IGetAppointmentsFunction getAppointmentsFunction,
+            ICreateAppointmentFunction createAppointmentFunction,
+            ICurrentUser currentUser,
+            IAnimationHelper animationHelper,
+            ICalendarBuilder calendarBuilder,
+            IAppCenterEventTraker appCenterEventTraker)
+        {
+            Ensure.ArgumentNotNull(logger, nameof(logger));
+            Ensure.ArgumentNotNull(mainNavigationPage, nameof(mainNavigationPage));
+            Ensure.ArgumentNotNull(commandFactory, nameof(commandFactory));
+            Ensure.ArgumentNotNull(getAppointmentsFunction, nameof(getAppointmentsFunction));
+            Ensure.ArgumentNotNull(createAppointmentFunction, nameof(createAppointmentFunction));
+            Ensure.ArgumentNotNull(currentUser, nameof(currentUser));
+            Ensure.ArgumentNotNull(animationHelper, nameof(animationHelper));
+            Ensure.ArgumentNotNull(calendarBuilder, nameof(calendarBuilder));
+            Ensure.ArgumentNotNull(appCenterEventTraker, nameof(appCenterEventTraker));
+
+            InitializeComponent();
+
+            _logger = logger.ForContext(GetType());
+            _mainNavigationPage = mainNavigationPage;
+            _commandFactory = commandFactory;
+            _getAppointmentsFunction = getAppointmentsFunction;
+            _createAppointmentFunction = createAppointmentFunction;
+            _currentUser = currentUser;
+            _animationHelper = animationHelper;
+            _calendarBuilder = calendarBuilder;
+            _appCenterEventTraker = appCenterEventTraker;
+
+            BindingContext = _viewModel = new CreateAppointmentViewModel(_logger);
+            eventsListView.ItemTemplate = LoadDataTemplate();
+
+            // The appointments are read and the calendar built off the page's thread; the built
+            // calendar is placed on the page by OnCalendarBuilt.
+            AppearingCommand = commandFactory.Create<object, ICalendarWrapper>(_viewModel, nameof(AppearingCommand), _ =>
+            {
+                _viewModel.LoadCalendarEvents(_getAppointmentsFunction);
+                return _calendarBuilder.Build(_viewModel);
+            }, OnCalendarBuilt, true, Dispatcher);
+
+            SaveCommand = commandFactory.Create<AppointmentItem, bool>(_viewModel, nameof(SaveCommand), _createAppointmentFunction.Execute, OnSave, true, Dispatcher);
+        }
+
         /// <summary>
         /// On appearing.
         /// </summary>
         protected override void OnAppearing()
         {
             AppearingCommand.Execute(default);
-            _appCenterEventTraker.TrackUIUsage(UiUsage.AppointmentLoad);
+            _appCenterEventTraker.TrackUIUsage(UiUsage.ShowAppointment);
         }
 
         internal void OnButtonClicked(object sender, EventArgs e)
@@ -89,7 +136,7 @@ namespace Nfield.Capi.Client.Maui.Views.Appointments
         /// <exception cref="System.ArgumentNullException">calendarWrapper.</exception>
         public void OnCalendarBuilt(ICalendarWrapper calendarWrapper)
         {
-            _appCenterEventTraker.TrackUIUsage(UiUsage.AppointmentCalendarBuilt);
+            _appCenterEventTraker.TrackUIUsage(UiUsage.ExpandCalendar);
             _logger.Debug("Executing OnCalendarBuilt");
 
             Ensure.ArgumentNotNull(calendarWrapper, nameof(calendarWrapper));
@@ -122,7 +169,7 @@ namespace Nfield.Capi.Client.Maui.Views.Appointments
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         internal void TapSaveCommand(object sender, EventArgs e)
         {
-            _appCenterEventTraker.TrackUIUsage(UiUsage.AppointmentSave);
+            _appCenterEventTraker.TrackUIUsage(UiUsage.SaveAppointment);
             // Saving only happens after a date is picked. Without one, the tap records the usage
             // event and does nothing else.
             if (_viewModel.HasDateSelected)
@@ -173,7 +220,7 @@ namespace Nfield.Capi.Client.Maui.Views.Appointments
             // True returns Success to the previous page. False returns Failed with the localized
             // save-error text.
             var viewResult = new ViewResult(
-                                result ? ViewResultType.Success : ViewResultType.Failed,
+                                result ? ViewResultType.Success : ViewResultType.Error,
                                 result ? "Success" : StringResources.create_appointment_save_error);
             // The pop is not awaited, so this returns before navigation finishes.
             _mainNavigationPage.PopAsync(viewResult, false).ConfigureAwait(false);
