@@ -58,6 +58,7 @@ namespace Sync.Tests
             var deviceInformation = Substitute.For<IDeviceInformation>();
             deviceInformation.AppVersionName.Returns("2.0");
             var environmentFuncs = Substitute.For<IEnvironmentFuncs>();
+            environmentFuncs.Encode(Arg.Any<string>()).Returns(c => Uri.EscapeDataString(c.Arg<string>()));
             Settings = Substitute.For<ISettingsManager>();
             Settings.GetApiUri().Returns(c => new Uri(_server.BaseUrl));
             Settings.GetBlockedSurveys().Returns(new List<KeyValuePair<string, string>>());
@@ -89,6 +90,8 @@ namespace Sync.Tests
             // started here.
             Resolver.AddBindings(new ReplaceInstanceBinder<IInterviewServiceManager>(Substitute.For<IInterviewServiceManager>()));
             Resolver.AddBindings(new ReplaceInstanceBinder<ILightweightWebserverEngine>(Substitute.For<ILightweightWebserverEngine>()));
+            // No class implements the location capture yet; setting a response code stops it.
+            Resolver.AddBindings(new ReplaceInstanceBinder<Nfield.Capi.Client.Core.Localization.ISurveyLocationCapture>(Substitute.For<Nfield.Capi.Client.Core.Localization.ISurveyLocationCapture>()));
             AddBindingsForServiceClients();
         }
 
