@@ -1,4 +1,11 @@
+using Nfield.Capi.Client.Core.Business;
+using Nfield.Capi.Client.Core.Business.Models;
+using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core.Repositories;
 using Nfield.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Maui.Views.Address;
+using Nfield.Capi.Client.Maui.Views.Appointments;
+using Nfield.Capi.Client.Maui.Views.Root;
 using Nfield.Capi.Client.Maui.Views.SamplingPoint;
 using Xunit;
 
@@ -9,7 +16,7 @@ public class PlacesTests
     private static PlacesApp App => PlacesApp.Current;
 
     [Fact]
-    public void SamplingPointsOfTheSurveyAreListed()
+    public void SamplingPointsOfTheSurveyAreListedWithTheirInstructionImage()
     {
         App.CurrentUser.SurveyId = PlacesApp.SurveyId;
         var page = App.Open<SamplingPointListPage>(NavigationItemId.SamplingPoints);
@@ -18,5 +25,91 @@ public class PlacesTests
 
         App.WaitUntil(() => page._viewModel.SamplingPointList.Count == 2);
         Assert.Equal(new[] { "Market Street", "Mill Lane" }, App.Run(() => page._viewModel.SamplingPointList.Select(i => i.ListItemData.Title).OrderBy(t => t).ToArray()));
+        var point = page._viewModel.SamplingPoints.Single(p => p.SamplingPointId == "SP01");
+        Assert.True(File.Exists(point.ImagePath), point.ImagePath);
+        Assert.Contains(App.Run(() => page._viewModel.SamplingPointList.Single(i => i.ListItemData.Id == "SP01").ListItemData.ContextMenuItems), m => m.Id == ContextMenuId.ShowInstructionsImage);
+    }
+
+    [Fact]
+    public void AddressesOfASamplingPointAreListedAndANewOneTakesTheCopiedAddress()
+    {
+        var page = OpenAddresses("SP02");
+        var settings = App.Resolver.Resolve<ISettingsManager>();
+        settings.SetBool(SettingKey.CopyAddress, true);
+        var first = page.ViewModel._addressList.First().Details;
+
+        App.Run(() => page.AddAddressButtonClicked(null, EventArgs.Empty));
+        App.WaitUntil(() => settings.GetSetting(SettingKey.CopyAddressValue) == first);
+        var details = App.Open<AddressDetailsPage>(NavigationItemId.AddressDetails);
+        App.Run(() => details.AppearingCommand.Execute(null));
+        App.WaitUntil(() => details.ViewModel.AddressDetails == first);
+        App.Run(() => details.ViewModel.AddressDetails = first + "a");
+        App.Run(() => details.SaveButtonCommand.Execute(null));
+
+        App.WaitUntil(() => App.Resolver.Resolve<IAddressesRepository>().GetAddresses(PlacesApp.SurveyId, "SP02").Any(a => a.Details == first + "a"));
+        settings.SetBool(SettingKey.CopyAddress, false);
+    }
+
+    [Fact]
+    public void TheResponseCodePageOffersTheSelectableCodesAndStoresTheChosenOne()
+    {
+        OpenAddresses("SP01");
+        App.CurrentUser.AddressId = "A0101";
+        var page = App.Open<AddressResponseCodePage>(NavigationItemId.AddressResponseCode);
+
+        App.Run(() => page.AppearingCommand.Execute(null));
+        App.WaitUntil(() => page._viewModel.ResponseCodeOptions != null);
+        var offered = page._viewModel.ResponseCodeOptions.Select(o => (int)o.Id).ToList();
+        Assert.Equal(new[] { 201, 202, 203 }, offered);
+        App.Run(() => page._viewModel.ResponseCodeOptions.Single(o => (int)o.Id == 201).Selected = true);
+        App.Run(() => page.SaveButtonCommand.Execute(null));
+
+        var list = OpenAddresses("SP01");
+        var row = App.Run(() => list.ViewModel.AllAddressObservableList.Single(i => i.ListItemData.Id == "A0101").ListItemData);
+        Assert.Equal("Refusal", row.Description);
+        Assert.False(row.MainActionButtonEnabled);
+    }
+
+    [Fact]
+    public void AnAppointmentIsMadeSeenInTheScheduleAndTheInterviewStartsFromIt()
+    {
+        OpenAddresses("SP01");
+        App.CurrentUser.AddressId = "A0103";
+        var codes = App.Open<AddressResponseCodePage>(NavigationItemId.AddressResponseCode);
+        App.Run(() => codes.AppearingCommand.Execute(null));
+        App.WaitUntil(() => codes._viewModel.ResponseCodeOptions != null);
+        App.Run(() => codes._viewModel.ResponseCodeOptions.Single(o => (int)o.Id == 203).Selected = true);
+        App.Run(() => codes.SaveButtonCommand.Execute(null));
+        App.WaitUntil(() => CurrentPage() is CreateAppointmentPage);
+
+        var calendar = (CreateAppointmentPage)CurrentPage();
+        var start = DateTime.Today.AddDays(1).AddHours(10);
+        App.Run(() => calendar.SaveCommand.Execute(new AppointmentItem
+        {
+            SurveyId = PlacesApp.SurveyId, SamplingPointId = "SP01", AddressId = "A0103", AppointmentDate = start, AppointmentEndDate = start.AddHours(1)
+        }));
+        App.WaitUntil(() => App.Resolver.Resolve<IGetAppointmentsFunction>().Execute().Any(a => a.AddressId == "A0103"));
+
+        var schedule = App.Run(() => (RootScheduleListPage)App.Resolver.Resolve<Page>(typeof(RootScheduleListPage)));
+        App.Run(() => schedule.AppearingCommand.Execute(null));
+        App.WaitUntil(() => schedule.ViewModel.AllAddressObservableList.Any(i => i.ListItemData.Id == "A0103"));
+        App.CurrentUser.NavigationUrl = null;
+        App.Run(() => schedule.StartResumeQuotaButtonCommand.Execute("A0103"));
+        App.WaitUntil(() => App.CurrentUser.NavigationUrl != null);
+        Assert.Equal("A0103", App.CurrentUser.NavigationUrl.Params["AddressId"]);
+    }
+
+    private static Page CurrentPage() =>
+        App.Resolver.Resolve<Nfield.Capi.Client.Maui.Views.IMainNavigationPage>() is Nfield.Capi.Client.Maui.Views.MainNavigationPage main
+            ? main.CurrentNavigationPage?.CurrentPage : null;
+
+    private static AddressListPage OpenAddresses(string samplingPointId)
+    {
+        App.CurrentUser.SurveyId = PlacesApp.SurveyId;
+        App.CurrentUser.SamplingPointId = samplingPointId;
+        var page = App.Open<AddressListPage>(NavigationItemId.Addresses);
+        App.Run(() => page.AppearingCommand.Execute(null));
+        App.WaitUntil(() => page.ViewModel._addressList != null);
+        return page;
     }
 }

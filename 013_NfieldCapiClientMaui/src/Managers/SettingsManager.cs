@@ -56,6 +56,7 @@ public class SettingsManager : ISettingsManager
             case SettingKey.SampleScope:
             case SettingKey.ShowNavigationBar:
             case SettingKey.WdAppKey:
+            case SettingKey.CopyAddressValue:
                 return _preferences.Get(key.ToString(), string.Empty);
 
             case SettingKey.Password:
@@ -145,6 +146,7 @@ public class SettingsManager : ISettingsManager
             case SettingKey.BlockedSamplingpoints:
             case SettingKey.SampleScope:
             case SettingKey.WdAppKey:
+            case SettingKey.CopyAddressValue:
                 _preferences.Set(key.ToString(), newValue);
                 break;
 

@@ -108,17 +108,17 @@ public partial class AddressListPage : ContentPage
     }
 
     /// <summary>
-    /// Remembers the first address in the list as the copy candidate, and only when asking to copy
-    /// is switched on. With an empty list nothing is stored, and the previously saved value stays
+    /// Remembers the first address in the list as the copy candidate that the address details page
+    /// reads, and only when copying the address is switched on. With an empty list nothing is stored, and the previously saved value stays
     /// in place.
     /// </summary>
     internal void CheckCopyAddressSaving()
     {
         // Any() is checked first so that First() cannot throw on an empty list.
-        if (_settingsManager.GetBool(SettingKey.AskToCopyAddress) && ViewModel._addressList.Any())
+        if (_settingsManager.GetBool(SettingKey.CopyAddress) && ViewModel._addressList.Any())
         {
             var previousAddress = ViewModel._addressList.First();
-            _settingsManager.SetSetting(SettingKey.DontAskToCopyAddressUntilOtherThan, previousAddress.Details);
+            _settingsManager.SetSetting(SettingKey.CopyAddressValue, previousAddress.Details);
         }
     }
 
