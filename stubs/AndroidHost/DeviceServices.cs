@@ -44,6 +44,7 @@ namespace AndroidHost
             var versionTrackingType = typeof(VersionTracking).Assembly.GetType("Microsoft.Maui.ApplicationModel.VersionTrackingImplementation", true);
             var versionTracking = Activator.CreateInstance(versionTrackingType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { preferences, appInfo }, null);
             Call(typeof(VersionTracking), "SetDefault", versionTracking);
+            Microsoft.Maui.Controls.DependencyService.Register<Microsoft.Maui.Controls.Internals.IFontNamedSizeService, HostFontNamedSizes>();
         }
 
         private static void Call(Type type, string name, params object[] arguments)
@@ -51,6 +52,26 @@ namespace AndroidHost
             var method = type.GetMethod(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
                 ?? throw new MissingMethodException(type.FullName, name);
             method.Invoke(null, arguments);
+        }
+    }
+
+    /// <summary>
+    /// The named font sizes (FontSize="Medium" in XAML), in the device's scaled pixels.
+    /// </summary>
+    public sealed class HostFontNamedSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+    {
+        public double GetNamedSize(Microsoft.Maui.Controls.NamedSize size, Type targetElementType, bool useOldSizes)
+        {
+            switch (size)
+            {
+                case Microsoft.Maui.Controls.NamedSize.Micro: return 10;
+                case Microsoft.Maui.Controls.NamedSize.Small: return 12;
+                case Microsoft.Maui.Controls.NamedSize.Medium: return 16;
+                case Microsoft.Maui.Controls.NamedSize.Large: return 20;
+                case Microsoft.Maui.Controls.NamedSize.Title: return 24;
+                case Microsoft.Maui.Controls.NamedSize.Caption: return 12;
+                default: return 14;
+            }
         }
     }
 

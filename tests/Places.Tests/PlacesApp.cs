@@ -81,9 +81,15 @@ public sealed class PlacesApp
 
     public Nfield.Capi.Client.Maui.App.App App { get; private set; }
 
-    public void Run(Action action) => Host.Looper.Run(action).GetAwaiter().GetResult();
+    /// <summary>Runs on the app's main thread, where pages are built and bindings fire.</summary>
+    public void Run(Action action) => Run<object>(() => { action(); return null; });
 
-    public T Run<T>(Func<T> func) => Host.Looper.Run(func).GetAwaiter().GetResult();
+    public T Run<T>(Func<T> func)
+    {
+        var task = Host.Looper.Run(func);
+        Assert.True(task.Wait(TimeSpan.FromSeconds(30)), "the main thread is blocked");
+        return task.Result;
+    }
 
     /// <summary>
     /// Waits for what a page's command does in the background to show on its view model.

@@ -53,12 +53,8 @@ public class PlacesTests
     [Fact]
     public void TheResponseCodePageOffersTheSelectableCodesAndStoresTheChosenOne()
     {
-        OpenAddresses("SP01");
-        App.CurrentUser.AddressId = "A0101";
-        var page = App.Open<AddressResponseCodePage>(NavigationItemId.AddressResponseCode);
+        var page = OpenResponseCodes("SP01", "A0101");
 
-        App.Run(() => page.AppearingCommand.Execute(null));
-        App.WaitUntil(() => page._viewModel.ResponseCodeOptions != null);
         var offered = page._viewModel.ResponseCodeOptions.Select(o => (int)o.Id).ToList();
         Assert.Equal(new[] { 201, 202, 203 }, offered);
         App.Run(() => page._viewModel.ResponseCodeOptions.Single(o => (int)o.Id == 201).Selected = true);
@@ -73,16 +69,12 @@ public class PlacesTests
     [Fact]
     public void AnAppointmentIsMadeSeenInTheScheduleAndTheInterviewStartsFromIt()
     {
-        OpenAddresses("SP01");
-        App.CurrentUser.AddressId = "A0103";
-        var codes = App.Open<AddressResponseCodePage>(NavigationItemId.AddressResponseCode);
-        App.Run(() => codes.AppearingCommand.Execute(null));
-        App.WaitUntil(() => codes._viewModel.ResponseCodeOptions != null);
+        var codes = OpenResponseCodes("SP01", "A0103");
         App.Run(() => codes._viewModel.ResponseCodeOptions.Single(o => (int)o.Id == 203).Selected = true);
         App.Run(() => codes.SaveButtonCommand.Execute(null));
         App.WaitUntil(() => CurrentPage() is CreateAppointmentPage);
 
-        var calendar = (CreateAppointmentPage)CurrentPage();
+        var calendar = (CreateAppointmentPage)App.Run(CurrentPage);
         var start = DateTime.Today.AddDays(1).AddHours(10);
         App.Run(() => calendar.SaveCommand.Execute(new AppointmentItem
         {
@@ -99,9 +91,29 @@ public class PlacesTests
         Assert.Equal("A0103", App.CurrentUser.NavigationUrl.Params["AddressId"]);
     }
 
-    private static Page CurrentPage() =>
-        App.Resolver.Resolve<Nfield.Capi.Client.Maui.Views.IMainNavigationPage>() is Nfield.Capi.Client.Maui.Views.MainNavigationPage main
-            ? main.CurrentNavigationPage?.CurrentPage : null;
+    /// <summary>The page on top of the app's navigation: the last modal page, else the last pushed one.</summary>
+    private static Page CurrentPage()
+    {
+        var navigation = ((NavigationPage)((FlyoutPage)Application.Current!.MainPage!).Detail).Navigation;
+        var top = navigation.ModalStack.Count > 0 ? navigation.ModalStack[^1] : navigation.NavigationStack[^1];
+        return top is NavigationPage wrapper ? wrapper.CurrentPage : top;
+    }
+
+    /// <summary>Opens the response-code page from the address list's menu, as a tap on it does.</summary>
+    private static AddressResponseCodePage OpenResponseCodes(string samplingPointId, string addressId)
+    {
+        var list = OpenAddresses(samplingPointId);
+        App.Run(() =>
+        {
+            var menu = list.ViewModel.AllAddressObservableList.Single(i => i.ListItemData.Id == addressId).ListItemData.ContextMenuItems.Single(m => m.Id == ContextMenuId.SetSamplingPointResponseCode);
+            menu.Action.Execute(menu.ParentId);
+        });
+        App.WaitUntil(() => CurrentPage() is AddressResponseCodePage);
+        var page = (AddressResponseCodePage)App.Run(CurrentPage);
+        App.Run(() => page.AppearingCommand.Execute(null));
+        App.WaitUntil(() => page._viewModel.ResponseCodeOptions != null);
+        return page;
+    }
 
     private static AddressListPage OpenAddresses(string samplingPointId)
     {
