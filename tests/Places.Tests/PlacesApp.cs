@@ -94,9 +94,9 @@ public sealed class PlacesApp
     /// <summary>
     /// Waits for what a page's command does in the background to show on its view model.
     /// </summary>
-    public void WaitUntil(Func<bool> condition)
+    public void WaitUntil(Func<bool> condition, int seconds = 20)
     {
-        var end = DateTime.UtcNow.AddSeconds(20);
+        var end = DateTime.UtcNow.AddSeconds(seconds);
         while (!Run(condition))
         {
             Assert.True(DateTime.UtcNow < end, "timed out");
