@@ -92,6 +92,24 @@ public class PlacesTests
         Assert.Equal("A0103", App.CurrentUser.NavigationUrl.Params["AddressId"]);
     }
 
+    [Fact]
+    public void TheQuotaPageShowsTheSamplingPointQuotaWithTheServersJoinTargetCounts()
+    {
+        var points = Path.Combine(App.ServerData, "Surveys", PlacesApp.SurveyId, "samplingpoints.json");
+        File.WriteAllText(points, File.ReadAllText(points).Replace("\"Target\": 6, \"SuccessfulCount\": 0", "\"Target\": 6, \"SuccessfulCount\": 2"));
+        App.CurrentUser.SurveyId = PlacesApp.SurveyId;
+        App.CurrentUser.SamplingPointId = "SP02";
+        App.CurrentUser.AddressId = null;
+        var page = App.Open<Nfield.Capi.Client.Maui.Views.Quota.QuotaListViewPage>(NavigationItemId.Quota);
+
+        App.Run(() => page.AppearingCommand.Execute(null));
+
+        App.WaitUntil(() => page.ViewModel.TotalTargetNodeItem != null);
+        Assert.Equal(Nfield.Capi.Client.Core.Business.UpdateJoinTargetsCountsResult.Success, page.ViewModel.UpdateJoinTargetsCountsResult);
+        Assert.Equal("2", page.ViewModel.TotalTargetNodeItem.SuccessfulCount);
+        Assert.Equal(new[] { "Gender" }, page.ViewModel.TreeNodeData.Select(n => n.Title));
+    }
+
     /// <summary>The page on top of the app's navigation: the last modal page, else the last pushed one.</summary>
     private static Page CurrentPage()
     {
