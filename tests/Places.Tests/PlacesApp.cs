@@ -46,6 +46,11 @@ public sealed class PlacesApp
             Directory.CreateDirectory(Path.GetDirectoryName(target)!);
             File.Copy(file, target);
         }
+        // The survey asks for a location of 50 metres or better before its interviews, waiting at
+        // most 5 seconds; the device's location stand-in reports one of 12 metres.
+        var settings = Path.Combine(ServerData, "Surveys", SurveyId, "settings.json");
+        File.WriteAllText(settings, File.ReadAllText(settings).TrimEnd().TrimEnd(']') + ",\n  { \"Setting\": \"LocationAccuracy\", \"Value\": \"50\" },\n  { \"Setting\": \"LocationWaitTime\", \"Value\": \"5\" }\n]\n");
+        Environment.SetEnvironmentVariable("GEOLOCATOR_POSITIONS", "52.37,4.89,12");
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;

@@ -110,6 +110,22 @@ public class PlacesTests
         Assert.Equal(new[] { "Gender" }, page.ViewModel.TreeNodeData.Select(n => n.Title));
     }
 
+    [Fact]
+    public void TheLocationIsValidatedForAnInterviewOfASurveyThatAsksForIt()
+    {
+        var list = OpenAddresses("SP02");
+        App.CurrentUser.NavigationUrl = null;
+        App.Run(() => list.StartResumeQuotaButtonCommand.Execute(list.ViewModel.AllAddressObservableList.First().ListItemData.Id));
+        App.WaitUntil(() => App.CurrentUser.NavigationUrl != null, 60);
+        var page = App.Open<Nfield.Capi.Client.Maui.Views.Location.LocationValidationViewPage>(NavigationItemId.Location);
+
+        App.Run(() => page.AppearingCommand.Execute(page));
+
+        App.WaitUntil(() => page._viewModel.LocationStatusData.IsAccuracyAchieved);
+        Assert.Equal(50, page._viewModel.LocationStatusData.InterviewLocationContext.RequiredAccuracy);
+        Assert.Equal(12, page._viewModel.LocationStatusData.InterviewLocationContext.CurrentAccuracy);
+    }
+
     /// <summary>The page on top of the app's navigation: the last modal page, else the last pushed one.</summary>
     private static Page CurrentPage()
     {
