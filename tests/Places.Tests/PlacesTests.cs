@@ -28,6 +28,11 @@ public class PlacesTests
         var point = page._viewModel.SamplingPoints.Single(p => p.SamplingPointId == "SP01");
         Assert.True(File.Exists(point.ImagePath), point.ImagePath);
         Assert.Contains(App.Run(() => page._viewModel.SamplingPointList.Single(i => i.ListItemData.Id == "SP01").ListItemData.ContextMenuItems), m => m.Id == ContextMenuId.ShowInstructionsImage);
+
+        // An address survey's point opens its address list.
+        App.Run(() => page.MainActionButtonCommand.Execute(page._viewModel.SamplingPointList.Single(i => i.ListItemData.Id == "SP01").ListItemData.Id));
+        App.WaitUntil(() => CurrentPage() is AddressListPage);
+        Assert.Equal("SP01", App.CurrentUser.SamplingPointId);
     }
 
     [Fact]
