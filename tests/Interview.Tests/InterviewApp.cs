@@ -7,6 +7,7 @@ using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.Communication;
 using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core.Infrastructure;
 using Nfield.Capi.Client.Core.Plugins;
 using Nfield.Capi.Client.Maui.Server.EmbedIO;
 using TordeRia.DependencyInjection;
@@ -40,6 +41,9 @@ public sealed class InterviewApp
 
     private InterviewApp()
     {
+        // The app's server has its port fixed; wait (bounded) while another run holds it. Test
+        // runs that start the app here take turns through a lock file held until their process ends.
+        SpinWait.SpinUntil(() => TakePortLock() && PortIsFree(), TimeSpan.FromMinutes(5));
         var root = Path.Combine(Path.GetTempPath(), "interview-tests-" + Guid.NewGuid().ToString("N"));
         ServerData = Path.Combine(root, "server");
         var sample = Path.Combine(AppContext.BaseDirectory, "SampleData");
@@ -49,10 +53,6 @@ public sealed class InterviewApp
             Directory.CreateDirectory(Path.GetDirectoryName(target)!);
             File.Copy(file, target);
         }
-        var survey = Path.Combine(ServerData, "Surveys", SurveyId);
-        QuickCodeWriter.QuickCodeFileWriter.WriteFile(QuickCodeWriter.SampleQuestionnaire.Create(), Path.Combine(survey, "questionnaire.qck"));
-        Directory.CreateDirectory(Path.Combine(ServerData, "DefaultTemplate"));
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "SampleTemplate.dll"), Path.Combine(ServerData, "DefaultTemplate", "DefaultTemplate.dll"));
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -74,13 +74,51 @@ public sealed class InterviewApp
         var signIn = Resolver.Resolve<ISignInFunction>().ExecuteAsync(
             new SignInParameter { DomainName = "demo", UserName = "interviewer", Password = "interviewer1" }).GetAwaiter().GetResult();
         Assert.Equal(AuthenticationStatus.Success, signIn.Status);
+        Sync(true);
+        Assert.True(Resolver.Resolve<IInterviewServiceManager>().WaitForServiceRunning(), "the app's web server does not listen on 127.0.0.1:8080");
+    }
+
+    /// <summary>Runs a sync as the syncing page does, with its view model as the plugin.</summary>
+    public void Sync(bool isInitialLogOn)
+    {
         var sync = Resolver.Resolve<ISyncFunction>().ExecuteAsync(new SyncParameters
         {
-            IsInitialLogOn = true,
+            IsInitialLogOn = isInitialLogOn,
             SyncPlugin = Resolver.Resolve<ISyncPluginProvider>().CurrentSyncPlugin
         }).GetAwaiter().GetResult();
         Assert.True(sync.Status == Nfield.Capi.Client.Core.Commands.CommandStatusCode.Ok, sync.Exception?.ToString());
-        WebServerManager.StartWebServer();
+    }
+
+    private static FileStream _portLock;
+
+    private static bool TakePortLock()
+    {
+        try
+        {
+            _portLock ??= new FileStream(Path.Combine(Path.GetTempPath(), "app-web-server-8080.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+            return true;
+        }
+        catch (IOException)
+        {
+            Thread.Sleep(500);
+            return false;
+        }
+    }
+
+    private static bool PortIsFree()
+    {
+        try
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 8080);
+            listener.Start();
+            listener.Stop();
+            return true;
+        }
+        catch (SocketException)
+        {
+            Thread.Sleep(500);
+            return false;
+        }
     }
 
     public void Run(Action action) => Host.Looper.Run(action).GetAwaiter().GetResult();

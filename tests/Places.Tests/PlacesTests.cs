@@ -101,7 +101,7 @@ public class PlacesTests
     public void TheQuotaPageShowsTheSamplingPointQuotaWithTheServersJoinTargetCounts()
     {
         var points = Path.Combine(App.ServerData, "Surveys", PlacesApp.SurveyId, "samplingpoints.json");
-        File.WriteAllText(points, File.ReadAllText(points).Replace("\"Target\": 6, \"SuccessfulCount\": 0", "\"Target\": 6, \"SuccessfulCount\": 2"));
+        File.WriteAllText(points, File.ReadAllText(points).Replace("\"target\": 6, \"successfulCount\": 0", "\"target\": 6, \"successfulCount\": 2"));
         App.CurrentUser.SurveyId = PlacesApp.SurveyId;
         App.CurrentUser.SamplingPointId = "SP02";
         App.CurrentUser.AddressId = null;
