@@ -92,7 +92,6 @@ public class PlacesTests
         App.WaitUntil(() => schedule.ViewModel.AllAddressObservableList.Any(i => i.ListItemData.Id == "A0103"));
         App.CurrentUser.NavigationUrl = null;
         App.Run(() => schedule.StartResumeQuotaButtonCommand.Execute("A0103"));
-        // The interview start waits for the app's web server to listen, at most 30 seconds.
         App.WaitUntil(() => App.CurrentUser.NavigationUrl != null, 60);
         Assert.Equal("A0103", App.CurrentUser.NavigationUrl.Params["AddressId"]);
     }
