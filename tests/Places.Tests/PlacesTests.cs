@@ -100,7 +100,7 @@ public class PlacesTests
     public void TheQuotaPageShowsTheSamplingPointQuotaWithTheServersJoinTargetCounts()
     {
         var points = Path.Combine(App.ServerData, "Surveys", PlacesApp.SurveyId, "samplingpoints.json");
-        File.WriteAllText(points, File.ReadAllText(points).Replace("\"target\": 6, \"successfulCount\": 0", "\"target\": 6, \"successfulCount\": 2"));
+        File.WriteAllText(points, File.ReadAllText(points).Replace("\"target\": 10, \"successfulCount\": 0", "\"target\": 10, \"successfulCount\": 2"));
         App.CurrentUser.SurveyId = PlacesApp.SurveyId;
         App.CurrentUser.SamplingPointId = "SP02";
         App.CurrentUser.AddressId = null;
