@@ -59,6 +59,7 @@ public class SettingsManager : ISettingsManager
             case SettingKey.WdAppKey:
             case SettingKey.AppUserName:
             case SettingKey.DeviceSignInDomain:
+            case SettingKey.CopyAddressValue:
                 return _preferences.Get(key.ToString(), string.Empty);
 
             case SettingKey.AppRepository:
@@ -161,6 +162,7 @@ public class SettingsManager : ISettingsManager
             case SettingKey.AppUserName:
             case SettingKey.DeviceSignInDomain:
             case SettingKey.AppRepository:
+            case SettingKey.CopyAddressValue:
                 _preferences.Set(key.ToString(), newValue);
                 break;
 
