@@ -22,6 +22,7 @@ namespace AndroidHost
         private readonly List<string> _toasts = new List<string>();
         private Dictionary<int, Func<string, string>> _touchables = new Dictionary<int, Func<string, string>>();
         private HashSet<int> _textInputs = new HashSet<int>();
+        private readonly HashSet<WebView> _watched = new HashSet<WebView>();
         private StringBuilder _text;
 
         public Window Window { get; private set; }
@@ -298,7 +299,8 @@ namespace AndroidHost
                     }
                     return;
                 case WebView webView:
-                    Line("web page: " + AddressOf(webView.Source));
+                    Watch(webView);
+                    Touchable("web page: " + AddressOf(webView.Source), url => Navigate(webView, url), true);
                     return;
                 case ListView list:
                     DescribeList(list);
@@ -429,6 +431,45 @@ namespace AndroidHost
             typeof(TapGestureRecognizer)
                 .GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
                 .Invoke(tap, new object[] { view, null });
+        }
+
+        /// <summary>
+        /// As the platform's web view loads each source the app gives it: the page is opened in a
+        /// browser at its address, and the web view reports navigating to it and, unless the app
+        /// cancels, having navigated there.
+        /// </summary>
+        private void Watch(WebView webView)
+        {
+            if (!_watched.Add(webView))
+            {
+                return;
+            }
+            webView.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == WebView.SourceProperty.PropertyName && webView.Source is UrlWebViewSource source)
+                {
+                    webView.Dispatcher.Dispatch(() => Navigate(webView, source.Url));
+                }
+            };
+            if (webView.Source is UrlWebViewSource first)
+            {
+                webView.Dispatcher.Dispatch(() => Navigate(webView, first.Url));
+            }
+        }
+
+        /// <summary>
+        /// "type N address": the page in the browser went to this address (a link, a form or its
+        /// script), which the web view reports as the platform's does.
+        /// </summary>
+        private static string Navigate(WebView webView, string url)
+        {
+            var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, webView.Source, url);
+            ((IWebViewController)webView).SendNavigating(navigating);
+            if (!navigating.Cancel)
+            {
+                ((IWebViewController)webView).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, webView.Source, url, WebNavigationResult.Success));
+            }
+            return null;
         }
 
         private static string AddressOf(WebViewSource source)
