@@ -91,7 +91,7 @@ public sealed class InterviewApp
 
     private static FileStream _portLock;
 
-    private static bool TakePortLock()
+    internal static bool TakePortLock()
     {
         try
         {
@@ -105,7 +105,7 @@ public sealed class InterviewApp
         }
     }
 
-    private static bool PortIsFree()
+    internal static bool PortIsFree()
     {
         try
         {

@@ -12,8 +12,6 @@ using Nfield.Capi.Client.Core.Plugins;
 using TordeRia.DependencyInjection;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Places.Tests;
 
 /// <summary>
@@ -39,7 +37,7 @@ public sealed class PlacesApp
     {
         // An interview start waits for the app's web server, whose port is fixed: runs that start
         // it take turns as Interview.Tests does, through a lock file held until the process ends.
-        SpinWait.SpinUntil(() => TakePortLock() && PortIsFree(), TimeSpan.FromMinutes(5));
+        SpinWait.SpinUntil(() => Interview.Tests.InterviewApp.TakePortLock() && Interview.Tests.InterviewApp.PortIsFree(), TimeSpan.FromMinutes(5));
         var root = Path.Combine(Path.GetTempPath(), "places-tests-" + Guid.NewGuid().ToString("N"));
         ServerData = Path.Combine(root, "server");
         var sample = Path.Combine(AppContext.BaseDirectory, "SampleData");
@@ -88,38 +86,6 @@ public sealed class PlacesApp
     public ICurrentUser CurrentUser { get; }
 
     public Nfield.Capi.Client.Maui.App.App App { get; private set; }
-
-    private static FileStream _portLock;
-
-    private static bool TakePortLock()
-    {
-        try
-        {
-            _portLock ??= new FileStream(Path.Combine(Path.GetTempPath(), "app-web-server-8080.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-            return true;
-        }
-        catch (IOException)
-        {
-            Thread.Sleep(500);
-            return false;
-        }
-    }
-
-    private static bool PortIsFree()
-    {
-        try
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 8080);
-            listener.Start();
-            listener.Stop();
-            return true;
-        }
-        catch (SocketException)
-        {
-            Thread.Sleep(500);
-            return false;
-        }
-    }
 
     /// <summary>Runs on the app's main thread, where pages are built and bindings fire.</summary>
     public void Run(Action action) => Run<object>(() => { action(); return null; });
