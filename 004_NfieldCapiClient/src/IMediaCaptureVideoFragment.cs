@@ -1,6 +1,7 @@
 using Android.OS;
 using Android.Views;
 using Nfield.Capi.Client.UI.VideoView;
+using View = Android.Views.View;
 
 namespace Nfield.Capi.Client
 {

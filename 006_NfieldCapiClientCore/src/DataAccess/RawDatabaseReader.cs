@@ -13,7 +13,7 @@ namespace Nfield.Capi.Client.Core.DataAccess
 			get
 			{
 				var dbFilePath = Android.App.Application.Context.GetDatabasePath("CAPIClientDatabase").Path;
-				using (var connection = new Mono.Data.Sqlcipher.SqliteConnection(string.Format(System.Globalization.CultureInfo.InvariantCulture,"Data Source={0}", dbFilePath)))
+				using (var connection = new Microsoft.Data.Sqlite.SqliteConnection(string.Format(System.Globalization.CultureInfo.InvariantCulture,"Data Source={0}", dbFilePath)))
 				{
 					connection.Open();
 					using (var command = connection.CreateCommand())
@@ -46,7 +46,7 @@ namespace Nfield.Capi.Client.Core.DataAccess
 		public static string GetDatabaseId(string domainId)
 		{
 			var dbFilePath = Android.App.Application.Context.GetDatabasePath("CAPIClientDatabase").Path;
-			using (var connection = new Mono.Data.Sqlcipher.SqliteConnection(
+			using (var connection = new Microsoft.Data.Sqlite.SqliteConnection(
 				string.Format(System.Globalization.CultureInfo.InvariantCulture, "Data Source={0}", dbFilePath)))
 			{
 				connection.Open();

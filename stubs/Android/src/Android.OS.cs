@@ -45,6 +45,11 @@ namespace Android.OS
         public static long ElapsedRealtime() => SinceStart.ElapsedMilliseconds;
     }
 
+    /// <summary>The object a bound service hands its clients; here it only carries the subclass's own state.</summary>
+    public class Binder : Java.Lang.Object
+    {
+    }
+
     public class Bundle : Java.Lang.Object
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
