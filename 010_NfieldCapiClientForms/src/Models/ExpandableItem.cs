@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
-namespace Nfield.Capi.Client.Forms.Models
+namespace Nfield.Capi.Client.Maui.Models
 {
     /// <summary>
     /// Base for list entries that have an expandable area below the title.

@@ -1,4 +1,4 @@
-namespace Nfield.Capi.Client.Forms.Models
+namespace Nfield.Capi.Client.Maui.Models
 {
     public enum ExpandableType
     {

@@ -1,6 +1,4 @@
-using Xamarin.Forms;
-
-namespace Nfield.Capi.Client.Forms.Models
+namespace Nfield.Capi.Client.Maui.Models
 {
     /// <summary>
     /// One row inside an expandable area. Every field is optional display data.

@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using TordeRia;
-using Xamarin.Forms;
+// The old tree takes the node types of the current one (Expandable, Selectable).
+using TreeNodeOldType = Nfield.Capi.Client.Maui.Models.TreeNodeType;
 
-namespace Nfield.Capi.Client.Forms.Models
+namespace Nfield.Capi.Client.Maui.Models
 {
     /// <summary>
     /// Tree node with pixel indentation and expand/collapse images.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
-using Xamarin.Forms;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.QuotaOld
+namespace Nfield.Capi.Client.Maui.ViewModels.QuotaOld
 {
     public interface IQuotaOldCheckerHelper
     {

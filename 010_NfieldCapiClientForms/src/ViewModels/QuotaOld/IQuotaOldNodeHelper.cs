@@ -1,8 +1,8 @@
 using Newtonsoft.Json.Linq;
-using Nfield.Capi.Client.Forms.Models;
+using Nfield.Capi.Client.Maui.Models;
 using System.Collections.Generic;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.QuotaOld
+namespace Nfield.Capi.Client.Maui.ViewModels.QuotaOld
 {
     public interface IQuotaOldNodeHelper
     {

@@ -1,12 +1,11 @@
-namespace Nfield.Capi.Client.Forms.ViewModels.QuotaOld
+namespace Nfield.Capi.Client.Maui.ViewModels.QuotaOld
 {
     using System.Collections.Generic;
     using System.Globalization;
-    using Nfield.Capi.Client.Forms.Models;
+    using Nfield.Capi.Client.Maui.Models;
     using TordeRia;
     using TordeRia.DependencyInjection;
     using Newtonsoft.Json.Linq;
-    using Xamarin.Forms;
 
     /// <summary>
     /// Builds old-style quota tree nodes and tracks the deepest level seen.
@@ -52,7 +51,7 @@ namespace Nfield.Capi.Client.Forms.ViewModels.QuotaOld
                 }
             }
 
-            var nodeType = id == null ? (int)TreeNodeOldType.Parent : (int)TreeNodeOldType.Child;
+            var nodeType = id == null ? (int)TreeNodeType.Expandable : (int)TreeNodeType.Selectable;
             var selectedColor = (Color)Application.Current.Resources["AccentDarkText"];
             var unselectedColor = (Color)Application.Current.Resources["PrimaryText"];
 
@@ -67,7 +66,7 @@ namespace Nfield.Capi.Client.Forms.ViewModels.QuotaOld
             }
 
             return new TreeNodeOldItem(
-                    (TreeNodeOldType)nodeType,
+                    (TreeNodeType)nodeType,
                     name,
                     level,
                     indentationDefaultSize,

@@ -1,11 +1,10 @@
-namespace Nfield.Capi.Client.Forms.ViewModels.QuotaOld
+namespace Nfield.Capi.Client.Maui.ViewModels.QuotaOld
 {
     using System;
     using System.Windows.Input;
-    using Nfield.Capi.Client.Forms.Models;
+    using Nfield.Capi.Client.Maui.Models;
     using TordeRia;
     using Serilog;
-    using Xamarin.Forms;
 
     /// <summary>
     /// View model for one old-tree node cell: a tap expands a group or toggles a leaf.

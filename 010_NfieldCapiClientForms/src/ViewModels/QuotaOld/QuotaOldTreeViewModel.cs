@@ -1,7 +1,7 @@
-namespace Nfield.Capi.Client.Forms.ViewModels.QuotaOld
+namespace Nfield.Capi.Client.Maui.ViewModels.QuotaOld
 {
-    using Nfield.Capi.Client.Forms.Models;
-    using Nfield.Capi.Client.Forms.Resources;
+    using Nfield.Capi.Client.Maui.Models;
+    using Nfield.Capi.Client.Maui.App.Resources;
     using TordeRia;
     using Serilog;
 
