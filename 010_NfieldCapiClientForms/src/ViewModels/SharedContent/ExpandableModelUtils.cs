@@ -1,9 +1,8 @@
 using System.Linq;
 using TordeRia;
-using Nfield.Capi.Client.Forms.Models;
-using Xamarin.Forms;
+using Nfield.Capi.Client.Maui.Models;
 
-namespace Nfield.Capi.Client.Forms.ViewModels.SharedContent
+namespace Nfield.Capi.Client.Maui.ViewModels.SharedContent
 {
     public static class ExpandableModelUtils
     {

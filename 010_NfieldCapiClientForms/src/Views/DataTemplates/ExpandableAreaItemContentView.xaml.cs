@@ -1,11 +1,10 @@
 using TordeRia;
 
-using Nfield.Capi.Client.Forms.Models;
+using Nfield.Capi.Client.Maui.Models;
 
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
+using Microsoft.Maui.Controls.Xaml;
 
-namespace Nfield.Capi.Client.Forms.Views.DataTemplates
+namespace Nfield.Capi.Client.Maui.Views.DataTemplates
 {
     /// <summary>
     /// A content view for expandable area items.
