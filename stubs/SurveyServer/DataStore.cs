@@ -41,7 +41,16 @@ namespace SurveyServer
         /// <summary>The signing key, base64.</summary>
         public string SigningKey { get; set; }
         public string[] FeatureToggles { get; set; } = new string[0];
-        public ResponseCodeModel[] ResponseCodes { get; set; } = new ResponseCodeModel[0];
+        public ResponseCodeEntry[] ResponseCodes { get; set; } = new ResponseCodeEntry[0];
+    }
+
+    /// <summary>
+    /// A response code of domains.json; IsSuccessful marks the end reason of a successful
+    /// interview, which the server counts (responsecodes.json of a survey may mark its codes too).
+    /// </summary>
+    public class ResponseCodeEntry : ResponseCodeModel
+    {
+        public bool IsSuccessful { get; set; }
     }
 
     /// <summary>

@@ -181,7 +181,7 @@ namespace SurveyServer
 
             if (get && Is(s, "ResponseCodes"))
             {
-                return Reply.Json(domain?.ResponseCodes ?? new ResponseCodeModel[0]);
+                return Reply.Json(domain?.ResponseCodes ?? new ResponseCodeEntry[0]);
             }
 
             if (get && Is(s, "QuickCode", null))
@@ -196,13 +196,19 @@ namespace SurveyServer
 
             if (get && Is(s, "WorkPackage", null))
             {
-                var file = Path.Combine(_data.SurveyFolder(surveyId), "workpackage.json");
-                return File.Exists(file) ? Reply.File(file, "application/json") : Reply.Json(new JObject());
+                var workPackage = _data.Read<JObject>("Surveys", surveyId, "workpackage.json") ?? new JObject();
+                if (workPackage["quota"] is JObject quota)
+                {
+                    // The work package's quota counts the results of no sampling point.
+                    AddCounts(quota, ReceivedResults(surveyId).Where(r => string.IsNullOrEmpty((string)r["SamplingPointId"])), SuccessfulCodes(surveyId, domain));
+                }
+
+                return Reply.Json(workPackage);
             }
 
             if (get && Is(s, "SamplingPoints", null))
             {
-                return Reply.Json(SamplingPoints(surveyId, user));
+                return Reply.Json(SamplingPoints(surveyId, user, domain));
             }
 
             if (get && Is(s, "Survey", null, "SamplingPointImages"))
@@ -422,14 +428,21 @@ namespace SurveyServer
 
         /// <summary>
         /// The sampling points of the survey as the interviewer's, with the image facts taken from
-        /// the image files.
+        /// the image files and the results received for each point added to its quota's counts.
         /// </summary>
-        private JArray SamplingPoints(string surveyId, UserEntry user)
+        private JArray SamplingPoints(string surveyId, UserEntry user, DomainEntry domain)
         {
             var points = _data.ReadArray("Surveys", surveyId, "samplingpoints.json");
             var images = Path.Combine(_data.SurveyFolder(surveyId), "SamplingPointImages");
+            var results = ReceivedResults(surveyId);
+            var successfulCodes = SuccessfulCodes(surveyId, domain);
             foreach (var point in points.OfType<JObject>())
             {
+                if (point["Quota"] is JObject quota)
+                {
+                    AddCounts(quota, results.Where(r => (string)r["SamplingPointId"] == (string)point["SamplingPointId"]), successfulCodes);
+                }
+
                 point["SurveyId"] = surveyId;
                 point["InterviewerId"] = user.InterviewerId;
                 point["AssignedInterviewerCount"] = _data.Users.Count(u => u.DomainName == user.DomainName && (u.Surveys ?? new string[0]).Contains(surveyId));
@@ -444,6 +457,74 @@ namespace SurveyServer
             }
 
             return points;
+        }
+
+        /// <summary>
+        /// The last result received for each interview of the survey, from the uploads stored
+        /// below Uploads/InterviewResults (one file per request), test interviews left out.
+        /// </summary>
+        private IList<JObject> ReceivedResults(string surveyId)
+        {
+            var folder = _data.PathOf("Uploads", "InterviewResults", surveyId);
+            return (Directory.Exists(folder) ? Directory.GetFiles(folder, "*.json") : new string[0])
+                .OrderBy(File.GetLastWriteTimeUtc)
+                .SelectMany(file => JArray.Parse(File.ReadAllText(file)).OfType<JObject>())
+                .GroupBy(result => (string)result["InterviewId"])
+                .Select(interview => interview.Last())
+                .Where(result => (bool?)result["IsTest"] != true)
+                .ToList();
+        }
+
+        /// <summary>
+        /// The end reasons whose response code is marked IsSuccessful: the survey's code, or else
+        /// the domain's code with that number.
+        /// </summary>
+        private ISet<int> SuccessfulCodes(string surveyId, DomainEntry domain)
+        {
+            var codes = (domain?.ResponseCodes ?? new ResponseCodeEntry[0]).ToDictionary(c => c.Code, c => c.IsSuccessful);
+            foreach (var code in _data.ReadArray("Surveys", surveyId, "responsecodes.json"))
+            {
+                codes[(int)code["ResponseCode"]] = (bool?)code["IsSuccessful"] == true;
+            }
+
+            return new HashSet<int>(codes.Where(c => c.Value).Select(c => c.Key));
+        }
+
+        /// <summary>
+        /// Adds results to a quota tree: a successful one adds one to the successfulCount of each
+        /// level its QuotaLevels (a JSON array of level ids) names, as the app counts it locally; a
+        /// final unsuccessful one adds one to the root's unsuccessfulCount.
+        /// </summary>
+        private static void AddCounts(JObject quota, IEnumerable<JObject> results, ISet<int> successfulCodes)
+        {
+            foreach (var result in results)
+            {
+                if (successfulCodes.Contains((int?)result["Reason"] ?? 0))
+                {
+                    var levelIds = (string)result["QuotaLevels"];
+                    foreach (var id in string.IsNullOrEmpty(levelIds) ? new string[0] : JArray.Parse(levelIds).Select(x => (string)x))
+                    {
+                        var level = Levels(quota).FirstOrDefault(l => (string)l["id"] == id);
+                        if (level != null)
+                        {
+                            level["successfulCount"] = ((int?)level["successfulCount"] ?? 0) + 1;
+                        }
+                    }
+                }
+                else if ((bool?)result["IsIntermediate"] != true)
+                {
+                    quota["unsuccessfulCount"] = ((int?)quota["unsuccessfulCount"] ?? 0) + 1;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The level and the levels below it, depth first.
+        /// </summary>
+        private static IEnumerable<JObject> Levels(JObject level)
+        {
+            return new[] { level }.Concat((level["attributes"] as JArray ?? new JArray())
+                .SelectMany(attribute => (attribute["levels"] as JArray ?? new JArray()).OfType<JObject>().SelectMany(Levels)));
         }
 
         private JArray Addresses(string surveyId, string samplingPointId)

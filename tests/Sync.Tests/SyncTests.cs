@@ -9,6 +9,7 @@ using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Commands;
 using Nfield.Capi.Client.Core.Repositories;
+using Nfield.Capi.Client.Core.Utilities;
 using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 using Xunit;
 
@@ -83,6 +84,32 @@ namespace Sync.Tests
                 var uploads = Directory.GetFiles(Path.Combine(host.DataFolder, "Uploads", "InterviewResults", SyncHost.SurveyId));
                 Assert.Contains(uploads, file => File.ReadAllText(file).Contains(interviewId));
                 Assert.Null(host.Resolver.Resolve<IInterviewResultsRepository>().FindResultByInterviewId(interviewId));
+            }
+        }
+
+        [Fact]
+        public async Task ACompletedInterviewUploadedAtASyncComesBackCountedAtTheNext()
+        {
+            using (var host = new SyncHost())
+            {
+                await host.SignInAsync();
+                Assert.Equal(CommandStatusCode.Ok, (await host.SyncAsync(true)).Status);
+                var r = host.Resolver;
+                var completed = new TordeRia.Nfield.Models.InterviewResult
+                {
+                    DomainId = r.Resolve<ICurrentUser>().DomainId, InterviewerId = r.Resolve<ICurrentUser>().InterviewerId, SurveyId = SyncHost.SurveyId,
+                    InterviewId = Guid.NewGuid().ToString("N"), SamplingPointId = "SP02", Reason = 18, QuotaLevels = "[\"RootLevelId\",\"L1\"]"
+                };
+                r.Resolve<IInterviewResultsRepository>().AddResult(completed);
+                r.Resolve<ISurveyCountUpdate>().UpdateSurveyCounts(completed, r.Resolve<ISurveysRepository>().FindSurvey(SyncHost.SurveyId), isIncrement: true);
+                Assert.Equal(CommandStatusCode.Ok, (await host.SyncAsync(false)).Status);
+
+                var result = await host.SyncAsync(false);
+
+                Assert.True(result.Status == CommandStatusCode.Ok, result.Exception?.ToString());
+                var quota = r.Resolve<ISamplingPointsRepository>().FindSamplingPoint(SyncHost.SurveyId, "SP02").Quota;
+                Assert.Equal(1, quota.SuccessfulCount);
+                Assert.Equal(new[] { 1, 0 }, quota.Attributes.Single().Levels.Select(l => l.SuccessfulCount));
             }
         }
 
