@@ -2,6 +2,7 @@
 // provides, and the screen (which also shows the device's own dialogs and toasts), installed
 // before the app starts.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -24,6 +25,9 @@ namespace AndroidHost
 
         public MainLooper Looper { get; }
         public Screen Screen { get; }
+
+        /// <summary>The app's running main activity.</summary>
+        public Activity Activity { get; set; }
 
         /// <summary>Installs the main thread and the device services; the app's files go under dataFolder.</summary>
         public static Host Install(string dataFolder, Assembly appAssembly)
@@ -67,7 +71,28 @@ namespace AndroidHost
 
         public Task<string> Render() => Looper.Run(Screen.Render);
 
-        public Task<string> Execute(string line) => Looper.Run(() => Screen.Execute(line));
+        public Task<string> Execute(string line)
+        {
+            var parts = (line ?? string.Empty).Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            return Looper.Run(() => parts.Length > 1 && parts[0] == "hook" ? Hook(parts[1], parts.Length > 2 ? parts[2] : null) : Screen.Execute(line));
+        }
+
+        /// <summary>
+        /// Calls the running activity's method exported under the name, as the UI-test
+        /// instrumentation does, with the argument converted to its parameter; gives what it
+        /// returns. Main thread.
+        /// </summary>
+        private string Hook(string name, string argument)
+        {
+            var method = Activity?.GetType().GetMethods().FirstOrDefault(m => m.GetCustomAttributes<Java.Interop.ExportAttribute>().Any(a => a.Name == name));
+            if (method == null)
+            {
+                return "no hook exported as " + name;
+            }
+            var arguments = method.GetParameters().Select(p => Convert.ChangeType(argument, p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
+            var result = method.Invoke(method.IsStatic ? null : Activity, arguments);
+            return name + ": " + (method.ReturnType == typeof(void) ? "done" : result);
+        }
 
         /// <summary>
         /// The screen on the console: it is printed whenever it changes, and each typed line is

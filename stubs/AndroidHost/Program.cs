@@ -35,7 +35,7 @@ namespace AndroidHost
                 // About's new-version check reads the app store page from this setting.
                 Preferences.Set(SettingKey.AppRepository.ToString(), args[1]);
             }
-            await host.Looper.Run(() => StartApp(host));
+            host.Activity = await host.Looper.Run(() => StartApp(host));
             await host.RunConsole(Console.In, Console.Out);
             return 0;
         }

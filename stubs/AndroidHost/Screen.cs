@@ -175,7 +175,7 @@ namespace AndroidHost
                 }
                 return touch(parts.Length > 2 ? parts[2] : (verb == "type" ? string.Empty : null));
             }
-            return "type: tap N | type N text | pick N [choice] | back | show | quit";
+            return "type: tap N | type N text | pick N [choice] | back | hook NAME [argument] | show | quit";
         }
 
         private string Back()
