@@ -48,7 +48,7 @@ public class InterviewTests
     /// As the WebView hands the end page's address to the native end-of-interview page, which
     /// runs the end-of-interview function with the reason the page gives.
     /// </summary>
-    private static EndInterviewParameter End(string html)
+    internal static EndInterviewParameter End(string html)
     {
         var end = Regex.Match(html, "window.location = '([^']*)'").Groups[1].Value;
         Assert.Contains(ScreensUrls.EndInterview, end);

@@ -47,7 +47,7 @@ namespace Nfield.Capi.Client.Core.Commands
             catch (Exception ex)
             {
                 _logger.Error(ex, "UpdateAddressCommand exception");
-                onComplete(new CommandResult(new CommandStatus(CommandStatusCode.ServerError, ex.Message)));
+                onComplete(new CommandResult(new CommandStatus(CommandStatusCode.Error, ex.Message)));
             }
 
         }

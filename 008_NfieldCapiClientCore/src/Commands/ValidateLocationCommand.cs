@@ -3,6 +3,7 @@ namespace Nfield.Capi.Client.Core.Commands
     using System;
     using CommandParameters;
     using TordeRia;
+    using TordeRia.Nfield;
     using TordeRia.Logging;
     using Repositories;
     using Serilog;
@@ -46,8 +47,8 @@ namespace Nfield.Capi.Client.Core.Commands
             // throws.
             _log.WithCustomProperty("SurveyId", surveyId).WithCustomProperty("InterviewId", interviewId).Verbose("Interview location validated");
 
-            _surveyParaDataRepository.StoreParaData(surveyId, interviewId, ParaDataNames.LocationInfo, parameter.BestLocation);
-            _surveyParaDataRepository.StoreParaData(surveyId, interviewId, ParaDataNames.LastLocationInfo, parameter.LastLocation);
+            _surveyParaDataRepository.StoreParaData(surveyId, interviewId, ParaDataType.LocationInfo, parameter.BestLocation);
+            _surveyParaDataRepository.StoreParaData(surveyId, interviewId, ParaDataType.LastLocationInfo, parameter.LastLocation);
 
             // Signing comes after both location paradata writes so the signature covers the
             // updated location values.
