@@ -17,7 +17,7 @@ public class PageCommandTests
     private static int _callbackId;
 
     /// <summary>Runs the command, then polls until a plugin message holding the text comes back.</summary>
-    private static async Task<JObject> CommandAsync(string name, object parameters, string expected)
+    internal static async Task<JObject> CommandAsync(string name, object parameters, string expected)
     {
         var id = Interlocked.Increment(ref _callbackId);
         await App.Web.PostAsync($"/ExecuteCommand/{name}/{id}", new StringContent(JObject.FromObject(parameters).ToString()));

@@ -10,8 +10,11 @@ namespace Nfield.Capi.Client.Core.Commands
     /// Checks that a synchronization address is configured and, if not, sends the interviewer to
     /// the settings screen.
     /// </summary>
+    [CommandDefinition("CheckConfiguration")]
     public class CheckConfigurationCommand : CommandBase
     {
+        public override System.Type ParameterType { get { return null; } }
+
         private readonly IUIProvider _uiProvider;
         private readonly ILocalizer _localizer;
         private readonly IApplicationSettings _settings;

@@ -56,7 +56,7 @@ namespace Nfield.Capi.Client.Core.Commands
             catch (Exception exception)
             {
                 _logger.Error(exception, "IsAppUpgradedSinceLastSyncCommand exception");
-                onComplete.Invoke(new CommandResult(new CommandStatus(CommandStatusCode.ServerError, exception.Message) ));
+                onComplete.Invoke(new CommandResult(new CommandStatus(CommandStatusCode.Error, exception.Message) ));
             }
         }
     }

@@ -12,8 +12,11 @@ namespace Nfield.Capi.Client.Core.Commands
     /// Asks the interviewer which kind of sync to run for the survey on the current page and opens
     /// the sync page for it.
     /// </summary>
+    [CommandDefinition("PromptSyncDialog")]
     public class PromptSyncDialogCommand : CommandBase
     {
+        public override Type ParameterType { get { return null; } }
+
         private readonly IUIProvider _uiProvider;
 
         private readonly INavigationProvider _navigationProvider;

@@ -11,6 +11,7 @@ using AutoMapper;
 
 using Newtonsoft.Json.Linq;
 
+using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Core.Commands.Cmdlets;
 using Nfield.Capi.Client.Core.CommandParameters;
@@ -24,7 +25,7 @@ using Nfield.Capi.Client.Core.UI;
 using Nfield.Capi.Client.Core.Utilities;
 using TordeRia;
 using TordeRia.Logging;
-using TordeRia.Nfield;
+using TordeRia.Nfield.Capi.Interviewing.Service.Client;
 
 using Serilog;
 
@@ -122,7 +123,7 @@ namespace Nfield.Capi.Client.Core.Commands
                 // failure starts it again.
                 _autoSyncService.Stop().Wait();
 
-                _cmdletInvoker.SyncSignIn();
+                _cmdletInvoker.SyncSignInAsync(CancellationToken.None).GetAwaiter().GetResult();
 
                 DetermineUploadFileSize(parameter);
 
@@ -132,7 +133,7 @@ namespace Nfield.Capi.Client.Core.Commands
 
                 try
                 {
-                    _parallelHandler.Execute(actions);
+                    _parallelHandler.Execute(actions, action => action(), CancellationToken.None);
                 }
                 catch (Exception ex)
                 {
@@ -155,19 +156,19 @@ namespace Nfield.Capi.Client.Core.Commands
                     // A false result means the server no longer assigns the interviewer to this
                     // survey. The local copy is then deleted, and the unassigned dialog is shown
                     // after onComplete.
-                    if (parameter.SyncType == SyncType.Counts ? RefreshSurveyCounts(parameter.SurveyId, parameter.SamplingPointId) : RefreshSurvey(parameter.SurveyId, parameter.SamplingPointId))
+                    if (parameter.SyncType == SyncType.Partial ? RefreshSurveyCounts(parameter.SurveyId, parameter.SamplingPointId) : RefreshSurvey(parameter.SurveyId, parameter.SamplingPointId))
                     {
                     }
                     else
                     {
                         _log.WithCustomProperty("SurveyId", parameter.SurveyId).Warning("Interviewer not assigned to survey, deleting survey.");
-                        _cmdletInvoker.DeleteSurvey(parameter.SurveyId, true);
+                        _cmdletInvoker.DeleteSurveyAsync(parameter.SurveyId, true, CancellationToken.None).GetAwaiter().GetResult();
                         surveyWasDeleted = true;
                     }
 
                     // This is recorded as a counts sync even when the survey was fully refreshed.
                     // _hasError is set only by a failed survey upload.
-                    _cmdletInvoker.UpdateSyncStatus(SyncType.Counts, !_hasError);
+                    _cmdletInvoker.UpdateSyncStatusAsync(SyncType.Partial, !_hasError, CancellationToken.None).GetAwaiter().GetResult();
                 }
                 else
                 {
@@ -199,7 +200,7 @@ namespace Nfield.Capi.Client.Core.Commands
                     _autoSyncService.ClearQueue();
                 }
 
-                _autoSyncService.Start();
+                _autoSyncService.Start(CancellationToken.None);
 
                 onComplete(new CommandResult(CommandStatus.OkStatus));
 
@@ -225,22 +226,22 @@ namespace Nfield.Capi.Client.Core.Commands
             catch (ClientSessionCanceledException clientSessionCanceled)
             {
                 _log.Error(clientSessionCanceled, "Sync session cancelled");
-                _navigationProvider.GoToUrl(ScreensUrls.SurveyListPage, replace: true);
+                _navigationProvider.GoToUrl(ScreensUrls.SurveyListPage, null, true);
             }
             catch (Exception ex)
             {
-                onComplete(new CommandResult(new CommandStatus(CommandStatusCode.ServerError, ex.Message)));
+                onComplete(new CommandResult(new CommandStatus(CommandStatusCode.Error, ex.Message)));
 
                 var errorMessage = HandleErrorMessage(ex);
 
-                _dialogPlugin.ShowSyncFailedDialog(parameter.SurveyId, surveyWasDeleted, errorMessage);
-                _autoSyncService.Start();
+                _dialogPlugin.ShowSyncFailedDialog(parameter.SurveyId, surveyWasDeleted, errorMessage, false);
+                _autoSyncService.Start(CancellationToken.None);
             }
             finally
             {
                 _stateManager.OnDefault();
 
-                _cmdletInvoker.SaveSyncHistory(parameter.SurveyId, completeUnit, parameter.SyncType);
+                _cmdletInvoker.SaveSyncHistory(parameter.SurveyId, completeUnit ? SyncResultCode.OK : SyncResultCode.UnknownError, parameter.SyncType);
 
                 _cmdletInvoker.SyncSignOut();
 
@@ -252,7 +253,7 @@ namespace Nfield.Capi.Client.Core.Commands
                 {
                     _log.Warning("Signing out user after failed initial sync");
                     _usersRepository.RemoveUser(CurrentUser.Current.DomainId);
-                    CurrentUser.Current = new CurrentUser();
+                    CurrentUser.Current.Reset();
                 }
             }
         }
@@ -315,22 +316,22 @@ namespace Nfield.Capi.Client.Core.Commands
         {
             if (parameter.SyncType == SyncType.Full)
             {
-                _cmdletInvoker.UploadLogs();
+                _cmdletInvoker.UploadLogsAsync(CancellationToken.None).GetAwaiter().GetResult();
             }
         }
 
         private void UploadDatabaseWhenNeeded(SyncCommandParameter parameter)
         {
-            if (parameter.SyncType != SyncType.Counts && _applicationSettings.ShouldUploadDatabaseOnSync)
+            if (parameter.SyncType != SyncType.Partial && _applicationSettings.ShouldUploadDatabaseOnSync)
             {
                 _syncPlugin.NotifyUiUploadMessage("database", "", false);
-                _cmdletInvoker.UploadDatabase();
+                _cmdletInvoker.UploadDatabaseAsync(CancellationToken.None).GetAwaiter().GetResult();
             }
         }
 
         private void DetermineUploadFileSize(SyncCommandParameter parameter)
         {
-            if (parameter.SyncType != SyncType.Counts)
+            if (parameter.SyncType != SyncType.Partial)
             {
                 // Logs are counted only for a full sync, which matches UploadLogsWhenNeeded. A
                 // counts sync reports no upload size at all.
@@ -344,10 +345,10 @@ namespace Nfield.Capi.Client.Core.Commands
         {
             if (string.IsNullOrEmpty(samplingPointId))
             {
-                return _cmdletInvoker.DownloadSurveyCounts(surveyId);
+                return _cmdletInvoker.DownloadSurveyCountsAsync(surveyId, CancellationToken.None).GetAwaiter().GetResult();
             }
 
-            return _cmdletInvoker.DownloadSamplingPointCounts(surveyId, samplingPointId);
+            return _cmdletInvoker.DownloadSamplingPointCountsAsync(surveyId, samplingPointId, CancellationToken.None).GetAwaiter().GetResult();
         }
 
         private bool RefreshSurveyCounts(string surveyId, string samplingPointId)
@@ -377,7 +378,7 @@ namespace Nfield.Capi.Client.Core.Commands
 
             UploadSurvey(surveyFromRepo, true);
 
-            var surveyMediaFilesList = _cmdletInvoker.DetermineSurveysMediaDownloadFiles(surveyId).ToList();
+            var surveyMediaFilesList = _cmdletInvoker.DetermineSurveysMediaDownloadFilesAsync(surveyId, CancellationToken.None).GetAwaiter().GetResult().ToList();
 
             var fileSize = CalculateDownloadSize(surveyId, surveyMediaFilesList);
 
@@ -400,7 +401,7 @@ namespace Nfield.Capi.Client.Core.Commands
             // This can be null when no media list entry matches the survey. SyncSurvey then
             // receives null.
             SurveyMediaFiles surveyMediaFile = surveyMediaFilesList.FirstOrDefault(x => x.SurveyId.Equals(surveyId));
-            _cmdletInvoker.SyncSurvey(surveyMediaFile, true);
+            _cmdletInvoker.SyncSurveyAsync(surveyMediaFile, true, CancellationToken.None).GetAwaiter().GetResult();
             return true;
         }
 
@@ -421,7 +422,7 @@ namespace Nfield.Capi.Client.Core.Commands
 
                 try
                 {
-                    _parallelHandler.Execute(actions);
+                    _parallelHandler.Execute(actions, action => action(), CancellationToken.None);
                 }
                 catch (Exception ex)
                 {
@@ -441,7 +442,7 @@ namespace Nfield.Capi.Client.Core.Commands
                 // lookup across all surveys, with a null id.
                 if (_isInitialLogon)
                 {
-                    var mediaFiles = _cmdletInvoker.DetermineSurveysMediaDownloadFiles(null);
+                    var mediaFiles = _cmdletInvoker.DetermineSurveysMediaDownloadFilesAsync(null, CancellationToken.None).GetAwaiter().GetResult();
                     downloadData.SurveysList = mediaFiles.ToList();
                 }
 
@@ -457,14 +458,14 @@ namespace Nfield.Capi.Client.Core.Commands
                 // A single | is used on purpose, not ||, so SyncTemplates always runs even when
                 // UpdateEnabledFeatures returns true. With || the templates would be skipped
                 // whenever features changed.
-                if (_cmdletInvoker.UpdateEnabledFeatures() | _cmdletInvoker.SyncTemplates(downloadData))
+                if (_cmdletInvoker.UpdateEnabledFeaturesAsync(CancellationToken.None).GetAwaiter().GetResult() | _cmdletInvoker.SyncTemplatesAsync(downloadData, CancellationToken.None).GetAwaiter().GetResult().ServiceRebootNeeded)
                 {
                     // Need to clear cache only if enabled features or page templates were changed server side
                     _webViewCacheCleaner.ClearWebViewCache();
                 }
-                _cmdletInvoker.DownloadResponseCodes(CurrentUser.Current.DomainId);
-                _cmdletInvoker.SyncSurveys(downloadData.SurveysList);
-                _cmdletInvoker.InitializeInterviewsCache();
+                _cmdletInvoker.DownloadResponseCodesAsync(CurrentUser.Current.DomainId, CancellationToken.None).GetAwaiter().GetResult();
+                _cmdletInvoker.SyncSurveysAsync(downloadData.SurveysList, CancellationToken.None).GetAwaiter().GetResult();
+                _cmdletInvoker.InitializeInterviewsCacheAsync(CancellationToken.None).GetAwaiter().GetResult();
                 return true;
             }
             catch (ClientSessionCanceledException)
@@ -497,7 +498,7 @@ namespace Nfield.Capi.Client.Core.Commands
             _log.Verbose("Started uploading surveys");
             UploadSurveys();
 
-            _cmdletInvoker.UpdateSyncStatus(SyncType.Full, !_hasError);
+            _cmdletInvoker.UpdateSyncStatusAsync(SyncType.Full, !_hasError, CancellationToken.None).GetAwaiter().GetResult();
 
             // Only delete surveys on initial log on.
             if (_isInitialLogon)
@@ -505,18 +506,18 @@ namespace Nfield.Capi.Client.Core.Commands
                 DeleteSurveys();
             }
 
-            _cmdletInvoker.UploadUnexpectedErrors();
+            _cmdletInvoker.UploadUnexpectedErrorsAsync(CancellationToken.None).GetAwaiter().GetResult();
 
             _syncPlugin.NotifyUiUploadFinished();
 
             // Called after uploads finish. FullSync re-initialises the cache after the surveys are
             // downloaded.
-            _cmdletInvoker.StopInterviewsCache();
+            _cmdletInvoker.StopInterviewsCacheAsync(CancellationToken.None).GetAwaiter().GetResult();
         }
 
          private void PrepareDownload(out DownloadData data)
         {
-            data = _cmdletInvoker.PrepareDownload(_isInitialLogon);
+            data = _cmdletInvoker.PrepareDownloadAsync(_isInitialLogon, CancellationToken.None).GetAwaiter().GetResult();
         }
 
         private long GetUploadFileSize(string surveyId, bool fullSync)
@@ -574,7 +575,7 @@ namespace Nfield.Capi.Client.Core.Commands
             try
             {
                 Action<Survey> action = new Action<Survey>(ProcessDelegate);
-                _parallelHandler.Execute(surveys, action);
+                _parallelHandler.Execute(surveys, action, CancellationToken.None);
             }
             catch (Exception ex)
             {
@@ -602,7 +603,7 @@ namespace Nfield.Capi.Client.Core.Commands
 
             foreach(var survey in surveys)
             {
-                _cmdletInvoker.DeleteSurvey(survey.SurveyId, false);
+                _cmdletInvoker.DeleteSurveyAsync(survey.SurveyId, false, CancellationToken.None).GetAwaiter().GetResult();
             }
         }
 
@@ -613,7 +614,7 @@ namespace Nfield.Capi.Client.Core.Commands
             {
                 // fullSync chooses between a Full and a Counts upload, and the same choice is used
                 // for the status recorded on failure.
-                _cmdletInvoker.UploadSurvey(survey.SurveyId, (fullSync ? SyncType.Full : SyncType.Counts));
+                _cmdletInvoker.UploadSurveyAsync(survey.SurveyId, (fullSync ? SyncType.Full : SyncType.Partial), CancellationToken.None).GetAwaiter().GetResult();
                 _syncPlugin.NotifyUiUploadMessage("survey", survey.SurveyName, true);
             }
             catch (Exception ex)
@@ -626,7 +627,7 @@ namespace Nfield.Capi.Client.Core.Commands
                 survey.IsLastSyncSuccessful = false;
                 try
                 {
-                    _cmdletInvoker.UpdateSyncStatus(fullSync ? SyncType.Full : SyncType.Counts, survey.SurveyId, survey.IsLastSyncSuccessful);
+                    _cmdletInvoker.UpdateSyncStatusAsync(fullSync ? SyncType.Full : SyncType.Partial, survey.SurveyId, survey.IsLastSyncSuccessful, CancellationToken.None).GetAwaiter().GetResult();
                     _surveysRepository.UpdateSurveyStatus(survey);
                 }
                 catch (Exception e2)
@@ -646,7 +647,7 @@ namespace Nfield.Capi.Client.Core.Commands
             {
                 // A single-survey sync counts no templates. A survey the server no longer returns
                 // counts as 0.
-                surveyFromServer = _cmdletInvoker.GetSurveyFromServer(surveyId);
+                surveyFromServer = _cmdletInvoker.GetSurveyFromServerAsync(surveyId, CancellationToken.None).GetAwaiter().GetResult();
                 if (surveyFromServer == null)
                 {
                     return 0;
@@ -655,8 +656,8 @@ namespace Nfield.Capi.Client.Core.Commands
                 return DetermineSurveyDownloadSize(surveyFromServer, surveysMediaFilesList);
             }
 
-            var templateDownloadSize = _cmdletInvoker.DetermineTemplateDownloadSize();
-            surveysFromServer = _cmdletInvoker.GetSurveysFromServer();
+            var templateDownloadSize = _cmdletInvoker.DetermineTemplateDownloadSizeAsync(CancellationToken.None).GetAwaiter().GetResult();
+            surveysFromServer = _cmdletInvoker.GetSurveysFromServerAsync(CancellationToken.None).GetAwaiter().GetResult();
 
             // For a full sync the total is the template size plus the size of every survey the
             // server returns. Surveys with no entry in the media list contribute no media bytes.
@@ -675,7 +676,7 @@ namespace Nfield.Capi.Client.Core.Commands
                 downloadSize += surveyMediaFiles.MediaDownloadFiles.MediaToDownload.Select(m => m.Size).Sum();
             }
 
-            downloadSize += _cmdletInvoker.DetermineSamplingPointImageDownloadSize(survey);
+            downloadSize += _cmdletInvoker.DetermineSamplingPointImageDownloadSize(survey, CancellationToken.None).GetAwaiter().GetResult();
             downloadSize += _cmdletInvoker.DetermineInterviewerInstructionDownloadSize(survey);
             return downloadSize;
         }

@@ -23,7 +23,8 @@ namespace Nfield.Capi.Client.Core.Plugins
         public SyncPlugin(
             ICommandCallbackResultsManager commandCallbackResultsManager,
             IJsonConverter jsonConverter, 
-            IClientSessionProvider clientSessionProvider)
+            IClientSessionProvider clientSessionProvider,
+            IProgressBar progressBar)
             : base(commandCallbackResultsManager, jsonConverter)
         {
             // These handlers are attached to whichever session is current at construction time.
@@ -32,7 +33,7 @@ namespace Nfield.Capi.Client.Core.Plugins
             var clientSession = clientSessionProvider.CurrentSession;
 
             clientSession.UploadFileProgress += (sender, e) => this.NotifyUiUploadDataProgress(e.BytesUploaded);
-            clientSession.DownloadDataProgress += (sender, e) => this.NotifyUiDownloadDataProgress(e.BytesDownloaded);
+            progressBar.DownloadDataProgress += (sender, e) => this.NotifyUiDownloadDataProgress(e.BytesDownloaded);
         }
 
         /// <summary>
@@ -83,6 +84,24 @@ namespace Nfield.Capi.Client.Core.Plugins
         public void NotifyUiUploadFinished()
         {
             this.SendToUi(new { type = "UploadFinished" });
+        }
+
+        public void NotifyUiUploadSurveyCount(int count)
+        {
+            this.SendToUi(new
+            {
+                type = "UploadSurveyCount",
+                customData = string.Format(CultureInfo.InvariantCulture, "{0}", count)
+            });
+        }
+
+        public void NotifyUiDownloadSurveyCount(int count)
+        {
+            this.SendToUi(new
+            {
+                type = "DownloadSurveyCount",
+                customData = string.Format(CultureInfo.InvariantCulture, "{0}", count)
+            });
         }
 
         public void NotifyUiDownloadSize(long size)

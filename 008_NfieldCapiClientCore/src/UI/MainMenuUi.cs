@@ -60,7 +60,7 @@ namespace Nfield.Capi.Client.Core.UI
         public void OnSignOutPressed()
         {
             // Sign-out goes through the command processor instead of being done inline.
-            this._commandProcessor.ProcessCommand(typeof(SignOutCommand));
+            this._commandProcessor.ProcessCommandAsync(typeof(SignOutCommand), System.Threading.CancellationToken.None).GetAwaiter().GetResult();
         }
 
         /// <summary>

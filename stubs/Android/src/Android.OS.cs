@@ -37,6 +37,12 @@ namespace Android.OS
         }
     }
 
+    /// <summary>The device's storage folders: external storage is the external folder of the app's data folder.</summary>
+    public static class Environment
+    {
+        public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(Android.App.Device.Folder("external"));
+    }
+
     public static class SystemClock
     {
         private static readonly Stopwatch SinceStart = Stopwatch.StartNew();
@@ -57,7 +63,7 @@ namespace Android.OS
     /// <summary>Free and total space of the file system holding the path.</summary>
     public class StatFs : Java.Lang.Object
     {
-        private const long BlockSize = 4096;
+        private const long BlockBytes = 4096;
         private readonly DriveInfo _drive;
 
         public StatFs(string path)
@@ -66,9 +72,11 @@ namespace Android.OS
             _drive = new DriveInfo(Path.GetFullPath(path));
         }
 
-        public long BlockSizeLong => BlockSize;
-        public long AvailableBlocksLong => _drive.AvailableFreeSpace / BlockSize;
-        public long BlockCountLong => _drive.TotalSize / BlockSize;
+        public long BlockSizeLong => BlockBytes;
+        public long AvailableBlocksLong => _drive.AvailableFreeSpace / BlockBytes;
+        public long BlockCountLong => _drive.TotalSize / BlockBytes;
+        public int BlockSize => (int)BlockBytes;
+        public int AvailableBlocks => (int)Math.Min(int.MaxValue, AvailableBlocksLong);
     }
 
     public sealed class Looper : Java.Lang.Object

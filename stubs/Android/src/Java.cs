@@ -357,6 +357,9 @@ namespace Java.Util
 
         public static Locale Default => new Locale(CultureInfo.CurrentCulture);
 
+        /// <summary>Java's form: language and country joined by an underscore, e.g. "en_US".</summary>
+        public override string ToString() => Country.Length == 0 ? Language : Language + "_" + Country;
+
         public string Language => _culture.TwoLetterISOLanguageName == "iv" ? string.Empty : _culture.TwoLetterISOLanguageName;
 
         public string Country

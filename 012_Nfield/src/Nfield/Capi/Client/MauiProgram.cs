@@ -69,6 +69,7 @@ namespace Nfield.Capi.Client
             resolver.AddBindings(new ReplaceInstanceBinder<IEnvironmentInfo>(environmentInfo));
             resolver.AddBindings(new ReplaceInstanceBinder<IDeviceInformation>(new Nfield.Capi.Client.Maui.Core.DeviceInformation(environmentInfo)));
             resolver.AddBindings(new ReplaceInstanceBinder<IEnvironmentFuncs>(environmentFuncs));
+            resolver.AddBindings(new ReplaceInstanceBinder<Nfield.Capi.Client.Core.UI.IWebViewCacheCleaner>(environmentFuncs));
             // One logger instance is bound under three interfaces, so logging, log recycling and
             // level lookup all share its state.
             resolver.AddBindings(new ReplaceInstanceBinder<Serilog.ILogger>(Nfield.Capi.Client.Maui.Core.Logging.Logger.Instance));

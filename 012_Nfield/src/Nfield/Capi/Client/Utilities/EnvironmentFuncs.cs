@@ -10,7 +10,7 @@ namespace Nfield.Capi.Client.Utilities;
 /// activity, the camera, dialogs and quitting. Media activities are started through the bound
 /// IActivityStarter; their results come back to MauiMainActivity under these request codes.
 /// </summary>
-public class EnvironmentFuncs : IEnvironmentFuncs
+public class EnvironmentFuncs : IEnvironmentFuncs, Nfield.Capi.Client.Core.UI.IWebViewCacheCleaner
 {
     /// <summary>
     /// The request codes MauiMainActivity.OnActivityResult tells apart.
@@ -129,6 +129,8 @@ public class EnvironmentFuncs : IEnvironmentFuncs
             Directory.Delete(webViewCache, true);
         }
     }
+
+    public void ClearWebViewCache() => ClearWebCache();
 
     public bool ExistsAssetFile(string filePath)
     {
