@@ -33,13 +33,15 @@ public class SettingsCommandTests
         App.Resolver.Resolve<ISyncHistoryRepository>().GetLastSuccessfulFullSync(CurrentUser.Current.InterviewerId);
 
     [Fact]
-    public async Task SyncRunsAFullSyncWithTheServerAndRecordsIt()
+    public async Task SyncBringsTheServersDataAndRecordsTheSync()
     {
+        var domains = Path.Combine(App.ServerData, "domains.json");
+        File.WriteAllText(domains, File.ReadAllText(domains).Replace("\"Code\": 203,", "\"Code\": 204, \"Description\": \"Moved away\", \"IsDefinite\": true, \"IsSelectable\": true, \"AllowAppointment\": false },\n      { \"Code\": 203,"));
         var start = DateTime.UtcNow;
         var result = await PageCommandTests.CommandAsync("Sync", new { SyncType = "Full" }, "\"callbackId\"");
         Assert.Equal("Ok", (string)result["data"]!["result"]!["Status"]!["StatusCode"]!);
         Assert.True(LastFullSync().LastSynchronization >= start);
-        Assert.NotNull(App.Resolver.Resolve<ISurveysRepository>().FindSurvey(InterviewApp.SurveyId));
+        Assert.Equal("Moved away", App.Resolver.Resolve<IResponseCodesRepository>().GetSingleResponseCode(204)?.Description);
     }
 
     [Fact]
@@ -48,6 +50,8 @@ public class SettingsCommandTests
         var answer = await PageCommandTests.CommandAsync("IsAppUpgradedSinceLastSync", new { }, "\"callbackId\"");
         Assert.False((bool)answer["data"]!["result"]!["Data"]!);
 
+        // The history keeps whole seconds: this sync comes a second after the last one.
+        await Task.Delay(1000);
         var older = LastFullSync();
         older.AppVersion = App.Resolver.Resolve<IApplicationSettings>().VersionNumber - 1;
         older.LastSynchronization = DateTime.UtcNow;

@@ -27,9 +27,9 @@ namespace Nfield.Capi.Client.Core.Plugins
             IProgressBar progressBar)
             : base(commandCallbackResultsManager, jsonConverter)
         {
-            // These handlers are attached to whichever session is current at construction time.
-            // They are never detached, so this plugin keeps reporting that session's progress for
-            // as long as the session raises events.
+            // These handlers are attached to whichever session is current at construction time
+            // (uploads) and to the progress bar (downloads). They are never detached, so this plugin
+            // keeps reporting progress for as long as those raise events.
             var clientSession = clientSessionProvider.CurrentSession;
 
             clientSession.UploadFileProgress += (sender, e) => this.NotifyUiUploadDataProgress(e.BytesUploaded);
