@@ -23,16 +23,17 @@ namespace Nfield.Capi.Client.Core.Plugins
         public SyncPlugin(
             ICommandCallbackResultsManager commandCallbackResultsManager,
             IJsonConverter jsonConverter, 
-            IClientSessionProvider clientSessionProvider)
+            IClientSessionProvider clientSessionProvider,
+            IProgressBar progressBar)
             : base(commandCallbackResultsManager, jsonConverter)
         {
-            // These handlers are attached to whichever session is current at construction time.
-            // They are never detached, so this plugin keeps reporting that session's progress for
-            // as long as the session raises events.
+            // These handlers are attached to whichever session is current at construction time
+            // (uploads) and to the progress bar (downloads). They are never detached, so this plugin
+            // keeps reporting progress for as long as those raise events.
             var clientSession = clientSessionProvider.CurrentSession;
 
             clientSession.UploadFileProgress += (sender, e) => this.NotifyUiUploadDataProgress(e.BytesUploaded);
-            clientSession.DownloadDataProgress += (sender, e) => this.NotifyUiDownloadDataProgress(e.BytesDownloaded);
+            progressBar.DownloadDataProgress += (sender, e) => this.NotifyUiDownloadDataProgress(e.BytesDownloaded);
         }
 
         /// <summary>
@@ -83,6 +84,24 @@ namespace Nfield.Capi.Client.Core.Plugins
         public void NotifyUiUploadFinished()
         {
             this.SendToUi(new { type = "UploadFinished" });
+        }
+
+        public void NotifyUiUploadSurveyCount(int count)
+        {
+            this.SendToUi(new
+            {
+                type = "UploadSurveyCount",
+                customData = string.Format(CultureInfo.InvariantCulture, "{0}", count)
+            });
+        }
+
+        public void NotifyUiDownloadSurveyCount(int count)
+        {
+            this.SendToUi(new
+            {
+                type = "DownloadSurveyCount",
+                customData = string.Format(CultureInfo.InvariantCulture, "{0}", count)
+            });
         }
 
         public void NotifyUiDownloadSize(long size)
