@@ -39,12 +39,18 @@ public sealed class InterviewApp
 
     private readonly SurveyServer.SurveyServer _server;
 
-    private InterviewApp()
+    private InterviewApp() : this("interview-tests", null)
+    {
+    }
+
+    /// <param name="name">Names the run's temp folder.</param>
+    /// <param name="prepare">Changes the copy of the sample data before the server starts on it.</param>
+    internal InterviewApp(string name, Action<string> prepare)
     {
         // The app's server has its port fixed; wait (bounded) while another run holds it. Test
         // runs that start the app here take turns through a lock file held until their process ends.
         SpinWait.SpinUntil(() => TakePortLock() && PortIsFree(), TimeSpan.FromMinutes(5));
-        var root = Path.Combine(Path.GetTempPath(), "interview-tests-" + Guid.NewGuid().ToString("N"));
+        var root = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N"));
         ServerData = Path.Combine(root, "server");
         var sample = Path.Combine(AppContext.BaseDirectory, "SampleData");
         foreach (var file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
@@ -53,6 +59,7 @@ public sealed class InterviewApp
             Directory.CreateDirectory(Path.GetDirectoryName(target)!);
             File.Copy(file, target);
         }
+        prepare?.Invoke(ServerData);
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;
