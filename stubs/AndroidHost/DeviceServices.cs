@@ -1,6 +1,6 @@
 // Stands in for the Android side of MAUI Essentials that plain net10.0 MAUI leaves unimplemented:
 // Preferences and SecureStorage kept in files in the app's data folder, VersionTracking (MAUI's
-// own, over those preferences), AppInfo, FileSystem, Connectivity, DeviceInfo and MainThread. They
+// own, over those preferences), AppInfo, FileSystem, Connectivity, DeviceInfo, DeviceDisplay and MainThread. They
 // are installed through MAUI's own internal setters, so the app keeps calling the static classes
 // as written. Permissions have no setter: their checks and requests are answered inside MAUI as
 // on a device where the user has granted the app what it asks for.
@@ -42,6 +42,7 @@ namespace AndroidHost
             Call(typeof(FileSystem), "SetCurrent", new HostFileSystem(dataFolder));
             Call(typeof(Connectivity), "SetCurrent", new HostConnectivity());
             Call(typeof(DeviceInfo), "SetCurrent", new HostDeviceInfo());
+            Call(typeof(DeviceDisplay), "SetCurrent", new HostDeviceDisplay());
             Microsoft.Maui.Controls.DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new FontNamedSizes());
 
             var versionTrackingType = typeof(VersionTracking).Assembly.GetType("Microsoft.Maui.ApplicationModel.VersionTrackingImplementation", true);
@@ -318,5 +319,19 @@ namespace AndroidHost
         public DevicePlatform Platform => DevicePlatform.Android;
         public DeviceIdiom Idiom => DeviceIdiom.Tablet;
         public DeviceType DeviceType => DeviceType.Virtual;
+    }
+
+    /// <summary>The device's screen: as wide as the host's screenshot, phone-shaped, upright.</summary>
+    public sealed class HostDeviceDisplay : IDeviceDisplay
+    {
+        public const int Width = 720;
+
+        public bool KeepScreenOn { get; set; }
+        public DisplayInfo MainDisplayInfo => new DisplayInfo(Width, 1280, 2, DisplayOrientation.Portrait, DisplayRotation.Rotation0);
+        public event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged
+        {
+            add { }
+            remove { }
+        }
     }
 }

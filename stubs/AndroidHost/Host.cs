@@ -47,6 +47,8 @@ namespace AndroidHost
                 }
             };
             Toast.Shown += (_, toast) => host.Screen.ShowToast(toast.Text);
+            host.Screen.StartedActivity = () => Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity is { IsFinishing: false } top
+                && host.Activity != null && top != host.Activity ? top : null;
             return host;
         }
 

@@ -54,7 +54,7 @@ namespace AndroidHost
 
             public Result(string[] lines) => _lines = lines;
 
-            public int Width => 720;
+            public int Width => HostDeviceDisplay.Width;
 
             public int Height => Math.Max(1, _lines.Length) * LineHeight + LineHeight;
 

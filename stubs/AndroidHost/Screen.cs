@@ -1,7 +1,8 @@
 // Stands in for the device's screen and touch input: MAUI's platform window and its dialogs. The
 // current page is shown as text (title, labels, entries, buttons, list rows, alerts, toasts, the
-// web page's address), each thing that can be touched numbered; typed lines tap, type, pick a row
-// or an option, answer an alert and go back.
+// web page's address), or an activity the app started over it (its texts and buttons), each thing
+// that can be touched numbered; typed lines tap, type, pick a row or an option, answer an alert and
+// go back.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +30,12 @@ namespace AndroidHost
             typeof(Page).GetMethod("FlushPendingActions", BindingFlags.Instance | BindingFlags.NonPublic);
 
         public Window Window { get; private set; }
+
+        /// <summary>
+        /// Gives the activity the app started over its main one while it is open, else null; the
+        /// screen shows it in place of the app's page.
+        /// </summary>
+        public Func<Android.App.Activity> StartedActivity { get; set; }
 
         /// <summary>
         /// What the platform does when an activity starts: asks the app for its window, in a
@@ -119,16 +126,21 @@ namespace AndroidHost
             _text = new StringBuilder();
             _touchables = new Dictionary<int, Func<string, string>>();
             _textInputs = new HashSet<int>();
+            var activity = StartedActivity?.Invoke();
             var page = Window?.Page == null ? null : CurrentPage(Window);
-            if (page == null)
+            if (page == null && activity == null)
             {
                 return "(blank screen)";
             }
-            Line("== " + (page.Title ?? string.Empty) + (page.IsBusy ? " (busy)" : string.Empty) + " ==");
+            Line("== " + (activity != null ? activity.GetType().Name : (page.Title ?? string.Empty) + (page.IsBusy ? " (busy)" : string.Empty)) + " ==");
             _dialogs.RemoveAll(d => !d.IsOpen());
             if (_dialogs.Count > 0)
             {
                 RenderDialog(_dialogs[_dialogs.Count - 1]);
+            }
+            else if (activity != null)
+            {
+                Describe(activity.ContentView);
             }
             else
             {
@@ -183,6 +195,12 @@ namespace AndroidHost
             if (_dialogs.Count > 0)
             {
                 _dialogs[_dialogs.Count - 1].Dismiss();
+                return null;
+            }
+            var activity = StartedActivity?.Invoke();
+            if (activity != null)
+            {
+                activity.OnBackPressed();
                 return null;
             }
             var flyout = FlyoutOf(Window?.Page);
@@ -327,6 +345,33 @@ namespace AndroidHost
             foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
             {
                 Describe(child);
+            }
+        }
+
+        /// <summary>An Android view and the ones it holds, as far as a person sees them.</summary>
+        private void Describe(Android.Views.View view)
+        {
+            if (view == null || view.Visibility != Android.Views.ViewStates.Visible)
+            {
+                return;
+            }
+            switch (view)
+            {
+                case Android.Widget.Button button:
+                    Touchable("button \"" + button.Text + "\"", _ => { button.PerformClick(); return null; });
+                    return;
+                case Android.Widget.TextView text:
+                    if (!string.IsNullOrWhiteSpace(text.Text))
+                    {
+                        Line(text.Text);
+                    }
+                    return;
+                case Android.Views.ViewGroup group:
+                    for (var index = 0; index < group.ChildCount; index++)
+                    {
+                        Describe(group.GetChildAt(index));
+                    }
+                    return;
             }
         }
 

@@ -34,10 +34,19 @@ public sealed class SignInTests : IDisposable
     [Fact]
     public void SignsInOnTheServerAndOpensTheFirstSync()
     {
+        // The device does not know the user, so the page goes on to the server; no error shows meanwhile.
+        var errors = new List<string>();
+        var viewModel = ((SignInPage)_app.CurrentPage)._viewModel;
+        viewModel.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(viewModel.ErrorMessage) && !string.IsNullOrEmpty(viewModel.ErrorMessage))
+                errors.Add(viewModel.ErrorMessage);
+        };
         _app.SignIn(Domain, User, Password);
 
         Assert.True(_app.Until(() => _app.CurrentUser.UserName == User && ShownPage() == NavigationItemId.Syncing));
         Assert.Equal(Domain, _app.Settings.GetSetting(SettingKey.LastDomainName));
+        Assert.Empty(errors);
         // The page shows without a window here, so its appearing is played as the screen would.
         var syncing = (RootSyncingPage)_app.CurrentPage;
         _app.Run(() => syncing.AppearingCommand.Execute(null));

@@ -126,6 +126,9 @@ namespace Android.App
 
         public void SetContentView(View view) => _contentView = view;
 
+        /// <summary>The view the activity set as its content, as the device's screen shows it.</summary>
+        public View ContentView => _contentView;
+
         public View FindViewById(int id) => _contentView?.FindViewById(id);
 
         public T FindViewById<T>(int id)

@@ -202,6 +202,11 @@ public class SignInViewModel : BaseViewModel
             case AuthenticationStatus.ErrorServer:
                 ErrorMessage = StringResources.signin_error_host;
                 break;
+            // The page follows these with a sign-in on the server, whose own result tells.
+            case AuthenticationStatus.LocalUserNotFound:
+            case AuthenticationStatus.LocalSignInExpired:
+                ErrorMessage = string.Empty;
+                break;
             default:
                 ErrorMessage = StringResources.signin_errors_user_not_allowed;
                 break;
