@@ -1,6 +1,6 @@
 // Stand-in for the TinyIoC container (not served as a package): a small working container with
 // the members this program calls (Current, Register ... AsSingleton/AsMultiInstance, Resolve,
-// ResolveAll, NamedParameterOverloads, Dispose). Written from its callers.
+// ResolveAll, CanResolve, ResolveOptions, NamedParameterOverloads, Dispose). Written from its callers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,6 +14,20 @@ namespace TinyIoC
     public sealed class NamedParameterOverloads : Dictionary<string, object>
     {
         public static readonly NamedParameterOverloads Default = new NamedParameterOverloads();
+    }
+
+    public enum NamedResolutionFailureActions
+    {
+        AttemptUnnamedResolution,
+        Fail
+    }
+
+    /// <summary>
+    /// With Fail, a named request takes only the registration of that name.
+    /// </summary>
+    public sealed class ResolveOptions
+    {
+        public NamedResolutionFailureActions NamedResolutionFailureAction { get; set; }
     }
 
     public sealed class TinyIoCResolutionException : Exception
@@ -149,6 +163,38 @@ namespace TinyIoC
         public object Resolve(Type resolveType, NamedParameterOverloads parameters)
         {
             return Resolve(resolveType, string.Empty, parameters);
+        }
+
+        public T Resolve<T>(string name, ResolveOptions options) where T : class
+        {
+            return (T)Resolve(typeof(T), name, options);
+        }
+
+        public object Resolve(Type resolveType, string name, ResolveOptions options)
+        {
+            if (!CanResolve(resolveType, name, options))
+            {
+                throw new TinyIoCResolutionException(resolveType);
+            }
+            return Resolve(resolveType, name, NamedParameterOverloads.Default);
+        }
+
+        public bool CanResolve<T>(string name, ResolveOptions options) where T : class
+        {
+            return CanResolve(typeof(T), name, options);
+        }
+
+        /// <summary>
+        /// True when a registration answers the name, or, unless the options say Fail, the unnamed one.
+        /// </summary>
+        public bool CanResolve(Type resolveType, string name, ResolveOptions options)
+        {
+            lock (_lock)
+            {
+                return _registrations.ContainsKey((resolveType, name ?? string.Empty))
+                    || (options.NamedResolutionFailureAction != NamedResolutionFailureActions.Fail
+                        && _registrations.ContainsKey((resolveType, string.Empty)));
+            }
         }
 
         /// <summary>

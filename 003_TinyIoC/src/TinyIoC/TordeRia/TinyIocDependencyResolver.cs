@@ -144,16 +144,22 @@ namespace TinyIoC.TordeRia
         /// </summary>
         public IEnumerable<T> ResolveAll<T>(string key) where T : class
         {
-            // The key argument is not passed on; only unnamed registrations are excluded.
-            return TinyIoCContainer.Current.ResolveAll<T>(allowNonSpecific: false);
+            // A named registration is unique per type, so at most one instance matches the key.
+            var options = new ResolveOptions { NamedResolutionFailureAction = NamedResolutionFailureActions.Fail };
+            return TinyIoCContainer.Current.CanResolve<T>(key, options)
+                ? new[] { TinyIoCContainer.Current.Resolve<T>(key, options) }
+                : new T[0];
         }
         /// <summary>
         /// Resolves all dependencies of a given type
         /// </summary>
         public IEnumerable<object> ResolveAll(Type type, string key)
         {
-            // As above, the key is unused; the call returns every named registration for the type.
-            return TinyIoCContainer.Current.ResolveAll(type, allowNonSpecific: false);
+            // As above, at most the one registration with the given key is returned.
+            var options = new ResolveOptions { NamedResolutionFailureAction = NamedResolutionFailureActions.Fail };
+            return TinyIoCContainer.Current.CanResolve(type, key, options)
+                ? new[] { TinyIoCContainer.Current.Resolve(type, key, options) }
+                : new object[0];
         }
 
         /// <summary>
