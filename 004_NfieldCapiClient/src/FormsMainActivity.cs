@@ -232,7 +232,6 @@ namespace Nfield.Capi.Client
                 base.OnDestroy();
                 // Destroying this activity also quits the whole application.
                 _environmentFuncs.QuitApplication();
-                base.OnDestroy();
             }
         }
 
