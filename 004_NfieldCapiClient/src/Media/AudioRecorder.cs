@@ -162,9 +162,15 @@ namespace Nfield.Capi.Client.Media
         {
             if (_mediaRecorder != null)
             {
-                _mediaRecorder.Stop();
-                _mediaRecorder.Release();
-                _mediaRecorder = null;
+                try
+                {
+                    _mediaRecorder.Stop();
+                }
+                finally
+                {
+                    _mediaRecorder.Release();
+                    _mediaRecorder = null;
+                }
             }
         }
 
