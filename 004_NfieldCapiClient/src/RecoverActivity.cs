@@ -50,7 +50,13 @@ namespace Nfield.Capi.Client
                 var logger = Nfield.Capi.Client.Forms.Core.Logger.Instance;
                 var dependencyResolver = DependencyResolverProvider.Current;
                 var httpClientSession = dependencyResolver.Resolve<IHttpClientSession>();
-                var webClientObject = new WebClientObject(SynchronizationUri.ToString(),
+                var synchronizationUri = SynchronizationUri;
+                if (synchronizationUri == null)
+                {
+                    return () => { message.Text = "Invalid server address"; };
+                }
+
+                var webClientObject = new WebClientObject(synchronizationUri.ToString(),
                     authenticationRequiredRequests: true, logger: logger,
                     retryUtility: dependencyResolver.Resolve<IRetryUtility>(),
                     settingsManager: dependencyResolver.Resolve<ISettingsManager>(),
