@@ -307,6 +307,11 @@ namespace Nfield.Capi.Client.UI.VideoCapture
                 }
 
                 _cameraId = GetFrontFacingCameraId(_cameraManager);
+                if (_cameraId == null)
+                {
+                    CameraOpenCloseLock.Release();
+                    return;
+                }
                 _characteristics = _cameraManager.GetCameraCharacteristics(_cameraId);
 
                 var characteristics = (StreamConfigurationMap) _characteristics.Get(CameraCharacteristics
@@ -432,6 +437,7 @@ namespace Nfield.Capi.Client.UI.VideoCapture
                 SetUpCaptureRequestBuilder(_previewBuilder);
                 var thread = new HandlerThread("CameraPreview");
                 thread.Start();
+                thread.QuitSafely();
                 PreviewSession.SetRepeatingRequest(_previewBuilder.Build(), null, _backgroundHandler);
             }
             catch (CameraAccessException ex)
