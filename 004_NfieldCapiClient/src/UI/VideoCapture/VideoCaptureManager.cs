@@ -147,6 +147,7 @@ namespace Nfield.Capi.Client.UI.VideoCapture
             }
 
             var manager = (CameraManager)Activity.GetSystemService(Android.Content.Context.CameraService);
+            var lockHeld = false;
             try
             {
                 if (!CameraOpenCloseLock.TryAcquire(2500, TimeUnit.Milliseconds))
@@ -155,7 +156,12 @@ namespace Nfield.Capi.Client.UI.VideoCapture
                     return;
                 }
 
+                lockHeld = true;
                 var facingCameraId = GetFrontFacingCameraId(manager);
+                if (facingCameraId == null)
+                {
+                    return;
+                }
                 var characteristics = manager.GetCameraCharacteristics(facingCameraId);
 
                 var fpsRanges = characteristics.Get(CameraCharacteristics.ControlAeAvailableTargetFpsRanges)?.ToArray<Android.Util.Range>();
@@ -175,6 +181,7 @@ namespace Nfield.Capi.Client.UI.VideoCapture
                 ConfigureTransform(width, height);
                 Recorder = new MediaRecorder();
                 manager.OpenCamera(facingCameraId, StateListener, null);
+                lockHeld = false;
             }
             catch (CameraAccessException)
             {
@@ -187,6 +194,13 @@ namespace Nfield.Capi.Client.UI.VideoCapture
             catch (InterruptedException)
             {
                 VideoCaptureEventListener.OnErrorRecording("Interrupted while trying to lock camera opening.");
+            }
+            finally
+            {
+                if (lockHeld)
+                {
+                    CameraOpenCloseLock.Release();
+                }
             }
         }
 
@@ -299,7 +313,7 @@ namespace Nfield.Capi.Client.UI.VideoCapture
                 float centerY = viewRect.CenterY();
                 bufferRect.Offset(centerX - bufferRect.CenterX(), centerY - bufferRect.CenterY());
                 matrix.SetRectToRect(viewRect, bufferRect, Matrix.ScaleToFit.Fill);
-                float scale = Math.Max((float)viewHeight / PreviewSize.Height, (float)viewHeight / PreviewSize.Width);
+                float scale = Math.Max((float)viewHeight / PreviewSize.Height, (float)viewWidth / PreviewSize.Width);
                 matrix.PostScale(scale, scale, centerX, centerY);
                 matrix.PostRotate(GetRotationInDegreesForPreview(), centerX, centerY);
                 TextureView.SetTransform(matrix);
