@@ -111,7 +111,10 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
                                                       }
                              };
 
-            surveysMediaFilesList.Add(surveyData);
+            lock (surveysMediaFilesList)
+            {
+                surveysMediaFilesList.Add(surveyData);
+            }
         }
     }
 }
