@@ -79,5 +79,28 @@ namespace Core.Tests
                 Assert.Equal("A1", stored.AddressId);
             }
         }
+
+        /// <summary>
+        /// A quota level stored with an interview that the sampling point's quota no longer holds
+        /// is left out of the Quota paradata; the interview still gets it.
+        /// </summary>
+        [Fact]
+        public void AnInterviewWithAQuotaLevelNoLongerInTheQuotaStillGetsItsQuotaParaData()
+        {
+            using (var host = new CoreHost())
+            {
+                host.SignIn();
+                host.StoreSurveyWithAddress();
+                host.Resolver.Resolve<IInterviewResultsRepository>().AddResult(new TordeRia.Nfield.Models.InterviewResult
+                {
+                    SurveyId = "S1", InterviewId = "I1", SamplingPointId = "SP1", QuotaLevels = "[\"removed-level\"]"
+                });
+
+                host.Resolver.Resolve<Nfield.Capi.Client.Core.DataAccess.IAddMissingParaDataHelper>().AddMissingParaData();
+
+                var quota = Assert.Single(host.Resolver.Resolve<ISurveyParaDataRepository>().GetParaData("S1", "I1"), p => p.ParaDataType == "Quota");
+                Assert.Empty(quota.Value);
+            }
+        }
     }
 }

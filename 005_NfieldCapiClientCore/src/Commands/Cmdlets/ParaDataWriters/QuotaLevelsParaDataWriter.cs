@@ -53,9 +53,11 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets.ParaDataWriters
                 JObject rootQuota = JObject.Parse(quotaDescription);
                 foreach (var level in quotaLevels)
                 {
-                    // A level id missing from the quota tree makes selectedLevel null, and the
-                    // next call then throws.
+                    // A level id missing from the quota tree makes selectedLevel null, and that
+                    // level is skipped.
                     var selectedLevel = FindLevel(rootQuota, level.ToString());
+                    if (selectedLevel == null)
+                        continue;
 
                     // Only the deepest selected levels are kept: a level is skipped when one of
                     // its child levels is also selected.
