@@ -70,9 +70,8 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets.ParaDataWriters
             WriteParaDataLine(surveyId, interviewId, "InterviewEndTime", DateTime.UtcNow.ToString("o"));
             // The standard-time name is written even during daylight saving time.
             WriteParaDataLine(surveyId, interviewId, "TimeZone", TimeZoneInfo.Local.StandardName);
-            // The invariant culture's name is always empty, so this entry never reflects the
-            // device locale.
-            WriteParaDataLine(surveyId, interviewId, "LocaleId", System.Globalization.CultureInfo.InvariantCulture.Name);
+            // The current culture's name reflects the device locale.
+            WriteParaDataLine(surveyId, interviewId, "LocaleId", System.Globalization.CultureInfo.CurrentCulture.Name);
             WriteParaDataLine(surveyId, interviewId, "TestInterview", interviewResult.IsTest);
             WriteParaDataLine(surveyId, interviewId, "SurveyETag", interviewResult.SurveyETag);
             WriteParaDataLine(surveyId, interviewId, "DeviceId", _settingsManager.GetSetting(SettingKey.EditDeviceId));
