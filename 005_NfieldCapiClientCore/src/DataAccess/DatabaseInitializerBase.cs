@@ -69,7 +69,7 @@ namespace Nfield.Capi.Client.Core.DataAccess
             if (dbVersion == 0L)
             {
                 Log.Information(FormattableString.Invariant($"Creating new database tables for database {DatabasePath}"));
-                RunTransaction(OnCreate);
+                RunTransaction(OnCreate, rethrow: true);
             }
             else if (CurrentDbVersion > dbVersion)
             {
@@ -80,8 +80,9 @@ namespace Nfield.Capi.Client.Core.DataAccess
                 OnMigrationCompleted(new DatabaseMigrationCompletedEventArgs { OldVersion = dbVersion, NewVersion = CurrentDbVersion });
             }
 
-            // The version is stamped even when creation or upgrade failed and was rolled back, so
-            // those steps are not retried.
+            // A failed creation is rolled back and rethrown, so the version stays 0 and creation is
+            // retried on the next initialization. The version is stamped even when an upgrade step
+            // failed and was rolled back, so that step is not retried.
             SetVersion(CurrentDbVersion);
         }
 
@@ -101,10 +102,10 @@ namespace Nfield.Capi.Client.Core.DataAccess
         }
 
         /// <summary>
-        /// Runs the code in one transaction. A failure is logged and rolled back, not rethrown, so
-        /// callers cannot tell it failed.
+        /// Runs the code in one transaction. A failure is logged and rolled back, and rethrown only
+        /// when rethrow is set.
         /// </summary>
-        protected void RunTransaction(Action<IDbConnection> migrationCode)
+        protected void RunTransaction(Action<IDbConnection> migrationCode, bool rethrow = false)
         {
             Ensure.ArgumentNotNull(migrationCode, "migrationCode");
 
@@ -119,6 +120,10 @@ namespace Nfield.Capi.Client.Core.DataAccess
                 {
                     Log.Error(FormattableString.Invariant($"Failed to run database migration. {e.Message}"));
                     transaction.Rollback();
+                    if (rethrow)
+                    {
+                        throw;
+                    }
                 }
             }
         }
