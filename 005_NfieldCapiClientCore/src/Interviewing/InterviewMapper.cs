@@ -141,7 +141,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
             // The single active segment becomes the active segment; several active segments yield an error segment
             contractScreen.ActiveSegment = 
                 screen.ActiveSegments.Count() <= 1 
-                ? screen.ActiveSegments.Single() 
+                ? screen.ActiveSegments.SingleOrDefault() 
                 : new Segment() { RenderingDirective = "Error", IsActive = true};
         }
     }
