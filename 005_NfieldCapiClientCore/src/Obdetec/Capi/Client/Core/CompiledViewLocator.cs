@@ -26,12 +26,17 @@ namespace Nfield.Capi.Client.Core
 		private readonly IAssemblyTypesLoader _assemblyTypesLoader;
 
 		/// <summary>
-		/// Keyed by template name, then view name. Not synchronised; concurrent requests that share
-		/// the locator can race on Add.
+		/// Keyed by domain and template name, then view name. Guarded by _cacheLock.
 		/// </summary>
 		private readonly IDictionary<string, IDictionary<string, Func<ViewLocationResult>>>
 			_viewLocationResultCaches =
 				new Dictionary<string, IDictionary<string, Func<ViewLocationResult>>>();
+
+		private readonly object _cacheLock = new object();
+
+		private static string CacheKey(string templateName) => templateName == "DefaultTemplate"
+			? templateName
+			: FormattableString.Invariant($"{InterviewContextData.Instance.DomainId}/{templateName}");
 
 		public CompiledViewLocator(IPathProvider pathProvider, IFileAccess fileAccess, IAssemblyTypesLoader assemblyTypesLoader,
 			ILogger log)
@@ -137,31 +142,38 @@ namespace Nfield.Capi.Client.Core
 			Func<ViewLocationResult> viewLocationResult =
 				() => new ViewLocationResult(templateViewsDll, fullClassName, ViewExtension, () => new StringReader(""));
 
-			if (!_viewLocationResultCaches.ContainsKey(templateName))
+			var cacheKey = CacheKey(templateName);
+			lock (_cacheLock)
 			{
-				_viewLocationResultCaches.Add(templateName,
-					new Dictionary<string, Func<ViewLocationResult>>());
-			}
+				if (!_viewLocationResultCaches.ContainsKey(cacheKey))
+				{
+					_viewLocationResultCaches.Add(cacheKey,
+						new Dictionary<string, Func<ViewLocationResult>>());
+				}
 
-			// Overwrites any earlier entry for the same view.
-			_viewLocationResultCaches[templateName][viewName] = viewLocationResult;
+				// Overwrites any earlier entry for the same view.
+				_viewLocationResultCaches[cacheKey][viewName] = viewLocationResult;
+			}
 			return viewLocationResult();
 		}
 
 		private ViewLocationResult LocateViewInCache(string templateName, string viewName)
 		{
-			_log.Debug(FormattableString.Invariant(
-				$"Locating View In Cache - viewLocationResultCaches size: {_viewLocationResultCaches.Count} - template name: {templateName} view name: {viewName}"));
-
-			if (_viewLocationResultCaches.TryGetValue(templateName, out var viewLocationResultCache))
+			lock (_cacheLock)
 			{
-				_log.Debug(
-					FormattableString.Invariant($"Locating View In Cache - cache size: {viewLocationResultCache.Count}"));
+				_log.Debug(FormattableString.Invariant(
+					$"Locating View In Cache - viewLocationResultCaches size: {_viewLocationResultCaches.Count} - template name: {templateName} view name: {viewName}"));
 
-				if (viewLocationResultCache.TryGetValue(viewName, out var viewFunc))
+				if (_viewLocationResultCaches.TryGetValue(CacheKey(templateName), out var viewLocationResultCache))
 				{
-					_log.Debug(FormattableString.Invariant($"successfully retreived the view from the cache - view: {viewName}"));
-					return viewFunc();
+					_log.Debug(
+						FormattableString.Invariant($"Locating View In Cache - cache size: {viewLocationResultCache.Count}"));
+
+					if (viewLocationResultCache.TryGetValue(viewName, out var viewFunc))
+					{
+						_log.Debug(FormattableString.Invariant($"successfully retreived the view from the cache - view: {viewName}"));
+						return viewFunc();
+					}
 				}
 			}
 
