@@ -38,6 +38,8 @@ namespace Nfield.Capi.Client.Core.Media
         /// </summary>
         private int _globalRecordingRefused;
 
+        private bool _isQuestionRecording;
+
         public string FileExtension => "mpeg4";
 
         public AudioManager(ILogger log, IEvaluatePlugin evaluatePlugin, IAudioPlayer audioPlayer, IAudioRecorder audioRecorder, IFileEncryptionManager fileEncryptionManager)
@@ -70,6 +72,7 @@ namespace Nfield.Capi.Client.Core.Media
             {
                 _tempPathFileForRecording = _fileEncryptionManager.GetTempFilePath(_mediaPath, FileExtension);
                 _audioRecorder.Start(_tempPathFileForRecording, maxDurationInSeconds, callback);
+                _isQuestionRecording = !globalRecording;
             }
             catch (Exception ex)
             {
@@ -99,6 +102,10 @@ namespace Nfield.Capi.Client.Core.Media
 
         public void StopRecording()
         {
+            if (!_isQuestionRecording)
+            {
+                return;
+            }
             StopAudioRecording();
             RecordingStopped();
         }
@@ -165,6 +172,10 @@ namespace Nfield.Capi.Client.Core.Media
         public void StopAndDeleteGlobalRecording()
         {
             _globalRecordingRefused++;
+            if (IsRecording && !_isQuestionRecording)
+            {
+                StopGlobalRecording();
+            }
         }
 
         public void RestartGlobalRecording()
@@ -213,13 +224,14 @@ namespace Nfield.Capi.Client.Core.Media
 
         private void RecordingStopped()
         {
+            _isQuestionRecording = false;
             // The temp file is deleted as part of saving, so the recorder's next start gets a
             // fresh file.
             _fileEncryptionManager.EncryptAndSaveFile(_mediaPath, _tempPathFileForRecording);
 
             NotifyRecordingComplete();
             // Global recording was paused for this question, so it resumes into a new segment.
-            if (!string.IsNullOrEmpty(_globalMediaPath))
+            if (!string.IsNullOrEmpty(_globalMediaPath) && _globalRecordingRefused == 0)
             {
                 StartRecording(MaxGlobalRecordingTime, true);
             }
