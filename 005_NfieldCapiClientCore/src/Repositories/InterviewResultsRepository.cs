@@ -800,7 +800,7 @@ namespace Nfield.Capi.Client.Core.Repositories
                             SurveyId = @surveyId AND 
                             (SamplingPointId = @samplingPointId OR
                                 (SamplingPointId IS NULL AND
-                                @addressId IS NULL)) AND 
+                                @samplingPointId IS NULL)) AND 
                             (AddressId=@addressId OR
                                 (AddressId IS NULL AND
                                 @addressId IS NULL)) AND 
@@ -878,7 +878,7 @@ namespace Nfield.Capi.Client.Core.Repositories
                 cmd.CommandText =
                     @"
                        SELECT
-                            SUM(length(ClosedAnswerData)) + SUM(length(OpenEndedAnswerData))
+                            SUM(COALESCE(length(ClosedAnswerData), 0) + COALESCE(length(OpenEndedAnswerData), 0))
                       FROM
                             InterviewResults 
                       WHERE
