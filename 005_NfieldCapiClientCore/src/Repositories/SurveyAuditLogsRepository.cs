@@ -253,8 +253,7 @@ namespace Nfield.Capi.Client.Core.Repositories
         /// <summary>
         /// When deleteOnlyFinalResults is true, the audit rows are removed only if InterviewResults
         /// holds a non-intermediate result for this survey and interview; otherwise nothing is
-        /// deleted. When false, rows are matched on InterviewId alone, so rows with the same
-        /// interview id under another survey are also removed.
+        /// deleted. When false, rows are matched on SurveyId and InterviewId.
         /// </summary>
         public void DeleteAuditLogsForInterview(string surveyId, string interviewId, bool deleteOnlyFinalResults)
         {
@@ -272,7 +271,7 @@ namespace Nfield.Capi.Client.Core.Repositories
                     cmd.CommandText = @"
                         DELETE FROM
                             SurveyAuditLogs                        
-                        WHERE InterviewId ";
+                        WHERE SurveyId = @surveyId AND InterviewId ";
 
                     if (deleteOnlyFinalResults)
                     {
@@ -284,16 +283,14 @@ namespace Nfield.Capi.Client.Core.Repositories
                                     AND SurveyId = @surveyId
                                     AND IsIntermediate = 0
                             )";
-                        // @surveyId exists only in the subquery, so it is bound only in this
-                        // branch.
-                        cmd.Parameters.Add(RepositoryUtils.CreateParameter("surveyId", surveyId, DbType.String, ParameterDirection.Input, cmd));
                     } 
                     else
                     {
                         cmd.CommandText += "= @interviewId";
                     }
 
-                    // @interviewId appears in both forms of the statement and is always bound.
+                    // @surveyId and @interviewId appear in both forms of the statement and are always bound.
+                    cmd.Parameters.Add(RepositoryUtils.CreateParameter("surveyId", surveyId, DbType.String, ParameterDirection.Input, cmd));
                     cmd.Parameters.Add(RepositoryUtils.CreateParameter("interviewId", interviewId, DbType.String, ParameterDirection.Input, cmd));
 
                     int num = _retry.RetryNonQuery(cmd);
