@@ -126,7 +126,7 @@ namespace Nfield.Capi.Client.Core.Threading
                                         throttler.Release();
                                     }
                                 },
-                                            linkedCts.Token));
+                                            CancellationToken.None));
                         }
 
                         // After an item failure the remaining tasks are not awaited; the collected
@@ -209,7 +209,7 @@ namespace Nfield.Capi.Client.Core.Threading
                                     }
                                 },
                                 null,
-                                linkedCts.Token,
+                                CancellationToken.None,
                                 TaskContinuationOptions.None,
                                 TaskScheduler.Default));
                         }
