@@ -1,15 +1,35 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Nfield.Capi.Client.Core.Communication;
 using Nfield.Capi.Client.Core.Threading;
+using Nfield.Capi.Client.Core.Utilities;
 using Xunit;
 
 namespace Core.Tests
 {
     public class UtilitiesTests
     {
+        /// <summary>
+        /// A sync writes a survey's new package over the one it stored before.
+        /// </summary>
+        [Fact]
+        public void AFileWrittenOverALongerOneHoldsOnlyTheNewData()
+        {
+            using (var host = new CoreHost())
+            {
+                var path = Path.Combine(host.Root, "survey.qck");
+                var fileAccess = host.Resolver.Resolve<IFileAccess>();
+
+                fileAccess.WriteFile(path, new byte[] { 1, 2, 3, 4 });
+                fileAccess.WriteFile(path, new byte[] { 5 });
+
+                Assert.Equal(new byte[] { 5 }, File.ReadAllBytes(path));
+            }
+        }
+
         /// <summary>
         /// Without a sync mode setting the items run one at a time.
         /// </summary>

@@ -118,7 +118,7 @@ namespace Nfield.Capi.Client.Core.Utilities
         public void WriteFile(string filePath, byte[] data)
         {
             using (var sourceStream = new MemoryStream(data))
-            using (var fileStream = File.OpenWrite(filePath))
+            using (var fileStream = File.Create(filePath))
             {
                 fileStream.Write(sourceStream.ToArray(), 0, (int)sourceStream.Length);
             }
