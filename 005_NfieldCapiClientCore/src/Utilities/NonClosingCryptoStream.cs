@@ -15,6 +15,10 @@ namespace Nfield.Capi.Client.Core.Utilities
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && CanWrite && !HasFlushedFinalBlock)
+            {
+                FlushFinalBlock();
+            }
             // Passing false skips the managed cleanup that would close the inner stream.
             base.Dispose(false);
         }
