@@ -56,7 +56,7 @@ namespace Nfield.Capi.Client.Core
 
         public void Write(int level, string line)
         {
-            this.WriteToAndroidLog(level, line);
+            this.WriteToAndroidLog(level, "{0}", line);
         }
 
         public void Write(int level, string formatValue, params object[] args)
