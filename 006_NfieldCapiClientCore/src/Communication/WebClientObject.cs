@@ -462,9 +462,14 @@ namespace Nfield.Capi.Client.Core.Communication
 
         public void UploadStreamWithRetries(string address, string fileName, Stream content, int maxRetryCount)
         {
-            // The same stream is reused on every attempt and is not rewound, so a retry after a
-            // partial read sends only what remains.
-            Action doWork = () => UploadFileAsStream(address, fileName, content);
+            // The same stream is reused on every attempt and is rewound to its starting position
+            // first, so each attempt sends the whole content.
+            var startPosition = content.Position;
+            Action doWork = () =>
+            {
+                content.Position = startPosition;
+                UploadFileAsStream(address, fileName, content);
+            };
             var result = _retryUtility.Retry(doWork, maxRetryCount);
 
             switch (result.Status)
