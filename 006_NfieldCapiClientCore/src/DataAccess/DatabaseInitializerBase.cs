@@ -74,8 +74,7 @@ namespace Nfield.Capi.Client.Core.DataAccess
 			if (version == 0)
 			{
 				this.Log.Information("Creating new database tables for database {0}", DatabasePath);
-				// Creation failures are rolled back and only logged, and SetVersion(218) still
-				// runs afterwards.
+				// Creation failures are rolled back and rethrown, so SetVersion(218) does not run.
 				RunTransaction(OnCreate);
 			}
 			else if (version < 218)
@@ -104,8 +103,9 @@ namespace Nfield.Capi.Client.Core.DataAccess
 			catch (Exception exception)
 			{
 				this.Log.Error("Failed to run database migration. {0}", exception.Message);
-				// The exception is swallowed, so callers cannot tell that the migration failed.
+				// The exception is rethrown after rollback so callers can tell that the migration failed.
 				migrationTransaction.Rollback();
+				throw;
 			}
 		}
 
