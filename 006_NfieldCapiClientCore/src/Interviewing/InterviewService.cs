@@ -210,12 +210,14 @@ namespace Nfield.Capi.Client.Core.Interviewing
             // Styles are read for the start screen and cached before HandleStart runs, so they
             // reflect the engine's state as it was before the start data was applied.
             _cachedStyles = _interviewMapper.Map(wrapper.Interview.GetScreenStyles(interviewData.ScreenId));
-            // Once set, these caches are never cleared, so GetScreenStyles and GetErrorMessages
-            // keep returning the values captured here for the rest of this singleton's life,
-            // whatever screen or interview is asked for later.
+            // These caches are cleared again once the start has been handled, so GetScreenStyles
+            // and GetErrorMessages read the interview's current state afterwards.
             _cachedErrorMessages = _interviewMapper.Map(wrapper.Interview.ErrorMessages);
 
-            return EnrichResult(_interviewMapper.Map(wrapper.Interview.HandleStart(_interviewMapper.Map(interviewData))), wrapper);
+            var startResult = EnrichResult(_interviewMapper.Map(wrapper.Interview.HandleStart(_interviewMapper.Map(interviewData))), wrapper);
+            _cachedStyles = null;
+            _cachedErrorMessages = null;
+            return startResult;
         }
 
         /// <summary>
@@ -317,9 +319,8 @@ namespace Nfield.Capi.Client.Core.Interviewing
         /// </returns>
         public IEnumerable<Style> GetScreenStyles(string interviewId, string screenId, string requestId)
         {
-            // A non-null cache wins over the requested screenId, so after any HandleStart the
-            // screenId argument has no effect; before HandleStart each call asks the engine and
-            // maps fresh.
+            // A non-null cache wins over the requested screenId; HandleStart clears it before
+            // returning, so each call asks the engine and maps fresh.
             if (_cachedStyles != null)
             {
                 return _cachedStyles;
@@ -340,8 +341,8 @@ namespace Nfield.Capi.Client.Core.Interviewing
         /// </returns>
         public IEnumerable<ErrorMessage> GetErrorMessages(string interviewId, string requestId)
         {
-            // Same rule as the styles cache: once HandleStart has run, the messages captured then
-            // are returned instead of the interview's current ones.
+            // Same rule as the styles cache: HandleStart clears it before returning, so the
+            // interview's current messages are returned.
             if (_cachedErrorMessages != null)
             {
                 return _cachedErrorMessages;
