@@ -90,8 +90,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
             string domainId = InterviewContextData.Instance.DomainId;
             string[] deviceRules = this._rulesProvider.GetRuleValues(domainId, templateName).ToArray();
 
-            // The ".js" name built here is never used. Both resolvers receive the bare registered
-            // name.
+            // Both resolvers receive the registered name with the ".js" extension added.
             var scriptFilesList = this.ReferencedScriptFiles
                 .Select(scriptFileName => new
                 {
@@ -99,8 +98,8 @@ namespace Nfield.Capi.Client.Core.Interviewing
                     scriptFileName = string.Format(CultureInfo.InvariantCulture, "{0}.js", scriptFileName)
                 })
                 .Select(a =>
-                    this._templateUrlResolver.LocateMostSpecificFileInThemeOrTemplate(domainId, templateName, themeName, a.fileName, deviceRules) ??
-                    this._templateUrlResolver.LocateScriptInDefaultTemplate(a.fileName, deviceRules))
+                    this._templateUrlResolver.LocateMostSpecificFileInThemeOrTemplate(domainId, templateName, themeName, a.scriptFileName, deviceRules) ??
+                    this._templateUrlResolver.LocateScriptInDefaultTemplate(a.scriptFileName, deviceRules))
                 .Where(url => !string.IsNullOrEmpty(url))
                 .ToList();
 
