@@ -27,6 +27,11 @@ namespace Nfield.Capi.Client.Core.Interviewing
         /// </summary>
         private readonly IDictionary<string, Task<ISurvey>> _loadedSurveys = new Dictionary<string, Task<ISurvey>>();
 
+        /// <summary>
+        /// Held by a load task from setting the repository's survey id until its translations are read.
+        /// </summary>
+        private readonly object _repositoryLock = new object();
+
         public SurveyLoader(
             IActionsLog log,
             IDependencyResolver dependencyResolver,
@@ -46,28 +51,31 @@ namespace Nfield.Capi.Client.Core.Interviewing
             {
                 _loadedSurveys[surveyId] = Task<ISurvey>.Factory.StartNew(() =>
                 {
-                    _log.Debug("Loading Survey: " + surveyId);
-                    // The repository's current survey id is set before translations are read from
-                    // it further down, so the translations match this survey.
-                    _currentInterviewRepository.SurveyId = surveyId;
+                    lock (_repositoryLock)
+                    {
+                        _log.Debug("Loading Survey: " + surveyId);
+                        // The repository's current survey id is set before translations are read from
+                        // it further down, so the translations match this survey.
+                        _currentInterviewRepository.SurveyId = surveyId;
 
-                    var survey = _dependencyResolver.Resolve<ISurvey>();
-                    survey.Id = surveyId;
-                    survey.DomainId = string.Empty;
-                    _log.Debug("Loaded Survey: " + surveyId);
+                        var survey = _dependencyResolver.Resolve<ISurvey>();
+                        survey.Id = surveyId;
+                        survey.DomainId = string.Empty;
+                        _log.Debug("Loaded Survey: " + surveyId);
 
-                    var quickCodeBytes = LoadQuickCodeFromSdCard(surveyId);
+                        var quickCodeBytes = LoadQuickCodeFromSdCard(surveyId);
 
-                    // Quick code is added before Load, and translations are added only after Load
-                    // has run.
-                    survey.AddQuickCode(quickCodeBytes);
-                    survey.Load();
+                        // Quick code is added before Load, and translations are added only after Load
+                        // has run.
+                        survey.AddQuickCode(quickCodeBytes);
+                        survey.Load();
 
-                    LoadTranslationsFromDatabase(survey);
+                        LoadTranslationsFromDatabase(survey);
 
-                    _log.Debug("Loaded Quickcode & Translations for Survey: " + surveyId);
+                        _log.Debug("Loaded Quickcode & Translations for Survey: " + surveyId);
 
-                    return survey;
+                        return survey;
+                    }
                 });
             }
         }
