@@ -100,11 +100,11 @@ namespace Nfield.Capi.Client.Core.Media
             {
                 return 0;
             }
-            // Between 1x and 2x the decoder still halves each side, and scaling then brings it
-            // back up to the target size.
+            // Between 1x and 2x the decoder keeps full size, and scaling then brings it down to
+            // the target size.
             if (singleDimensionScale < 2)
             {
-                return 2;
+                return 1;
             }
             // The sample size is never more than the scale factor, so the decoded image stays at
             // least as large as the target; e.g. 3.46 gives 2.
@@ -209,9 +209,9 @@ namespace Nfield.Capi.Client.Core.Media
         {
             public int SampleSize { get; }
             /// <summary>
-            /// The decoder treats sample sizes below 2 as no sampling, matching this threshold.
+            /// A sample size of 1 decodes at full size and is still scaled to the target size.
             /// </summary>
-            public bool NeedsDownSampling => SampleSize >= 2;
+            public bool NeedsDownSampling => SampleSize >= 1;
             public Size ScaledSize { get; }
 
             public ResizeResult(int sampleSize, double scaledWidth, double scaledHeight)
