@@ -98,11 +98,16 @@ namespace Nfield.Capi.Client.Core.Media
                 return;
             }
 
-            // Release calls Stop without a try, so if Stop throws the native recorder stays
-            // unreleased.
-            _mediaRecorder.Stop();
-            _mediaRecorder.Release();
-            _mediaRecorder = null;
+            // Release runs even if Stop throws, so the native recorder is always freed.
+            try
+            {
+                _mediaRecorder.Stop();
+            }
+            finally
+            {
+                _mediaRecorder.Release();
+                _mediaRecorder = null;
+            }
         }
 
         protected override void Dispose(bool disposing)
