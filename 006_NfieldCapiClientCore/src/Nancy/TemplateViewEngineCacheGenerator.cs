@@ -71,7 +71,14 @@ namespace Nfield.Capi.Client.Core.Nancy
             if (_cachingTask != null)
             {
                 _log.Verbose("Waiting for Caching Task to finish");
-                _cachingTask.Wait();
+                try
+                {
+                    _cachingTask.Wait();
+                }
+                catch (AggregateException ex)
+                {
+                    _log.Debug(ex, "Caching task ended without completing");
+                }
                 _log.Verbose("Caching task finished");
             }
         }
