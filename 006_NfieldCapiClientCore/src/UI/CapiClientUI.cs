@@ -42,6 +42,8 @@ namespace Nfield.Capi.Client.Core.UI
 
         private readonly IApplicationSettings _applicationSettings;
 
+        private readonly IApplicationSettingsUI _applicationSettingsUi;
+
         private readonly IAndroidPreferenceManager _androidPreferenceManager;
 
         private readonly IAudioPlayer _audioPlayer;
@@ -100,6 +102,7 @@ namespace Nfield.Capi.Client.Core.UI
             _commandProcessor = commandProcessor;
             _interviewServiceManager = interviewServiceManager;
             _applicationSettings = applicationSettings;
+            _applicationSettingsUi = applicationSettingsUi;
             _androidPreferenceManager = androidPreferenceManager;
             _audioPlayer = audioPlayer;
             _audioRecorder = audioRecorder;
@@ -369,9 +372,11 @@ namespace Nfield.Capi.Client.Core.UI
         /// </summary>
         private void DetachEventSubscriptions()
         {
-            // Only the speedup subscription is detached here; the other constructor subscriptions
-            // stay attached.
+            // Detaches the constructor subscriptions and the reload subscription.
             _applicationSettings.DeviceSpeedupChanged -= OnDeviceSpeedupChanged;
+            _applicationSettings.InterviewAutomatedStoringSettingChanged -= OnInterviewAutomatedStoringSettingChanged;
+            _applicationSettingsUi.SynchronizationUrlChanged -= SynchronizationUrlChanged;
+            _reloadUiHandler.Reload -= OnWebViewReload;
         }
 
         private void ReleaseMediaObjects()
