@@ -120,8 +120,11 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
                     }
             };
             // This Add may run concurrently with other surveys' calls, depending on the parallel
-            // handler.
-            surveysMediaFilesList.Add(surveyMediaFiles);
+            // handler, so it is done under a lock on the list.
+            lock (surveysMediaFilesList)
+            {
+                surveysMediaFilesList.Add(surveyMediaFiles);
+            }
         }
     }
 }
