@@ -256,7 +256,14 @@ namespace Nfield.Capi.Client.Core.Communication
             finally
             {
                 // Sign-out runs even after a failed sign-in or upload.
-                _cmdletInvoker.SyncSignOut();
+                try
+                {
+                    _cmdletInvoker.SyncSignOut();
+                }
+                catch (Exception ex)
+                {
+                    _log.WithCustomProperty("SurveyId", surveyId).Error(ex, "Error during auto sync sign-out");
+                }
             }
         }
 
