@@ -192,6 +192,7 @@ namespace Nfield.Capi.Client.Core.Infrastructure.LightWeightWebServer
                                 // shutdown are not logged as errors.
                                 if (!this._requestCancellationToken.IsCancellationRequested)
                                 {
+                                    this._semaphore.Release();
                                     this._log.Error(previousTask.Exception, "Exception while getting listener context");
                                 }
                             }, TaskContinuationOptions.OnlyOnFaulted);
