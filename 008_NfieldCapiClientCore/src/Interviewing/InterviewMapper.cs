@@ -106,14 +106,14 @@ namespace Nfield.Capi.Client.Core.Interviewing
         }
 
         /// <summary>
-        /// Exactly one active segment is copied across. With several, a stand-alone segment with
+        /// A lone active segment is copied across; with none, null is set. With several, a stand-alone segment with
         /// the "Error" rendering directive and IsActive set takes its place.
         /// </summary>
         private static void CopyActiveSegment(Contracts.Data.Screen screen)
         {
             var result = screen;
             result.ActiveSegment = screen.ActiveSegments.Count() <= 1
-                                      ? screen.ActiveSegments.Single()
+                                      ? screen.ActiveSegments.SingleOrDefault()
                                       : new Contracts.Data.Segment
                                       {
                                           RenderingDirective = "Error",
