@@ -52,6 +52,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
             _log.WithCustomProperty("SurveyId", surveyId).Debug("Get Survey (async)");
             // One lock guards both dictionaries. The md5 file is read on every call, and a missing
             // file throws.
+            Task<ISurvey> survey;
             lock (_loadedSurveys)
             {
                 var md5 = DetermineSurveyMd5(surveyId);
@@ -63,10 +64,11 @@ namespace Nfield.Capi.Client.Core.Interviewing
                     _loadedSurveys[surveyId] = CreateAndLoadSurvey(surveyId);
                     _loadedSurveyMd5[surveyId] = md5;
                     }
+                survey = _loadedSurveys[surveyId];
                 }
 
             _log.WithCustomProperty("SurveyId", surveyId).Debug("Got Survey (async)");
-            return _loadedSurveys[surveyId];
+            return survey;
         }
 
         private string DetermineSurveyMd5(string surveyId)
