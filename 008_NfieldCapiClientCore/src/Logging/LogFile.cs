@@ -162,6 +162,7 @@ namespace Nfield.Capi.Client.Core.Logging
             // keeps its current.log name in the old folder.
             if (File.Exists(_currentLogFile))
             {
+                HasKey = false;
                 try
                 {
                     CloseCurrentLog();
@@ -207,7 +208,7 @@ namespace Nfield.Capi.Client.Core.Logging
                 return;
             }
             var time = DateTime.UtcNow;
-            _tempLogFileStream = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Write);
+            _tempLogFileStream = new FileStream(fileName, FileMode.Append, FileAccess.Write);
             _tempLogFileStream.WriteInt32((int)Announcement.LogClosed);
             _tempLogFileStream.WriteLong(time.Ticks);
 
@@ -262,7 +263,7 @@ namespace Nfield.Capi.Client.Core.Logging
 
         private void OpenExistingLogFile()
         {
-            _logFileStream = new FileStream(_currentLogFile, FileMode.OpenOrCreate, FileAccess.Write);
+            _logFileStream = new FileStream(_currentLogFile, FileMode.Append, FileAccess.Write);
             FlushToFile();
         }
 
