@@ -48,6 +48,7 @@ namespace Nfield.Capi.Client.Core.Media
         private string _encryptionKey;
 
         private string _globalMediaPath;
+        private string _globalEncryptionKey;
         /// <summary>
         /// A refusal counter. Global recording starts only while it is 0. Refuse and restart calls
         /// must stay balanced.
@@ -176,6 +177,7 @@ namespace Nfield.Capi.Client.Core.Media
             }
 
             this._globalMediaPath = mediaPath;
+            this._globalEncryptionKey = encryptionKey;
             this._mediaPath = mediaPath;
             this._encryptionKey = encryptionKey;
 
@@ -316,8 +318,10 @@ namespace Nfield.Capi.Client.Core.Media
             this.SaveRecordedFile();
             this.NotifyRecordingComplete();
 
-            if (!string.IsNullOrEmpty(this._globalMediaPath))
+            if (!string.IsNullOrEmpty(this._globalMediaPath) && this._globalRecordingRefused == 0)
             {
+                this._mediaPath = this._globalMediaPath;
+                this._encryptionKey = this._globalEncryptionKey;
                 this.StartRecording(MaxGlobalRecordingTime, true);
             }
         }
