@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Text;
 using Nfield.Capi.Client.Core.ClientData;
@@ -91,7 +92,16 @@ namespace Nfield.Capi.Client.Core.Media
         /// </summary>
         private void OnPhotoCaptured(bool isSuccess)
         {
-            var mediaFileName = CopyCapturedMediaFile(isSuccess);
+            string mediaFileName;
+            try
+            {
+                mediaFileName = CopyCapturedMediaFile(isSuccess);
+            }
+            catch (Exception ex)
+            {
+                _log.Error(ex, "Storing the captured photo failed");
+                mediaFileName = string.Empty;
+            }
             _tempPath = null;
             _mediaDestinationFilePath = null;
             _photoQuality = PhotoQuality.Default;
@@ -104,6 +114,8 @@ namespace Nfield.Capi.Client.Core.Media
 
         private string CopyCapturedMediaFile(bool isSuccess)
         {
+            try
+            {
             if (isSuccess)
             {
                 // Compression rewrites the temporary file before signing, so the signature and the
@@ -130,8 +142,12 @@ namespace Nfield.Capi.Client.Core.Media
                     _encryptionFacade.Encrypt(_encryptKey, temporaryMediaFile, encryptedMediaFile);
                 }
             }
-            // The unencrypted temporary photo is deleted whether or not the capture succeeded.
-            _fileAccess.DeleteFile(_tempPath);
+            }
+            finally
+            {
+                // The unencrypted temporary photo is deleted whether or not the capture succeeded.
+                _fileAccess.DeleteFile(_tempPath);
+            }
             return isSuccess ? _fileAccess.GetFileName(_mediaDestinationFilePath) : string.Empty;
         }
     }
