@@ -76,7 +76,8 @@ namespace Nfield.Capi.Client.Core.Media
 
         /// <summary>
         /// Detects encryption by decrypting the whole file into memory. If Decrypt throws for any
-        /// reason, the file counts as unencrypted and will be encrypted.
+        /// reason other than an I/O error or memory shortage, the file counts as unencrypted and
+        /// will be encrypted.
         /// </summary>
         private bool IsEncryptedFile(string filePath)
         {
@@ -88,6 +89,14 @@ namespace Nfield.Capi.Client.Core.Media
                     {
                         _encryptionFacade.Decrypt(CurrentUser.Current.EncryptionKey, readStream, decryptedMemoryStream);
                         return true; 
+                    }
+                    catch (System.IO.IOException)
+                    {
+                        throw;
+                    }
+                    catch (OutOfMemoryException)
+                    {
+                        throw;
                     }
                     catch (Exception)
                     {
