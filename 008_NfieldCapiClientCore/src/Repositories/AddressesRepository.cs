@@ -428,7 +428,8 @@ namespace Nfield.Capi.Client.Core.Repositories
                         JOIN
                             SamplingPoints AS sp
                         ON
-                            sp.SamplingPointId = a.SamplingPointId
+                            sp.SamplingPointId = a.SamplingPointId AND
+                            sp.SurveyId = a.SurveyId
                         JOIN
                             Surveys AS s
                         ON
