@@ -55,7 +55,7 @@ namespace Nfield.Capi.Client.Core.Repositories
             {
                 // FileMode.Open throws if the file vanishes between the existence check and the
                 // open. The caller owns the returned stream and must dispose it.
-                return new FileStream(realFilePath, FileMode.Open);
+                return new FileStream(realFilePath, FileMode.Open, System.IO.FileAccess.Read, FileShare.Read);
             }
 
             _log.WithCustomProperty("AbsiloutePath", realFilePath).Error("Failed getting file from sd card");
