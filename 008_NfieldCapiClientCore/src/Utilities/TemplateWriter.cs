@@ -195,30 +195,33 @@ namespace Nfield.Capi.Client.Core.Utilities
         /// </summary>
         public void SaveDownloadTemplate(string templateName, string tempFile, string domainId, string templateHash)
         {
-            var zippedData = ZipFile.Read(tempFile);
-
-            if (string.IsNullOrEmpty(templateName))
+            using (var zippedData = ZipFile.Read(tempFile))
             {
-                SaveDefaultTemplate(zippedData, templateHash);
+                if (string.IsNullOrEmpty(templateName))
+                {
+                    SaveDefaultTemplate(zippedData, templateHash);
 
-                return;
+                    return;
+                }
+
+                var templatePath = _pathProvider.TemplateContentPath(domainId, templateName);
+
+                ExtractToFolder(zippedData, templatePath);
+
+                _fileHasher.WriteHash(templatePath, templateHash);
             }
-
-            var templatePath = _pathProvider.TemplateContentPath(domainId, templateName);
-
-            ExtractToFolder(zippedData, templatePath);
-
-            _fileHasher.WriteHash(templatePath, templateHash);
         }
 
         public void SaveDownloadTheme(string templateName, string themeName, string tempFile, string domainId, string themeHash)
         {
-            var zippedData = ZipFile.Read(tempFile);
-            var themePath = _pathProvider.ThemeContentPath(domainId, templateName, themeName);
+            using (var zippedData = ZipFile.Read(tempFile))
+            {
+                var themePath = _pathProvider.ThemeContentPath(domainId, templateName, themeName);
 
-            ExtractToFolder(zippedData, themePath);
+                ExtractToFolder(zippedData, themePath);
 
-            _fileHasher.WriteHash(themePath, themeHash);
+                _fileHasher.WriteHash(themePath, themeHash);
+            }
         }
     }
 }
