@@ -24,7 +24,7 @@ namespace Nfield.Capi.Client.Forms.Helpers
             {
                 // A sync time in the future gives a negative span, so every threshold below passes
                 // and the result is a negative count of seconds.
-                var lastSyncAgo = DateTime.Now.Subtract(lastSync);
+                var lastSyncAgo = DateTime.Now.Subtract(lastSync.ToLocalTime());
 
                 // Below three minutes the age is shown in seconds, so 2m59s reads as 179 seconds.
                 if (lastSyncAgo.TotalMinutes < 3)
