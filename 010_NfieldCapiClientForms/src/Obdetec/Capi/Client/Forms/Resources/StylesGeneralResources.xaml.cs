@@ -4,5 +4,9 @@ namespace Obdetec.Capi.Client.Forms.Resources
 {
     public partial class StylesGeneralResources : ResourceDictionary
     {
+        public StylesGeneralResources()
+        {
+            InitializeComponent();
+        }
     }
 }
