@@ -37,7 +37,7 @@ namespace Nfield.Capi.Client.Forms.Server.EmbedIO
                 if (dequeueResult.DequeueStatus == CommandCallbackDequeueResult.CallbackDequeueStatus.Ok)
                 {
                     string result = _jsonConverter.SerializeObject(dequeueResult.Callback);
-                    FillResponse(context.Response, 200, result, "application/application/json");
+                    FillResponse(context.Response, 200, result, "application/json");
                 }
                 else
                 {
