@@ -245,7 +245,8 @@ namespace Nfield.Capi.Client.Forms.Server.EmbedIO
             _stateManager.OnTransitioning();
             // Only the pause route marks the end page as suspended; a pause detected any other way
             // shows IsSuspended=False.
-            bool isSuspended = request.Url.AbsolutePath.EndsWith("/pause", StringComparison.Ordinal);
+            bool isSuspended = HttpContext.Route.ContainsKey("operation") &&
+              string.Equals(HttpContext.Route["operation"], "pause", StringComparison.OrdinalIgnoreCase);
             // Stored before formatting so that any later request replays this end page.
             SetEndInterviewResult(result);
             // Booleans are lowered to "true"/"false" for the query string, except isSuspended,
