@@ -69,10 +69,10 @@ namespace Nfield.Capi.Client.Forms.UI
             Ensure.ArgumentNotNull(expandableAreaItems, nameof(expandableAreaItems));
             Ensure.ArgumentNotNull(expandableAreaHeight, nameof(expandableAreaHeight));
 
-            var animations = new Animation();
+            var animations = new Xamarin.Forms.Animation();
 
-            Animation animOpacity;
-            Animation animHeight;
+            Xamarin.Forms.Animation animOpacity;
+            Xamarin.Forms.Animation animHeight;
 
             // IsTabStop carries the requested state: true means expand, false means collapse.
             if (expandableAreaContainer.IsTabStop)
@@ -84,15 +84,15 @@ namespace Nfield.Capi.Client.Forms.UI
                 expandableAreaContainer.IsVisible = true;
                 expandableAreaItems.IsVisible = true;
 
-                animOpacity = new Animation(a => expandableAreaContainer.Opacity = a, 0, 1, easing: Easing.SinIn);
-                animHeight = new Animation(a => expandableAreaContainer.HeightRequest = a, 0, expandableAreaHeight, easing: Easing.SinIn);
+                animOpacity = new Xamarin.Forms.Animation(a => expandableAreaContainer.Opacity = a, 0, 1, easing: Easing.SinIn);
+                animHeight = new Xamarin.Forms.Animation(a => expandableAreaContainer.HeightRequest = a, 0, expandableAreaHeight, easing: Easing.SinIn);
             }
             else
             {
-                animOpacity = new Animation(a => expandableAreaContainer.Opacity = a, 1, 0, easing: Easing.SinOut);
+                animOpacity = new Xamarin.Forms.Animation(a => expandableAreaContainer.Opacity = a, 1, 0, easing: Easing.SinOut);
                 // Collapse starts from the current rendered height, not the requested one, so an
                 // area that never reached full size shrinks smoothly.
-                animHeight = new Animation(a => expandableAreaContainer.HeightRequest = a, expandableAreaContainer.Height, 0, easing: Easing.SinIn);
+                animHeight = new Xamarin.Forms.Animation(a => expandableAreaContainer.HeightRequest = a, expandableAreaContainer.Height, 0, easing: Easing.SinIn);
             }
 
             animations.Add(0, 1, animOpacity);
@@ -120,9 +120,9 @@ namespace Nfield.Capi.Client.Forms.UI
             Ensure.ArgumentNotNull(contextMenuContainer, nameof(contextMenuContainer));
             Ensure.ArgumentNotNull(contextMenuItems, nameof(contextMenuItems));
 
-            var animations = new Animation();
+            var animations = new Xamarin.Forms.Animation();
 
-            Animation animOpacity;
+            Xamarin.Forms.Animation animOpacity;
 
             // As with the expandable area, IsTabStop means show when true and hide when false.
             if (contextMenuContainer.IsTabStop)
@@ -132,11 +132,11 @@ namespace Nfield.Capi.Client.Forms.UI
                 contextMenuContainer.IsVisible = true;
                 contextMenuItems.IsVisible = true;
 
-                animOpacity = new Animation(a => contextMenuContainer.Opacity = a, 0, 1, easing: Easing.SinIn);
+                animOpacity = new Xamarin.Forms.Animation(a => contextMenuContainer.Opacity = a, 0, 1, easing: Easing.SinIn);
             }
             else
             {
-                animOpacity = new Animation(a => contextMenuContainer.Opacity = a, 1, 0, easing: Easing.SinOut);
+                animOpacity = new Xamarin.Forms.Animation(a => contextMenuContainer.Opacity = a, 1, 0, easing: Easing.SinOut);
             }
 
             animations.Add(0, 1, animOpacity);
