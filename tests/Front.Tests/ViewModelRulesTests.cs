@@ -1,7 +1,10 @@
 using Nfield.Capi.Client.Core.Business;
+using Nfield.Capi.Client.Core.Business.Models;
+using Nfield.Capi.Client.Core.Model;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Maui.App.Resources;
 using Nfield.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Maui.ViewModels.Appointments;
 using Nfield.Capi.Client.Maui.ViewModels.Address;
 using Nfield.Capi.Client.Maui.Views;
 using Nfield.Capi.Client.Maui.Views.Appointments;
@@ -96,5 +99,24 @@ public class ViewModelRulesTests
         });
 
         Assert.Equal("9", text);
+    }
+
+    /// <summary>
+    /// An appointment saved without an end time still shows on its day in the calendar.
+    /// </summary>
+    [Fact]
+    public void AnAppointmentWithoutEndTimeIsShownOnItsDay()
+    {
+        var viewModel = new CreateAppointmentViewModel(Serilog.Log.Logger);
+        var appointment = new AppointmentViewModel { AddressId = "A1", Details = "Mill Lane 1", AppointmentDate = DateTime.Today.AddHours(10).ToUniversalTime() };
+
+        viewModel.LoadCalendarEvents(new Appointments(new AddressItem(appointment)));
+
+        Assert.Single(viewModel.Events[DateTime.Today]);
+    }
+
+    private sealed class Appointments(params AddressItem[] items) : IGetAppointmentsFunction
+    {
+        public IEnumerable<AddressItem> Execute() => items;
     }
 }

@@ -108,16 +108,16 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Appointments
             foreach (var address in addresses)
             {
                 // Addresses without an appointment are skipped; one with a start but no end date
-                // throws on AppointmentEndDate.Value.
+                // uses its start as its end.
                 if (!address.AppointmentDate.HasValue)
                 {
                     continue;
                 }
                 var appointment = address.AppointmentDate.Value;
-                var appointmentEnd = address.AppointmentEndDate.Value;
-                // Events are keyed by the date part of the stored value, while the shown start and
-                // end times are converted with ToLocalTime.
-                var localTime = appointment.Date;
+                var appointmentEnd = address.AppointmentEndDate ?? appointment;
+                // Events are keyed by the local date, matching the shown start and end times,
+                // which are converted with ToLocalTime.
+                var localTime = appointment.ToLocalTime().Date;
                 if (!Events.ContainsKey(localTime))
                 {
                     Events[localTime] = new ObservableCollection<EventModel>();
