@@ -216,9 +216,8 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Root
                 {
                     if (child.Selected)
                     {
-                        // QuotaSelectedLevels only grows here and is cleared only when a new quota
-                        // list is processed, so each repeated validation appends the same ids
-                        // again.
+                        // QuotaSelectedLevels is cleared before each validation from the root, so
+                        // it holds only the ids of levels picked in the current tree.
                         QuotaSelectedLevels.Add(child.Id);
                         // Only the first selected child is followed, and the result depends on
                         // whether every required variable under that level also has a pick.
@@ -285,6 +284,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Root
             item.ListItemData = item.ListItemData;
             // Validation runs from the root after every tap so that IsValidSelection always
             // reflects the whole tree and not only the branch that was tapped.
+            QuotaSelectedLevels.Clear();
             IsValidSelection = ValidateSelectedGroup(TreeNodeData);
         }
 
