@@ -184,7 +184,7 @@ namespace Nfield.Capi.Client.Forms.ViewModels.Root
             // action sheet labels.
             var responseCodesStrings = responseCodes?.Where(rc => rc != null && rc.IsSelectable == true)?.Select(rc => rc.Description);
 
-            var responseAnswer = await _navigationPage.DisplayActionSheet(StringResources.root_schedule_select_response_code, null, StringResources.root_schedule_cancel_response_code, responseCodesStrings.ToArray());
+            var responseAnswer = await _navigationPage.DisplayActionSheet(StringResources.root_schedule_select_response_code, null, StringResources.root_schedule_cancel_response_code, responseCodesStrings?.ToArray() ?? new string[0]);
             var selected = responseAnswer;
 
             // The chosen label is mapped back to its code by description. Cancel, or a label with
