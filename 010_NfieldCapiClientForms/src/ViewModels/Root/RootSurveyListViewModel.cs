@@ -361,9 +361,9 @@ namespace Nfield.Capi.Client.Forms.ViewModels.Root
 
         private static bool LocationWarningMustBeShown(SurveyItem survey)
         {
-            // First throws if the survey has no location tracking setting; a value that does not
+            // A missing location tracking setting gives false; a value that does not
             // parse gives false, so no warning.
-            bool.TryParse(survey.Settings.First(s => s.Setting.Equals(SurveySettingDefinition.SurveyLocationTracking, System.StringComparison.Ordinal))?.Value,
+            bool.TryParse(survey.Settings.FirstOrDefault(s => s.Setting.Equals(SurveySettingDefinition.SurveyLocationTracking, System.StringComparison.Ordinal))?.Value,
                                                  out bool result);
             return result;
         }
