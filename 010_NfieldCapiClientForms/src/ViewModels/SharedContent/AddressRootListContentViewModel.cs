@@ -260,7 +260,7 @@ namespace Nfield.Capi.Client.Forms.ViewModels.SharedContent
             };
             var functionResult = await _prepareInterviewingFunction.
                 ExecuteAsync(startInterviewCommandParameters, _currentUser.InterviewerId).ConfigureAwait(false);
-            // If preparation fails, NavigationUrl is not set, but Interviewing is still returned.
+            // If preparation fails, NavigationUrl is not set and None is returned.
             if (functionResult)
             {
                 _currentUser.NavigationUrl = StringHelper.GetStartInterviewNavigationUrl(address.IsResume ? StartInterviewType.Resume : StartInterviewType.Start, _currentUser);
@@ -271,7 +271,7 @@ namespace Nfield.Capi.Client.Forms.ViewModels.SharedContent
                 _currentUser.NavigationUrl.Params.Add("AddressId", address.AddressId);
             }
 
-            return NavigationTarjet.Interviewing;
+            return functionResult ? NavigationTarjet.Interviewing : NavigationTarjet.None;
         }
 
         private static List<ContextMenuItem> GetContextMenu(AddressItem address, ICommand modifyAddressCommand, ICommand setResponseCodeCommand)
