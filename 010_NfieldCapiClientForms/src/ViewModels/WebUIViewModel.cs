@@ -130,13 +130,22 @@ namespace Nfield.Capi.Client.Forms.ViewModels
             var args = (WebNavigatingEventArgs)navigationEventArgs;
             if (args != default(WebNavigatingEventArgs))
             {
-                // Cancelling stops the WebView from loading a URL that has already been handled by
+                // Cancelling stops the WebView from loading a URL that is handled by
                 // a native page.
-                if (await NavigatingToNative(args.Url).ConfigureAwait(false))
+                if (IsNativeUrl(args.Url))
                 {
                     args.Cancel = true;
                 }
+                await NavigatingToNative(args.Url).ConfigureAwait(false);
             }
+        }
+
+        private static bool IsNativeUrl(string url)
+        {
+            return url != null
+                && (url.Contains(ScreensUrls.SignInUrl)
+                    || url.Contains(ScreensUrls.EndInterview)
+                    || url.Contains(ScreensUrls.SurveyListPage));
         }
 
         private async Task<bool> NavigatingToNative(string url)
