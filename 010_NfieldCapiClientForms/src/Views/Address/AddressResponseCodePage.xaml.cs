@@ -82,6 +82,7 @@ namespace Nfield.Capi.Client.Forms.Views.Address
 
         protected override void OnAppearing()
         {
+            this._viewModel = this._viewModel ?? BindingContext as AddressResponseCodeViewModel;
             // Loading starts on the thread pool about 200 ms after the page appears, so
             // OnAppearing returns at once and the page is drawn before the response codes arrive.
             Task.Run(async () =>
