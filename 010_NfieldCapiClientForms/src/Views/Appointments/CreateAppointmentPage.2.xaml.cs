@@ -321,9 +321,9 @@ namespace Nfield.Capi.Client.Forms.Views.Appointments
                 AutomationId = "ExpandableAreaContainer",
                 Style = (Style) FindStaticResource ("StackExpandableContainer-Card")
             };
-            // The expanded flag is bound to IsTabStop and not IsVisible. Any showing or hiding of
-            // this area has to come from its style or the code-behind.
-            expandableAreaContainer.SetBinding (VisualElement.IsTabStopProperty, new Binding ("CalendarItemData.ExpandableAreaExpanded"));
+            // The expanded flag is bound to IsVisible, so this area shows only while it is
+            // expanded.
+            expandableAreaContainer.SetBinding (VisualElement.IsVisibleProperty, new Binding ("CalendarItemData.ExpandableAreaExpanded"));
 
             var expandableAreaStack = new StackLayout ();
 
