@@ -68,5 +68,19 @@ namespace Nfield.Capi.Client.Forms.Views.CustomComponents
                 return true;
             });
         }
+
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+
+            if (this.Parent is null)
+            {
+                this.AbortAnimation("scrollAnimation");
+            }
+            else if (this._content != null && this._scrollWidth < this._contentWidth)
+            {
+                this.AnimateMarquee();
+            }
+        }
     }
 }
