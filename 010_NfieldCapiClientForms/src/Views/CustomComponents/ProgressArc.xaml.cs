@@ -77,7 +77,7 @@ namespace Nfield.Capi.Client.Forms.Views.CustomComponents
                         await Task.Delay(timeStep).ConfigureAwait(true);
                         // Once the angle passes 360 it restarts at 0, not at the initial -90.
                         _currentAngle = GetValidAngle(_currentAngle + angleCounterStep);
-                        Device.BeginInvokeOnMainThread(() => canvasView.InvalidateSurface());
+                        Device.BeginInvokeOnMainThread(() => canvasView?.InvalidateSurface());
                     }
                 });
             }
@@ -121,8 +121,8 @@ namespace Nfield.Capi.Client.Forms.Views.CustomComponents
                             for (var counter = 0; counter < numberOfRefreshes && _isRunningAnimation; counter++)
                             {
                                 await Task.Delay(timeStep).ConfigureAwait(true);
-                                _currentPercentageProgress += incrementalStep;
-                                Device.BeginInvokeOnMainThread(() => canvasView.InvalidateSurface());
+                                _currentPercentageProgress = Math.Min(_currentPercentageProgress + incrementalStep, 100f);
+                                Device.BeginInvokeOnMainThread(() => canvasView?.InvalidateSurface());
                             }
 
                             // The threshold allows for float drift from repeated additions. Only
@@ -242,6 +242,8 @@ namespace Nfield.Capi.Client.Forms.Views.CustomComponents
             {
                 _outlinePaint?.Dispose();
                 _arcPaint?.Dispose();
+                StopSpinning();
+                _isRunningAnimation = false;
                 canvasView = null;
             }
         }
