@@ -12,9 +12,13 @@ namespace Nfield.Capi.Client.Forms.Views.DataTemplates
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
-            // The cast throws if the binding context is not a ListItem, including when the cell is
-            // reused and the context is cleared to null.
+            // The cast throws if the binding context is not a ListItem; a null context, as when the
+            // cell is reused, leaves the cell as it is.
             var model = (ListItem) this.BindingContext;
+            if (model == null)
+            {
+                return;
+            }
             RenderElementActions(model);
             RenderFocusStyle(model);
             RenderWarning(model);
