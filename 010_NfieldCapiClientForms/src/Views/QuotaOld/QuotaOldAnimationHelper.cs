@@ -98,7 +98,7 @@ namespace Nfield.Capi.Client.Forms.Views.QuotaOld
                         _logger.Debug("Finish ChildrenStack Animation");
 
                         // If we are not parent we need to hide
-                        if (!isParent && !show)
+                        if (!isParent && !show && !c)
                         {
                             // Hiding waits for the finish callback so the collapse and fade can
                             // play before the row is removed from layout.
