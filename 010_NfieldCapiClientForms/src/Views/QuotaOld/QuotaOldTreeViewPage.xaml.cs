@@ -274,6 +274,12 @@ namespace Nfield.Capi.Client.Forms.Views.QuotaOld
                         _currentUser.SurveyId, 
                         _currentUser.SamplingPointId).ConfigureAwait(true);
 
+                // The page may have been left while syncing, which drops the view model.
+                if (ViewModel == null)
+                {
+                    return new List<QuotaOldTreeNodeContentView>();
+                }
+
                 _updateJoinTargetsCountsResult = updateResult;
                 _treeNodeData = GetQuotaItems();
             }
