@@ -166,7 +166,12 @@ namespace Nfield.Capi.Client.Forms.Views.SamplingPoint
   {
    // This logs the sequence object, not the individual sampling points.
    _logger.Debug($"Running {nameof(OnGetSamplingPointsAction)} params: {result}");
-   _viewModel.ProcessGetSamplingPointListResult(result, MainActionButtonCommand, DisplayInstructionsButtonCommand);
+   var viewModel = _viewModel;
+   if (viewModel == null)
+   {
+    return;
+   }
+   viewModel.ProcessGetSamplingPointListResult(result, MainActionButtonCommand, DisplayInstructionsButtonCommand);
   }
   #endregion OnActions
  }
