@@ -209,11 +209,11 @@ namespace Nfield.Capi.Client.Forms.Views.SharedContent
                     // Index is taken from the raw result, not the observable list, which may hold
                     // fewer items after processing.
                     var res = result.Select((a, i) => new {Address = a, Index = i}).FirstOrDefault(a => a.Address.AddressId == _currentUser.AddressId);
-                    if (res != null)
+                    if (res != null && ViewModel.AddressObservableList.Count > 0)
                     {
                         // Clamps to the last entry: a match at index 7 in a list of 5 scrolls to
-                        // index 4. An empty observable list gives index -1 and the lookup then
-                        // throws.
+                        // index 4. An empty observable list is skipped, as there is nothing to
+                        // scroll to.
                         var lastIndex = Math.Min(res.Index, ViewModel.AddressObservableList.Count-1);
                         var scrollTo = ViewModel.AddressObservableList[lastIndex];
 
