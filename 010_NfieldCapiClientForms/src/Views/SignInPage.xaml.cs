@@ -212,7 +212,7 @@ namespace Nfield.Capi.Client.Forms.Views
         protected override async void OnAppearing()
         {
             WindowSoftInputModeAdjustManager.SetResize();
-            await CheckPrivacyPermissionsAndUrl().ConfigureAwait(false);
+            await CheckPrivacyPermissionsAndUrl().ConfigureAwait(true);
             AppearingCommand.Execute(null);
         }
 
@@ -230,7 +230,7 @@ namespace Nfield.Capi.Client.Forms.Views
             _logger.Debug("Checking Privacy Policy Permissions And Url");
             // This first check decides whether the explanation dialogs are shown. The check after
             // the request dialogs decides whether to send the user to settings.
-            var allPermissionsGranted = await _permissionsManager.HasAllPermissionsGranted().ConfigureAwait(false);
+            var allPermissionsGranted = await _permissionsManager.HasAllPermissionsGranted().ConfigureAwait(true);
             if (!_dialogsFlowOnProgress)
             {
                 _dialogsFlowOnProgress = true;
@@ -256,14 +256,14 @@ namespace Nfield.Capi.Client.Forms.Views
                     await _permissionsManager.ShowRequestPermissionsDialogs().ConfigureAwait(true);
                 }
 
-                allPermissionsGranted = await _permissionsManager.HasAllPermissionsGranted().ConfigureAwait(false);
+                allPermissionsGranted = await _permissionsManager.HasAllPermissionsGranted().ConfigureAwait(true);
                 if (!allPermissionsGranted)
                 {
-                    await _dialogs.ShowPermissionsGoSettings().ConfigureAwait(false);
+                    await _dialogs.ShowPermissionsGoSettings().ConfigureAwait(true);
                 }
                 else if (_settingsManager.GetApiUri() == null)
                 {
-                    await _dialogs.ShowNetworkServerRequired().ConfigureAwait(false);
+                    await _dialogs.ShowNetworkServerRequired().ConfigureAwait(true);
                 }
 
                 _dialogsFlowOnProgress = false;
