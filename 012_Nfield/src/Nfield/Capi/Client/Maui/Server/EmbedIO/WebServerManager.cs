@@ -87,9 +87,9 @@ public static class WebServerManager
 
             var jsonConverter = DependencyResolverProvider.Current.Resolve<IJsonConverter>();
 
-            // One controller instance serves all three route templates, so any state it holds is
-            // shared across requests to every template.
-            var interviewingController = new InterviewingWebApiController(interviewRunner, interviewRepository, referendedFilesRepository, currentInterview, viewLocator, stateManager, _logger);
+            // One controller factory serves all three route templates; each request gets its own
+            // controller instance built from the shared dependencies.
+            Func<InterviewingWebApiController> interviewingController = () => new InterviewingWebApiController(interviewRunner, interviewRepository, referendedFilesRepository, currentInterview, viewLocator, stateManager, _logger);
             // The server listens only on loopback port 8080, so only the embedded browser on the
             // device can reach it. Modules are tried in the order they are added, so DefaultModule
             // goes last and receives requests that the earlier modules leave unhandled.
@@ -102,11 +102,11 @@ public static class WebServerManager
                 .WithModule(new InterviewContentModule(staticContentRepository, encryptionFacade, currentUser, _logger))
                 .WithModule(new InterviewErrorModule(_logger))
                 .WithWebApi("/Interview/{surveyId}/{interviewerId}/{domainId}/{operation}",
-                    m => m.WithController(() => interviewingController))
+                    m => m.WithController(interviewingController))
                 .WithWebApi("/Interview/{surveyId}/{interviewId}/{operation}",
-                    m => m.WithController(() => interviewingController))
+                    m => m.WithController(interviewingController))
                 .WithWebApi("/Interview/{surveyId}/{interviewId}",
-                    m => m.WithController(() => interviewingController))
+                    m => m.WithController(interviewingController))
                 .WithModule(new DefaultModule(environmentService, _logger));
 
             server.HandleHttpException(async (ctx, ex) =>
