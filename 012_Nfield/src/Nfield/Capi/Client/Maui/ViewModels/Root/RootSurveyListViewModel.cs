@@ -307,10 +307,10 @@ public class RootSurveyListViewModel : BaseListViewModel, IExpectResult
     /// </summary>
     private static bool LocationWarningMustBeShown(SurveyItem survey)
     {
-        // First, not FirstOrDefault, so a survey without this setting throws instead of reaching
-        // the ?. check. A value that does not parse gives false.
+        // A survey without this setting reaches the ?. check and gives false. A value that does
+        // not parse gives false.
         bool.TryParse(
-            survey.Settings.First(
+            survey.Settings.FirstOrDefault(
                     s => s.Setting.Equals(
                         SurveySettingDefinition.SurveyLocationTracking,
                         StringComparison.Ordinal))
