@@ -139,11 +139,17 @@ namespace Nfield.Capi.Client.Maui.ViewModels
 			{
 				// Cancelling the web navigation keeps the web view on its current page while the
 				// matching native screen is shown instead.
-				if (await NavigatingToNative(args.Url).ConfigureAwait(false))
+				if (IsNativeUrl(args.Url))
 				{
 					args.Cancel = true;
 				}
+				await NavigatingToNative(args.Url).ConfigureAwait(false);
 			}
+		}
+
+		private static bool IsNativeUrl(string url)
+		{
+			return url != null && (url.Contains(ScreensUrls.SignInUrl) || url.Contains(ScreensUrls.EndInterview) || url.Contains(ScreensUrls.SurveyListPage));
 		}
 
 		private async Task<bool> NavigatingToNative(string url)
