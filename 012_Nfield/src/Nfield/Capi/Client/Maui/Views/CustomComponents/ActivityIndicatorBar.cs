@@ -207,9 +207,12 @@ internal class ActivityIndicatorBar : StackLayout
 
         animation.Commit(this, "hideAnimation", 16, 200, null, Callback, () =>
         {
-            Opacity = 0;
-            HeightRequest = 0;
-            this.CancelAnimations();
+            if (!IsEnabled)
+            {
+                Opacity = 0;
+                HeightRequest = 0;
+                this.CancelAnimations();
+            }
             return false;
         });
     }
