@@ -38,18 +38,18 @@ public partial class ProgressArc : IDisposable
 
     public void SetArcBackgroundColor(Color color)
     {
-        _arcBackgroundColor = new SKColor((byte)color.Red,
-                                          (byte)color.Green,
-                                          (byte)color.Blue,
-                                          (byte)color.Alpha);
+        _arcBackgroundColor = new SKColor((byte)(color.Red * 255),
+                                          (byte)(color.Green * 255),
+                                          (byte)(color.Blue * 255),
+                                          (byte)(color.Alpha * 255));
     }
 
     public void SetArcColor(Color color)
     {
-        _arcColor = new SKColor((byte)color.Red,
-                                (byte)color.Green,
-                                (byte)color.Blue,
-                                (byte)color.Alpha);
+        _arcColor = new SKColor((byte)(color.Red * 255),
+                                (byte)(color.Green * 255),
+                                (byte)(color.Blue * 255),
+                                (byte)(color.Alpha * 255));
     }
 
     public void StartSpinning(int animationTime)
