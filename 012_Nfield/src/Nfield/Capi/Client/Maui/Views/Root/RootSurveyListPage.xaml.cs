@@ -124,7 +124,7 @@ public partial class RootSurveyListPage
 
         // The interview page is opened only when preparation returns true. A false result leaves
         // the user on this list.
-        if (await _prepareInterviewingAction.ExecuteAsync(parameters, _currentUser.InterviewerId).ConfigureAwait(false))
+        if (await _prepareInterviewingAction.ExecuteAsync(parameters, _currentUser.InterviewerId).ConfigureAwait(true))
         {
             await ViewModel.NavigateToStartInterview(survey).ConfigureAwait(true);
         }
