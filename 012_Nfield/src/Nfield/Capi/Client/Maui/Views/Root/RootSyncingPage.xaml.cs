@@ -239,7 +239,6 @@ public partial class RootSyncingPage : ContentPage, IExtraInit
                 await Task.Delay(1500).ConfigureAwait(false);
                 // Wait some to allow it to view the text before going back
                 this.Dispatcher.Dispatch(async () => await _mainNavigationPage.PopAsync(viewResult, true).ConfigureAwait(true));
-                await _mainNavigationPage.PopAsync(viewResult, true).ConfigureAwait(true);
 
                 // After a first login, open Root on tab index 1. IsInitialLogon is false and
                 // AutoSync is false, so opening the tabs does not start another first-login sync.
@@ -266,8 +265,6 @@ public partial class RootSyncingPage : ContentPage, IExtraInit
                 _logger.Error(ex, "Error running OnComplete");
             }
         });
-
-        _mainNavigationPage.PopAsync(viewResult, true);
     }
 
     protected override bool OnBackButtonPressed()
