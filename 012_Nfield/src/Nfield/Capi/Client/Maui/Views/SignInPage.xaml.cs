@@ -122,7 +122,7 @@ public partial class SignInPage : ContentPage
   internal async Task OnSignInCommandProcessed(AuthenticationResult result)
   {
     // The view model handles the result first; a null result skips the follow-up dialogs.
-    await this._viewModel.OnSignInCommandProcessed(result).ConfigureAwait(false);
+    await this._viewModel.OnSignInCommandProcessed(result).ConfigureAwait(true);
     if (result == null)
       return;
     switch (result.Status)
@@ -131,7 +131,7 @@ public partial class SignInPage : ContentPage
       // local user goes straight to the server.
       case AuthenticationStatus.LocalSignInFailed:
       case AuthenticationStatus.LocalSignInExpired:
-        await this.ShowRetryOnServer().ConfigureAwait(false);
+        await this.ShowRetryOnServer().ConfigureAwait(true);
         break;
       case AuthenticationStatus.LocalUserNotFound:
         this.TryAutoSignInOnServer();
@@ -145,7 +145,7 @@ public partial class SignInPage : ContentPage
   {
     // The dialog flow finishes before the appearing command runs, so auto sign-in never starts
     // while privacy or permission dialogs are open.
-    await this.CheckPrivacyPermissionsAndUrl().ConfigureAwait(false);
+    await this.CheckPrivacyPermissionsAndUrl().ConfigureAwait(true);
     this._viewModel?.RefreshDeviceSignIn();
     this.AppearingCommand.Execute((object) null);
   }
@@ -153,7 +153,7 @@ public partial class SignInPage : ContentPage
   internal async Task CheckPrivacyPermissionsAndUrl()
   {
     this._logger.Debug("Checking Privacy Policy Permissions And Url");
-    bool allPermissionsGranted = await this._permissionsManager.HasAllPermissionsGranted().ConfigureAwait(false);
+    bool allPermissionsGranted = await this._permissionsManager.HasAllPermissionsGranted().ConfigureAwait(true);
     // The permission check above runs before this guard, so a second OnAppearing that arrives
     // while dialogs are open still queries permissions but then returns without showing a second
     // set of dialogs.
@@ -178,14 +178,14 @@ public partial class SignInPage : ContentPage
     }
     // Permissions are queried again because the request dialogs may have changed them; the
     // server-address dialog only appears once every permission is granted.
-    allPermissionsGranted = await this._permissionsManager.HasAllPermissionsGranted().ConfigureAwait(false);
+    allPermissionsGranted = await this._permissionsManager.HasAllPermissionsGranted().ConfigureAwait(true);
     if (!allPermissionsGranted)
     {
-      await this._dialogs.ShowPermissionsGoSettings().ConfigureAwait(false);
+      await this._dialogs.ShowPermissionsGoSettings().ConfigureAwait(true);
     }
     else if (this._settingsManager.GetApiUri() == (Uri) null)
     {
-      await this._dialogs.ShowNetworkServerRequired().ConfigureAwait(false);
+      await this._dialogs.ShowNetworkServerRequired().ConfigureAwait(true);
     }
     // The flag is cleared only when the whole flow completes; if a dialog throws, it stays set and
     // later appearances skip the dialogs.
@@ -252,7 +252,7 @@ public partial class SignInPage : ContentPage
   internal async Task ShowRetryOnServer()
   {
     this._logger.Debug("Showing retry on server dialog");
-    if (await this._dialogs.ShowRetrySignInOnServer().ConfigureAwait(false))
+    if (await this._dialogs.ShowRetrySignInOnServer().ConfigureAwait(true))
       this.TryAutoSignInOnServer();
     else
       this._viewModel.ResetToDefaultSignInOptions();
