@@ -108,9 +108,15 @@ public class MediaCaptureVideoFragment : Fragment
     {
         try
         {
-            // Recorder may be null before the camera is ready; in that case no recording starts,
-            // yet OnStartRecording is still raised, and the activity starts playback anyway.
-            CameraSurfaceManager.Recorder?.Start();
+            // Recorder may be null before the camera is ready; in that case no recording starts
+            // and an error is reported instead of OnStartRecording.
+            var recorder = CameraSurfaceManager.Recorder;
+            if (recorder == null)
+            {
+                VideoCaptureEventListener?.OnErrorRecording("The camera is not ready to record.");
+                return;
+            }
+            recorder.Start();
             VideoCaptureEventListener?.OnStartRecording();
         }
         catch (Java.Lang.IllegalStateException e)
