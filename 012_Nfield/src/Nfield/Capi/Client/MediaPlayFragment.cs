@@ -52,7 +52,7 @@ public class MediaPlayFragment : Fragment
         try
         {
             VideoView = view?.FindViewById<CustomVideoView>(Resource.Id.media_video_view);
-            VideoView.Background.SetAlpha(50);
+            VideoView?.Background?.SetAlpha(50);
             // Any failure in setup, including a missing view, is reported through OnErrorPlayback
             // instead of crashing.
             if (VideoView == null)
