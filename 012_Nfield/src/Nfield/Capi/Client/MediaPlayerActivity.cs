@@ -300,7 +300,7 @@ public class MediaPlayerActivity : LifecycleLoggingMediaPlayerActivity, ICustomV
     {
         // Leaving the screen discards a partial recording; a resume restarts from the current
         // playlist item.
-        if (_mediaMode == MediaMode.PlaybackRecord)
+        if (_mediaMode == MediaMode.PlaybackRecord && _mediaIndex <= _mediaCaptureIndex)
             _fileEncryptionManager.DeleteFile(_tempPathFileForRecording);
 
         base.OnPause();
