@@ -197,6 +197,11 @@ public class CameraSurfaceManager : ICameraSurfaceManager, IDisposable
                 
             // The result is null if there is no front camera; the listener has already been told.
             _cameraId = GetFrontFacingCameraId(_cameraManager);
+            if (_cameraId == null)
+            {
+                CameraOpenCloseLock.Release();
+                return;
+            }
             _characteristics = _cameraManager.GetCameraCharacteristics(_cameraId);
 
             var map = (StreamConfigurationMap)_characteristics.Get(CameraCharacteristics.ScalerStreamConfigurationMap);
@@ -231,10 +236,12 @@ public class CameraSurfaceManager : ICameraSurfaceManager, IDisposable
         }
         catch (CameraAccessException)
         {
+            CameraOpenCloseLock.Release();
             VideoCaptureEventListener.OnErrorRecording("Cannot access the camera.");
         }
         catch (NullPointerException)
         {
+            CameraOpenCloseLock.Release();
             VideoCaptureEventListener.OnErrorRecording("Null Pointer Exception");
         }
         catch (InterruptedException)
