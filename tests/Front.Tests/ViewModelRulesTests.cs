@@ -3,7 +3,9 @@ using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.Model;
 using Nfield.Capi.Client.Core.ClientData;
 using Nfield.Capi.Client.Maui.App.Resources;
+using Nfield.Capi.Client.Maui;
 using Nfield.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Maui.ViewModels;
 using Nfield.Capi.Client.Maui.ViewModels.Appointments;
 using Nfield.Capi.Client.Maui.ViewModels.Address;
 using Nfield.Capi.Client.Maui.Views;
@@ -115,8 +117,33 @@ public class ViewModelRulesTests
         Assert.Single(viewModel.Events[DateTime.Today]);
     }
 
+    /// <summary>
+    /// A command bound with any parameter and no callback runs its work and frees its screen.
+    /// </summary>
+    [Fact]
+    public async Task AnAsyncCommandWithoutCallbackRunsAndFreesTheScreen()
+    {
+        var screen = new Busiable();
+        var ran = new TaskCompletionSource<bool>();
+        var command = new CommandFactory(Serilog.Log.Logger).CreateAsync<bool>(screen, "Work", () => Task.FromResult(ran.TrySetResult(true)), null, false, null);
+
+        command.Execute(new object());
+
+        await ran.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        for (var until = DateTime.UtcNow.AddSeconds(5); screen.IsBusy && DateTime.UtcNow < until; await Task.Delay(20))
+        {
+        }
+        Assert.False(screen.IsBusy);
+    }
+
     private sealed class Appointments(params AddressItem[] items) : IGetAppointmentsFunction
     {
         public IEnumerable<AddressItem> Execute() => items;
+    }
+
+    private sealed class Busiable : IBusiable
+    {
+        public bool IsBusy { get; set; }
+        public bool ShowBusy { get; set; }
     }
 }

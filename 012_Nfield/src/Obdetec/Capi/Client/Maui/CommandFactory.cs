@@ -165,9 +165,9 @@ namespace Nfield.Capi.Client.Maui
         /// <inheritdoc />
         public ICommand CreateAsync<TR>(IBusiable busiable, string name, Func<Task<TR>> func, Action<TR> callback, bool showBusy, IDispatcher dispatcher)
         {
-            // The command argument is ignored; int? only fills the TP slot so the parameterised
+            // The command argument is ignored; object only fills the TP slot so the parameterised
             // overload can be reused.
-            return CreateAsync<int?, TR>(busiable, name, async (obj) => await func().ConfigureAwait(false), callback, showBusy, dispatcher);
+            return CreateAsync<object, TR>(busiable, name, async (obj) => await func().ConfigureAwait(false), callback, showBusy, dispatcher);
         }
 
         /// <inheritdoc />
@@ -238,10 +238,10 @@ namespace Nfield.Capi.Client.Maui
         /// <returns>An asynchronous action object that can be executed.</returns>
         private async Task ContinueWithPreviousTask<TR>(IBusiable busiable, string name, Task<TR> prevTask, Func<TR, Task> callback, IDispatcher dispatcher)
         {
-            // With no callback, this returns before the finally block, so busy is never cleared on
-            // success. A null callback leaves the target busy.
+            // With no callback, busy is cleared and this returns before the finally block.
             if (callback == null)
             {
+                SetIsBusyValue(false, busiable, false);
                 return;
             }
 
@@ -286,6 +286,7 @@ namespace Nfield.Capi.Client.Maui
         {
             if (callback == null)
             {
+                SetIsBusyValue(false, busiable, false);
                 return;
             }
 
