@@ -167,13 +167,19 @@ namespace Nfield.Capi.Client.Media
         [System.Security.SecurityCritical]
         public void Release()
         {
-            // Unlike StopRecording, this lets an exception from Stop propagate and skips the
-            // release.
+            // Unlike StopRecording, this lets an exception from Stop propagate, though the
+            // recorder is still released.
             if (_mediaRecorder != null)
             {
-                _mediaRecorder.Stop();
-                _mediaRecorder.Release();
-                _mediaRecorder = null;
+                try
+                {
+                    _mediaRecorder.Stop();
+                }
+                finally
+                {
+                    _mediaRecorder.Release();
+                    _mediaRecorder = null;
+                }
             }
         }
 
