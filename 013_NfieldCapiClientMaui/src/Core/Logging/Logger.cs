@@ -151,31 +151,34 @@ namespace Nfield.Capi.Client.Maui.Core.Logging
             // related catch message says a new log file was created. The failure is then logged as
             // an Error once the retry has returned. If the retry also throws, the exception
             // propagates to the caller.
-            try
+            lock (_syncRoot)
             {
-                _logFile.ChangeLogDirectory(newLogFolderPath, moveFiles, true, false);
-            }
-            catch (Exception ex)
-            {
-                _logFile.ChangeLogDirectory(newLogFolderPath, moveFiles, true, true);
-                Error(ex.Message);
-            }
+                try
+                {
+                    _logFile.ChangeLogDirectory(newLogFolderPath, moveFiles, true, false);
+                }
+                catch (Exception ex)
+                {
+                    _logFile.ChangeLogDirectory(newLogFolderPath, moveFiles, true, true);
+                    Error(ex.Message);
+                }
 
-            // The main log and the error log are handled separately, so a failure on one does not
-            // stop the other from moving.
-            try
-            {
-                _unexpectedErrorsLogFile.ChangeLogDirectory(newUnexpectedErrorsLogFolderPath, moveFiles, false, false);
-            }
-            catch (Exception ex)
-            {
-                // The retry passes true as its third argument, although the first attempt passed
-                // false.
-                _unexpectedErrorsLogFile.ChangeLogDirectory(newUnexpectedErrorsLogFolderPath, moveFiles, true, true);
-                // The unexpected-errors failure is recorded as an UnexpectedError with a custom
-                // "errorMessage" property, not as a plain Error.
-                _logger.WithCustomProperty("errorMessage", ex.Message)
-                    .UnexpectedError("Changing Log Directory. New log file was created.");
+                // The main log and the error log are handled separately, so a failure on one does not
+                // stop the other from moving.
+                try
+                {
+                    _unexpectedErrorsLogFile.ChangeLogDirectory(newUnexpectedErrorsLogFolderPath, moveFiles, false, false);
+                }
+                catch (Exception ex)
+                {
+                    // The retry passes true as its third argument, although the first attempt passed
+                    // false.
+                    _unexpectedErrorsLogFile.ChangeLogDirectory(newUnexpectedErrorsLogFolderPath, moveFiles, true, true);
+                    // The unexpected-errors failure is recorded as an UnexpectedError with a custom
+                    // "errorMessage" property, not as a plain Error.
+                    _logger.WithCustomProperty("errorMessage", ex.Message)
+                        .UnexpectedError("Changing Log Directory. New log file was created.");
+                }
             }
         }
 
