@@ -603,7 +603,7 @@ namespace Nfield.DataMap.Extensions
 
         private static bool HasButtons(this EngineVariable variable)
         {
-            return  System.Array.Exists(variable.Codes, c => (c.Options & (ulong)EngineVariableCodeFlags.Button) != 0) ||
+            return  (variable.Codes != null && System.Array.Exists(variable.Codes, c => (c.Options & (ulong)EngineVariableCodeFlags.Button) != 0)) ||
                 (variable.ButtonCodes != null && variable.ButtonCodes.Length != 0);
         }
         class CodeAndIndex
