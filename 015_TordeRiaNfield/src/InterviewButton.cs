@@ -64,7 +64,7 @@ namespace TordeRia.Nfield
             "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
         public static readonly System.Collections.Generic.IEnumerable<InterviewButton> All = new[]
         {
-            Next, Back, Clear, Start, Pause
+            Next, Back, Clear, Close, Start, Pause
         };
 
         /// <summary>
