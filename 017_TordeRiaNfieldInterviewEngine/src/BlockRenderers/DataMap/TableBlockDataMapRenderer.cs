@@ -155,7 +155,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.DataMap
                     // also count as parents.
                     FindParentTables(sb.ReturnTo.Element, parents, executingBlocks);
                 }
-                block = block.Parent.Element;
+                block = block.Parent?.Element;
             }
         }
     }
