@@ -232,9 +232,9 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
             // they need special handling here, just as in the CategoryListReference expansion done for the language list item.
             if (blockToHandle.QuestionType == QuickCodeQuestionType.Language)
             {
-                // This is passed the original block rather than blockToHandle, so the list
-                // expansion walks this question's own children.
-                await HandleListReferenceBlockAsync(block, context, isPartOfMatrix, cancellationToken);
+                // This is passed blockToHandle, so the list expansion walks the same sub-blocks
+                // that were handled above.
+                await HandleListReferenceBlockAsync(blockToHandle, context, isPartOfMatrix, cancellationToken);
             }
         }
 
