@@ -40,7 +40,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
         throw new ArgumentException("Invalid question type", "block");
       }
 
-      var itemDefinitionBlock = block.GetConstraint<IScaleItemDefinitionBlock>(InputItemConstraintType.ScaleDefinition);
+      var itemDefinitionBlock = baseBlock.GetConstraint<IScaleItemDefinitionBlock>(InputItemConstraintType.ScaleDefinition);
       var dataMapBuilder = context.GetExtension<IDataMapBuilder>();
 
       // Adds one category per scale point, coded 1 to NumberOfItems. For example, a five point
