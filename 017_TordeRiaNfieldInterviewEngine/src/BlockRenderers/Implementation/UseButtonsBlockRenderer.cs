@@ -84,10 +84,12 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
             // Determine reference list name
             string name = _argumentHelper.GetTextArgumentValue(evaluatorContext, block.ListReferenceArgument);
 
-            // Find list based on name.
-            var listBlock = _blockFinder.FindCategoryList(block, name, variables.CurrentLanguage);
+            // Find list based on name; without a list for the current language the default
+            // language list is used.
+            var listBlock = _blockFinder.FindCategoryList(block, name, variables.CurrentLanguage)
+                ?? _blockFinder.FindCategoryList(block, name);
 
-            var listChild = listBlock.FirstChild;
+            var listChild = listBlock?.FirstChild;
             // Walks the list children in order; non-response children such as text are skipped.
             while (listChild?.Element != null)
             {
