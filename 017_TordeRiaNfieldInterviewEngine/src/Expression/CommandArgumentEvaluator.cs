@@ -801,8 +801,8 @@ namespace TordeRia.Nfield.InterviewEngine.Expression
 
             double seconds;
 
-            // When the seconds value does not parse, nothing is pushed. This leaves the stack one
-            // entry shorter than other operators do.
+            // When the seconds value does not parse, an empty string is pushed so the stack stays
+            // balanced like other operators.
             if (double.TryParse(secondsString, out seconds))
             {
                 var dtHelper = _dateTimeHelperFactory.GetDateTimeHelper(dateTimeFormat);
@@ -810,6 +810,10 @@ namespace TordeRia.Nfield.InterviewEngine.Expression
                 string resultDtString = dtHelper.ToDateTimeString();
 
                 argumentStack.Push(new StringExpressionEvaluatorResult(resultDtString));
+            }
+            else
+            {
+                argumentStack.Push(new StringExpressionEvaluatorResult(string.Empty));
             }
         }
 
