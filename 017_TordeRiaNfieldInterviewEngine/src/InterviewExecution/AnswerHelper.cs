@@ -57,7 +57,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
             // FormatException rather than return text.
             var category = int.Parse(answer, CultureInfo.InvariantCulture);
 
-            return GetCategoryAnswerAsText(block, category, context, isArrayReference);
+            return GetCategoryAnswerAsText(sourceBlock, category, context, isArrayReference);
         }
 
         /// <summary>
