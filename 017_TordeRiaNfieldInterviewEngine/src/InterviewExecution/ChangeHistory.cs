@@ -135,13 +135,13 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
                 }
                 else if (change is RepeatActivateChange repeatChange)
                 {
-                    // Stack enumeration runs top first, so LastOrDefault gives the earliest open
+                    // Stack enumeration runs top first, so FirstOrDefault gives the innermost open
                     // subroutine.
-                    return subroutineStack.LastOrDefault() ?? change;
+                    return subroutineStack.FirstOrDefault() ?? change;
                 }
             }
 
-            return subroutineStack.LastOrDefault();
+            return subroutineStack.FirstOrDefault();
         }
     }
 
