@@ -59,10 +59,15 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 
         public bool Remove(DateTimeHolder item)
         {
-            // Removes the first source entry equal to the holder's value, which may not be the
-            // entry at the holder's position when values repeat.
-            _sourceList.Remove(item.Value);
-            return _holderList.Remove(item);
+            // Removes the source entry at the holder's position.
+            int index = _holderList.IndexOf(item);
+            if (index < 0)
+            {
+                return false;
+            }
+            _holderList.RemoveAt(index);
+            _sourceList.RemoveAt(index);
+            return true;
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
