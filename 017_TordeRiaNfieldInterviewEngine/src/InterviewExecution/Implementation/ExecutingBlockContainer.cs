@@ -325,11 +325,11 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation {
 		private IField GetCurrentRecordPosition(IRecordBlock block)
 		{
 			Ensure.ArgumentNotNull(block, "block");
-			if (block.Field == null) {
-				// A record without a field yields null rather than a field.
-				return null;
-			}
 			var parentField = GetParentCurrentRecordPosition(block);
+			if (block.Field == null) {
+				// A record without a field yields the enclosing position.
+				return parentField;
+			}
 			if (parentField.Position == 0)
 				return block.Field;
 			return new Field
