@@ -38,7 +38,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 
 		public void InitializeVariables(bool updateHistory)
 		{
-			InitializeVariables(State.RespondentData, updateHistory);
+			InitializeVariables(State.RespondentData ?? new Dictionary<string, string[]>(), updateHistory);
 		}
 
 		public void InitializeVariables(IDictionary<string, string[]> respondentData, bool updateHistory)
