@@ -42,10 +42,10 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation.Prot
             if (variableSurrogate == null)
                 return null;
 
-            // An array variable is rebuilt with index 0, and the stored Index is not used for it.
+            // An array variable is rebuilt with its stored Index.
             if (variableSurrogate.ArrayValue != null)
             {
-                return new Variable(0, 0, variableSurrogate.ArrayValue);
+                return new Variable(0, variableSurrogate.Index, variableSurrogate.ArrayValue);
             }
 
             // Takes the first non-null slot in this fixed order; if none is set the value is null.
