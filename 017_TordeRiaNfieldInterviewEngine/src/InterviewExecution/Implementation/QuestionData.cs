@@ -647,9 +647,10 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 
         public QuestionDataUseButton()
         {
+            _changeFactory = ProtobufDeserializationStatic.Resolver.Resolve<IChangeFactory>();
         }
 
-        public QuestionDataUseButton(string id, IField recordPosition, IChangeFactory changeFactory) : this()
+        public QuestionDataUseButton(string id, IField recordPosition, IChangeFactory changeFactory)
         {
             Ensure.ArgumentNotNull(id, "id");
             Ensure.ArgumentNotNull(recordPosition, "recordPosition");
@@ -713,9 +714,10 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 
         public void AddCode(int code, IChangeHistory changeHistory)
         {
-            if (_code == code)
+            if (IsButtonAnswer && _code == code)
                 return;
-            _code = -1;
+            _code = code;
+            IsButtonAnswer = true;
             if (changeHistory != null)
             {
                 changeHistory.Add(_changeFactory.CreateQuestionDataCodeChange(this, code, true));
