@@ -219,7 +219,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 
                             var screen = screenBuilder.Build();
 
-                            await _performanceMeter.StartAsync(FormattableString.Invariant($"Build screen for {screenDescription}"), cancellationToken);
+                            await _performanceMeter.HaltAsync(cancellationToken);
 
                             // The screen builder is assumed to hold at least one segment here;
                             // Last throws on an empty sequence.
