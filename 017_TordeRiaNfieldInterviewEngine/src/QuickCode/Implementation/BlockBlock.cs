@@ -30,14 +30,16 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
                 // this block staying attached.
                 var allChildren = this.AllChildren();
 
-                parentElement.RemoveChild(this);
-
+                // Each child goes in after the one before it, starting after this block, so the
+                // children take this block's place among its siblings.
+                StructuredDocuments.IDocumentElement<IBlock> insertAfter = this;
                 foreach (var child in allChildren)
                 {
-                    // The children are appended at the end of the parent, not at this block's old
-                    // position, so their order among siblings can change.
-                    parentElement.AppendChild(child);
+                    parentElement.InsertChildAfter(child, insertAfter);
+                    insertAfter = child;
                 }
+
+                parentElement.RemoveChild(this);
             }
         }
     }
