@@ -290,10 +290,9 @@ namespace TordeRia.Nfield.InterviewEngine.QuickCode.Implementation
                     saveBlock.Parent.RemoveChild(block);
                     if (!IsDummy || block.Element.BlockType == BlockType.Quota)
                     {
-                        // Each save block goes directly after insertAfter, which stays fixed
-                        // inside this call, so several save blocks from one container end up in
-                        // reverse order.
-                        insertAfter.Parent.InsertChildAfter(saveBlock, insertAfter);
+                        // Each save block goes directly after the one inserted before it, so
+                        // several save blocks from one container keep their order.
+                        lastInserted.Parent.InsertChildAfter(saveBlock, lastInserted);
                         lastInserted = saveBlock;
                     }
                 }
