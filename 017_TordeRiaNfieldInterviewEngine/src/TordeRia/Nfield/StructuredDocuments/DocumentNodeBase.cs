@@ -118,6 +118,10 @@ namespace TordeRia.Nfield.StructuredDocuments
             // Checks run before anything is unlinked, so a rejected insert leaves the tree
             // unchanged.
             AssertThatChildCanBeInsertedInStructure(newChild);
+            if (newChild.Parent != null)
+            {
+                newChild.Parent.RemoveChild(newChild);
+            }
 
             // A fragment is not inserted itself; its children are spliced in at this position
             // instead.
@@ -237,9 +241,9 @@ namespace TordeRia.Nfield.StructuredDocuments
             // The cast throws InvalidCastException for nodes that are not linked. A null
             // insertAfter means insert at the front.
             var childLinked = (ILinkedDocumentNode<TElement>)newChild;
-            var oldNext = insertAfterLinked == null ? null : insertAfterLinked.NextNode;
+            var oldNext = insertAfterLinked == null ? FirstChild as ILinkedDocumentNode<TElement> : insertAfterLinked.NextNode;
             PerformInsert(insertAfterLinked, childLinked, oldNext);
-            if (FirstChild == null)
+            if (FirstChild == null || insertAfterLinked == null)
             {
                 FirstChild = childLinked;
             }
