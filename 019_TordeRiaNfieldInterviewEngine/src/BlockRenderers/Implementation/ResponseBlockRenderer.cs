@@ -148,8 +148,8 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
             string openId = string.Format(CultureInfo.InvariantCulture, "{0}-open", categoryId);
             string openAnswer = _currentAnswerHelper.FindAnswerValue(openId, answerHistory.Current);
 
-            var openBuilder = _openBuilderFactory.CreateOpenBuilder(screenBuilder, openId, openAnswer, QuickCodeQuestionType.Number);
-            screenBuilder.AddConstraint(openBuilder, Interview.ConstraintName.QuestionType, QuickCodeQuestionType.Number.ToString());
+            var openBuilder = _openBuilderFactory.CreateOpenBuilder(screenBuilder, openId, openAnswer, QuickCodeQuestionType.Open);
+            screenBuilder.AddConstraint(openBuilder, Interview.ConstraintName.QuestionType, QuickCodeQuestionType.Open.ToString());
             screenBuilder.AddConstraint(openBuilder, Interview.ConstraintName.ParentId, categoryId);
 
             categoryBuilder.CurrentParagraphBuilder.AddContentBuilder<Open>(openBuilder);
