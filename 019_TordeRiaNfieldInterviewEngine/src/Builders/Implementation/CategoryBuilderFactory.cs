@@ -29,7 +29,7 @@ namespace TordeRia.Nfield.InterviewEngine.Builders.Implementation
 
 
             // Add a constraint by default to control whether the relevant category is selectable (MULTIPLE) or not (SINGLE)
-            screenBuilder.AddConstraint(builder, ConstraintName.CategoryMultiple, (!isMultiple).ToString(CultureInfo.InvariantCulture));
+            screenBuilder.AddConstraint(builder, ConstraintName.CategoryMultiple, isMultiple.ToString(CultureInfo.InvariantCulture));
 
             return builder;
         }
