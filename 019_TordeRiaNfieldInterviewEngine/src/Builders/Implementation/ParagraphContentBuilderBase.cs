@@ -35,7 +35,7 @@ namespace TordeRia.Nfield.InterviewEngine.Builders.Implementation
             where TTarget : ParagraphContentBase
         {
             foreach(var content in _contents)
-                yield return content.Build(randomizer) as TTarget;
+                yield return content.BuildParagraphContent(randomizer) as TTarget;
         }
     }
 }
