@@ -24,7 +24,11 @@ namespace TordeRia.Nfield.InterviewEngine.Expression
 
         public override string ToString()
         {
-            // Prints both parts joined by " ; ". Unlike Values, this does not handle a null Next.
+            // Prints both parts joined by " ; ". A null Next marks the end, so only the value is printed.
+            if (Next == null)
+            {
+                return Value.ToString();
+            }
             return string.Format(CultureInfo.InvariantCulture, "{0} ; {1}", Value.ToString(), Next.ToString());
         }
 
