@@ -409,7 +409,7 @@ namespace TordeRia.Nfield.InterviewEngine
                     using (new StartEndLogger(_log, Id, "GetErrorMessages"))
                     {
                         var errorMessages = new List<ErrorMessage>();
-                        if (_context.Survey != null)
+                        if (_context != null && _context.Survey != null)
                         {
                             IVariableValuesHelper variableValuesHelper =
                                 _context.GetExtension<IVariableValuesHelper>();
