@@ -89,6 +89,11 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
                 return true;
             }
 
+            if (current == null)
+            {
+                return false;
+            }
+
             // Ids with no dash are skipped here; an exact match was already handled above.
             foreach (var actualAnswer in
                 from answ in current.Answers 
