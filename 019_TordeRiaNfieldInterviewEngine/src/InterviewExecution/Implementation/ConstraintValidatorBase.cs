@@ -33,7 +33,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
             var trimmedAnswer = answer.Trim();
 
             // Blank input counts as numeric.
-            return trimmedAnswer.Length == 0 || NumberMatch.IsMatch(answer);
+            return trimmedAnswer.Length == 0 || NumberMatch.IsMatch(trimmedAnswer);
         }
 
         /// <summary>
