@@ -120,7 +120,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
         /// <param name="data">The data.</param>
         public void SetData(byte[] data)
         {
-            var formatter = new BinaryFormatter();
+            var formatter = new BinaryFormatter { Binder = new ResumeDataBinder() };
             using (var ms = new MemoryStream(data))
             {
                 try
@@ -142,6 +142,46 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
 
                 Answers = new List<KeyValuePair<string, InterviewData>>();
                 RandomNumbers = new int[0];
+            }
+        }
+
+        /// <summary>
+        /// Limits the types that can be created while reading resume data.
+        /// </summary>
+        private sealed class ResumeDataBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException("Unexpected type in resume data: " + typeName);
+                }
+
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
+                    type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid))
+                {
+                    return true;
+                }
+
+                if (type.IsGenericType &&
+                    ((type.Assembly == typeof(object).Assembly && type.Namespace == "System.Collections.Generic") ||
+                     type.GetGenericTypeDefinition() == typeof(Nullable<>)))
+                {
+                    return type.GetGenericArguments().All(IsAllowed);
+                }
+
+                return type.Assembly == typeof(ResumeData).Assembly && type.GetGenericArguments().All(IsAllowed);
             }
         }
     }
