@@ -234,10 +234,10 @@ namespace TordeRia.Obdetec.InterviewEngine.QuickCode.Implementation
                     // the 'save' blocks must be as siblings to the question otherwise they will not be evaluated
                     if (!IsDummy)
                     {
-                        // Every save block goes right after the original insertAfter, so several
-                        // save blocks found in one call end up in reverse order; the returned
-                        // point is the first one found.
-                        insertAfter.Parent.InsertChildAfter(block, insertAfter);
+                        // Each save block goes right after the previous one, so several save
+                        // blocks found in one call keep their order; the returned point is the
+                        // last one inserted.
+                        insertionPoint.Parent.InsertChildAfter(block, insertionPoint);
                         insertionPoint = block;
                     }
                 }
