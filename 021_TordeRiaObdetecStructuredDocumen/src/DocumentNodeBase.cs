@@ -231,7 +231,7 @@ namespace TordeRia.Nfield.StructuredDocuments
             var newChildLinkedNode = (ILinkedDocumentNode<TElement>)newChild;
             ILinkedDocumentNode<TElement> insertBeforeLinkedNode = insertAfterLinkedNode != null
                                                ? insertAfterLinkedNode.NextNode
-                                               : null;
+                                               : FirstChild as ILinkedDocumentNode<TElement>;
 
             // Link newchild.next to insertafter.next
             // Link newchild to insertafter
@@ -240,8 +240,8 @@ namespace TordeRia.Nfield.StructuredDocuments
             // points at the new node.
             LinkNodes(newChildLinkedNode, insertAfterLinkedNode);
 
-            // FirstChild is null only for an empty list, where the new node is the only child.
-            if (FirstChild == null)
+            // With no predecessor the new node goes to the front, which also covers an empty list.
+            if (insertAfterLinkedNode == null)
             {
                 FirstChild = newChildLinkedNode;
             }
@@ -271,7 +271,7 @@ namespace TordeRia.Nfield.StructuredDocuments
             var newChildLinkedNode = (ILinkedDocumentNode<TElement>) newChild;
             ILinkedDocumentNode<TElement> insertAfterLinkedNode = insertBeforeLinkedNode != null
                                               ? insertBeforeLinkedNode.PreviousNode
-                                              : null;
+                                              : LastChild as ILinkedDocumentNode<TElement>;
 
             // Link newchild.prev to insertbefore.prev
             // Link newchild to insertbefore
@@ -285,7 +285,7 @@ namespace TordeRia.Nfield.StructuredDocuments
             {
                 FirstChild = newChildLinkedNode;
             }
-            if (LastChild == null)
+            if (insertBeforeLinkedNode == null)
             {
                 LastChild = newChildLinkedNode;
             }
