@@ -215,7 +215,7 @@ namespace TordeRia.Nfield.Interviewing.Extensions
 		{
 			Ensure.ArgumentNotNull(segment, "segment");
 
-			return segment.RenderingOptions
+			return (segment.RenderingOptions ?? Enumerable.Empty<KeyValuePair<string, string>>())
 				.Where(directive => directive.Key.Equals("class", StringComparison.OrdinalIgnoreCase))
 				.Select(directive => directive.Value)
 				.FirstOrDefault().NullAsEmpty();
