@@ -75,6 +75,7 @@ namespace TordeRia.Nfield.Interviewing.Extensions
 			}
 			catch
 			{
+				if (string.IsNullOrEmpty(model.MatrixExtensions.Directive)) throw;
 				model.MatrixExtensions.Directive = null;
 				RenderTypedPartial(html, model);
 			}
@@ -106,6 +107,7 @@ namespace TordeRia.Nfield.Interviewing.Extensions
 			}
 			catch
 			{
+				if (string.IsNullOrEmpty(model.RenderingDirective)) throw;
 				model.RenderingDirective = null;
 				RenderTypedPartial(html, model);
 			}
@@ -125,6 +127,7 @@ namespace TordeRia.Nfield.Interviewing.Extensions
 			}
 			catch
 			{
+				if (string.IsNullOrEmpty(model.RenderingDirective)) throw;
 				model.RenderingDirective = null;
 				RenderTypedPartial(html, model);
 			}
@@ -161,6 +164,7 @@ namespace TordeRia.Nfield.Interviewing.Extensions
 			}
 			catch
 			{
+				if (string.IsNullOrEmpty(model.RenderingDirective)) throw;
 				model.RenderingDirective = null;
 				RenderTypedPartial(html, model);
 			}
