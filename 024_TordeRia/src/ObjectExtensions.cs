@@ -48,10 +48,9 @@ namespace TordeRia
         {
             var dictionary = value as IDictionary<string, object>;
 
-            // Keys are capitalized before the chosen converter runs, so with NoConversion "name"
-            // still becomes "Name", and ToLowercaseFirstLetter lowers it back. Two keys differing
-            // only in first-letter case make ToDictionary throw.
-            return dictionary?.ToDictionary(kvp => converter(kvp.Key.Capitalize()), kvp => kvp.Value);
+            // Keys pass straight to the chosen converter, so with NoConversion "name" stays
+            // "name". Two keys that the converter maps to the same key make ToDictionary throw.
+            return dictionary?.ToDictionary(kvp => converter(kvp.Key), kvp => kvp.Value);
         }
 
         static Dictionary<string, object> FromDictionary(object value, Func<string, string> converter)
@@ -59,7 +58,7 @@ namespace TordeRia
             var dictionary = value as IDictionary;
 
             // Every key must be a string or Cast throws. These keys are not capitalized first,
-            // unlike the generic path.
+            // as in the generic path.
             return dictionary?.Keys.Cast<string>().ToDictionary(converter, k => dictionary[k]);
         }
 
