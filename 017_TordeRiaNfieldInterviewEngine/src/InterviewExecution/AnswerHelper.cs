@@ -168,7 +168,8 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution
             string language)
         {
             var useButtonListName = _argumentHelper.GetTextArgumentValue(evaluatorContext, useButtonBlock.ListReferenceArgument);
-            var categoryList = _blockFinder.FindCategoryList(useButtonBlock, useButtonListName, language);
+            var categoryList = _blockFinder.FindCategoryList(useButtonBlock, useButtonListName, language)
+                ?? _blockFinder.FindCategoryList(useButtonBlock, useButtonListName);
 
             // The loop stops at the first node that has no element, even if later siblings exist.
             for (var categoryListItem = categoryList.FirstChild;
