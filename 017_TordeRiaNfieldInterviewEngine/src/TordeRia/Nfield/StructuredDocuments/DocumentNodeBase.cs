@@ -136,6 +136,10 @@ namespace TordeRia.Nfield.StructuredDocuments
         {
             Ensure.ArgumentNotNull(newChild, "newChild");
             AssertThatChildCanBeInsertedInStructure(newChild);
+            if (newChild.Parent != null)
+            {
+                newChild.Parent.RemoveChild(newChild);
+            }
             if (newChild.NodeType != DocumentNodeType.Fragment)
             {
                 return PerformInsertBefore(newChild, insertBefore);
@@ -259,15 +263,14 @@ namespace TordeRia.Nfield.StructuredDocuments
         {
             var insertBeforeLinked = insertBefore as ILinkedDocumentNode<TElement>;
             var childLinked = (ILinkedDocumentNode<TElement>)newChild;
-            var oldPrevious = insertBeforeLinked == null ? null : insertBeforeLinked.PreviousNode;
+            // A null insertBefore means insert at the end.
+            var oldPrevious = insertBeforeLinked == null ? LastChild as ILinkedDocumentNode<TElement> : insertBeforeLinked.PreviousNode;
             PerformInsert(oldPrevious, childLinked, insertBeforeLinked);
-            // A null insertBefore equals FirstChild only when the list is empty; otherwise the
-            // node is linked with no neighbours.
             if (insertBeforeLinked == FirstChild)
             {
                 FirstChild = childLinked;
             }
-            if (LastChild == null)
+            if (LastChild == null || insertBeforeLinked == null)
             {
                 LastChild = childLinked;
             }
