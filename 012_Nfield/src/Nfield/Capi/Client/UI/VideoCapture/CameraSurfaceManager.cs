@@ -306,6 +306,7 @@ public class CameraSurfaceManager : ICameraSurfaceManager, IDisposable
             using (var thread = new HandlerThread("CameraPreview"))
             {
                 thread.Start();
+                thread.QuitSafely();
             }
             // This repeats until the session is closed, feeding every target that was added to the
             // builder.
