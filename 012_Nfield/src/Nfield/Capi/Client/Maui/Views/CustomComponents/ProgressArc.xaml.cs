@@ -111,7 +111,7 @@ public partial class ProgressArc : IDisposable
                         for (var counter = 0; counter < totalAnimationSteps && _isRunningAnimation; counter++)
                         {
                             await Task.Delay(timeStep).ConfigureAwait(true);
-                            _currentPercentageProgress += percentageCounterStep;
+                            _currentPercentageProgress = Math.Min(_currentPercentageProgress + percentageCounterStep, 100f);
                         }
 
                         // Floating point precision needs special handling. In this case, all values bigger than 99.9
