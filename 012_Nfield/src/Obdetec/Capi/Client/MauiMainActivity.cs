@@ -210,11 +210,10 @@ public class MauiMainActivity : MauiAppCompatActivity
         }
         finally
         {
-            // base.OnDestroy runs both before and after QuitApplication, and both calls sit in the
-            // finally so they run even if the debug logging above throws.
+            // base.OnDestroy runs once, before QuitApplication, in the finally so it runs even if
+            // the debug logging above throws.
             base.OnDestroy();
             _environmentFuncs.QuitApplication();
-            base.OnDestroy();
         }
     }
     
