@@ -337,7 +337,7 @@ public class CameraSurfaceManager : ICameraSurfaceManager, IDisposable
         matrix.SetRectToRect(viewRect, bufferRect, Matrix.ScaleToFit.Fill);
         var height = _textureSize.Height;
         var scale = System.Math.Max((float)height / _previewSize.Height,
-                    (float)height / _previewSize.Width);
+                    (float)_textureSize.Width / _previewSize.Width);
         matrix.PostScale(scale, scale, centerX, centerY);
         matrix.PostRotate(GetRotationInDegreesForPreview(), centerX, centerY);
         TextureView.SetTransform(matrix);
