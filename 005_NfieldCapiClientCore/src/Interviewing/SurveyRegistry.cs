@@ -57,6 +57,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
 
             // The checksum check and both dictionary writes happen under this lock so the task and
             // checksum entries stay paired.
+            Task<ISurvey> survey;
             lock (_loadedSurveys)
             {
                 // Read on every call, so a missing checksum file throws before the cache is
@@ -69,13 +70,13 @@ namespace Nfield.Capi.Client.Core.Interviewing
                     _loadedSurveys[surveyId] = CreateAndLoadSurvey(surveyId);
                     _loadedSurveyMd5[surveyId] = md5;
                 }
+
+                survey = _loadedSurveys[surveyId];
             }
 
             _log.WithCustomProperty("surveyId", surveyId).Debug("Got Survey (async)");
 
-            // Read outside the lock; another call may replace the entry in between, returning a
-            // newer task.
-            return _loadedSurveys[surveyId];
+            return survey;
         }
 
         private string DetermineSurveyMd5(string surveyId)
