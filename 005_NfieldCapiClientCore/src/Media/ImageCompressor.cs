@@ -99,7 +99,7 @@ namespace Nfield.Capi.Client.Core.Media
             /// A sample size of 0 means the image is already at or below the target and is
             /// re-encoded at full size.
             /// </summary>
-            public bool NeedsDownSampling => SampleSize >= 2;
+            public bool NeedsDownSampling => SampleSize >= 1;
             public Size ScaledSize { get; }
 
             public ResizeResult(int sampleSize, double scaledWidth, double scaledHeight)
@@ -127,18 +127,17 @@ namespace Nfield.Capi.Client.Core.Media
         }
 
         /// <summary>
-        /// Below 1 means no downsampling. From 1 up to 2 still gives 2. From 2 upward it gives the
-        /// largest power of two not above the scale, so sampling never shrinks below the scaled
-        /// size.
+        /// Below 1 means no downsampling. From 1 up to 2 gives 1, a full-size decode that is then
+        /// scaled down. From 2 upward it gives the largest power of two not above the scale, so
+        /// sampling never shrinks below the scaled size.
         /// </summary>
         private static int CalculateSampleSize(double singleDimensionScale)
         {
-            // Actual sample size seems to be powers of 2 that is lower, but no lower than 2
             if (singleDimensionScale < 1)
                 return 0;
 
             if (singleDimensionScale < 2)
-                return 2;
+                return 1;
 
             return CalculateBiggestPowerOfTwoIn(singleDimensionScale);
         }
