@@ -6,6 +6,7 @@ using Nfield.Capi.Client.Core.FormsInterfaces;
 using Nfield.Capi.Client.Core.Plugins;
 using Nfield.Capi.Client.Core.Utilities;
 using Serilog;
+using System;
 using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -102,7 +103,19 @@ namespace Nfield.Capi.Client.Core.Media
 
         public void PhotoCaptured(bool isSuccess)
         {
-            string fileName = CopyCapturedMediaFile(isSuccess);
+            string fileName;
+            try
+            {
+                fileName = CopyCapturedMediaFile(isSuccess);
+            }
+            catch (Exception exc)
+            {
+                // A failed compression, signing or encryption still removes the plain image and
+                // reports an empty file name.
+                _log.Error(exc, "Error occurred when trying to store captured image {filePath}", _tempPath);
+                _fileAccess.DeleteFile(_tempPath);
+                fileName = string.Empty;
+            }
             // The state is reset after every capture, whether it succeeded or not, ready for the
             // next one.
             _tempPath = null;
