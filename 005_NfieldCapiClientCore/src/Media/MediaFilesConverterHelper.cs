@@ -85,8 +85,8 @@ namespace Nfield.Capi.Client.Core.Media
         }
 
         /// <summary>
-        /// Any exception from Decrypt counts as "not encrypted". Success means the file already
-        /// decrypts with the current user's key and is left alone.
+        /// Any exception from Decrypt but an I/O error or memory shortage counts as "not encrypted".
+        /// Success means the file already decrypts with the current user's key and is left alone.
         /// </summary>
         private bool IsEncryptedFile(string filePath)
         {
@@ -96,6 +96,14 @@ namespace Nfield.Capi.Client.Core.Media
                 try
                 {
                     _encryptionFacade.Decrypt(_currentUser.EncryptionKey, file, decrypted);
+                }
+                catch (IOException)
+                {
+                    throw;
+                }
+                catch (OutOfMemoryException)
+                {
+                    throw;
                 }
                 catch (Exception)
                 {
