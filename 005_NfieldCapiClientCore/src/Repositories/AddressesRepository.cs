@@ -519,7 +519,7 @@ namespace Nfield.Capi.Client.Core.Repositories
                     command.CommandType = CommandType.Text;
                     // Inner joins mean an address without a matching sampling point or survey row
                     // yields null, just like an unknown address. The sampling point is matched on
-                    // its id only.
+                    // its id and survey.
                     command.CommandText = @"
                         SELECT
                             a.Details,
@@ -533,7 +533,8 @@ namespace Nfield.Capi.Client.Core.Repositories
                         JOIN
                             SamplingPoints AS sp
                         ON
-                            sp.SamplingPointId = a.SamplingPointId
+                            sp.SamplingPointId = a.SamplingPointId AND
+                            sp.SurveyId = a.SurveyId
                         JOIN
                             Surveys AS s
                         ON
