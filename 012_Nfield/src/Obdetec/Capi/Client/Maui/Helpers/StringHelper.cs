@@ -15,7 +15,7 @@ public static class StringHelper
     {
         if (ago)
         {
-            TimeSpan ago_value = DateTime.Now.Subtract(lastSync);
+            TimeSpan ago_value = DateTime.Now.Subtract(lastSync.ToLocalTime());
 
             // Thresholds step up units: under 3 minutes shows seconds, under 2 hours minutes,
             // under 3 days hours, under 31 days days; e.g. 90 minutes gives "90" minutes.
