@@ -269,8 +269,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.SharedContent
 				QuotaLevels = "RootLevelId"
 			};
 
-			// The navigation URL is set only when preparation succeeds, yet Interviewing is
-			// returned either way.
+			// The navigation URL is set and Interviewing returned only when preparation succeeds.
 			if (await _prepareInterviewingFunction.ExecuteAsync(parameters, _currentUser.InterviewerId).ConfigureAwait(false))
 			{
 				_currentUser.NavigationUrl =
@@ -281,9 +280,10 @@ namespace Nfield.Capi.Client.Maui.ViewModels.SharedContent
 				_currentUser.NavigationUrl.Params.Add("SurveyId", address.SurveyId);
 				_currentUser.NavigationUrl.Params.Add("SamplingPointId", address.SamplingPointId);
 				_currentUser.NavigationUrl.Params.Add("AddressId", address.AddressId);
+				return NavigationTarjet.Interviewing;
 			}
 
-			return NavigationTarjet.Interviewing;
+			return NavigationTarjet.None;
 		}
 
 		private static List<ContextMenuItem> GetContextMenu(AddressItem address, ICommand modifyAddressCommand, ICommand setResponseCodeCommand, ICommand showContactHistory)
