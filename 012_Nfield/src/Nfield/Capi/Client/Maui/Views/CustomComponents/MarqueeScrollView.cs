@@ -97,4 +97,20 @@ internal class MarqueeScrollView : ScrollView
         // running cycle.
         animation.Commit(this, "scrollAnimation", 16, 15000, null, Callback, () => true);
     }
+
+    protected override void OnParentSet()
+    {
+        base.OnParentSet();
+
+        // The endless cycle stops when the view is taken out of its page and starts again when
+        // it is put back.
+        if (Parent == null)
+        {
+            this.AbortAnimation("scrollAnimation");
+        }
+        else if (_content != null && _scrollWidth < _contentWidth)
+        {
+            AnimateMarquee();
+        }
+    }
 }
