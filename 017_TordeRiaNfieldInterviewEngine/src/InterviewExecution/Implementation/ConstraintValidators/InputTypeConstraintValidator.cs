@@ -64,7 +64,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation.Cons
         {
             if (answer.Trim().Length == 0)
                 return true;
-            return NumberMatch.IsMatch(answer);
+            return NumberMatch.IsMatch(answer.Trim());
         }
     }
 }
