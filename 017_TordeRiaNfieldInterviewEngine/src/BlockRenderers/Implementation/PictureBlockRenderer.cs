@@ -96,15 +96,15 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
         /// </summary>
         private IBasicParagraphContentBuilder GetContentBuilder(IParagraphBuilderContainer builder, IParagraphContentContainer paragraphBuilder)
         {
-            var citb = paragraphBuilder.CurrentContentBuilder as IBasicParagraphContentBuilder;
+            var contentBuilder = paragraphBuilder.CurrentContentBuilder as IBasicParagraphContentBuilder;
 
-            if (citb == null || citb.StyleId != builder.SegmentBuilder.CurrentStyleId)
+            if (contentBuilder == null || contentBuilder.StyleId != builder.SegmentBuilder.CurrentStyleId)
             {
-                citb = _contentBuilderFactory.CreateBasicParagraphContentBuilder(builder.SegmentBuilder.CurrentStyleId);
+                contentBuilder = _contentBuilderFactory.CreateBasicParagraphContentBuilder(builder.SegmentBuilder.CurrentStyleId);
 
-                paragraphBuilder.AddContentBuilder<BasicParagraphContent>(citb);
+                paragraphBuilder.AddContentBuilder<BasicParagraphContent>(contentBuilder);
             }
-            return citb;
+            return contentBuilder;
         }
     }
 }

@@ -41,7 +41,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
             {
                 return Task.FromResult(false);
             }
-            var acb = GetParagraphBuilder(screenBuilder.CurrentSegmentBuilder.CurrentParagraphBuilderContainer);
+            var contentBuilder = GetParagraphBuilder(screenBuilder.CurrentSegmentBuilder.CurrentParagraphBuilderContainer);
             var evaluatorContext = context.GetExtension<IEvaluatorContext>();
             var fileName = _argumentHelper.GetTextArgumentValue(evaluatorContext, block.RelativeFileNameArgument);
 
@@ -63,7 +63,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
                 fileUrl += ";" + string.Join(";", splittedFileName.Skip(1));
             }
 
-            acb.AddLink(fileUrl);
+            contentBuilder.AddLink(fileUrl);
 
             return Task.FromResult(false);
         }
