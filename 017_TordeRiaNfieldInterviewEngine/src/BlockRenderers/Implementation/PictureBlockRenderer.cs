@@ -43,7 +43,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
                 return Task.FromResult(false);
             }
 
-            var builder = GetParagraphBuilder(screenBuilder.CurrentSegmentBuilder.CurrentParagraphBuilderContainer);
+            var builder = GetCurrentContentBuilder(screenBuilder.CurrentSegmentBuilder.CurrentParagraphBuilderContainer);
 
             var evaluatorContext = context.GetExtension<IEvaluatorContext>();
             var mediaFileName = _argumentHelper.GetTextArgumentValue(evaluatorContext, block.RelativeFileNameArgument);
@@ -84,7 +84,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
             return Task.FromResult(false);
         }
 
-        private IBasicParagraphContentBuilder GetParagraphBuilder(IParagraphBuilderContainer builder)
+        private IBasicParagraphContentBuilder GetCurrentContentBuilder(IParagraphBuilderContainer builder)
         {
             var paragraphBuilder = builder.CurrentParagraphBuilder ?? builder.AddParagraphBuilder("");
             return GetContentBuilder(builder, paragraphBuilder);

@@ -41,7 +41,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
             {
                 return Task.FromResult(false);
             }
-            var contentBuilder = GetParagraphBuilder(screenBuilder.CurrentSegmentBuilder.CurrentParagraphBuilderContainer);
+            var contentBuilder = GetCurrentContentBuilder(screenBuilder.CurrentSegmentBuilder.CurrentParagraphBuilderContainer);
             var evaluatorContext = context.GetExtension<IEvaluatorContext>();
             var fileName = _argumentHelper.GetTextArgumentValue(evaluatorContext, block.RelativeFileNameArgument);
 
@@ -68,7 +68,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
             return Task.FromResult(false);
         }
 
-        private IBasicParagraphContentBuilder GetParagraphBuilder(IParagraphBuilderContainer builder)
+        private IBasicParagraphContentBuilder GetCurrentContentBuilder(IParagraphBuilderContainer builder)
         {
             // Starts an empty paragraph when the container has no current one.
             var pb = builder.CurrentParagraphBuilder ?? builder.AddParagraphBuilder(string.Empty);
