@@ -434,8 +434,8 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
         {
             var block = FindQuestionBlock(blockToOrder);
 
-            var erbContainer = ExecutionContext.GetExtension<IExecutingBlockContainer>();
-            var id = erbContainer.GetRuntimeId(block);
+            var executingBlockContainer = ExecutionContext.GetExtension<IExecutingBlockContainer>();
+            var id = executingBlockContainer.GetRuntimeId(block);
 
             var qDataHelper = ExecutionContext.GetExtension<IInterviewQuestionData>();
             var questionData = qDataHelper.Find(id + idSuffix);
