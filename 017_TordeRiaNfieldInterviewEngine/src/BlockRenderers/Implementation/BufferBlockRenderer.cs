@@ -100,7 +100,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
                 _ => string.Empty
             };
 
-            // #102995 Use UserBufferAnswer if Original response is empty
+            // Use UserBufferAnswer if Original response is empty
             if(string.IsNullOrEmpty(responseText))
             {
                 // The fallback answer is stored under the runtime id with the suffix "-ub"; it may
