@@ -64,7 +64,7 @@ namespace TordeRia.Nfield.InterviewEngine.InterviewExecution.Implementation
         {
             // The cast assumes _localDates is an IList<DateTime>, which setters keep by storing
             // lists or arrays.
-            get => new DateTimeHolderCollection((IList<DateTime>)(object)_localDates);
+            get => new DateTimeHolderCollection((IList<DateTime>)_localDates);
             set => _localDates = value.Select(v => v.Value).ToList();
         }
 
