@@ -43,7 +43,7 @@ namespace Nfield.Capi.Client
             }
         }
 
-        [System.Diagnostics.CodeAnalysis.SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "There is a story to remove all this general exception catches. https://tracker.example/workitems/90863")]
+        [System.Diagnostics.CodeAnalysis.SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "Any error is reported through OnErrorPlayback.")]
         public override void OnViewCreated(View view, Android.OS.Bundle savedInstanceState)
         {
             // CustomVideoListener must be set before the view is created; it receives both view
@@ -75,7 +75,7 @@ namespace Nfield.Capi.Client
             }
         }
 
-        [System.Diagnostics.CodeAnalysis.SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "There is a story to remove all this general exception catches. https://tracker.example/workitems/90863")]
+        [System.Diagnostics.CodeAnalysis.SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "Any error is reported through OnErrorPlayback.")]
         public override void OnResume()
         {
             base.OnResume();

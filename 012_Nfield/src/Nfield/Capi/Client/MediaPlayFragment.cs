@@ -42,7 +42,7 @@ public class MediaPlayFragment : Fragment
         }
     }
 
-    [SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "There is a story to remove all this general exception catches. https://tracker.example/workitems/90863")]
+    [SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "Any error is reported through OnErrorPlayback.")]
     public override void OnViewCreated(View view, Bundle savedInstanceState)
     {
         // The listener must be set before the view is created, as it is passed on to the video
@@ -72,7 +72,7 @@ public class MediaPlayFragment : Fragment
         }
     }
 
-    [SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "There is a story to remove all this general exception catches. https://tracker.example/workitems/90863")]
+    [SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "Any error is reported through OnErrorPlayback.")]
     public override void OnResume()
     {
         base.OnResume();

@@ -202,7 +202,7 @@ namespace Nfield.Capi.Client.Maui.ViewModels.Root
             }
         }
 
-        [SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "There is a story to remove all this general exception catches. https://workitems.example/edit/90863")]
+        [SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "Any error is logged; the list still gets its placeholder or last item.")]
         internal void OnGetFullSyncsAction(LastSyncs result)
         {
             _logger.Debug($"Running OnGetFullSyncsAction params: {result}");

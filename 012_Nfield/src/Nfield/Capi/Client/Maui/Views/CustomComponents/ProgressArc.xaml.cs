@@ -81,8 +81,7 @@ public partial class ProgressArc : IDisposable
         _isRunningAnimation = false;
     }
 
-    // There is a story to remove all this general exception catches.
-    [System.Diagnostics.CodeAnalysis.SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "There is a story to remove all this general exception catches. https://workitems.example/edit/90863")]
+    [System.Diagnostics.CodeAnalysis.SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "Any error resets the arc.")]
     public void SetPercentage(float percentage, TimeSpan? animationTime)
     {
         try

@@ -96,7 +96,7 @@ namespace Nfield.Capi.Client.Maui.Views.Root
             }
         }
 
-        [SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "There is a story to remove all this general exception catches. https://devops.example/workitems/90863")]
+        [SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "Any error is logged.")]
         private void Sync()
         {
             try
