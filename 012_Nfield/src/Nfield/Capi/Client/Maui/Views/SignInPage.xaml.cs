@@ -60,18 +60,18 @@ public partial class SignInPage : ContentPage
     ICurrentUser currentUser,
     IEnvironmentFuncs environmentFuncs)
   {
-    TordeRia.Ensure.ArgumentNotNull((object) logger, nameof (logger));
-    TordeRia.Ensure.ArgumentNotNull((object) dialogs, nameof (dialogs));
-    TordeRia.Ensure.ArgumentNotNull((object) permissionsManager, nameof (permissionsManager));
-    TordeRia.Ensure.ArgumentNotNull((object) commandFactory, nameof (commandFactory));
-    TordeRia.Ensure.ArgumentNotNull((object) signInFunction, nameof (signInFunction));
-    TordeRia.Ensure.ArgumentNotNull((object) syncHistoryRepository, nameof (syncHistoryRepository));
-    TordeRia.Ensure.ArgumentNotNull((object) deviceInformation, nameof (deviceInformation));
-    TordeRia.Ensure.ArgumentNotNull((object) uiUtilities, nameof (uiUtilities));
-    TordeRia.Ensure.ArgumentNotNull((object) usersRepository, nameof (usersRepository));
-    TordeRia.Ensure.ArgumentNotNull((object) currentUser, nameof (currentUser));
-    TordeRia.Ensure.ArgumentNotNull((object) settingsManager, nameof (settingsManager));
-    TordeRia.Ensure.ArgumentNotNull((object) environmentFuncs, nameof (environmentFuncs));
+    TordeRia.Ensure.ArgumentNotNull(logger, nameof (logger));
+    TordeRia.Ensure.ArgumentNotNull(dialogs, nameof (dialogs));
+    TordeRia.Ensure.ArgumentNotNull(permissionsManager, nameof (permissionsManager));
+    TordeRia.Ensure.ArgumentNotNull(commandFactory, nameof (commandFactory));
+    TordeRia.Ensure.ArgumentNotNull(signInFunction, nameof (signInFunction));
+    TordeRia.Ensure.ArgumentNotNull(syncHistoryRepository, nameof (syncHistoryRepository));
+    TordeRia.Ensure.ArgumentNotNull(deviceInformation, nameof (deviceInformation));
+    TordeRia.Ensure.ArgumentNotNull(uiUtilities, nameof (uiUtilities));
+    TordeRia.Ensure.ArgumentNotNull(usersRepository, nameof (usersRepository));
+    TordeRia.Ensure.ArgumentNotNull(currentUser, nameof (currentUser));
+    TordeRia.Ensure.ArgumentNotNull(settingsManager, nameof (settingsManager));
+    TordeRia.Ensure.ArgumentNotNull(environmentFuncs, nameof (environmentFuncs));
     InitializeComponent();
     this._logger = logger.ForContext(this.GetType());
     this._dialogs = dialogs;
@@ -79,15 +79,15 @@ public partial class SignInPage : ContentPage
     this._settingsManager = settingsManager;
     this._environmentFuncs = environmentFuncs;
     this._viewModel = new SignInViewModel(this._logger, this._dialogs, this._settingsManager, signInFunction, syncHistoryRepository, deviceInformation, uiUtilities, currentUser);
-    this.BindingContext = (object) this._viewModel;
+    this.BindingContext = this._viewModel;
     this._domainEntry = this.domainEntry;
     this._userNameEntry = this.userNameEntry;
     this._passwordEntry = this.passwordEntry;
     // The last argument passes the page dispatcher so the result handler runs where it may touch
     // the UI; busy state is tracked on the view model, which the XAML uses to disable the entries
     // and hide the sign-in button.
-    this.SignInCommand = commandFactory.CreateAsync<SignInParameter, AuthenticationResult>((IBusiable) this._viewModel, "SignInCommand", new Func<SignInParameter, Task<AuthenticationResult>>(signInFunction.ExecuteAsync), new Func<AuthenticationResult, Task>(this.OnSignInCommandProcessed), true, this.Dispatcher);
-    this.AppearingCommand = commandFactory.CreateAsync<object, bool>((IBusiable) this._viewModel, "AppearingCommand", (Func<object, Task<bool>>) (async e =>
+    this.SignInCommand = commandFactory.CreateAsync<SignInParameter, AuthenticationResult>(this._viewModel, "SignInCommand", new Func<SignInParameter, Task<AuthenticationResult>>(signInFunction.ExecuteAsync), new Func<AuthenticationResult, Task>(this.OnSignInCommandProcessed), true, this.Dispatcher);
+    this.AppearingCommand = commandFactory.CreateAsync<object, bool>(this._viewModel, "AppearingCommand", async e =>
     {
       this._logger.Debug($"Running AppearingCommand params: {e}");
       uiUtilities.UpdateSignOutButtonStatus();
@@ -95,14 +95,14 @@ public partial class SignInPage : ContentPage
       // is signed in; ConfigureAwait(true) returns to the UI thread for the view model updates
       // that follow.
       if (currentUser.UserName == null)
-        await Task.Run((Action) (() =>
+        await Task.Run(() =>
         {
           User lastSignedInUser = usersRepository.LastSignedInUser;
           if (lastSignedInUser == null)
             return;
           this._viewModel.DomainName = lastSignedInUser.DomainName;
           this._viewModel.UserName = lastSignedInUser.UserName;
-        })).ConfigureAwait(true);
+        }).ConfigureAwait(true);
       // Fast device sign-in overrides the prefilled user name with the stored app user name.
       if (this._settingsManager.GetBool(SettingKey.IsDeviceSignIn))
       {
@@ -114,9 +114,9 @@ public partial class SignInPage : ContentPage
       // this is the automatic sign-in path; it is dispatched so it runs after the appearing
       // command returns.
       if (!string.IsNullOrEmpty(this._viewModel.Password))
-        this.Dispatcher.Dispatch((Action) (() => this.SignInCommand.Execute((object) this._viewModel.SignInParam)));
+        this.Dispatcher.Dispatch(() => this.SignInCommand.Execute(this._viewModel.SignInParam));
       return true;
-    }), (Action<bool>) (param => { }), false, (IDispatcher) null);
+    }, param => { }, false, null);
   }
 
   internal async Task OnSignInCommandProcessed(AuthenticationResult result)
@@ -147,7 +147,7 @@ public partial class SignInPage : ContentPage
     // while privacy or permission dialogs are open.
     await this.CheckPrivacyPermissionsAndUrl().ConfigureAwait(true);
     this._viewModel?.RefreshDeviceSignIn();
-    this.AppearingCommand.Execute((object) null);
+    this.AppearingCommand.Execute(null);
   }
 
   internal async Task CheckPrivacyPermissionsAndUrl()
@@ -183,7 +183,7 @@ public partial class SignInPage : ContentPage
     {
       await this._dialogs.ShowPermissionsGoSettings().ConfigureAwait(true);
     }
-    else if (this._settingsManager.GetApiUri() == (Uri) null)
+    else if (this._settingsManager.GetApiUri() == null)
     {
       await this._dialogs.ShowNetworkServerRequired().ConfigureAwait(true);
     }
@@ -246,7 +246,7 @@ public partial class SignInPage : ContentPage
     };
     if (!this.CheckValues())
       return;
-    this.SignInCommand.Execute((object) this._viewModel.SignInParam);
+    this.SignInCommand.Execute(this._viewModel.SignInParam);
   }
 
   internal async Task ShowRetryOnServer()
@@ -268,7 +268,7 @@ public partial class SignInPage : ContentPage
     if (this._viewModel.SignInParam == null)
       this._viewModel.SignInParam = new SignInParameter();
     this._viewModel.SignInParam.SignInToApp = this._viewModel.SignInToApp;
-    this.SignInCommand.Execute((object) this._viewModel.SignInParam);
+    this.SignInCommand.Execute(this._viewModel.SignInParam);
   }
 
   /// <summary>
@@ -314,7 +314,7 @@ public partial class SignInPage : ContentPage
         this._passwordEntry.Placeholder = $"{this._passwordEntry.Placeholder} {StringResources.signin_required}";
       flag = false;
     }
-    this._logger.Debug((string) $"Entries are valid: {flag}");
+    this._logger.Debug($"Entries are valid: {flag}");
     return flag;
   }
 
