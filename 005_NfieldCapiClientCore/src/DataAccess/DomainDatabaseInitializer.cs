@@ -288,44 +288,44 @@ namespace Nfield.Capi.Client.Core.DataAccess
             Log.Information("Upgrading database from {0} to {1}", oldVersion, newVersion);
 
 			// The same migration classes serve the master database; here only UpDomain is used.
-			if (oldVersion < 204)
+			if (oldVersion < DatabaseVersions.CAPI_2013_Q4_Sprint_11)
 			{
                 Log.Information("Running 'CAPI_2013_Q4_Sprint_11' migration");
                 RunTransaction(CAPI_2013_Q4_Sprint_11.UpDomain);
 			}
 
-            if (oldVersion < 206)
+            if (oldVersion < DatabaseVersions.CAPI_2014_Q1_Sprint_02)
             {
                 Log.Information("Running 'CAPI_2014_Q1_Sprint_02' migration");
                 RunTransaction(CAPI_2014_Q1_Sprint_02.UpDomain);
             }
 
-            if (oldVersion < 208)
+            if (oldVersion < DatabaseVersions.CAPI_2014_Q2_Sprint_04)
             {
                 Log.Information("Running 'CAPI_2014_Q2_Sprint_04' migration");
                 RunTransaction(CAPI_2014_Q2_Sprint_04.UpDomain);
             }
 
-            if (oldVersion < 209)
+            if (oldVersion < DatabaseVersions.CAPI_2014_Q4_Sprint_06)
             {
                 Log.Information("Running 'CAPI_2014_Q4_Sprint_06' migration");
                 RunTransaction(CAPI_2014_Q4_Sprint_06.UpDomain);
 
             }
 
-            if (oldVersion < 210)
+            if (oldVersion < DatabaseVersions.CAPI_2015_Q1_Sprint_01)
             {
                 Log.Information("Running 'CAPI_2015_Q1_Sprint_01' migration");
                 RunTransaction(CAPI_2015_Q1_Sprint_01.UpDomain);
             }
 
-            if (oldVersion < 211)
+            if (oldVersion < DatabaseVersions.CAPI_2015_Q1_Sprint_03)
             {
                 Log.Information("Running 'CAPI_2015_Q1_Sprint_03' migration");
                 RunTransaction(CAPI_2015_Q1_Sprint_03.UpDomain);
             }
 
-            if (oldVersion < 212)
+            if (oldVersion < DatabaseVersions.CAPI_2015_Q1_Sprint_05)
             {
                 Log.Information("Running 'CAPI_2015_Q1_Sprint_05' migration");
                 RunTransaction(CAPI_2015_Q1_Sprint_05.UpDomain);
@@ -333,74 +333,74 @@ namespace Nfield.Capi.Client.Core.DataAccess
             }
 
             // 213 has no step; a database at 213 starts at the CAPI_2015_Q3_Sprint_02 step.
-            if (oldVersion < 214)
+            if (oldVersion < DatabaseVersions.CAPI_2015_Q3_Sprint_02)
             {
                 Log.Information("Running 'CAPI_2015_Q3_Sprint_02' migration");
                 RunTransaction(CAPI_2015_Q3_Sprint_02.UpDomain);
             }
 
-            if (oldVersion < 215)
+            if (oldVersion < DatabaseVersions.CAPI_2015_Q3_Sprint_04)
             {
                 Log.Information("Running 'CAPI_2015_Q3_Sprint_04' migration");
                 RunTransaction(CAPI_2015_Q3_Sprint_04.UpDomain);
 
             }
-            if (oldVersion < 217)
+            if (oldVersion < DatabaseVersions.CAPI_2016_Q2_Sprint_07)
             {
                 Log.Information("Running 'CAPI_2016_Q2_Sprint_07' migration");
                 RunTransaction(CAPI_2016_Q2_Sprint_07.UpDomain);
             }
 
-            if (oldVersion < 218)
+            if (oldVersion < DatabaseVersions.CAPI_2017_Q4_Sprint_04_HOTFIX_01)
             {
                 Log.Information("Running 'CAPI_2017_Q4_Sprint_04_HOTFIX_01' migration");
                 RunTransaction(CAPI_2017_Q4_Sprint_04_HOTFIX_01.UpDomain);
             }
 
-            if (oldVersion < 219)
+            if (oldVersion < DatabaseVersions.CAPI_2019_Q3_Sprint_03_Hotfix_02)
             {
                 Log.Information("Running 'CAPI_2019_Q3_Sprint_03_Hotfix_02' migration");
                 RunTransaction(CAPI_2019_Q3_Sprint_03_Hotfix_02.UpDomain);
             }
             
-            if (oldVersion < 220)
+            if (oldVersion < DatabaseVersions.CAPI_2020_Q1_Sprint_02)
             {
                 Log.Information("Running 'CAPI_2020_Q1_Sprint_02' migration");
                 RunTransaction(CAPI_2020_Q1_Sprint_02.UpDomain);
             }
 
-            if (oldVersion < 221)
+            if (oldVersion < DatabaseVersions.CAPI_2020_Q1_Sprint_04)
             {
                 Log.Information("Running 'CAPI_2020_Q1_Sprint_04' migration");
                 RunTransaction(CAPI_2020_Q1_Sprint_04.UpDomain);
             }            
 
-            if (oldVersion < 222)
+            if (oldVersion < DatabaseVersions.CAPI_2020_Q1_Sprint_05)
             {
                 Log.Information("Running 'CAPI_2020_Q1_Sprint_05' migration");
                 RunTransaction(CAPI_2020_Q1_Sprint_05.UpDomain);
             }
 
-            if (oldVersion < 223)
+            if (oldVersion < DatabaseVersions.CAPI_2020_Q2_Sprint_01)
             {
                 Log.Information("Running 'CAPI_2020_Q2_Sprint_01' migration");
                 RunTransaction(CAPI_2020_Q2_Sprint_01.UpDomain);
             }
 
             // 224 has no step; a database at 223 or 224 starts at CAPI_2021_Q1_Sprint_03.
-            if (oldVersion < 225)
+            if (oldVersion < DatabaseVersions.CAPI_2021_Q1_Sprint_03)
             {
                 Log.Information("Running 'CAPI_2021_Q1_Sprint_03' migration");
                 RunTransaction(CAPI_2021_Q1_Sprint_03.UpDomain);
             }
 
-            if (oldVersion < 226)
+            if (oldVersion < DatabaseVersions.CAPI_2022_P2_Sprint_04)
             {
                 Log.Information("Running 'CAPI_2022_P2_Sprint_04' migration");
                 RunTransaction(CAPI_2022_P2_Sprint_04.UpDomain);
             }
 
-            if (oldVersion < 227)
+            if (oldVersion < DatabaseVersions.CAPI_2023_P1_Sprint_03)
             {
                 Log.Information("Running 'CAPI_2023_P1_Sprint_03' migration");
                 RunTransaction(CAPI_2023_P1_Sprint_03.UpDomain);

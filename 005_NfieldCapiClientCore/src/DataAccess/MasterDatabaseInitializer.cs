@@ -60,91 +60,91 @@ namespace Nfield.Capi.Client.Core.DataAccess
 
             // Version gaps (for example 3 to 6) need no step of their own: an oldVersion of 4 runs
             // the Sprint_09 step next.
-            if (oldVersion < 2)
+            if (oldVersion < DatabaseVersions.Release_CAPI_Alpha_Sprint_04)
             {
                 Log.Information("Running 'Release_CAPI_Alpha_Sprint_04' migration");
                 RunTransaction(Release_CAPI_Alpha_Sprint_04.Up);
             }
 
-            if (oldVersion < 3)
+            if (oldVersion < DatabaseVersions.Release_CAPI_Alpha_Sprint_06)
             {
                 Log.Information("Running 'Release_CAPI_Alpha_Sprint_06' migration");
                 RunTransaction(Release_CAPI_Alpha_Sprint_06.Up);
             }
 
-            if (oldVersion < 6)
+            if (oldVersion < DatabaseVersions.Release_CAPI_Alpha_Sprint_09)
             {
                 Log.Information("Running 'Release_CAPI_Alpha_Sprint_09' migration");
                 RunTransaction(Release_CAPI_Alpha_Sprint_09.Up);
             }
 
-            if (oldVersion < 7)
+            if (oldVersion < DatabaseVersions.Release_CAPI_Alpha_Sprint_10)
             {
                 Log.Information("Running 'Release_CAPI_Alpha_Sprint_10' migration");
                 RunTransaction(Release_CAPI_Alpha_Sprint_10.Up);
             }
 
-            if (oldVersion < 8)
+            if (oldVersion < DatabaseVersions.Release_CAPI_Alpha_Sprint_11)
             {
                 Log.Information("Running 'Release_CAPI_Alpha_Sprint_11' migration");
                 RunTransaction(Release_CAPI_Alpha_Sprint_11.Up);
             }
 
-            if (oldVersion < 9)
+            if (oldVersion < DatabaseVersions.Release_CAPI_Alpha_Sprint_12)
             {
                 Log.Information("Running 'Release_CAPI_Alpha_Sprint_12' migration");
                 RunTransaction(Release_CAPI_Alpha_Sprint_12.Up);
             }
 
-			if (oldVersion < 101)
+			if (oldVersion < DatabaseVersions.CAPI_Release2_Sprint_02)
 			{
 				Log.Information("Running 'CAPI_Release2_Sprint_02' migration");
 				RunTransaction(CAPI_Release2_Sprint_02.Up);				
 			}
 
-			if (oldVersion < 104)
+			if (oldVersion < DatabaseVersions.CAPI_Release2_Sprint_04)
 			{
 				Log.Information("Running 'CAPI_Release2_Sprint_04' migration");
 				RunTransaction(CAPI_Release2_Sprint_04.Up);
 			}
 
-			if (oldVersion < 106)
+			if (oldVersion < DatabaseVersions.CAPI_Release2_Sprint_06)
 			{
 				Log.Information("Running 'CAPI_Release2_Sprint_06' migration");
 				RunTransaction(CAPI_Release2_Sprint_06.Up);
 			}
 
-			if (oldVersion < 107)
+			if (oldVersion < DatabaseVersions.CAPI_Release2_Sprint_07)
 			{
 				Log.Information("Running 'CAPI_Release2_Sprint_07' migration");
 				RunTransaction(CAPI_Release2_Sprint_07.Up);
 			}
 
-			if (oldVersion < 108)
+			if (oldVersion < DatabaseVersions.CAPI_Release3_Sprint_04)
 			{
 				Log.Information("Running 'CAPI_Release3_Sprint_04' migration");
 				RunTransaction(CAPI_Release3_Sprint_04.Up);
 			}
 
-			if (oldVersion < 109)
+			if (oldVersion < DatabaseVersions.CAPI_Release3_Sprint_05)
 			{
 				Log.Information("Running 'CAPI_Release3_Sprint_05' migration");
 				RunTransaction(CAPI_Release3_Sprint_05.Up);
 			}
 
-			if (oldVersion < 110)
+			if (oldVersion < DatabaseVersions.CAPI_Release3_Sprint_06)
 			{
 				Log.Information("Running 'CAPI_Release3_Sprint_06' migration");
 				RunTransaction(CAPI_Release3_Sprint_06.Up);
 			}
 
-            if (oldVersion < 111)
+            if (oldVersion < DatabaseVersions.CAPI_Q4_Sprint_05)
             {
                 Log.Information("Running 'CAPI_Q4_Sprint_05' migration");
                 RunTransaction(CAPI_Q4_Sprint_05.Up);
             }
 
-            if (oldVersion < 112)
+            if (oldVersion < DatabaseVersions.CAPI_Q4_Sprint_06)
             {
                 Log.Information("Running 'CAPI_Q4_Sprint_06' migration");
                 RunTransaction(CAPI_Q4_Sprint_06.Up);
@@ -152,14 +152,14 @@ namespace Nfield.Capi.Client.Core.DataAccess
 
             // From oldVersion below 120 this runs after the Q4_Sprint_05 and Q4_Sprint_06 steps
             // above; from 120 to 199 those two steps are run again further down.
-            if (oldVersion < 120)
+            if (oldVersion < DatabaseVersions.CAPI_2013_Q4_Sprint_07_Bugfix)
             {
                 Log.Information("Running 'CAPI_2013_Q4_Sprint_07_Bugfix' migration");
                 RunTransaction(CAPI_2013_Q4_Sprint_07_Bugfix.Up);
             }
 
             // The log text names Sprint_09, but the step run is Sprint_09_Bugfix.
-            if (oldVersion < 121)
+            if (oldVersion < DatabaseVersions.CAPI_2013_Q4_Sprint_09_Bugfix)
             {
                 Log.Information("Running 'CAPI_2013_Q4_Sprint_09' migration");
                 RunTransaction(CAPI_2013_Q4_Sprint_09_Bugfix.Up);
@@ -168,20 +168,20 @@ namespace Nfield.Capi.Client.Core.DataAccess
             // Only databases at 120 to 199 get here, because the two steps above were skipped for
             // them. For example, 150 runs Q4_Sprint_05 and then Q4_Sprint_06, each in its own
             // transaction.
-            if (oldVersion < 200 && oldVersion >= 120)
+            if (oldVersion < DatabaseVersions.CAPI_2013_Q4_Sprint_07 && oldVersion >= DatabaseVersions.CAPI_2013_Q4_Sprint_07_Bugfix)
             {
                 Log.Information("Running 'CAPI_Q4_Sprint_05 and CAPI_Q4_Sprint_06' migrations");
                 RunTransaction(CAPI_Q4_Sprint_05.Up);
                 RunTransaction(CAPI_Q4_Sprint_06.Up);                       
             }
 
-            if (oldVersion < 201)
+            if (oldVersion < DatabaseVersions.CAPI_2013_Q4_Sprint_08)
             {
                 Log.Information("Running 'CAPI_2013_Q4_Sprint_08' migration");
                 RunTransaction(CAPI_2013_Q4_Sprint_08.Up);
             }
 
-            if (oldVersion < 202)
+            if (oldVersion < DatabaseVersions.CAPI_2013_Q4_Sprint_09)
             {
                 Log.Information("Running 'CAPI_2013_Q4_Sprint_09' migration");
                 RunTransaction(CAPI_2013_Q4_Sprint_09.Up);
@@ -189,13 +189,13 @@ namespace Nfield.Capi.Client.Core.DataAccess
 
             // Databases below 200 already ran the bugfix step at the 121 check, so this covers
             // only 200 and 201.
-            if (oldVersion >= 200 && oldVersion < 202)
+            if (oldVersion >= DatabaseVersions.CAPI_2013_Q4_Sprint_07 && oldVersion < DatabaseVersions.CAPI_2013_Q4_Sprint_09)
             {
                 Log.Information("Running 'CAPI_2013_Q4_Sprint_09_Bugfix' migration");
                 RunTransaction(CAPI_2013_Q4_Sprint_09_Bugfix.Up);
             }            
 
-	        if (oldVersion < 203)
+	        if (oldVersion < DatabaseVersions.CAPI_2013_Q4_Sprint_10)
 	        {
                 Log.Information("Running 'CAPI_2013_Q4_Sprint_10' migration");
                 RunTransaction(CAPI_2013_Q4_Sprint_10.Up);
@@ -203,31 +203,31 @@ namespace Nfield.Capi.Client.Core.DataAccess
 
 	        // From here on the master steps call UpMaster; the same classes also have UpDomain,
 	        // which the domain initializer calls.
-	        if (oldVersion < 204)
+	        if (oldVersion < DatabaseVersions.CAPI_2013_Q4_Sprint_11)
 	        {
                 Log.Information("Running 'CAPI_2013_Q4_Sprint_11' migration");
                 RunTransaction(CAPI_2013_Q4_Sprint_11.UpMaster);
 	        }
-            if (oldVersion < 207)
+            if (oldVersion < DatabaseVersions.CAPI_2014_Q2_Sprint_01)
             {
                 Log.Information("Running 'CAPI_2014_Q2_Sprint_01' migration");
                 RunTransaction(CAPI_2014_Q2_Sprint_01.UpMaster);
 
             }
-            if (oldVersion < 208)
+            if (oldVersion < DatabaseVersions.CAPI_2014_Q2_Sprint_04)
             {
                 Log.Information("Running 'CAPI_2014_Q2_Sprint_04' migration");
                 RunTransaction(CAPI_2014_Q2_Sprint_04.UpMaster);
 
             }
-            if (oldVersion < 209)
+            if (oldVersion < DatabaseVersions.CAPI_2014_Q4_Sprint_06)
             {
                 Log.Information("Running 'CAPI_2014_Q4_Sprint_06' migration");
                 RunTransaction(CAPI_2014_Q4_Sprint_06.UpMaster);
 
             }
 
-            if (oldVersion < 212)
+            if (oldVersion < DatabaseVersions.CAPI_2015_Q1_Sprint_05)
             {
                 Log.Information("Running 'CAPI_2015_Q1_Sprint_05' migration");
                 RunTransaction(CAPI_2015_Q1_Sprint_05.UpMaster);
@@ -235,13 +235,13 @@ namespace Nfield.Capi.Client.Core.DataAccess
             }
             // This matches exactly 212, so a database below 212 never runs this step, and neither
             // does 213 or above.
-            if (oldVersion == 212)
+            if (oldVersion == DatabaseVersions.CAPI_2015_Q1_Sprint_05)
             {
                 Log.Information("Running 'CAPI_2015_Q2_Sprint_05' migration");
                 RunTransaction(CAPI_2015_Q2_Sprint_05.UpMaster);
 
             }
-            if (oldVersion < 216)
+            if (oldVersion < DatabaseVersions.CAPI_2015_Q4_Sprint_05)
             {
                 Log.Information("Running 'CAPI_2015_Q4_Sprint_05' migration");
                 RunTransaction(CAPI_2015_Q4_Sprint_05.UpMaster);
