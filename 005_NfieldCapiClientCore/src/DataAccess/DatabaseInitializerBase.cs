@@ -18,7 +18,7 @@ namespace Nfield.Capi.Client.Core.DataAccess
         /// Every database is stamped with this version after initialization; raise it together with
         /// the upgrade steps in OnUpgrade.
         /// </summary>
-        private const long CurrentDbVersion = 227L;
+        private const long CurrentDbVersion = DatabaseVersions.Current;
 
         private readonly string _key;
         private SqliteConnection _connection;
