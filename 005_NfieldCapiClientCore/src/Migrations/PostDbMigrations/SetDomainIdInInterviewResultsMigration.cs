@@ -15,7 +15,7 @@ namespace Nfield.Capi.Client.Core.Migrations.PostDbMigrations
         /// Results stored before schema version 209 have no domain id; the migration runs only when
         /// upgrading from a version below this.
         /// </summary>
-        private const long InterviewDataWithDomainIdVersion = 209;
+        private const long InterviewDataWithDomainIdVersion = DatabaseVersions.CAPI_2014_Q4_Sprint_06;
 
         private readonly IInterviewResultsRepository _interviewResultsRepository;
 
