@@ -8,7 +8,8 @@ namespace Nfield.Capi.Client.Core.CmdletParameters
         #region Fields
 
         /// <summary>
-        /// A public constant. Nothing in this class reads it.
+        /// The size counted for a survey's details: SyncBase adds it to each survey's download size
+        /// and SyncSurveyCmdlet reports it as progress once the details have arrived.
         /// </summary>
         public const long DefaultSurveySize = 900;
 

@@ -1,5 +1,6 @@
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.ClientData;
+using Nfield.Capi.Client.Core.CmdletParameters;
 using Nfield.Capi.Client.Core.Commands.Cmdlets;
 using Nfield.Capi.Client.Core.CommandParameters;
 using Nfield.Capi.Client.Core.Communication;
@@ -770,7 +771,7 @@ namespace Nfield.Capi.Client.Core.Commands
             // Each survey is given a base of 900 bytes plus its quick codes, media, sampling point
             // images and interviewer instructions; for example 900 + 100 + 5,000 media bytes gives
             // 6,000 before images and instructions.
-            long fileSize = 900 + _cmdletInvoker.DetermineQuickCodeDownloadSize(survey);
+            long fileSize = SyncSurveyParameters.DefaultSurveySize + _cmdletInvoker.DetermineQuickCodeDownloadSize(survey);
 
             var surveyMediaFile = surveysMediaFilesList.FirstOrDefault(x => x.SurveyId == survey.SurveyId);
 

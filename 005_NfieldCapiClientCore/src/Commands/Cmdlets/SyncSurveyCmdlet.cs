@@ -63,7 +63,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
             var survey = await _cmdletInvoker.DownloadSurveyDetailsAsync(surveyId, CancellationToken).ConfigureAwait(false);
             // Progress is reported as a fixed 900 once the details are in, whatever the survey's
             // size.
-            _syncPlugin.NotifyDownloadProgress(900L);
+            _syncPlugin.NotifyDownloadProgress(SyncSurveyParameters.DefaultSurveySize);
 
             var parallelTasks = new List<Func<Task>>();
             // The lambdas capture this copy because survey is reassigned below and may become null
