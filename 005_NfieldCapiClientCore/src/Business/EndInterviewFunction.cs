@@ -197,7 +197,7 @@ namespace Nfield.Capi.Client.Core.Business
         private void ManageInterviewStorage(string surveyId, string interviewId, int endReason)
         {
             // End reason 18 removes the interview from active storage; every other code adds it.
-            if (endReason == 18)
+            if (endReason == (int)TordeRia.Nfield.SystemResponseCode.Successful)
             {
                 _activeInterviewStorageManager.Remove(surveyId, interviewId);
             }
