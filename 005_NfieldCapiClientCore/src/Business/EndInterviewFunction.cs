@@ -90,7 +90,7 @@ namespace Nfield.Capi.Client.Core.Business
 
                 // End reason 105 ends without storing any result data; every other code goes
                 // through the saving path.
-                if (_parameter.EndReason == 105)
+                if (_parameter.EndReason == (int)TordeRia.Nfield.SystemResponseCode.ResetByInterviewer)
                 {
                     EndWithoutSavingData();
                 }
@@ -178,7 +178,7 @@ namespace Nfield.Capi.Client.Core.Business
         protected internal bool StoreDataAndSign(string surveyId, string interviewId, int endReason)
         {
             _logger.Debug("StoreDataAndSign");
-            if (endReason != 20)
+            if (endReason != (int)TordeRia.Nfield.SystemResponseCode.SystemError)
             {
                 _cmdletInvoker.StoreLocation(surveyId, interviewId);
                 _cmdletInvoker.StoreSurveyETag(surveyId, interviewId);
