@@ -3,9 +3,7 @@ using Nfield.Capi.Client.Core;
 using Nfield.Capi.Client.Core.Infrastructure;
 using Serilog;
 using Nancy;
-using Nancy.Bootstrapper;
 using TordeRia.DependencyInjection;
-using TinyIoC;
 
 namespace Nfield.Capi.Client.Core.Nancy
 {
@@ -23,7 +21,7 @@ namespace Nfield.Capi.Client.Core.Nancy
             log.Verbose("Starting nancy.");
             
             log.Debug("Getting bootstrapper");
-            var bootstrapper = (NancyBootstrapperBase<TinyIoCContainer>) new CapiNancyBootstrapper(log);
+            var bootstrapper = new CapiNancyBootstrapper(log);
             
             log.Debug("Initialise bootstrapper");
             // The engine can only be taken from the bootstrapper after initialisation.
