@@ -43,8 +43,7 @@ namespace Nfield.Capi.Client.Core.Business
         public bool Execute(string interviewId)
         {
             _logger.Debug("ExecutingAsync GetNeedLocationFunction");
-            var locationPageNeeded = GetLocationPageNeeded(_currentUser.SurveyId, interviewId);
-            return locationPageNeeded;
+            return GetLocationPageNeeded(_currentUser.SurveyId, interviewId);
         }
         
         private bool GetLocationPageNeeded(string surveyId, string interviewId)

@@ -37,8 +37,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
             {
                 return new QuotaLevel(true);
             }
-            var pendingNode = _jsonConverter.DeserializeObject<QuotaLevel>(pendingQuotaTree);
-            return pendingNode;
+            return _jsonConverter.DeserializeObject<QuotaLevel>(pendingQuotaTree);
         }
     }
 }

@@ -128,8 +128,7 @@ namespace Nfield.Capi.Client.Core.Interviewing
                 mapper.CreateMap<TordeRia.Nfield.Interviewing.Contracts.Data.InterviewData, TordeRia.Nfield.InterviewEngine.InterviewData>();
             });
 
-            var mapper = mapperConfiguration.CreateMapper();
-            return mapper;
+            return mapperConfiguration.CreateMapper();
         }
 
         /// <summary>

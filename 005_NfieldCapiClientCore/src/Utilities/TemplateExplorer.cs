@@ -60,9 +60,7 @@ namespace Nfield.Capi.Client.Core.Utilities
             // A type counts as a view when its direct base type name contains the view base class
             // name; deeper inheritance is not checked.
             var templates = this._assemblyTypesLoader.GetAssemblyTypes(dllPath).Where(t => t.BaseType != null && t.BaseType.Name.ContainsSubstring(ViewBaseClass));
-            var viewNames = templates.Select(t => t.Name);
-
-            return viewNames;
+            return templates.Select(t => t.Name);
         }
     }
 }
