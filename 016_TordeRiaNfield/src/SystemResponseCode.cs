@@ -29,7 +29,7 @@ namespace TordeRia.Nfield
         /// <summary>
         /// Starts a second block at 101, running to Active = 106.
         /// </summary>
-        TimedOut = 100 + 1,
+        TimedOut = 101,
         EmergencyStop,
         Test,
         StoppedByInterviewer,
