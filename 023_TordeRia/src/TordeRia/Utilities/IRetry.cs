@@ -3,7 +3,7 @@ namespace TordeRia.Utilities
     /// <summary>
     /// A parameterless callback used by IRetry.
     /// </summary>
-    public delegate void MyAction();
+    public delegate void RetryAction();
 
     /// <summary>
     /// Repeats the action while it throws; the wait between attempts doubles, for example 100, 200,
@@ -15,7 +15,7 @@ namespace TordeRia.Utilities
         /// Executes an action with retrying while being exceptioon. After each retry, the retry is increased within a powers of two.
         /// </summary>
         void RetryExponential(
-            MyAction action,
+            RetryAction action,
             int maxAttempts,
             int startMillisecondsInterval);
     }
