@@ -1,41 +1,32 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
 namespace TordeRia.Nfield
 {
-    using System;
-
     /// <summary>
-    /// Can be applied only to fields, such as enum members.
+    /// JSON carries the member name, e.g. "Advanced" rather than 27, so renaming a member breaks
+    /// stored JSON.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SurveyTypeAttribute : Attribute
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum SurveyType
     {
-        public SurveyTypeAttribute(SurveyDomainSettings surveyDomainSettings)
-        {
-            SurveyDomainSettings = surveyDomainSettings;
-        }
+        [SurveyTypeAttribute(SurveyDomainSettings.RequireCapi)]
+        Basic = 0,
 
-        public SurveyDomainSettings SurveyDomainSettings { get; private set; }
-    }
+        [SurveyTypeAttribute(SurveyDomainSettings.RequireCapi)]
+        Advanced = 27,
 
-    public static class SurveyTypeExtensions
-    {
-        public static bool HasFeatures(this SurveyType surveyType, SurveyFeatures features)
-        {
-            // True only when every bit in features is set on the type: bits 0110 with features
-            // 0010 give true, with 1010 false. Zero features always gives true.
-            return ((int)surveyType & (int)features) == (int)features;
-        }
+        [SurveyTypeAttribute(SurveyDomainSettings.RequireCapi)]
+        EuroBarometer = 47,
 
-        public static bool IsOnline(this SurveyType surveyType)
-        {
-            // Only OnlineBasic counts as online.
-            return surveyType == SurveyType.OnlineBasic;
-        }
+        /// <summary>
+        /// Advanced's features with addresses, as the core's survey and sampling point view models
+        /// build it.
+        /// </summary>
+        [SurveyTypeAttribute(SurveyDomainSettings.RequireCapi)]
+        EuroBarometerAdvanced = 59,
 
-        public static bool IsCapi(this SurveyType surveyType)
-        {
-            // Exactly these three types count as CAPI. None of them is OnlineBasic, so IsOnline
-            // and IsCapi are never both true.
-            return surveyType == SurveyType.Advanced || surveyType == SurveyType.Basic || surveyType == SurveyType.EuroBarometer;
-        }
+        [SurveyTypeAttribute(SurveyDomainSettings.RequireCawi)]
+        OnlineBasic = 64,
     }
 }
