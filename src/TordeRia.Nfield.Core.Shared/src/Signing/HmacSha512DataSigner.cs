@@ -33,35 +33,19 @@ namespace TordeRia.Nfield.Signing
             Ensure.ArgumentNotNull(signature, "signature");
             // The length check inside FixedTimeEquals returns false for a signature of the wrong
             // length. The comparison visits every byte whatever the contents.
-            return FixedTimeEquals(ComputeSignature(key, data), signature);
+            return CryptographicOperations.FixedTimeEquals(ComputeSignature(key, data), signature);
         }
 
         public bool Verify(byte[] key, Stream data, byte[] signature)
         {
             Ensure.ArgumentNotNull(signature, "signature");
-            return FixedTimeEquals(ComputeSignature(key, data), signature);
+            return CryptographicOperations.FixedTimeEquals(ComputeSignature(key, data), signature);
         }
 
         public bool Verify(byte[] key, byte[] data, byte[] signature)
         {
             Ensure.ArgumentNotNull(signature, "signature");
-            return FixedTimeEquals(ComputeSignature(key, data), signature);
-        }
-
-        private static bool FixedTimeEquals(byte[] expected, byte[] actual)
-        {
-            if (expected.Length != actual.Length)
-            {
-                return false;
-            }
-
-            var diff = 0;
-            for (var i = 0; i < expected.Length; i++)
-            {
-                diff |= expected[i] ^ actual[i];
-            }
-
-            return diff == 0;
+            return CryptographicOperations.FixedTimeEquals(ComputeSignature(key, data), signature);
         }
 
         private static byte[] ComputeSignature(byte[] key, ISignable data)
