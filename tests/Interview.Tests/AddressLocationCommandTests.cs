@@ -13,7 +13,7 @@ public class AddressLocationCommandTests
     public async Task UpdateAddressStoresTheNewDetails()
     {
         var done = await PageCommandTests.CommandAsync("UpdateAddress",
-            new { SurveyId = InterviewApp.SurveyId, SamplingPointId = "SP02", AddressId = "A0202", Details = "Mill Lane 11, back door" }, "\"callbackId\"");
+            new { SurveyId = InterviewApp.SurveyId, SamplingPointId = "SP02", AddressId = "A0202", Details = "Mill Lane 11, back door" }, "\"callbackId\": \"{id}\"");
 
         Assert.Equal("Ok", (string)done["data"]!["result"]!["Status"]!["StatusCode"]!);
         Assert.Equal("Mill Lane 11, back door", App.Resolver.Resolve<IAddressesRepository>().GetAddress("A0202", "SP02", InterviewApp.SurveyId).Details);
@@ -32,7 +32,7 @@ public class AddressLocationCommandTests
             end.SurveyId, end.InterviewId,
             BestLocation = new { Latitude = 52.1, Longitude = 4.3, Accuracy = 8 },
             LastLocation = new { Latitude = 52.2, Longitude = 4.4, Accuracy = 30 }
-        }, "\"callbackId\"");
+        }, "\"callbackId\": \"{id}\"");
 
         Assert.Equal("Ok", (string)done["data"]!["result"]!["Status"]!["StatusCode"]!);
         var result = results.FindResultByInterviewId(end.InterviewId);

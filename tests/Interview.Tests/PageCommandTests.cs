@@ -16,10 +16,11 @@ public class PageCommandTests
     private static readonly InterviewApp App = InterviewApp.Current;
     private static int _callbackId;
 
-    /// <summary>Runs the command, then polls until a plugin message holding the text comes back.</summary>
+    /// <summary>Runs the command, then polls until a plugin message holding the text ("{id}" in it standing for the command's callback id) comes back.</summary>
     internal static async Task<JObject> CommandAsync(string name, object parameters, string expected)
     {
         var id = Interlocked.Increment(ref _callbackId);
+        expected = expected.Replace("{id}", id.ToString());
         await App.Web.PostAsync($"/ExecuteCommand/{name}/{id}", new StringContent(JObject.FromObject(parameters).ToString()));
         for (var poll = 0; poll < 100; poll++)
         {
@@ -47,7 +48,7 @@ public class PageCommandTests
     [Fact]
     public async Task TheSurveyListListsTheAddressSurveyAndStartsATestInterview()
     {
-        var list = await CommandAsync("GetSurveyList", new { }, "\"callbackId\"");
+        var list = await CommandAsync("GetSurveyList", new { }, "\"callbackId\": \"{id}\"");
         var survey = list["data"]!["result"]!["Data"]![0]!;
         Assert.Equal("EuroBarometerAdvanced", (string)survey["SurveyType"]!);
         Assert.Matches("^\\d+ to do of 20$", (string)survey["WorkPackageStatus"]!);

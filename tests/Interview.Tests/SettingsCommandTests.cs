@@ -38,7 +38,7 @@ public class SettingsCommandTests
         var domains = Path.Combine(App.ServerData, "domains.json");
         File.WriteAllText(domains, File.ReadAllText(domains).Replace("\"Code\": 203,", "\"Code\": 204, \"Description\": \"Moved away\", \"IsDefinite\": true, \"IsSelectable\": true, \"AllowAppointment\": false },\n      { \"Code\": 203,"));
         var start = DateTime.UtcNow;
-        var result = await PageCommandTests.CommandAsync("Sync", new { SyncType = "Full" }, "\"callbackId\"");
+        var result = await PageCommandTests.CommandAsync("Sync", new { SyncType = "Full" }, "\"callbackId\": \"{id}\"");
         Assert.Equal("Ok", (string)result["data"]!["result"]!["Status"]!["StatusCode"]!);
         Assert.True(LastFullSync().LastSynchronization >= start);
         Assert.Equal("Moved away", App.Resolver.Resolve<IResponseCodesRepository>().GetSingleResponseCode(204)?.Description);
@@ -47,7 +47,7 @@ public class SettingsCommandTests
     [Fact]
     public async Task IsAppUpgradedSinceLastSyncComparesTheVersionOfTheLastFullSync()
     {
-        var answer = await PageCommandTests.CommandAsync("IsAppUpgradedSinceLastSync", new { }, "\"callbackId\"");
+        var answer = await PageCommandTests.CommandAsync("IsAppUpgradedSinceLastSync", new { }, "\"callbackId\": \"{id}\"");
         Assert.False((bool)answer["data"]!["result"]!["Data"]!);
 
         // The history keeps whole seconds: this sync comes a second after the last one.
@@ -56,7 +56,7 @@ public class SettingsCommandTests
         older.AppVersion = App.Resolver.Resolve<IApplicationSettings>().VersionNumber - 1;
         older.LastSynchronization = DateTime.UtcNow;
         App.Resolver.Resolve<ISyncHistoryRepository>().StoreData(older);
-        answer = await PageCommandTests.CommandAsync("IsAppUpgradedSinceLastSync", new { }, "\"callbackId\"");
+        answer = await PageCommandTests.CommandAsync("IsAppUpgradedSinceLastSync", new { }, "\"callbackId\": \"{id}\"");
         Assert.True((bool)answer["data"]!["result"]!["Data"]!);
     }
 
@@ -94,8 +94,8 @@ public class SettingsCommandTests
     public async Task PromptSyncDialogOffersTheSyncsOfTheCurrentPagesSurvey()
     {
         var host = Screen.Value;
-        await PageCommandTests.CommandAsync("SetCurrentPageParameters", new { Parameters = new { SurveyId = InterviewApp.SurveyId } }, "\"callbackId\"");
-        await PageCommandTests.CommandAsync("PromptSyncDialog", new { }, "\"callbackId\"");
+        await PageCommandTests.CommandAsync("SetCurrentPageParameters", new { Parameters = new { SurveyId = InterviewApp.SurveyId } }, "\"callbackId\": \"{id}\"");
+        await PageCommandTests.CommandAsync("PromptSyncDialog", new { }, "\"callbackId\": \"{id}\"");
         var screen = await host.WaitFor("How do you want to sync this survey?", Wait);
         Assert.Contains("Partial sync", screen);
         Assert.Contains("Survey sync", screen);
