@@ -34,8 +34,8 @@ namespace Nfield.Capi.Client.Core.Commands
 
         protected override void Execute(Action<CommandResult> onComplete)
         {
-            // The completion callback is not invoked here.
             _interviewWriter.DeleteAllTempCapiInterviewData();
+            onComplete?.Invoke(CommandResult.Ok);
         }
 
         #endregion Public methods

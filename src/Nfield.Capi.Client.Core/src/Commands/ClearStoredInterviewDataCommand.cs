@@ -4,7 +4,7 @@ using Nfield.Capi.Client.Core.Utilities;
 namespace Nfield.Capi.Client.Core.Commands
 {
     /// <summary>
-    /// Deletes all temporary interview data; onComplete is never called.
+    /// Deletes all temporary interview data.
     /// </summary>
     [CommandDefinition("ClearStoredInterviewData", false)]
     public class ClearStoredInterviewDataCommand : CommandWithoutParametersBase
@@ -21,6 +21,7 @@ namespace Nfield.Capi.Client.Core.Commands
         protected override void Execute(System.Action<CommandResult> onComplete)
         {
             _interviewWriter.DeleteAllTempCapiInterviewData();
+            onComplete?.Invoke(CommandResult.Ok);
         }
     }
 }
