@@ -34,8 +34,8 @@ namespace Nfield.Capi.Client.Core.Commands
 
         protected override void Execute(Action<CommandResult> onComplete)
         {
-            // The completion callback is not invoked here.
             _interviewWriter.DeleteTempCapiInterviewData();
+            onComplete(CommandResult.Ok);
         }
 
         #endregion Public methods

@@ -25,6 +25,7 @@ namespace Nfield.Capi.Client.Core.Commands
             Ensure.ArgumentNotNull(parameter, "parameter");
 
             _cmdletInvoker.DeleteOnGoingInterviewData(parameter.SurveyId, parameter.InterviewId, parameter.SamplingPointId, parameter.AddressId);
+            onComplete(CommandResult.Ok);
         }
     }
 }
