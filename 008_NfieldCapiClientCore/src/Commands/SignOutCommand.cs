@@ -52,6 +52,7 @@ namespace Nfield.Capi.Client.Core.Commands
 
             // Redirect to the sign-in screen.
             _navigationProvider.GoToUrl(ScreensUrls.SignInUrl);
+            onComplete?.Invoke(CommandResult.Ok);
         }
     }
 }

@@ -73,6 +73,7 @@ namespace Nfield.Capi.Client.Core.Commands
 			// Reset comes last so that the earlier steps still run with the signed-in user's
 			// context.
 			_currentUser.Reset();
+			onComplete?.Invoke(CommandResult.Ok);
 		}
 		#endregion
 	}
