@@ -36,15 +36,20 @@ namespace Nfield.Capi.Client.Core.Commands
         public override void Execute(CommandParameterBase parameter, System.Action<CommandResult> onComplete)
         {
             // Only a null address triggers the dialog; an address that is set but wrong is not
-            // checked here. onComplete is never invoked by this method.
+            // checked here. Without the dialog the command completes at once.
             if (this._settings.SynchronizationUri == null)
             {
                 this._uiProvider.ShowInfoDialog(string.Empty, this._localizer.GetLocalizedString("dialogs.no-api-url"), this._localizer.GetLocalizedString("buttons.ok"), () =>
                     {
                         // Settings open only after the interviewer confirms the dialog, not
-                        // straight away.
+                        // straight away, and the command completes then.
                         this._applicationSettingsUI.Show();
+                        onComplete(CommandResult.Ok);
                     });
+            }
+            else
+            {
+                onComplete(CommandResult.Ok);
             }
         }
     }
