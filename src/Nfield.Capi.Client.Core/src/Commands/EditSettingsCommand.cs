@@ -22,6 +22,7 @@ namespace Nfield.Capi.Client.Core.Commands
         protected override void Execute(Action<CommandResult> onComplete)
         {
             _applicationSettingsUi.Show();
+            onComplete(CommandResult.Ok);
         }
     }
 }
