@@ -21,11 +21,10 @@ namespace Nfield.Capi.Client.Core.Commands
 
         protected override void Execute(SetCopyAddressPreferenceCommandParameter parameter, System.Action<CommandResult> onComplete)
         {
-            // onComplete is neither checked nor invoked, so callers get no completion result from
-            // this command.
             Ensure.ArgumentNotNull(parameter, "parameter");
 
             _applicationSettings.ShouldCopyAddress = parameter.ShouldCopyAddress;
+            onComplete(CommandResult.Ok);
         }
     }
 }

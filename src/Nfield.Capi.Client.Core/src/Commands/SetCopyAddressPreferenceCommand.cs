@@ -24,8 +24,8 @@ namespace Nfield.Capi.Client.Core.Commands
 		{
 			Ensure.ArgumentNotNull(parameter, "parameter");
 
-			// onComplete is not checked or invoked here, so this command produces no result.
 			_settingsManager.SetBool(SettingKey.CopyAddress, parameter.ShouldCopyAddress);
+			onComplete(CommandResult.Ok);
 		}
 	}
 }
