@@ -66,7 +66,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
 
             List<Action> delegates = new List<Action>();
             // The lambdas capture this copy rather than survey, because survey is reassigned below
-            // to the existing record and may become null.
+            // to the existing record.
             Survey surveyCopy = survey;
             try
             {
@@ -96,8 +96,8 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
             Survey existingSurvey = _surveysRepository.FindSurvey(surveyId);
 
             // When updating, only the name and settings come from the server; every other local
-            // field, including counters, is kept. If no local survey exists, survey becomes null
-            // here and that null is what gets stored.
+            // field, including counters, is kept. If no local survey exists, the downloaded survey
+            // is stored.
             if (updateIfExists)
             {
                 if (existingSurvey != null)
@@ -106,7 +106,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
                     existingSurvey.Settings = survey.Settings;
                 }
 
-                survey = existingSurvey;
+                survey = existingSurvey ?? survey;
             }
             else
             {
@@ -127,7 +127,8 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
 
             _cmdletInvoker.StoreSurvey(survey);
 
-            // Uses surveyCopy because survey may be null after the update branch.
+            // Uses surveyCopy, the downloaded survey, because survey may be the existing record
+            // after the update branch.
             _syncPlugin.NotifyUiDownloadMessage("survey", surveyCopy.SurveyName);
 
         }

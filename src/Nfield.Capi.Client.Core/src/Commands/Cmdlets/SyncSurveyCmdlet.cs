@@ -66,8 +66,8 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
             _syncPlugin.NotifyDownloadProgress(SyncSurveyParameters.DefaultSurveySize);
 
             var parallelTasks = new List<Func<Task>>();
-            // The lambdas capture this copy because survey is reassigned below and may become null
-            // when updateIfExists finds no local survey.
+            // The lambdas capture this copy because survey is reassigned below to the local survey
+            // when updateIfExists finds one.
             var surveyCopy = survey;
             try
             {
@@ -135,8 +135,8 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
                     existingSurvey.Settings = survey.Settings;
                 }
                 // With updateIfExists, only name and settings are refreshed; if no local survey
-                // exists, null is passed to StoreSurvey.
-                survey = existingSurvey;
+                // exists, the downloaded one is stored.
+                survey = existingSurvey ?? survey;
             }
             else
             {
@@ -155,7 +155,7 @@ namespace Nfield.Capi.Client.Core.Commands.Cmdlets
             }
 
             _cmdletInvoker.StoreSurvey(survey);
-            // Uses surveyCopy because survey may now be null.
+            // Uses surveyCopy, the downloaded survey, because survey may now be the local one.
             _syncPlugin.NotifyUiDownloadMessage("survey", surveyCopy.SurveyName, true);
         }
 
