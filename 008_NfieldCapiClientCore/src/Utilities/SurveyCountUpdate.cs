@@ -105,7 +105,7 @@ namespace Nfield.Capi.Client.Core.Utilities
                         // SuccessfulCount but leaves the work-package quota unchanged.
                         if (!string.IsNullOrEmpty(interviewResult.QuotaLevels) && !string.IsNullOrEmpty(survey.WorkPackage) && isIncrement)
                         {
-                            survey.WorkPackage = IncrementSuccessfulCount(survey, interviewResult.SamplingPointId, interviewResult.QuotaLevels, false);
+                            survey.WorkPackage = IncrementSuccessfulCount(survey, interviewResult.SamplingPointId, interviewResult.QuotaLevels, false) ?? survey.WorkPackage;
                         }
 
                         break;
@@ -205,12 +205,15 @@ namespace Nfield.Capi.Client.Core.Utilities
                         break;
                     case CompleteApprovedCode:
                         samplingPoint.SuccessfulCount += modifier;
-                        // Unlike the survey branch, an empty string is let through here. If
-                        // IncrementSuccessfulCount returns null, the value deserialized from that
-                        // null becomes the new quota.
-                        if (interviewResult.QuotaLevels != null && isIncrement)
+                        // As in the survey branch, an empty string counts as no levels. If
+                        // IncrementSuccessfulCount returns null, the quota is kept.
+                        if (!string.IsNullOrEmpty(interviewResult.QuotaLevels) && isIncrement)
                         {
-                            samplingPoint.Quota = _jsonConverter.DeserializeObject<QuotaLevel>(IncrementSuccessfulCount(survey, interviewResult.SamplingPointId, interviewResult.QuotaLevels, false));
+                            var quota = IncrementSuccessfulCount(survey, interviewResult.SamplingPointId, interviewResult.QuotaLevels, false);
+                            if (quota != null)
+                            {
+                                samplingPoint.Quota = _jsonConverter.DeserializeObject<QuotaLevel>(quota);
+                            }
                         }
 
                         break;

@@ -62,7 +62,7 @@ namespace Nfield.Capi.Client.Core.Utilities
 
                         if (!string.IsNullOrEmpty(interviewResult.QuotaLevels) && !string.IsNullOrEmpty(survey.WorkPackage) && isIncrement)
                         {
-                            survey.WorkPackage = IncrementSuccessfulCount(survey, interviewResult.SamplingPointId, interviewResult.QuotaLevels, false);
+                            survey.WorkPackage = IncrementSuccessfulCount(survey, interviewResult.SamplingPointId, interviewResult.QuotaLevels, false) ?? survey.WorkPackage;
                         }
                         break;
                     case (int)SystemResponseCode.Abandoned:
@@ -135,10 +135,15 @@ namespace Nfield.Capi.Client.Core.Utilities
                         break;
                     case (int)SystemResponseCode.Successful:
                         sp.SuccessfulCount += increment;
-                        if (interviewResult.QuotaLevels != null && isIncrement)
+                        if (!string.IsNullOrEmpty(interviewResult.QuotaLevels) && isIncrement)
                         {
-                            // IncrementSuccessfulCount returns null when there is no quota data.
-                            sp.Quota = _jsonConverter.DeserializeObject<QuotaLevel>(IncrementSuccessfulCount(survey, interviewResult.SamplingPointId, interviewResult.QuotaLevels, false));
+                            // IncrementSuccessfulCount returns null when there is no quota data, and
+                            // the quota is then kept.
+                            var quota = IncrementSuccessfulCount(survey, interviewResult.SamplingPointId, interviewResult.QuotaLevels, false);
+                            if (quota != null)
+                            {
+                                sp.Quota = _jsonConverter.DeserializeObject<QuotaLevel>(quota);
+                            }
                         }
                         break;
                     case (int)SystemResponseCode.Abandoned:
