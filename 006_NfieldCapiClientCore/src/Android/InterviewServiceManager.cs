@@ -117,14 +117,14 @@ namespace Nfield.Capi.Client.Core.Android
 
         protected override void Dispose(bool disposing)
         {
+            // Runs even when finalizing, and before the event is disposed, since unbinding resets it.
+            UnbindService();
+            StopService();
+
             if (disposing)
             {
                 _nancyServiceBound.Dispose();
             }
-
-            // Runs even when finalizing, and after the event may already be disposed.
-            UnbindService();
-            StopService();
 
             base.Dispose(disposing);
         }
