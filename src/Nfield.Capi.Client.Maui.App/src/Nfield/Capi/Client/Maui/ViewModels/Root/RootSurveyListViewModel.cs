@@ -84,6 +84,7 @@ public class RootSurveyListViewModel : BaseListViewModel, IExpectResult
 
         _logger = logger.ForContext(GetType());
         _dialogs = dialogs;
+        _notifications = dialogs;
         _interviewWriter = interviewWriter;
         _prepareInterviewingAction = prepareInterviewingAction;
         _discardOngoingInterviewDataAction = discardOngoingInterviewDataAction;
