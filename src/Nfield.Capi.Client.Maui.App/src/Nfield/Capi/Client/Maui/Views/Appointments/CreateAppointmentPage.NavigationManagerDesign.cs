@@ -413,9 +413,9 @@ public partial class CreateAppointmentPage : ContentPage
         Text = text
     };
 
-    async void OnButtonClicked(object sender, EventArgs e)
+    void OnButtonClicked(object sender, EventArgs e)
     {
-        await SaveSurveyUnitAppointment();
+        _viewModel.HasDateSelected = !_viewModel.HasDateSelected;
     }
 
     async void TapSaveCommand(object sender, EventArgs e)
