@@ -32,11 +32,11 @@ namespace Nfield.Capi.Client.Forms.Server.EmbedIO
                 string file = context.RequestedPath.StartsWith("/") ? context.Route.Path.Substring(1) : context.Route.Path;
                 
                 // Localized JSON names map onto the single asset, e.g. "labels-en.json" and
-                // "labels-en-us.json" both become "labels.json". The "-en.json" step runs first,
-                // and it also rewrites "-en-en.json" to "-en.json" before the later lines see it.
-                file = file.Replace("-en.json", ".json");
+                // "labels-en-us.json" both become "labels.json". The "-en.json" step runs last,
+                // since it would also rewrite "-en-en.json" to "-en.json".
                 file = file.Replace("-en-us.json", ".json");
                 file = file.Replace("-en-en.json", ".json");
+                file = file.Replace("-en.json", ".json");
                 file = file.Replace("Content/favicon-nfield.ico", "favicon.ico");
                 
                 var assetFile = _environmentFuncs.GetAssetsFile(file);

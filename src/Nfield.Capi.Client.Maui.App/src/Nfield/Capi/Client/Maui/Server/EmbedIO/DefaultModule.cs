@@ -27,11 +27,11 @@ internal class DefaultModule : InterviewModuleBase
                 : context.Route.Path;
 
             // Maps localized JSON names to the single bundled file, e.g. "strings-en-us.json"
-            // becomes "strings.json"; "-en.json" is replaced first and is not a suffix of the two
-            // longer forms.
-            assetName = assetName.Replace("-en.json", ".json");
+            // becomes "strings.json"; "-en.json" is replaced last, since it is a suffix of
+            // "-en-en.json".
             assetName = assetName.Replace("-en-us.json", ".json");
             assetName = assetName.Replace("-en-en.json", ".json");
+            assetName = assetName.Replace("-en.json", ".json");
             assetName = assetName.Replace("Content/favicon-obdetec.ico", "favicon.ico");
 
             var contentAsStream = _environmentFuncs.GetAssetsFile(assetName);
