@@ -97,17 +97,16 @@ namespace Nfield.Capi.Client.Media
         /// <param name="e">Event arguments. Not used.</param>
         private void PlaybackCompleted(object sender, EventArgs e)
         {
-            // The player is released only when a callback was given; with a null callback the
-            // field stays set after completion, IsPlaying stays true and the next Play throws.
+            // The player is released whether or not a callback was given.
             if (_playbackStopped != null)
             {
                 _playbackStopped();
-
-                // The callback runs before the release, so IsPlaying still reads true inside the
-                // callback.
-                _mediaPlayer.Release();
-                _mediaPlayer = null;
             }
+
+            // The callback runs before the release, so IsPlaying still reads true inside the
+            // callback.
+            _mediaPlayer.Release();
+            _mediaPlayer = null;
         }
 
         /// <summary>
