@@ -179,18 +179,21 @@ namespace Nfield.Capi.Client.Core.Threading
 
                             // element() is invoked here, so each function starts before its
                             // continuation runs.
-                            taskCollection.Add(element().ContinueWith(
+                            var elementTask = element();
+
+                            // Starts a task that was returned unstarted, since its continuation
+                            // only runs once it has completed.
+                            if (elementTask.Status == TaskStatus.Created)
+                            {
+                                elementTask.Start();
+                            }
+
+                            taskCollection.Add(elementTask.ContinueWith(
                                 async (t, o) =>
                                 {
                                     try
                                     {
                                         linkedCts.Token.ThrowIfCancellationRequested();
-
-                                        // Starts a task that was returned unstarted.
-                                        if (!t.IsCompleted)
-                                        {
-                                            t.Start();
-                                        }
 
                                         await t.ConfigureAwait(false);
                                     }
