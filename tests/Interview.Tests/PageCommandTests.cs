@@ -68,9 +68,18 @@ public class PageCommandTests
 
         var dialog = await CommandAsync("GetSurveyList", new { }, "ResumeOngoingInterview");
         Assert.True((bool)dialog["data"]!["IsTest"]!);
-        await CommandAsync("DiscardOngoingInterview", new { SurveyId = InterviewApp.SurveyId, InterviewId = url.Split('/').Last() }, "\"callbackId\"");
+        await CommandAsync("DiscardOngoingInterview", new { SurveyId = InterviewApp.SurveyId, InterviewId = url.Split('/').Last() }, "\"callbackId\": \"{id}\"");
 
         Assert.False(App.Resolver.Resolve<IInterviewWriter>().IsTempCapiInterviewDataPresent());
+    }
+
+    [Fact]
+    public async Task ALocalizedJsonAssetWithTheDoubledEnglishTagIsServedFromTheBundledFile()
+    {
+        var localized = await App.Web.GetAsync("/Translations/translations-en-en.json");
+
+        Assert.Equal(System.Net.HttpStatusCode.OK, localized.StatusCode);
+        Assert.Equal(await App.Web.GetStringAsync("/Translations/translations.json"), await localized.Content.ReadAsStringAsync());
     }
 
     [Theory]

@@ -64,9 +64,15 @@ public class SettingsCommandTests
     public async Task EditSettingsOpensTheSettingsPage()
     {
         var host = Screen.Value;
-        await App.Web.PostAsync("/ExecuteCommand/EditSettings/edit", new StringContent("{}"));
+        await PageCommandTests.CommandAsync("EditSettings", new { }, "\"callbackId\": \"{id}\"");
         await host.WaitFor("== Network ==", Wait);
         await host.Execute("back");
+    }
+
+    [Fact]
+    public async Task CheckConfigurationWithAServerAddressReportsItsEndAtOnce()
+    {
+        await PageCommandTests.CommandAsync("CheckConfiguration", new { }, "\"callbackId\": \"{id}\"");
     }
 
     [Fact]
