@@ -48,6 +48,25 @@ namespace Core.Tests
             }
         }
 
+        /// <summary>
+        /// A command that only stores or clears something reports Ok to a caller without a callback id.
+        /// </summary>
+        [Theory]
+        [InlineData("ClearStoredInterviewData", "{}")]
+        [InlineData("SetCopyAddressPreference", "{\"ShouldCopyAddress\":true}")]
+        public async Task CommandsThatOnlyStoreOrClearReportOk(string commandName, string parameters)
+        {
+            using (var host = new CoreHost())
+            {
+                host.SignIn();
+
+                var result = await host.Resolver.Resolve<ICommandProcessor>()
+                    .ProcessCommandAsync(commandName, parameters, null, CancellationToken.None);
+
+                Assert.Equal(CommandStatusCode.Ok, result.Status.StatusCode);
+            }
+        }
+
         [Fact]
         public async Task AnUnknownCommandGivesAnErrorResult()
         {
