@@ -46,5 +46,23 @@ namespace Core.Tests
                 await Assert.ThrowsAsync<CapiSyncFailedException>(() => run);
             }
         }
+
+        /// <summary>
+        /// A function that hands back a task it has not started still has it run.
+        /// </summary>
+        [Fact]
+        public async Task AnUnstartedTaskInAParallelRunIsStartedAndTheRunEnds()
+        {
+            using (var host = new CoreHost())
+            {
+                var ran = false;
+                var run = host.Resolver.Resolve<IParallelHandler>().ExecuteAsync(
+                    new List<Func<Task>> { () => new Task(() => ran = true) }, CancellationToken.None);
+
+                Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(10))));
+                await run;
+                Assert.True(ran);
+            }
+        }
     }
 }
