@@ -4,8 +4,10 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Nfield.Capi.Client.Core.Communication;
+using Nfield.Capi.Client.Core.Repositories;
 using Nfield.Capi.Client.Core.Threading;
 using Nfield.Capi.Client.Core.Utilities;
+using TordeRia.Nfield.Models;
 using Xunit;
 
 namespace Core.Tests
@@ -62,6 +64,28 @@ namespace Core.Tests
                 Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(10))));
                 await run;
                 Assert.True(ran);
+            }
+        }
+
+        /// <summary>
+        /// A successful interview without a sampling point in a sampling point survey has no quota
+        /// to count, so the survey keeps its work package.
+        /// </summary>
+        [Fact]
+        public void ASuccessfulInterviewWithoutASamplingPointKeepsTheSurveysWorkPackage()
+        {
+            using (var host = new CoreHost())
+            {
+                host.SignIn();
+                host.StoreSurveyWithAddress();
+                var surveys = host.Resolver.Resolve<ISurveysRepository>();
+                var survey = surveys.FindSurvey("S1");
+                survey.WorkPackage = "{\"id\":\"RootLevelId\"}";
+                var result = new InterviewResult { SurveyId = "S1", InterviewId = "I1", Reason = 18, QuotaLevels = "[\"RootLevelId\"]" };
+
+                host.Resolver.Resolve<ISurveyCountUpdate>().UpdateSurveyCounts(result, survey, isIncrement: true);
+
+                Assert.Equal("{\"id\":\"RootLevelId\"}", surveys.FindSurvey("S1").WorkPackage);
             }
         }
     }
