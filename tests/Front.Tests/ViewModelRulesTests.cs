@@ -2,12 +2,17 @@ using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.Model;
 using Nfield.Capi.Client.Core.ClientData;
+using Nfield.Capi.Client.Core.FormsInterfaces;
+using Nfield.Capi.Client.Core.Logging;
+using Nfield.Capi.Client.Core.Utilities;
 using Nfield.Capi.Client.Maui.App.Resources;
 using Nfield.Capi.Client.Maui;
 using Nfield.Capi.Client.Maui.Models;
+using Nfield.Capi.Client.Maui.UI;
 using Nfield.Capi.Client.Maui.ViewModels;
 using Nfield.Capi.Client.Maui.ViewModels.Appointments;
 using Nfield.Capi.Client.Maui.ViewModels.Address;
+using Nfield.Capi.Client.Maui.ViewModels.Root;
 using Nfield.Capi.Client.Maui.Views;
 using Nfield.Capi.Client.Maui.Views.Appointments;
 using TordeRia.Nfield.Capi.Interviewing.Service.Client;
@@ -134,6 +139,23 @@ public class ViewModelRulesTests
         {
         }
         Assert.False(screen.IsBusy);
+    }
+
+    /// <summary>
+    /// The survey list shows the message a finished screen hands back as a toast.
+    /// </summary>
+    [Fact]
+    public async Task SurveyListShowsAResultMessageAsAToast()
+    {
+        var app = AppFixture.Current;
+        var r = app.Resolver;
+        var viewModel = app.Run(() => new RootSurveyListViewModel(r.Resolve<Serilog.ILogger>(), r.Resolve<IDialogs>(), r.Resolve<IGetSurveysFunction>(),
+            r.Resolve<ICommandFactory>(), r.Resolve<IInterviewWriter>(), r.Resolve<IPrepareInterviewingFunction>(), r.Resolve<IDiscardOngoingInterviewDataFunction>(),
+            r.Resolve<ILocationManager>(), r.Resolve<ICurrentUser>(), r.Resolve<IAppCenterEventTraker>()));
+
+        await app.Run(() => viewModel.ProcessResultAsync(new ViewResult(ViewResultType.Success, "Survey synchronised")));
+
+        Assert.Equal("Survey synchronised", Dialogs.LastToastText);
     }
 
     private sealed class Appointments(params AddressItem[] items) : IGetAppointmentsFunction
