@@ -89,6 +89,32 @@ public class MediaTests
         Assert.True(File.Exists(path), started + stopped + callbacks);
     }
 
+    /// <summary>An audio file played without a callback frees the player at its end, so the next one plays.</summary>
+    [Fact]
+    public async Task PlayAudio_WithoutCallback_EndsAndLetsTheNextPlayStart()
+    {
+        var player = App.Resolver.Resolve<Nfield.Capi.Client.Core.Media.IAudioPlayer>();
+        var path = Path.Combine(Android.App.Device.DataDirectory, "beep.wav");
+        // A 100 ms WAV: 8 kHz, 8-bit mono, 800 bytes of silence.
+        File.WriteAllBytes(path, [.. "RIFF"u8, .. BitConverter.GetBytes(36 + 800), .. "WAVEfmt "u8, .. BitConverter.GetBytes(16), 1, 0, 1, 0,
+            .. BitConverter.GetBytes(8000), .. BitConverter.GetBytes(8000), 1, 0, 8, 0, .. "data"u8, .. BitConverter.GetBytes(800), .. new byte[800]]);
+        try
+        {
+            player.Play(path, null);
+            for (var until = DateTime.UtcNow.AddSeconds(10); player.IsPlaying && DateTime.UtcNow < until; await Task.Delay(50))
+            {
+            }
+
+            Assert.False(player.IsPlaying);
+            player.Play(path, null);
+            Assert.True(player.IsPlaying);
+        }
+        finally
+        {
+            player.StopPlaying();
+        }
+    }
+
     [Fact]
     public async Task PlayMedia_PlaysTheSurveysVideoAndTellsThePageWhenItEnded()
     {
