@@ -1,3 +1,4 @@
+using Nfield.Capi.Client.Core.Commands;
 using Nfield.Capi.Client.Core.DataAccess;
 using Nfield.Capi.Client.Core.FormsInterfaces;
 using Nfield.Capi.Client.Maui.App.Resources;
@@ -97,6 +98,21 @@ public sealed class SignInTests : IDisposable
         _app.SignIn(Domain, User, Password);
 
         Assert.True(_app.Until(() => _app.CurrentUser.UserName == User && ShownPage() == NavigationItemId.Syncing));
+    }
+
+    /// <summary>
+    /// The sign-out command signs the user out and reports Ok to the caller that waits for it.
+    /// </summary>
+    [Fact]
+    public async Task TheSignOutCommandSignsOutAndReportsOk()
+    {
+        _app.SignIn(Domain, User, Password);
+        Assert.True(_app.Until(() => _app.CurrentUser.UserName == User && ShownPage() == NavigationItemId.Syncing));
+
+        var result = await _app.Resolver.Resolve<ICommandProcessor>().ProcessCommandAsync("SignOut", "{}", null, CancellationToken.None);
+
+        Assert.Equal(CommandStatusCode.Ok, result.Status.StatusCode);
+        Assert.Null(_app.CurrentUser.UserName);
     }
 
     private NavigationItemId ShownPage() =>
