@@ -81,16 +81,16 @@ namespace Nfield.Capi.Client.Media
         }
         private void PlaybackCompleted(object sender, EventArgs e)
         {
-            // With no callback the player is not released here and IsPlaying stays true until
-            // StopPlaying or Release is called.
+            // The player is released whether or not a callback was given.
             if (_playbackStopped != null)
             {
                 // The callback runs before the field is cleared, so IsPlaying still reads true
                 // inside it.
                 _playbackStopped.Invoke();
-                _mediaPlayer.Release();
-                _mediaPlayer = null;
             }
+
+            _mediaPlayer.Release();
+            _mediaPlayer = null;
         }
 
         [SecurityCritical]

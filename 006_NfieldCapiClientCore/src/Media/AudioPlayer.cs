@@ -61,15 +61,14 @@ namespace Nfield.Capi.Client.Core.Media
 
         void PlaybackCompleted(object sender, EventArgs e)
         {
-            // Without a callback the finished player is kept and IsPlaying stays true until
-            // StopPlaying or Release.
+            // The finished player is released whether or not a callback was given.
             if(_playbackStopped != null)
             {
                 _playbackStopped();
-            
-                _mediaPlayer.Release();
-                _mediaPlayer = null;
             }
+
+            _mediaPlayer.Release();
+            _mediaPlayer = null;
         }
 
         public void Release()
