@@ -45,9 +45,9 @@ namespace Nfield.Capi.Client.Core.Factories
 
             switch (surveyType)
             {
-                case SurveyType.AdvancedCapi:
+                case SurveyType.Advanced:
                     return this.CreateAdvancedViewModelFrom(samplingPoint);
-                case SurveyType.AdvancedCapiAppointment:
+                case SurveyType.EuroBarometer:
                     return this.CreateJalmetecViewModelFrom(samplingPoint);
                 default:
                     // Any other survey type, including Basic, is rejected here.

@@ -47,7 +47,7 @@ namespace Nfield.Capi.Client.Core.Factories
                     return CreateModelForBasicSurvey(surveyData);
                 case SurveyType.Advanced:
                     return CreateModelForAdvancedSurvey(surveyData);
-                case SurveyType.SampleDelivery:
+                case SurveyType.EuroBarometer:
                     return CreateModelForJalmetecSurvey(surveyData);
                 default:
                     throw new InvalidOperationException("Unexpected survey type");
