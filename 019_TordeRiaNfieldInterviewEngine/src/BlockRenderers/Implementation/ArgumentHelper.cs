@@ -77,7 +77,7 @@ namespace TordeRia.Nfield.InterviewEngine.BlockRenderers.Implementation
             // When the question is a form, the data lives on a form item, so the lookup is redone
             // at form item level.
             if (inputItem != null && inputItem.QuestionType == QuickCodeQuestionType.Form)
-                inputItem = _blockFinder.FindQuestionFormItem(block, question.QuestionNumber);
+                inputItem = _blockFinder.FindQuestionFormItem(block, question.QuestionNumber, 1);
 
             return inputItem;
         }
