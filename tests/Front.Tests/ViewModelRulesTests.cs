@@ -2,9 +2,6 @@ using Nfield.Capi.Client.Core.Business;
 using Nfield.Capi.Client.Core.Business.Models;
 using Nfield.Capi.Client.Core.Model;
 using Nfield.Capi.Client.Core.ClientData;
-using Nfield.Capi.Client.Core.FormsInterfaces;
-using Nfield.Capi.Client.Core.Logging;
-using Nfield.Capi.Client.Core.Utilities;
 using Nfield.Capi.Client.Maui.App.Resources;
 using Nfield.Capi.Client.Maui;
 using Nfield.Capi.Client.Maui.Models;
@@ -12,7 +9,7 @@ using Nfield.Capi.Client.Maui.UI;
 using Nfield.Capi.Client.Maui.ViewModels;
 using Nfield.Capi.Client.Maui.ViewModels.Appointments;
 using Nfield.Capi.Client.Maui.ViewModels.Address;
-using Nfield.Capi.Client.Maui.ViewModels.Root;
+using Nfield.Capi.Client.Maui.Views.Root;
 using Nfield.Capi.Client.Maui.Views;
 using Nfield.Capi.Client.Maui.Views.Appointments;
 using TordeRia.Nfield.Capi.Interviewing.Service.Client;
@@ -148,10 +145,7 @@ public class ViewModelRulesTests
     public async Task SurveyListShowsAResultMessageAsAToast()
     {
         var app = AppFixture.Current;
-        var r = app.Resolver;
-        var viewModel = app.Run(() => new RootSurveyListViewModel(r.Resolve<Serilog.ILogger>(), r.Resolve<IDialogs>(), r.Resolve<IGetSurveysFunction>(),
-            r.Resolve<ICommandFactory>(), r.Resolve<IInterviewWriter>(), r.Resolve<IPrepareInterviewingFunction>(), r.Resolve<IDiscardOngoingInterviewDataFunction>(),
-            r.Resolve<ILocationManager>(), r.Resolve<ICurrentUser>(), r.Resolve<IAppCenterEventTraker>()));
+        var viewModel = app.Run(() => ((RootTabbedPage)app.Resolver.Resolve<INavigationPagesList>().GetPage(NavigationItemId.Root).RootPage).RootSurveyListPage.ViewModel);
 
         await app.Run(() => viewModel.ProcessResultAsync(new ViewResult(ViewResultType.Success, "Survey synchronised")));
 
